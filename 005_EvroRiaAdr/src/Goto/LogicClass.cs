@@ -1,0 +1,12 @@
+namespace EvroRia.Adr.Goto
+{
+    sealed class LogicClass : StatementLogic<PropertiesClass> // ACR 000336        Rev.001
+    {
+        public override void Initialize(PropertiesClass properties, StatementContainer container)
+        {
+            base.Initialize(properties, container);
+            // Next is enabled at once with the Goto result, so this step needs no input or data.
+            OnEnableNext(StatementResult.Goto);
+        }
+    }
+}

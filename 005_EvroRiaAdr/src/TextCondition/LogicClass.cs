@@ -1,0 +1,13 @@
+namespace EvroRia.Adr.TextCondition
+{
+    sealed class LogicClass : StatementLogic<PropertiesClass> // ACR 000336        Rev.001
+    {
+        /// <summary>
+        /// Adds nothing to base initialization and sets no result here.
+        /// </summary>
+        public override void Initialize(PropertiesClass properties, StatementContainer container)
+        {
+            base.Initialize(properties, container);
+        }
+    }
+}

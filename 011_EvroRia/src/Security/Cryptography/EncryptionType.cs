@@ -1,0 +1,15 @@
+using System.Security.Cryptography;
+
+namespace EvroRia.Security.Cryptography
+{
+    /// <summary>
+    /// Any is 0, so an unassigned field of this type holds Any.
+    /// </summary>
+    public enum EncryptionType
+    {
+        Any,
+        Detroit,
+        Aes,
+        RijndaelManaged
+    }
+}
