@@ -345,7 +345,7 @@ namespace EvroRia.Windows.Forms.Themed
 
             // Backward search reverses the whole flattened list, so the same forward scan below
             // serves both directions.
-            if (direction==Interfaces.FindMode.Backward)
+            if (direction==Interfaces.FindMode.Previous)
                 allItems.Reverse();
 
             int startIndex = 0;

@@ -20,7 +20,13 @@ namespace EvroRia.UnitConversion
 		/// <summary>Metric units system.</summary>
 		Metric,
 		/// <summary>"Universal" units system.  These units exist in every system.</summary>
-		Universal
+		Universal,
+		/// <summary>Standard (US customary) output: English units.</summary>
+		Standard,
+		/// <summary>British imperial output: English units.</summary>
+		BSII,
+		/// <summary>SI output: Metric units.</summary>
+		SI
 	}
 
 	/// <summary>A singleton class that converts various measurement units to and from different units systems.</summary>
@@ -162,6 +168,12 @@ namespace EvroRia.UnitConversion
 		public static string ConvertToString(IFormatProvider provider, object inputValue, string inputUnits, object precision)
 		{
 			return ConvertToString(provider, inputValue, GlobalInstance.GetConversion(inputUnits), precision);
+		}
+
+		/// <summary>Converts the specified value with the conversion, at an automatic precision.</summary>
+		static public string ConvertToString(IFormatProvider provider, object inputValue, Conversion conversion)
+		{
+			return ConvertToString(provider, inputValue, conversion, -1);
 		}
 
 		/// <summary>
@@ -471,6 +483,9 @@ namespace EvroRia.UnitConversion
 		public Conversion GetConversion(string units, UnitsSystemSelection unitSystem)
 		{
 			Conversion conversion = null;
+			// Standard and BSII output English units, SI outputs Metric ones.
+			if (unitSystem == UnitsSystemSelection.Standard || unitSystem == UnitsSystemSelection.BSII) unitSystem = UnitsSystemSelection.English;
+			else if (unitSystem == UnitsSystemSelection.SI) unitSystem = UnitsSystemSelection.Metric;
 
 			if (!string.IsNullOrEmpty(units))
 			{

@@ -11,7 +11,6 @@ using EvroRia.Common;
 using EvroRia.CrashHandling;
 using EvroRia.FileConversion.Properties;
 using EvroRia.Interfaces;
-using EvroRia.Logging;
 using EvroRia.UnitConversion;
 using EvroRia.Windows.Forms;
 

@@ -511,11 +511,11 @@ namespace EvroRia.Help
         public static Link GetViewLink(PanelIdentifier panelId)
         {
             // The map keys do not always follow the enum names. Instruments maps to
-            // View_Instrumentation and Switches maps to View_InputOutputControl, so check the map
+            // View_Instrumentation and Faults maps to View_FaultCodes, so check the map
             // before renaming a key.
             switch (panelId)
             {
-                case PanelIdentifier.FaultCodes:
+                case PanelIdentifier.Faults:
                     return Link.AvailableLinks.GetLinkOrEmpty("View_FaultCodes");
                 case PanelIdentifier.Identification:
                     return Link.AvailableLinks.GetLinkOrEmpty("View_Identification");
@@ -527,7 +527,7 @@ namespace EvroRia.Help
                     return Link.AvailableLinks.GetLinkOrEmpty("View_ProgramDevice");
                 case PanelIdentifier.ServiceRoutines:
                     return Link.AvailableLinks.GetLinkOrEmpty("View_ServiceRoutines");
-                case PanelIdentifier.Switches:
+                case PanelIdentifier.InputOutputControl:
                     return Link.AvailableLinks.GetLinkOrEmpty("View_InputOutputControl");
                 case PanelIdentifier.Troubleshooting:
                     return Link.AvailableLinks.GetLinkOrEmpty("View_Troubleshooting");

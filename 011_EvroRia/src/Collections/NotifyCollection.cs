@@ -13,7 +13,7 @@ namespace EvroRia.Collections
     /// map, and a null item cannot have one because items are dictionary keys.
     /// </summary>
     [Serializable]
-    public class NotifyCollection<T> : Collection<T>, INotifyListCollection<T>
+    public class NotifyCollection<T> : Collection<T>, INotifyListCollection<T>, INotifyListCollection
     {
         public event EventHandler CollectionCleared;
         public event EventHandler<ItemChangedEventArgs<T>> ItemChanged;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using EvroRia.Common.Status;
 using System;
 using System.Linq;
-using EvroRia.Common.SapiLayer1;
+using SapiLayer1;
 
 namespace EvroRia.Common
 {
@@ -157,9 +157,9 @@ namespace EvroRia.Common
                 // AdapterUpdated if adapters were listed before.
                 if (SapiManager.GlobalInstance.Sapi != null && SapiManager.GlobalInstance.Sapi.InitState == InitState.Initialized)
                 {
-                    foreach (EvroRia.Common.SapiLayer1.Ecu ecu in SapiManager.GlobalInstance.Sapi.Ecus)
+                    foreach (SapiLayer1.Ecu ecu in SapiManager.GlobalInstance.Sapi.Ecus)
                     {
-                        foreach (EvroRia.Common.SapiLayer1.ConnectionResource resource in ecu.GetConnectionResources())
+                        foreach (SapiLayer1.ConnectionResource resource in ecu.GetConnectionResources())
                         {
                             // Duplicate hardware names across ECUs are kept once, in first-seen
                             // order.

@@ -39,7 +39,7 @@ namespace EvroRia.Common
          // Each option is its own flag and they can be combined; any set bit of a flag turns that
          // feature on.
          this.textBoxMessage.WordWrap = (options & CustomMessageBoxOptions.WordWrap) > 0;
-         this.buttonPrint.Visible = (options & CustomMessageBoxOptions.PrintButton) > 0;
+         this.buttonPrint.Visible = (options & CustomMessageBoxOptions.AllowPrinting) > 0;
          Text = title;
 
          // because message may include newlines not in the usual Windows newline (\r\n) format (e.g. on UNIX 

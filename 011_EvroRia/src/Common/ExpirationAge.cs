@@ -13,5 +13,6 @@ namespace EvroRia.Common
         ThreeMonths,
         SixMonths,
         OneYear,
+        Immediate,
     }
 }

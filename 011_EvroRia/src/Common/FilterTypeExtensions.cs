@@ -29,11 +29,11 @@ namespace EvroRia.Common
                     return Properties.Resources.FilterType_Transmission;
                 case FilterTypes.Vehicle:
                     return Properties.Resources.FilterType_Vehicle;
-                case FilterTypes.Obd:
+                case FilterTypes.OBD:
                     return Properties.Resources.FilterType_OBD;
                 case FilterTypes.Aftertreatment:
                     return Properties.Resources.FilterType_Aftertreatment;
-                case FilterTypes.Fis:
+                case FilterTypes.FIS:
                     return Properties.Resources.FilterType_FIS;
                 case FilterTypes.General:
                     return Properties.Resources.FilterType_General;

@@ -170,7 +170,7 @@ namespace EvroRia.Common {
         /// part is added only when it produces text. When nothing applies, the result is an empty
         /// string.
         /// </summary>
-        public static string GetFaultCodeStatusString(SapiLayer1.ActiveStatus active, SapiLayer1.StoredStatus stored, SapiLayer1.PendingStatus pending, SapiLayer1.MilStatus mil, SapiLayer1.TestFailedSinceLastClearStatus testFailedSinceLastClear, SapiLayer1.ReadFunctions functions, bool includePermanentFaults) {
+        public static string GetFaultCodeStatusString(this SapiLayer1.ActiveStatus active, SapiLayer1.StoredStatus stored, SapiLayer1.PendingStatus pending, SapiLayer1.MilStatus mil, SapiLayer1.TestFailedSinceLastClearStatus testFailedSinceLastClear, SapiLayer1.ReadFunctions functions, bool includePermanentFaults) {
 
             StringBuilder result = new StringBuilder();
 

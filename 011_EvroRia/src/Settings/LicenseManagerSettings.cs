@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 
 using EvroRia.Collections;
-using EvroRia.Management;
 
 namespace EvroRia.Settings
 {

@@ -40,7 +40,7 @@ namespace EvroRia.Common.Design
             this.tableLayoutPanel = new System.Windows.Forms.TableLayoutPanel();
             this.cancelButton = new System.Windows.Forms.Button();
             this.okButton = new System.Windows.Forms.Button();
-            this.qualifierEditorCommon = new EvroRia.Common.Design.QualifierEditorControl();
+            this.qualifierEditorCommon = new EvroRia.Common.QualifierEditorControl();
             this.listViewExSelection = new EvroRia.Windows.Forms.ListViewEx();
             this.columnHeaderQualifier = new System.Windows.Forms.ColumnHeader();
             this.columnHeaderEcu = new System.Windows.Forms.ColumnHeader();

@@ -11,6 +11,18 @@ namespace EvroRia.Common.Status
     {
         ByteMessage,
         Exception,
-        DebugInfo
+        DebugInfo,
+        Warning,
+        Information,
+        Error,
+        ErrorDetail,
+        Failure,
+        Failed,
+        General,
+        ServerError,
+        Problem,
+        Fatal,
+        ProgramError,
+        ProgramNotice
     }
 }

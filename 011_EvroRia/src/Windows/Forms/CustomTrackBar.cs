@@ -584,7 +584,7 @@ namespace EvroRia.Windows.Forms
                     this.value = value;
                     MarkLayoutDirty();
                     RaiseValueChanged(new ValueChangedEventArgs(prevVal, this.value,
-                        settingValueFromHandler ? TrackBarAction.HandlerSet : TrackBarAction.CodeSet));
+                        settingValueFromHandler ? TrackBarAction.ByUserEvent : TrackBarAction.ByCode));
                 }
             }
         }

@@ -219,7 +219,7 @@ namespace EvroRia.Windows.Forms
             ListViewExGroupItem foundItem = null;
 
             // Create a loop iterator depending on the search direction...
-            int loopIterator = direction == FindMode.Forwards ? 0 : (items.Count - 1);
+            int loopIterator = direction == FindMode.Next ? 0 : (items.Count - 1);
 
             // If we are the root loop and we don't have a start item, find the first or last item in the root, 
             // since startItem will only null out when rootLoop == true.
@@ -243,7 +243,7 @@ namespace EvroRia.Windows.Forms
 
                             // The start item itself isn't searched, but in a forward search its children are, 
                             // provided they aren't listed separately (e.g. the group is collapsed or has no ListView).
-                            if (direction == FindMode.Forwards && currentItem.HasChildren &&
+                            if (direction == FindMode.Next && currentItem.HasChildren &&
                                 (currentItem.ListView == null || !currentItem.Expanded) &&
                                 (state == SearchState.SearchStarted || currentItem.Contains(startItem)))
                             {
@@ -272,7 +272,7 @@ namespace EvroRia.Windows.Forms
                 {
                     // If this is a backward search, check children before searching 
                     // this item...(since control is reversed in a backward search)
-                    if (direction == FindMode.Backwards && foundItem == null && currentItem.HasChildren)
+                    if (direction == FindMode.Previous && foundItem == null && currentItem.HasChildren)
                     {
                         // Only search children that aren't listed separately (collapsed, or not assigned to a list view)...
                         if (currentItem.ListView == null || !currentItem.Expanded)
@@ -300,7 +300,7 @@ namespace EvroRia.Windows.Forms
 
                     // If this is a forward search, check children after searching 
                     // this item...(since control is reversed in a backward search)
-                    if (direction == FindMode.Forwards && foundItem == null && currentItem.HasChildren)
+                    if (direction == FindMode.Next && foundItem == null && currentItem.HasChildren)
                     {
                         // Only search children that aren't listed separately (collapsed, or not assigned to a list view)...
                         if (currentItem.ListView == null || !currentItem.Expanded)
@@ -326,7 +326,7 @@ namespace EvroRia.Windows.Forms
                     // enclosing loop resumes with its next item.
                     switch (direction)
                     {
-                        case FindMode.Forwards:
+                        case FindMode.Next:
                             loopIterator++;
 
                             // Handle "root level" searches for starting and ending searches...
@@ -352,7 +352,7 @@ namespace EvroRia.Windows.Forms
                                 }
                             }
                             break;
-                        case FindMode.Backwards:
+                        case FindMode.Previous:
                             loopIterator--;
 
                             // Handle "root level" searches for starting and ending searches...
