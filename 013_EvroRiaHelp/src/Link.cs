@@ -487,7 +487,7 @@ namespace EvroRia.Help
                     var gTags = swAcrobat.GetSubKeyNames();
                     // Subkey names are tried in reverse of the order returned; the first one
                     // holding an AdobeViewer key ends the search.
-                    foreach (var tag in gTags.Reverse())
+                    foreach (var tag in Enumerable.Reverse(gTags))
                     {
                         swAdobeViewer = swAcrobat.OpenSubKey(tag).OpenSubKey("AdobeViewer");
                         if (swAdobeViewer != null)

@@ -17,6 +17,15 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         NotReadyCompleted,
         ReadyNotEnabled,
         ReadyEnabled,
-        ReadyCompleted
+        ReadyCompleted,
+        Missing,
+        OK,
+        Disabled,
+        WarningDisabled,
+        SevereWarningOff,
+        FaultOff,
+        OKOn,
+        OKOff,
+        CoolOff
     }
 }

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using EvroRia.Common;
+using Xunit;
+
+namespace EvroRia.Tests
+{
+    public class CommonTests
+    {
+        [Fact]
+        public void ExpiredFilesAreDeletedByTheirAge()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            try
+            {
+                string old = Path.Combine(directory, "old.DrumrollTrace");
+                string recent = Path.Combine(directory, "recent.DrumrollTrace");
+                File.WriteAllText(old, "old");
+                File.WriteAllText(recent, "recent");
+                File.SetLastWriteTime(old, DateTime.Now.AddDays(-3));
+                File.SetAttributes(old, FileAttributes.ReadOnly);
+
+                Assert.Equal(0, FileManagement.DeleteExpiredFiles(directory, ExpirationAge.Never));
+                Assert.Equal(1, FileManagement.DeleteExpiredFiles(directory, ExpirationAge.OneDay));
+                Assert.False(File.Exists(old));
+                Assert.True(File.Exists(recent));
+                Assert.Equal(1, FileManagement.DeleteExpiredFiles(directory, ExpirationAge.Immediate));
+                Assert.Empty(Directory.GetFiles(directory));
+                Assert.Equal(0, FileManagement.DeleteExpiredFiles(Path.Combine(directory, "missing"), ExpirationAge.Immediate));
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
+
+        [Fact]
+        public void LoadAssemblyGivesNullForAFileThatIsNoAssembly()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "not an assembly");
+                Assert.Null(FileManagement.LoadAssembly(path));
+                Assert.Same(typeof(FileManagement).Assembly, FileManagement.LoadAssembly(typeof(FileManagement).Assembly.Location));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
