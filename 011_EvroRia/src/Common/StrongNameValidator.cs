@@ -63,7 +63,8 @@ namespace EvroRia.Common
         // null token, as from an unsigned assembly, stays Unknown.
         String key = BitConverter.ToString(publicKeyToken).Replace("-", String.Empty);
 
-        if (String.Equals(key, "1D4AEA3187B835FE", StringComparison.OrdinalIgnoreCase)) source = KeySource.EvroRia;         
+        // The project's own key, EvroRia.snk at the repository's root.
+        if (String.Equals(key, "F8D8B07D4DCEB38B", StringComparison.OrdinalIgnoreCase)) source = KeySource.EvroRia;
         else if (String.Equals(key, "B77A5C561934E089", StringComparison.OrdinalIgnoreCase) ||
             String.Equals(key, "B03F5F7F11D50A3A", StringComparison.OrdinalIgnoreCase) || 
             String.Equals(key, "31BF3856AD364E35", StringComparison.OrdinalIgnoreCase)) source = KeySource.Microsoft;
@@ -73,9 +74,24 @@ namespace EvroRia.Common
 
     public static bool VerifyStrongNameSignature(string path)
     {
-      bool wasVerified = true;
-      // Verification is forced so that skip-verification settings do not bypass the check.
-      return NativeMethods.StrongNameSignatureVerificationEx(path, true, ref wasVerified);
+      // Mono.Security checks the signature against the assembly's public key, or against the key that
+      // the runtime's machine.config maps its token to (<strongNames>), as the runtime's sn -v does: that is
+      // how the runtime's own assemblies, carrying the ECMA placeholder or Microsoft's keys, verify. A file
+      // that is no assembly or has no key fails.
+      try
+      {
+        System.Reflection.AssemblyName name = System.Reflection.AssemblyName.GetAssemblyName(path);
+        System.Xml.XmlDocument config = new System.Xml.XmlDocument();
+        config.Load(RuntimeEnvironment.SystemConfigurationFile);
+        System.Xml.XmlElement map = (System.Xml.XmlElement)config.SelectSingleNode("/configuration/strongNames/pubTokenMapping/map[@Token='"
+          + BitConverter.ToString(name.GetPublicKeyToken()).Replace("-", String.Empty).ToLowerInvariant() + "']");
+        byte[] key = map != null ? System.Runtime.Remoting.Metadata.W3cXsd2001.SoapHexBinary.Parse(map.GetAttribute("PublicKey")).Value : name.GetPublicKey();
+        return key != null && key.Length > 0 && new Mono.Security.StrongName(key).Verify(path);
+      }
+      catch (Exception e) when (e is ArgumentException || e is System.IO.IOException || e is BadImageFormatException)
+      {
+        return false;
+      }
     }
   }
 }
