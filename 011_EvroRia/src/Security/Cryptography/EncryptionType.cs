@@ -10,6 +10,15 @@ namespace EvroRia.Security.Cryptography
         Any,
         Detroit,
         Aes,
-        RijndaelManaged
+        RijndaelManaged,
+        Symantec,
+        XorCompress,
+        XorOnly,
+        Data,
+        DataIntegrityCheck,
+        EXCHANGE,
+        EXCHANGE_BACKWARDCOMPATIBLE,
+        Legacy,
+        Unique
     }
 }
