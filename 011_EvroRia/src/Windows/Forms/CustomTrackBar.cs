@@ -544,8 +544,8 @@ namespace EvroRia.Windows.Forms
         bool settingValueFromHandler = false;
         private void SetValueFromHandler(double value)
         {
-            // This flag only tags ValueChanged as HandlerSet for mouse and keyboard changes;
-            // assignments from code report CodeSet.
+            // This flag only tags ValueChanged as ByUserEvent for mouse and keyboard changes;
+            // assignments from code report ByCode.
             settingValueFromHandler = true;
             Value = value;
             settingValueFromHandler = false;
