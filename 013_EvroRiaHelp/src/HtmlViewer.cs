@@ -460,7 +460,7 @@ namespace EvroRia.Help
                     // BackHistory lists the most recent page first, so First() is the previous
                     // page and Last() the oldest.
                     var history = BackHistory;
-                    if (history.AtLeast(2))
+                    if (history.AtLeast(3))
                     {
                         summary.Append(history.Last().Title);
                         summary.Append(" ... > ");
