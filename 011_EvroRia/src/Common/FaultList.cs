@@ -391,7 +391,7 @@ namespace EvroRia.Common
 
                         bool found = false;
                         // see if there's an item already
-                        ListViewExGroupItem snapshotItem = faultItem.Find(Properties.Resources.ListItemFreezeFrame, false);
+                        ListViewExGroupItem snapshotItem = faultItem.Find(Properties.Resources.ListItemFreezeFrame, false, FindMode.Next);
                         if (snapshotItem != null)
                         {
                             // find current item's parent.  If the parent is not the current

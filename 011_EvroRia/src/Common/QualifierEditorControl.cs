@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using EvroRia.Windows.Forms;
-using EvroRia.Runtime.InteropServices.Win32;
 using EvroRia.Collections;
 
 namespace EvroRia.Common
@@ -43,7 +42,7 @@ namespace EvroRia.Common
         /// Captured on MouseDown and read by the click and double-click handlers, because those
         /// events do not say which part of the node was hit.
         /// </summary>
-        private TreeViewHitTest hitWhere = null;
+        private TreeViewHitTestInfo hitWhere = null;
 
         public QualifierEditorControl()
         {
@@ -330,32 +329,32 @@ namespace EvroRia.Common
 
         private void tree_MouseDown(object sender, MouseEventArgs e)
         {
-            hitWhere = TreeViewHitTest.Test(tree, e.Location);
+            hitWhere = tree.HitTest(e.Location);
         }
 
         private void tree_MouseClick(object sender, MouseEventArgs e)
         {
             // Toggles a qualifier node when the mouse went down on its checkbox. Group nodes are
             // never toggled here.
-            if (CheckBoxes && hitWhere.Item != null && hitWhere.Item.Tag is Qualifier)
+            if (CheckBoxes && hitWhere.Node != null && hitWhere.Node.Tag is Qualifier)
             {
-                if ((hitWhere.Flags & TreeViewHitTestFlags.OnCheckBox) != 0) // On a checkbox
+                if ((hitWhere.Location & TreeViewHitTestLocations.StateImage) != 0) // On a checkbox
                 {
-                    hitWhere.Item.Checked = !hitWhere.Item.Checked;
+                    hitWhere.Node.Checked = !hitWhere.Node.Checked;
                 }
             }
         }
 
         private void tree_MouseDoubleClick(object sender, MouseEventArgs e)
         {
-            if (hitWhere.Item != null && (hitWhere.Flags &
-                (TreeViewHitTestFlags.OnItem | TreeViewHitTestFlags.OnLabel)) != 0)
+            if (hitWhere.Node != null && (hitWhere.Location &
+                (TreeViewHitTestLocations.Image | TreeViewHitTestLocations.Label | TreeViewHitTestLocations.StateImage)) != 0)
             {
-                if (hitWhere.Item.Tag is Qualifier)
+                if (hitWhere.Node.Tag is Qualifier)
                 {
                     // Deferred until the double-click has been handled. The closure reads hitWhere
                     // when it runs, not when it is queued.
-                    BeginInvoke(new VoidArgsDelegate(delegate() { SelectAndClose(hitWhere.Item); }));
+                    BeginInvoke(new VoidArgsDelegate(delegate() { SelectAndClose(hitWhere.Node); }));
                 }
             }
         }

@@ -20,6 +20,9 @@ namespace EvroRia.Windows.Forms {
     using EvroRia.Runtime.InteropServices.Win32.ComCtl32;
     using EvroRia.Runtime.InteropServices.Win32.Gdi32;
     using EvroRia.Runtime.InteropServices.Win32.User32;
+    using User32 = EvroRia.Runtime.InteropServices.Win32.User32;
+    using ListViewHitTestInfo = EvroRia.Runtime.InteropServices.Win32.ComCtl32.ListViewHitTestInfo;
+    using ListViewItemStates = EvroRia.Runtime.InteropServices.Win32.ComCtl32.ListViewItemStates;
 
     public class ListViewEx : ListView, ISearchable, ISupportEdit, ISupportInitialize
     {
@@ -807,7 +810,7 @@ namespace EvroRia.Windows.Forms {
                         // content, replacing the default handling.
                         case NativeMethods.HDN_DIVIDERDBLCLIKW: {
                             NotifyMessageListHeader lh = (NotifyMessageListHeader)m.GetLParam(typeof(NotifyMessageListHeader));
-                            if(lh.MouseButton == MouseButtons.Left) {
+                            if(lh.MouseButton == 0) { // iButton 0 is the left button
                                 AutoSizeColumn(lh.Item);
                                 forward = false;
                             }

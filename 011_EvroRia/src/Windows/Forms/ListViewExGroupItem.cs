@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 using EvroRia.Common;
 using EvroRia.Interfaces;
-using EvroRia.Runtime.InteropServices;
+using Win32 = EvroRia.Runtime.InteropServices.Win32;
 
 namespace EvroRia.Windows.Forms
 {
