@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using System.Xml.Schema;
+using EvroRia.Help;
+using Xunit;
+
+namespace EvroRia.Tests
+{
+    public class HelpTests
+    {
+        private const string MapStart = "<DrumrollXmlDocument xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"linkmap_1.xsd\"><links>";
+
+        private static LinkCollection ReadMap(string links)
+        {
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(MapStart + links + "</links></DrumrollXmlDocument>")))
+            {
+                return LinkMapDocument.Deserialize(stream);
+            }
+        }
+
+        [Fact]
+        public void LinkMapIsCheckedAgainstItsEmbeddedSchema()
+        {
+            LinkCollection links = ReadMap(
+                "<link id=\"home\"><name>Home</name><description>Home page</description><target><url>http://localhost/home</url></target></link>" +
+                "<link id=\"manual\"><description>Manual</description><name>Manual</name><target><pdf>manual.pdf</pdf><destination>intro</destination></target></link>");
+            Assert.Equal(2, links.Count);
+            Assert.Equal(new Uri("http://localhost/home"), links["home"].TargetUri);
+
+            // A link without its id fails the schema and is reported, not read.
+            LinkException error = Assert.Throws<LinkException>(() => ReadMap("<link><name>Home</name><description>Home page</description></link>"));
+            Assert.Contains(error.Exceptions.ToArray(), e => e is XmlSchemaValidationException);
+        }
+
+        [Fact]
+        public void DitaTopicEntitiesResolveThroughTheEmbeddedEntityFile()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "<?xml version=\"1.0\"?><!DOCTYPE concept PUBLIC \"-//OASIS//DTD DITA Concept//EN\" \"concept.dtd\">" +
+                    "<concept id=\"c\"><title>A&nbsp;B &mdash; &copy; &lt;</title></concept>");
+                XDocument topic = DitaHelper.Load(path);
+                Assert.Equal("A\u00a0B \u2014 \u00a9 <", topic.Root.Element("title").Value);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
