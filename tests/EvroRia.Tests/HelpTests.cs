@@ -51,5 +51,47 @@ namespace EvroRia.Tests
                 File.Delete(path);
             }
         }
+
+        private sealed class Page : IHtmlPage
+        {
+            public Page(string title) { Title = title; }
+            public string Identifier { get { return Title; } }
+            public string Title { get; private set; }
+            public string Html { get { return "<html><body><h1>" + Title + "</h1><a href=\"#next\">next</a></body></html>"; } }
+            public bool CanProvideHtml { get { return true; } }
+            public string ToHtml() { return Html; }
+            public string StyleSheet { get { return "h1 { color: red; }"; } }
+        }
+
+        [Fact]
+        public void ViewerShowsPagesKeepsHistoryAndSummarisesIt()
+        {
+            using (HtmlViewer viewer = new HtmlViewer())
+            {
+                Page a = new Page("A"), b = new Page("B"), c = new Page("C"), d = new Page("D");
+                viewer.NavigateTo(a);
+                Assert.Equal(a.Html, viewer.ToHtml());
+                Assert.Equal("h1 { color: red; }", viewer.StyleSheet);
+                Assert.False(viewer.CanGoBack);
+
+                viewer.NavigateTo(b);
+                viewer.NavigateTo(c);
+                Assert.Equal("A > B > C", viewer.BreadCrumbSummary);
+                viewer.NavigateTo(d);
+                Assert.Equal("A ... > C > D", viewer.BreadCrumbSummary);
+
+                viewer.NavigateBack(2);
+                Assert.Same(b, viewer.CurrentPage);
+                Assert.Equal(new IHtmlPage[] { c, d }, viewer.ForwardHistory.ToArray());
+                viewer.NavigateTo(a);
+                Assert.False(viewer.CanGoForward);
+                Assert.Equal("B", viewer.BackHistory.First().Title);
+
+                // A handler may refuse a page.
+                viewer.PageChanging += (s, e) => e.Cancel = true;
+                viewer.NavigateTo(d);
+                Assert.Same(a, viewer.CurrentPage);
+            }
+        }
     }
 }
