@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using EvroRia.Common;
+using EvroRia.Interfaces;
 using EvroRia.Windows.Forms;
 using Xunit;
 
@@ -32,6 +37,90 @@ namespace EvroRia.Tests
                 // Out of range: clamped to the maximum, still reported.
                 Assert.Equal(TrackBarAction.ByCode, changes[2].Action);
                 Assert.Equal(10, trackBar.Value);
+            }
+        }
+
+        [Fact]
+        public void WizardMovesBetweenPagesSkippingAndRefusing()
+        {
+            using (WizardControl wizard = new WizardControl())
+            {
+                WizardPage first = new WizardPage(), skipped = new WizardPage(), last = new WizardPage();
+                wizard.Pages.Add(first);
+                wizard.Pages.Add(skipped);
+                wizard.Pages.Add(last);
+                skipped.SetActive += (s, e) => e.Skip = true;
+                bool refuseBack = true;
+                last.WizardBack += (s, e) => e.Cancel = refuseBack;
+
+                wizard.SetActivePage(0);
+                wizard.MoveNext();
+                Assert.Same(last, wizard.ActivePage);
+                Assert.False(first.Visible);
+
+                wizard.MoveBack();
+                Assert.Same(last, wizard.ActivePage);
+                refuseBack = false;
+                wizard.MoveBack();
+                Assert.Same(first, wizard.ActivePage);
+            }
+        }
+
+        [Fact]
+        public void RecentFilesKeepsTheNewestFirstAndRemembersThem()
+        {
+            string[] files = Enumerable.Range(0, 3).Select(i => Path.GetTempFileName()).ToArray();
+            try
+            {
+                ToolStripMenuItem menu = new ToolStripMenuItem();
+                RecentFiles recent = new RecentFiles(menu, "RecentFilesTest", "File", 2);
+                foreach (string file in files)
+                {
+                    recent.AddRecentFile(file);
+                }
+                recent.AddRecentFile(files[1]);
+                recent.AddRecentFile(Path.Combine(Path.GetTempPath(), "missing.DrumrollLog"));
+                Assert.Equal(new[] { files[1], files[2] }, menu.DropDownItems.Cast<ToolStripItem>().Select(item => item.Text).ToArray());
+
+                File.Delete(files[1]);
+                ToolStripMenuItem again = new ToolStripMenuItem();
+                new RecentFiles(again, "RecentFilesTest", "File", 2);
+                Assert.Equal(new[] { files[2] }, again.DropDownItems.Cast<ToolStripItem>().Select(item => item.Text).ToArray());
+            }
+            finally
+            {
+                foreach (string file in files)
+                {
+                    File.Delete(file);
+                }
+            }
+        }
+
+        private sealed class SearchableForm : Form, ISearchable
+        {
+            public readonly List<string> Searches = new List<string>();
+            public bool CanSearch { get { return true; } }
+            public bool Search(string searchText, bool caseSensitive, FindMode direction)
+            {
+                Searches.Add(searchText + " " + direction);
+                return true;
+            }
+        }
+
+        [Fact]
+        public void FindBarSearchesItsForm()
+        {
+            using (SearchableForm form = new SearchableForm())
+            {
+                FindBar bar = new FindBar();
+                form.Controls.Add(bar);
+                bar.Find(FindMode.Next);
+                Assert.Empty(form.Searches);
+
+                bar.Items.OfType<ToolStripTextBox>().First().Text = "pump";
+                bar.Find(FindMode.Next);
+                bar.Find(FindMode.Previous);
+                Assert.Equal(new[] { "pump Next", "pump Previous" }, form.Searches);
             }
         }
     }

@@ -108,8 +108,8 @@ namespace EvroRia.Common
                 }
 
                 // Also adds the file to the Windows shell recent documents list. SHARD_PATHW
-                // matches the wide-string marshalling of the path.
-                NativeMethods.SHAddToRecentDocs(NativeMethods.ShellAddToRecentDocsFlags.SHARD_PATHW, path);
+                // matches the wide-string marshalling of the path. There is no such shell outside Windows.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT) NativeMethods.SHAddToRecentDocs(NativeMethods.ShellAddToRecentDocsFlags.SHARD_PATHW, path);
             }
         }
 
