@@ -2,7 +2,6 @@ using EvroRia.Adr.DataProviders;
 using EvroRia.Common;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
 using System;
-using SapiLayer1 = SAPIWrapper.SAPILayer1;
 
 namespace EvroRia.Adr
 {

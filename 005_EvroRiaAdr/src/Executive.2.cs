@@ -14,7 +14,6 @@ using EvroRia.Common.Consultant;
 using EvroRia.Common.Logging;
 using System.Drawing.Design;
 using EvroRia.Windows.Forms;
-using SapiLayer1 = SAPIWrapper.SAPILayer1;
 
 namespace EvroRia.Adr
 {

@@ -9,8 +9,7 @@ namespace EvroRia.Adr
 
 	using EvroRia.Adr.Properties;
 	using EvroRia.Common;
-	using EvroRia.Common.SapiLayer1;
-	using SapiEcuInformation = EvroRia.Common.SapiLayer1.EcuInformation;
+	using SapiLayer1;
 	using EvroRia.Interface;
 	using EvroRia.Interface.Adr;
 	using EvroRia.Instruments;

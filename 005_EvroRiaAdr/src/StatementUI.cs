@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using SapiLayer1;
-using SapiLayer1.Dataview;
 using System.Collections;
 
 namespace EvroRia.Adr

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml;
 using EvroRia.Common;
 using SapiLayer1;
-using SAPIType;
 
 namespace EvroRia.Net
 {

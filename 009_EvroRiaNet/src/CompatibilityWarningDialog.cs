@@ -19,7 +19,7 @@ namespace EvroRia.Net
     {
         private System.ComponentModel.IContainer components = null;
         private Button buttonOK;
-        private Label labelMessage;
+        private System.Windows.Forms.Label labelMessage;
         private ListView listViewDevices;
         private ColumnHeader columnHeader1;
         private ColumnHeader columnHeader2;
@@ -43,7 +43,7 @@ namespace EvroRia.Net
         private void InitializeComponent()
         {
             this.buttonOK = new Button();
-            this.labelMessage = new Label();
+            this.labelMessage = new System.Windows.Forms.Label();
             this.listViewDevices = new ListView();
             this.columnHeader1 = new ColumnHeader();
             this.columnHeader2 = new ColumnHeader();

@@ -170,7 +170,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         static IEnumerable<FaultCodeGraphic> GetAllVisibleGraphics(Channel channel)
         {
             // Get all fault incidents that carry activity.
-            return (from fault in channel.FaultCodes from incident in fault.FaultCodeIncidents select new { fault, incident }).Where(c => (c.incident.Functions & FaultCodeIncidentFunctions.Activity) != FaultCodeIncidentFunctions.None).Select(c => new FaultCodeGraphic(c.incident)).ToList();
+            return (from fault in channel.FaultCodes from incident in fault.FaultCodeIncidents select new { fault, incident }).Where(c => (c.incident.Functions & ReadFunctions.Activity) != ReadFunctions.None).Select(c => new FaultCodeGraphic(c.incident)).ToList();
         }
 
         /// <summary>

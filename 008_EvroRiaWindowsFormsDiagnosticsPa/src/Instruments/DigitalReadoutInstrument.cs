@@ -515,7 +515,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
     /// Gets the represented state, for cases when the control is using a gradient to represent a value.
     /// </summary>
     [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-    public SapiLayer1.ValueState RepresentedState { get { return scalingLabel.RepresentedState; } }
+    public ValueState RepresentedState { get { return scalingLabel.RepresentedState; } }
     #endregion
 
   }//class DigitalReadoutInstrument

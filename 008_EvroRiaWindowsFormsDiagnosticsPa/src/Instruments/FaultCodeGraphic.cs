@@ -111,11 +111,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             Rectangle faultFootPrint = Footprint;
 
             // Zero-size footprints and incidents without the Display function are not drawn.
-            if ((faultFootPrint.Height > 0) && (faultFootPrint.Width > 0) && incident.Functions.HasFlag(IncidentFunctionality.Display))
+            if ((faultFootPrint.Height > 0) && (faultFootPrint.Width > 0) && incident.Functions.HasFlag(ReadFunctions.Display))
             {
                 bool warningOrDiagnostic = Common.SapiManager.IsFaultActionable(incident);
-                bool isEvent = incident.Functions.HasFlag(IncidentFunctionality.Event);
-                bool bDisplay = incident.Functions.HasFlag(IncidentFunctionality.Display);
+                bool isEvent = incident.Functions.HasFlag(ReadFunctions.Event);
+                bool bDisplay = incident.Functions.HasFlag(ReadFunctions.Display);
 
                 Pen borderPen = bDisplay ? Pens.Black : Pens.LightGray;
 
