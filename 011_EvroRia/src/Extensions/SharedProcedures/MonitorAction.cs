@@ -14,6 +14,14 @@ namespace EvroRia.Extensions.SharedProcedures
         /// <summary>
         /// Execution of the Monitor program should stop.
         /// </summary>
-        Stop
+        Stop,
+        /// <summary>
+        /// The monitored operation completed (a result without an exception).
+        /// </summary>
+        Complete,
+        /// <summary>
+        /// The monitored operation failed (a result with an exception).
+        /// </summary>
+        Fail
     }
 }
