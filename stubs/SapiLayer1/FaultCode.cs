@@ -498,7 +498,7 @@ namespace SapiLayer1
 
         public string Qualifier { get { return Definitions.Text(definition, "qualifier"); } }
 
-        public string Units { get { return Definitions.Text(definition, "units"); } }
+        public string Units { get { return Definitions.Text(definition, "units") ?? string.Empty; } }
 
         public object Value { get; private set; }
 

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 
 namespace SapiLayer1
 {
-    /// <summary>What an instrument and a service output have in common: units, choices, value type and a manipulated value.</summary>
+    /// <summary>What an instrument and a service output have in common: units (empty when none), choices, value type and a manipulated value.</summary>
     public class Presentation
     {
         internal readonly XElement Definition;
@@ -23,7 +23,7 @@ namespace SapiLayer1
 
         public string Units
         {
-            get { return Definitions.Text(Definition, "units"); }
+            get { return Definitions.Text(Definition, "units") ?? string.Empty; }
         }
 
         /// <summary>The choices of an enumerated value (empty for other values).</summary>

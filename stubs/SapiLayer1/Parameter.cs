@@ -57,7 +57,7 @@ namespace SapiLayer1
 
         public string Description { get { return Definitions.Text(Definition, "description"); } }
 
-        public string Units { get { return Definitions.Text(Definition, "units"); } }
+        public string Units { get { return Definitions.Text(Definition, "units") ?? string.Empty; } }
 
         public Type Type { get { return Definitions.ValueType(Definition); } }
 
