@@ -301,7 +301,7 @@ namespace SapiLayer1
 
             // Items of the ECU's description; an item with a variants list belongs only to the variants it names.
             Func<string, IEnumerable<XElement>> items = name => ecu.Definition.Elements(name).Where(e =>
-                Definitions.Text(e, "variants") == null || Definitions.Text(e, "variants").Split(';').Contains(variant.Name));
+                Definitions.Text(e, "variants") == null || (variant != null && Definitions.Text(e, "variants").Split(';').Contains(variant.Name)));
             foreach (XElement info in items("EcuInfo"))
             {
                 EcuInfos.Add(new EcuInfo(this, info));

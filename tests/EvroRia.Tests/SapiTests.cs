@@ -64,8 +64,10 @@ namespace EvroRia.Tests
             Assert.NotNull(offline.Instruments["DT_AS010_Engine_Speed"]);
 
             List<Channel> connected = new List<Channel>();
-            Manager.ActiveChannels.ConnectCompleteEvent += (sender, e) => connected.Add((Channel)sender);
+            ConnectCompleteEventHandler handler = (sender, e) => connected.Add((Channel)sender);
+            Manager.ActiveChannels.ConnectCompleteEvent += handler;
             Channel channel = Connect("MCM21T");
+            Manager.ActiveChannels.ConnectCompleteEvent -= handler;
             Assert.Contains(channel, connected);
             Assert.True(channel.Online);
             Assert.Equal(CommunicationsState.Online, channel.CommunicationsState);
