@@ -26,6 +26,12 @@ namespace EvroRia.Tests
             {
                 log.Close();
             }
+
+            // The recording each connection started.
+            if (Manager.CurrentLogFileInformation.LogFilePath.Length > 0)
+            {
+                File.Delete(Manager.CurrentLogFileInformation.LogFilePath);
+            }
         }
 
         private static Channel Connect(string ecuName)
