@@ -538,7 +538,7 @@ namespace EvroRia.Common
 
         /// <summary>
         /// The ECU's current diagnosis variants by name: the variant of its connected (or logged)
-        /// channel, otherwise all of its variants.
+        /// channel, otherwise its valid variants.
         /// </summary>
         public static IDictionary<string, DiagnosisVariant> GetCurrentDiagnosisVariants(Ecu ecu)
         {
@@ -551,7 +551,7 @@ namespace EvroRia.Common
             }
             else
             {
-                foreach (DiagnosisVariant variant in ecu.DiagnosisVariants)
+                foreach (DiagnosisVariant variant in ecu.GetValidDiagnosisVariants())
                 {
                     variants[variant.Name] = variant;
                 }
