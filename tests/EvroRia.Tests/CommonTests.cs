@@ -50,5 +50,26 @@ namespace EvroRia.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void AdapterInformationTellsWhetherTheConnectedAdaptersSupportConcurrentProtocols()
+        {
+            // The stand-in's ECUs are reached through "Simulated adapter".
+            Directory.CreateDirectory(Path.GetDirectoryName(Directories.DrumrollAdapterInformationFile));
+            File.WriteAllText(Directories.DrumrollAdapterInformationFile,
+                "<DrumrollXmlDocument xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"adapterInformation_1.xsd\">" +
+                "<Adapter name=\"Simulated adapter\"><Property name=\"ConcurrentProtocols\" value=\"true\" /></Adapter>" +
+                "<Adapter name=\"Other adapter\"><Property name=\"ConcurrentProtocols\" value=\"false\" /></Adapter></DrumrollXmlDocument>");
+            try
+            {
+                Assert.Equal(new[] { "Simulated adapter" }, AdapterInformation.GlobalInstance.ConnectedAdapterNames);
+                Assert.Equal("false", AdapterInformation.GlobalInstance.GetProperty("Other adapter", "ConcurrentProtocols"));
+                Assert.Equal(FeatureSupport.Supported, AdapterInformation.SupportsConcurrentProtocols);
+            }
+            finally
+            {
+                File.Delete(Directories.DrumrollAdapterInformationFile);
+            }
+        }
     }
 }
