@@ -161,6 +161,7 @@ namespace EvroRia.CrashHandling
 
                     // Dump the report
                     XmlDocument xmlFile = CreateExceptionReport(exception);
+                    Common.FileManagement.EnsureWritePossible(fileName);
                     xmlFile.Save(fileName);
                     
                     // Compress and encrypt the xml file
@@ -185,6 +186,7 @@ namespace EvroRia.CrashHandling
                             // Reached only after the GZip stream is disposed, which writes its
                             // trailing data into compressedStream.
                             string encrytedFilename = Security.Cryptography.FileEncryptionProvider.EncryptFileName(incidentReportPath);
+                            Common.FileManagement.EnsureWritePossible(encrytedFilename);
                             Security.Cryptography.FileEncryptionProvider.WriteEncryptedFile(compressedStream.GetBuffer(), encrytedFilename, true);
                         }
                     }

@@ -67,6 +67,7 @@ namespace EvroRia.CrashHandling
 
             // Each line reaches disk at once, so the file is complete up to a crash.
             Trace.AutoFlush = true;
+            Common.FileManagement.EnsureWritePossible(currentFile);
             listener = new TextWriterTraceListener(currentFile, "TraceLog");
             Trace.Listeners.Add(listener);
 

@@ -178,6 +178,7 @@ namespace EvroRia.Settings
 
 				string filename = FileEncryptionProvider.EncryptFileName( Path.Combine( Directories.DrumrollDownloadData, "DDDLLicense.xml" ) );
 
+				FileManagement.EnsureWritePossible( filename );
 				FileEncryptionProvider.WriteEncryptedFile( encBytes, filename, true );
 			}
 		}
