@@ -48,6 +48,7 @@ namespace EvroRia.FileConversion {
             SetTitle();
             // Items hold enum names as strings; unitSystem_SelectionChangeCommitted maps them back
             // by comparing names.
+            unitSystem.Items.Add(UnitsSystemSelection.Standard.ToString());
             unitSystem.Items.Add(UnitsSystemSelection.BSII.ToString());
             unitSystem.Items.Add(UnitsSystemSelection.SI.ToString());
         }
