@@ -196,5 +196,21 @@ namespace EvroRia.Tests
             Assert.Equal(TriState.NotSet, SapiManager.GetFaultCodeConfirmedStatus(after.Mil, after.Stored));
             Assert.True(SapiManager.IsFaultActionable(after));
         }
+
+        [Fact]
+        public void TheConnectedEquipmentIsKnownThroughItsElectronicsFamily()
+        {
+            Connect("MCM21T");
+            EquipmentType engine = EquipmentType.ConnectedEquipmentTypes().Single();
+            Assert.Equal("DD15", engine.Name);
+            Assert.Equal(new ElectronicsFamily("Engine", "DD15"), engine.Family);
+            Assert.Equal("DD15", Manager.Sapi.Ecus["MCM21T"].EquipmentName());
+
+            // The family's devices, and those of them whose data is retrieved, among the vehicle's ECUs.
+            Assert.Equal(new[] { "MCM21T", "ACM21T", "J1939-0" }, ElectronicsFamily.GetDeviceNames(engine.Family));
+            Assert.Equal(new[] { "MCM21T", "ACM21T" }, ElectronicsFamily.GetDevices(engine.Family, true).Select(ecu => ecu.Name).OrderByDescending(name => name));
+            Assert.Equal(new[] { engine.Family }, ElectronicsFamily.InDevices(new[] { "ACM21T", "MCM21T", "virtual" }));
+            Assert.Empty(ElectronicsFamily.FromEquipment("DD13"));
+        }
     }
 }
