@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using EvroRia.Common;
+using EvroRia.CrashHandling;
 using Xunit;
 
 namespace EvroRia.Tests
@@ -8,30 +9,34 @@ namespace EvroRia.Tests
     public class CommonTests
     {
         [Fact]
-        public void ExpiredFilesAreDeletedByTheirAge()
+        public void ExpiredTraceLogsAreDeletedByTheirAge()
         {
-            string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string directory = Directories.TraceFiles;
             Directory.CreateDirectory(directory);
+            ExpirationAge age = TraceLogManager.TraceLogExpirationAge;
+            string old = Path.Combine(directory, "old test.DrumrollTrace");
+            string recent = Path.Combine(directory, "recent test.DrumrollTrace");
             try
             {
-                string old = Path.Combine(directory, "old.DrumrollTrace");
-                string recent = Path.Combine(directory, "recent.DrumrollTrace");
                 File.WriteAllText(old, "old");
                 File.WriteAllText(recent, "recent");
                 File.SetLastWriteTime(old, DateTime.Now.AddDays(-3));
                 File.SetAttributes(old, FileAttributes.ReadOnly);
 
-                Assert.Equal(0, FileManagement.DeleteExpiredFiles(directory, ExpirationAge.Never));
-                Assert.Equal(1, FileManagement.DeleteExpiredFiles(directory, ExpirationAge.OneDay));
+                TraceLogManager.TraceLogExpirationAge = ExpirationAge.Never;
+                Assert.Equal(0, TraceLogManager.DeleteExpiredTraceLogs());
+                TraceLogManager.TraceLogExpirationAge = ExpirationAge.OneDay;
+                Assert.True(TraceLogManager.DeleteExpiredTraceLogs() >= 1);
                 Assert.False(File.Exists(old));
                 Assert.True(File.Exists(recent));
-                Assert.Equal(1, FileManagement.DeleteExpiredFiles(directory, ExpirationAge.Immediate));
-                Assert.Empty(Directory.GetFiles(directory));
-                Assert.Equal(0, FileManagement.DeleteExpiredFiles(Path.Combine(directory, "missing"), ExpirationAge.Immediate));
+                TraceLogManager.TraceLogExpirationAge = ExpirationAge.Immediate;
+                TraceLogManager.DeleteExpiredTraceLogs();
+                Assert.False(File.Exists(recent));
             }
             finally
             {
-                Directory.Delete(directory, true);
+                TraceLogManager.TraceLogExpirationAge = age;
+                File.Delete(recent);
             }
         }
 

@@ -74,7 +74,7 @@ namespace EvroRia.Tests
         }
 
         [Fact]
-        public void RegistrationIsInvalidWhenNoneExpiredOrLockedOut()
+        public void LicenceIsExpiredWithNoRegistrationAnExpiredOneOrAfterLockout()
         {
             int changes = 0;
             EventHandler handler = (s, e) => changes++;
@@ -84,11 +84,20 @@ namespace EvroRia.Tests
                 ServerRegistration.Lockout();
                 Assert.False(ServerRegistration.GlobalInstance.Valid);
                 Assert.Equal(0, ServerRegistration.GlobalInstance.WriteLevel);
+                using (LicenseManager licence = new LicenseManager())
+                {
+                    Assert.True(licence.Expired);
+                    Assert.Equal(0, licence.AccessLevel);
+                }
 
                 // A server answer whose licence has already run out.
                 ServerRegistration.PopulateFromServerData(2, 3, -1, "expired");
                 Assert.False(ServerRegistration.GlobalInstance.Valid);
                 Assert.Equal(0, ServerRegistration.GlobalInstance.ReadLevel);
+                using (LicenseManager licence = new LicenseManager())
+                {
+                    Assert.True(licence.Expired);
+                }
 
                 ServerRegistration.Lockout();
                 Assert.False(ServerRegistration.GlobalInstance.Valid);
