@@ -1,6 +1,6 @@
 // Part of the stand-in for the outside diagnostics library SapiLayer1 (no type of the original): the simulated ECU
 // behind a live channel. It answers from its element of the vehicle description and keeps what an ECU keeps
-// between connections: parameter memory and fault memory.
+// between connections: parameter memory, fault memory and the count of refused backdoor keys.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +44,7 @@ namespace SapiLayer1
         private readonly DateTime epoch;
         private readonly Dictionary<string, object> memory = new Dictionary<string, object>();
         private readonly Dictionary<string, FaultState> faults = new Dictionary<string, FaultState>();
+        private int refusedKeys;
 
         public EcuDevice(Ecu ecu, DateTime epoch)
         {
@@ -181,6 +182,25 @@ namespace SapiLayer1
                     state.Pending = state.Present;
                     state.TestFailed = state.Present;
                 }
+            }
+        }
+
+        /// <summary>
+        /// A service with a key (hex digits) unlocks the ECU when its first input gives that key (spaces and case aside).
+        /// A wrong key is refused (invalid key); once attempts keys (default 3) have been refused, every key is.
+        /// </summary>
+        public void CheckKey(XElement service, object given)
+        {
+            int attempts = Definitions.Int(service, "attempts") ?? 3;
+            if (refusedKeys >= attempts)
+            {
+                throw new CaesarException(CaesarException.NegativeResponse, CaesarException.TooManyAttempts, "The number of attempts to unlock the ECU is exceeded.");
+            }
+
+            if (!string.Equals(Convert.ToString(given).Replace(" ", string.Empty), Definitions.Text(service, "key").Replace(" ", string.Empty), StringComparison.OrdinalIgnoreCase))
+            {
+                refusedKeys++;
+                throw new CaesarException(CaesarException.NegativeResponse, refusedKeys >= attempts ? CaesarException.TooManyAttempts : CaesarException.InvalidKey, "The ECU refused the key.");
             }
         }
 

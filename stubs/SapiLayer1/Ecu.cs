@@ -230,7 +230,7 @@ namespace SapiLayer1
     }
 
     /// <summary>An identification value of an ECU (VIN, part numbers, ...), read when a channel connects.</summary>
-    public class EcuInfo
+    public class EcuInfo : IDiogenesDataItem
     {
         internal readonly XElement Definition;
         private ChoiceCollection choices;
@@ -259,6 +259,10 @@ namespace SapiLayer1
         public string GroupQualifier { get { return Definitions.Text(Definition, "group") ?? "Common"; } }
 
         public bool Visible { get { return Definitions.Bool(Definition, "visible", true); } }
+
+        string IDiogenesDataItem.GroupName { get { return Definitions.Text(Definition, "groupName") ?? string.Empty; } }
+
+        string IDiogenesDataItem.Units { get { return string.Empty; } }
 
         public bool Common { get { return GroupQualifier == "Common"; } }
 

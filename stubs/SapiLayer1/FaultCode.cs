@@ -219,7 +219,7 @@ namespace SapiLayer1
         }
     }
 
-    public class FaultCode
+    public class FaultCode : IDiogenesDataItem
     {
         internal readonly XElement Definition;
 
@@ -250,6 +250,14 @@ namespace SapiLayer1
         {
             get { return Owner.Channel; }
         }
+
+        bool IDiogenesDataItem.Visible { get { return Definitions.Bool(Definition, "visible", true); } }
+
+        string IDiogenesDataItem.GroupName { get { return Definitions.Text(Definition, "groupName") ?? string.Empty; } }
+
+        string IDiogenesDataItem.Units { get { return string.Empty; } }
+
+        ChoiceCollection IDiogenesDataItem.Choices { get { return Definitions.Choices(null); } }
 
         public FaultCodeIncidentCollection FaultCodeIncidents { get; private set; }
 

@@ -86,7 +86,7 @@ namespace SapiLayer1
         }
     }
 
-    public class Instrument : Presentation
+    public class Instrument : Presentation, IDiogenesDataItem
     {
         private bool marked;
         private int cacheTimeout;
@@ -113,6 +113,8 @@ namespace SapiLayer1
         public string Description { get { return Definitions.Text(Definition, "description"); } }
 
         public bool Visible { get { return Definitions.Bool(Definition, "visible", true); } }
+
+        string IDiogenesDataItem.GroupName { get { return Definitions.Text(Definition, "groupName") ?? string.Empty; } }
 
         public Channel Channel { get; private set; }
 

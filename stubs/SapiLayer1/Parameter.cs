@@ -33,7 +33,7 @@ namespace SapiLayer1
         public string Ecu { get; private set; }
     }
 
-    public class Parameter
+    public class Parameter : IDiogenesDataItem
     {
         internal readonly XElement Definition;
         private ChoiceCollection choices;

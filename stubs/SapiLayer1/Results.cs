@@ -36,6 +36,10 @@ namespace SapiLayer1
         // Negative response codes of the diagnostic protocol that the simulation answers with.
         internal const byte RequestOutOfRange = 0x31;
         internal const byte ConditionsNotCorrect = 0x22;
+        internal const byte InvalidKey = 0x35;
+
+        // The answer the program takes for "too many attempts" (the protocol's requestSequenceError).
+        internal const byte TooManyAttempts = 0x24;
 
         internal CaesarException(int errorNumber, string message)
             : this(errorNumber, 0, message)

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 
 namespace SapiLayer1
 {
-    public class Service
+    public class Service : IDiogenesDataItem
     {
         private readonly XElement definition;
 
@@ -32,6 +32,14 @@ namespace SapiLayer1
         public string Qualifier { get { return Definitions.Text(definition, "qualifier"); } }
 
         public Channel Channel { get; private set; }
+
+        bool IDiogenesDataItem.Visible { get { return Definitions.Bool(definition, "visible", true); } }
+
+        string IDiogenesDataItem.GroupName { get { return Definitions.Text(definition, "groupName") ?? string.Empty; } }
+
+        string IDiogenesDataItem.Units { get { return string.Empty; } }
+
+        ChoiceCollection IDiogenesDataItem.Choices { get { return Definitions.Choices(null); } }
 
         public ServiceInputValueCollection InputValues { get; private set; }
 
@@ -68,6 +76,11 @@ namespace SapiLayer1
                     foreach (ServiceInputValue input in InputValues)
                     {
                         input.Check();
+                    }
+
+                    if (Definitions.Text(definition, "key") != null)
+                    {
+                        Channel.Device.CheckKey(definition, InputValues[0].Value);
                     }
 
                     DateTime now = DateTime.Now;

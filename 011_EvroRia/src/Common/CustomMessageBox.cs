@@ -91,8 +91,8 @@ namespace EvroRia.Common
       protected override void OnShown(EventArgs e)
       {
          // MessageBoxIcon values are the Win32 icon flags, so they pass straight to MessageBeep.
-         // The sound plays when the form appears, not when it is built.
-         NativeMethods.MessageBeep(icon);
+         // The sound plays when the form appears, not when it is built. Outside Windows there is no such sound.
+         if (Environment.OSVersion.Platform == PlatformID.Win32NT) NativeMethods.MessageBeep(icon);
          base.OnShown(e);
       }
 

@@ -103,9 +103,9 @@ namespace EvroRia.Common
             this.item.UpdateEvent += new EventHandler<ResultEventArgs>(item_UpdateEvent);
           }
 
-          // No item counts as Fail. The state is evaluated at once rather than waiting for the
+          // No item counts as Fault. The state is evaluated at once rather than waiting for the
           // next update.
-          this.ValueState = (this.DataItem == null) ? ValueState.Fail : Gradient.GetState(this.DataItem);
+          this.ValueState = (this.DataItem == null) ? ValueState.Fault : Gradient.GetState(this.DataItem);
         }
       }
     }
@@ -146,7 +146,7 @@ namespace EvroRia.Common
         {
           this.monitoring = value;
           // In offline mode every toggle, including switching off, replaces the item with a fresh
-          // offline one. Otherwise switching off clears it, which sets ValueState to Fail.
+          // offline one. Otherwise switching off clears it, which sets ValueState to Fault.
           if (this.createDataItemOffline)
           {
             this.DataItem = DataItem.CreateOffline(qualifier);
@@ -190,8 +190,8 @@ namespace EvroRia.Common
 
     void item_UpdateEvent(object sender, ResultEventArgs e)
     {
-      // A failed update is Fail whatever the value.
-      this.ValueState = (e.Succeeded) ? Gradient.GetState(this.DataItem) : ValueState.Fail;
+      // A failed update is Fault whatever the value.
+      this.ValueState = (e.Succeeded) ? Gradient.GetState(this.DataItem) : ValueState.Fault;
     }
 
     public void Dispose()

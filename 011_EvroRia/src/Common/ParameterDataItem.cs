@@ -305,7 +305,7 @@ namespace EvroRia.Common
                 if (this.parameter.Value != null && parent != null &&
                     ConfigureByPartNumber && HasPartNumbers)
                 {
-                    IList<CodingChoice> currentChoices =
+                    IEnumerable<CodingChoice> currentChoices =
                         parent.CurrentMatchingCodingChoices;
 
                     if (currentChoices != null)

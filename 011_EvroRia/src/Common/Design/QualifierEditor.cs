@@ -13,7 +13,7 @@ namespace EvroRia.Common.Design
 
         /// <summary>
         /// For a multi-selection, starts from all types and intersects with each object's allowed
-        /// types. Objects reporting Unknown do not narrow the set. If nothing remains, no dialog is
+        /// types. Objects reporting None do not narrow the set. If nothing remains, no dialog is
         /// shown and null is returned; Cancel also returns null.
         /// </summary>
         protected override object EditValueInternal(ITypeDescriptorContext context, IServiceProvider provider, IWindowsFormsEditorService editorService, object value)
@@ -28,7 +28,7 @@ namespace EvroRia.Common.Design
                 {
                     QualifierTypes intersect = QualifierEditor.AllowedTypesOfObject(obj);
 
-                    if (intersect != QualifierTypes.Unknown)
+                    if (intersect != QualifierTypes.None)
                     {
                         allowedTypes = allowedTypes & intersect;
                     }
@@ -41,7 +41,7 @@ namespace EvroRia.Common.Design
 
             object qualifier = null;
 
-            if (allowedTypes != QualifierTypes.Unknown)
+            if (allowedTypes != QualifierTypes.None)
             {
                 QualifierTreeItem tree = GetBaseTree(context, allowedTypes);
 

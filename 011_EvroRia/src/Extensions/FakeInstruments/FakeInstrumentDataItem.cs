@@ -105,9 +105,9 @@ namespace EvroRia.Extensions.FakeInstruments {
       public override ValueState ValueState {
          get {
             ValueState instrumentState = instrument.ValueState;
-            // The instrument's state wins unless it reports None, in which case the base class
+            // The instrument's state wins unless it reports Default, in which case the base class
             // state is used.
-            return instrumentState != ValueState.None ? instrumentState : base.ValueState;
+            return instrumentState != ValueState.Default ? instrumentState : base.ValueState;
          }
       }
 

@@ -215,7 +215,7 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             // While a run is in progress, condition changes raise no EnabledChanged; only State
             // transitions do.
-            if (this.State == State.NotInProgress)
+            if (this.State == State.Stopped)
             {
                 OnEnabledChanged(new EventArgs());
             }
@@ -265,7 +265,7 @@ namespace EvroRia.Extensions.SharedProcedures
             {
                 // Any condition in Fault blocks starting; conditions in other states do not. With
                 // no conditions, only the state decides.
-                return this.State == State.NotInProgress &&
+                return this.State == State.Stopped &&
                     !this.startConditions.Any(p => p.ValueState == ValueState.Fault);
             }
         }
@@ -406,7 +406,7 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             // While idle, one of three messages is reported; only the "can start" message carries
             // a checkmark. During a run, the in-progress message always carries one.
-            if (this.State == State.NotInProgress)
+            if (this.State == State.Stopped)
             {
                 if (CanStart)
                 {
