@@ -1,0 +1,96 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using EvroRia.Common;
+
+namespace EvroRia.Tests
+{
+    /// <summary>What the tests of forms and editors share: message pumping, finding a control, a property grid's editor service.</summary>
+    internal static class TestForms
+    {
+        /// <summary>Processes window messages until done holds, for ten seconds at most.</summary>
+        public static bool Pump(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+
+            return done();
+        }
+
+        public static T Find<T>(Control parent) where T : Control
+        {
+            return parent.Controls.OfType<T>().FirstOrDefault() ?? parent.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
+        }
+
+        /// <summary>Closes the connections and deletes the recording they started.</summary>
+        public static void CloseConnections()
+        {
+            SapiManager manager = SapiManager.GlobalInstance;
+            manager.CloseAllConnections();
+            if (manager.CurrentLogFileInformation.LogFilePath.Length > 0)
+            {
+                File.Delete(manager.CurrentLogFileInformation.LogFilePath);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The property grid's side of a UITypeEditor: the property edited and the editor service, whose dialog the
+    /// test answers instead of the user.
+    /// </summary>
+    internal sealed class EditorService : IWindowsFormsEditorService, IServiceProvider, ITypeDescriptorContext
+    {
+        private readonly Func<Form, DialogResult> answer;
+
+        public EditorService(object instance, string property, Func<Form, DialogResult> answer)
+        {
+            Instance = instance;
+            PropertyDescriptor = TypeDescriptor.GetProperties(instance)[property];
+            this.answer = answer;
+        }
+
+        public object Instance { get; private set; }
+
+        public PropertyDescriptor PropertyDescriptor { get; private set; }
+
+        public IContainer Container
+        {
+            get { return null; }
+        }
+
+        public object GetService(Type serviceType)
+        {
+            return serviceType == typeof(IWindowsFormsEditorService) ? this : null;
+        }
+
+        public DialogResult ShowDialog(Form dialog)
+        {
+            return answer(dialog);
+        }
+
+        public void CloseDropDown()
+        {
+        }
+
+        public void DropDownControl(Control control)
+        {
+        }
+
+        public bool OnComponentChanging()
+        {
+            return true;
+        }
+
+        public void OnComponentChanged()
+        {
+        }
+    }
+}
