@@ -219,13 +219,18 @@ namespace EvroRia.FileConversion {
             // show through here.
             this.selectedFiles = new ReadOnlyCollection<ExportFile>(selectedFiles);
             SetTitle();
-            // Control states run before UpdateOutputFormat because SetCheckBox stores the property
-            // name in each Tag, and the check box handlers need it.
             UpdateControlStates();//Set the state of the various controls on the form
             //Make the form look correct
             SetupLayout();
             SetInitalDestinationFile();
+            // The format's presets set the controls up but are not written to the files, which keep
+            // their own settings: the control states are shown again after them. The first file's
+            // format is the one shown, and all take it.
+            updatingUI = true;
+            foreach (ExportFile file in this.selectedFiles) { file.Format = this.selectedFiles[0].Format; }
             UpdateOutputFormat();
+            UpdateControlStates();
+            updatingUI = false;
         }
         #endregion
 

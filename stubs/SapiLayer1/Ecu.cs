@@ -70,7 +70,8 @@ namespace SapiLayer1
 
         public string DescriptionFileName { get { return Definitions.Text(Definition, "descriptionFile"); } }
 
-        public string DescriptionDataVersion { get { return Definitions.Text(Definition, "dataVersion"); } }
+        /// <summary>The version of the ECU's description data (empty when it has none).</summary>
+        public string DescriptionDataVersion { get { return Definitions.Text(Definition, "dataVersion") ?? string.Empty; } }
 
         public string ProtocolName { get { return Definitions.Text(Definition, "protocol"); } }
 

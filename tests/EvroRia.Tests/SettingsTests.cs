@@ -78,6 +78,9 @@ namespace EvroRia.Tests
         {
             int changes = 0;
             EventHandler handler = (s, e) => changes++;
+            // Once the licence manager is up (FileConversionTests), each change rewrites its licence token.
+            string token = EvroRia.Security.Cryptography.FileEncryptionProvider.EncryptFileName(Path.Combine(Directories.DrumrollDownloadData, "DDDLLicense.xml"));
+            bool tokenExisted = File.Exists(token);
             ServerRegistration.GlobalInstance.ServerRegistrationChanged += handler;
             try
             {
@@ -97,6 +100,10 @@ namespace EvroRia.Tests
             finally
             {
                 ServerRegistration.GlobalInstance.ServerRegistrationChanged -= handler;
+                if (!tokenExisted)
+                {
+                    File.Delete(token);
+                }
             }
         }
     }
