@@ -25,20 +25,9 @@ namespace EvroRia.Tests
             Channel engine = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T");
             PasswordManager passwordManager = new PasswordManager(engine);
 
-            // A refused key would keep the dialog open behind a message; the timer dismisses such a message.
-            Form refusal = null;
-            using (Timer dismiss = new Timer { Interval = 50 })
+            // The right key closes the dialog without a message.
             using (PasswordBackdoorDialog dialog = new PasswordBackdoorDialog(passwordManager, "7F41", () => { }, false))
             {
-                dismiss.Tick += (sender, e) =>
-                {
-                    refusal = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != dialog && f.Visible);
-                    if (refusal != null)
-                    {
-                        refusal.Close();
-                    }
-                };
-                dismiss.Start();
                 dialog.Show();
                 ListViewEx seedInformation = TestForms.Find<ListViewEx>(dialog);
                 Assert.Equal(new[] { "MCM21T", "1FUJGLDR5CLBP8834", "7F41" }, seedInformation.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
@@ -47,9 +36,8 @@ namespace EvroRia.Tests
                 dialog.DialogResult = DialogResult.OK;
                 dialog.Close();
                 Assert.True(dialog.IsDisposed);
-                Assert.Null(refusal);
+                Assert.Empty(Application.OpenForms.Cast<Form>().Where(f => f.Visible));
             }
-
             Assert.Throws<FormatException>(() => passwordManager.UnlockWithBackdoorKey("5A3C96E"));
             Assert.Equal(0x35, Assert.Throws<CaesarException>(() => passwordManager.UnlockWithBackdoorKey("00000000")).NegativeResponseCode);
             Assert.Equal(0x35, Assert.Throws<CaesarException>(() => passwordManager.UnlockWithBackdoorKey("5A3C96E2")).NegativeResponseCode);

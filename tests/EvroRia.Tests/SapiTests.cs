@@ -212,5 +212,34 @@ namespace EvroRia.Tests
             Assert.Equal(new[] { engine.Family }, ElectronicsFamily.InDevices(new[] { "ACM21T", "MCM21T", "virtual" }));
             Assert.Empty(ElectronicsFamily.FromEquipment("DD13"));
         }
+
+        [Fact]
+        public void TheFaultListShowsEachChannelsCurrentAndPendingFaults()
+        {
+            using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+            {
+                FaultList list = new FaultList();
+                form.Controls.Add(list);
+                form.Show();
+                Manager.RefreshAutoConnect();
+                // The channels read their faults as they connect.
+                string html = string.Empty;
+                for (int i = 0; i < 100 && !(html.Contains("P0118-00") && html.Contains("J1939-0")); i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    Thread.Sleep(50);
+                    html = list.ToHtml();
+                }
+
+                // The engine's active code; not the code without a status.
+                Assert.Contains("MCM21T - Engine", html);
+                Assert.Contains("P0118-00", html);
+                Assert.DoesNotContain("EGR Flow Insufficient", html);
+                // The roll-call channel hides what the engine reports too (110/3), and keeps the rest.
+                Assert.Contains("J1939 Network #1 - Special Instructions", html);
+                Assert.DoesNotContain("Voltage Above Normal", html);
+                Assert.DoesNotContain("TCM01T", html);
+            }
+        }
     }
 }

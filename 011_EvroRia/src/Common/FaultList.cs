@@ -82,6 +82,21 @@ namespace EvroRia.Common
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                // A closed list no longer follows the connections.
+                SapiManager.GlobalInstance.ActiveChannelsChanged -= GlobalInstanceActiveChannelsChanged;
+                SapiManager.GlobalInstance.EquipmentTypeChanged -= GlobalInstance_EquipmentTypeChanged;
+                if (activeChannels != null)
+                {
+                    activeChannels.ConnectCompleteEvent -= OnConnectCompleteEvent;
+                    activeChannels.DisconnectCompleteEvent -= OnDisconnectCompleteEvent;
+                    foreach (Channel channel in activeChannels)
+                    {
+                        RemoveChannel(channel);
+                    }
+                }
+            }
             base.Dispose(disposing);
         }
 

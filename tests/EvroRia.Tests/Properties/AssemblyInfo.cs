@@ -1,5 +1,26 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
+using Xunit.Sdk;
 
 // Windows Forms under Mono draws through libgdiplus, which is not safe to use from several threads at once:
 // the test classes run one after another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: EvroRia.Tests.NoFormsSynchronizationContext]
+
+namespace EvroRia.Tests
+{
+    /// <summary>
+    /// Keeps Windows Forms from installing its synchronization context on the test thread when a test creates a
+    /// control: the runner would post the rest of its work there, where no message loop runs.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    internal sealed class NoFormsSynchronizationContextAttribute : BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest)
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
+    }
+}
