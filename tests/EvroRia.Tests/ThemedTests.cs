@@ -1,0 +1,45 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using EvroRia.Common;
+using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
+using EvroRia.Windows.Forms.Themed;
+using Xunit;
+
+namespace EvroRia.Tests
+{
+    public class ThemedTests
+    {
+        [Fact]
+        public void ThemesLoadFromTheirFolderAndColourValuesByState()
+        {
+            // A theme document in the themes folder, read when the provider starts.
+            string path = Path.Combine(Directories.Themes, "Test Night.xml");
+            Directory.CreateDirectory(Directories.Themes);
+            File.WriteAllText(path,
+                "<DrumrollXmlDocument xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"theme_1.xsd\">" +
+                "<Object type=\"EvroRia.Windows.Forms.Themed.ThemeDefinition, EvroRia\"><Property name=\"Name\">Night</Property>" +
+                "<Property name=\"FaultBackgroundColor\">Maroon</Property></Object></DrumrollXmlDocument>");
+            try
+            {
+                ThemeDefinition night = ThemeProvider.GlobalInstance.ThemeDefinitions.Single(theme => theme.Name == "Night");
+                Assert.Equal(Color.Maroon, night.GetStateBackColor(ValueState.Fault));
+                Assert.Equal(night.WarningBackgroundColor, night.GetStateBackColor(ValueState.FaultOff));
+                Assert.Equal(night.OkBackgroundColor, night.GetStateBackColor(ValueState.CoolOff));
+                Assert.Equal(night.BackgroundColor, night.GetStateBackColor(ValueState.Missing));
+                Assert.Throws<InvalidOperationException>(() => night.GetStateBackColor(ValueState.NotSupported));
+
+                // The "off" states blink, the disabled ones are drawn disabled.
+                Assert.True(ThemeDefinition.GetStateBlinking(ValueState.SevereWarningOff));
+                Assert.False(ThemeDefinition.GetStateBlinking(ValueState.OKOn));
+                Assert.True(ThemeDefinition.GetStateDisabled(ValueState.OKOn));
+                Assert.False(ThemeDefinition.GetStateDisabled(ValueState.Disabled));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
