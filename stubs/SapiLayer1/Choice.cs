@@ -43,11 +43,9 @@ namespace SapiLayer1
         }
     }
 
-    public class ChoiceCollection : IEnumerable<Choice>
+    public class ChoiceCollection : ItemList<Choice>
     {
         private static readonly Choice invalidChoice = new Choice("Invalid", null);
-
-        private readonly List<Choice> items = new List<Choice>();
 
         internal ChoiceCollection()
         {
@@ -107,16 +105,6 @@ namespace SapiLayer1
 
             string text = Convert.ToString(raw, CultureInfo.InvariantCulture);
             return items.FirstOrDefault(c => string.Equals(Convert.ToString(c.RawValue, CultureInfo.InvariantCulture), text, StringComparison.Ordinal)) ?? InvalidChoice;
-        }
-
-        public IEnumerator<Choice> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 

@@ -9,10 +9,8 @@ using System.Xml.Linq;
 
 namespace SapiLayer1
 {
-    public class EcuCollection : IEnumerable<Ecu>
+    public class EcuCollection : ItemList<Ecu>
     {
-        private readonly List<Ecu> items;
-
         internal EcuCollection(IEnumerable<Ecu> ecus)
         {
             items = ecus.ToList();
@@ -32,16 +30,6 @@ namespace SapiLayer1
         public Ecu this[string name]
         {
             get { return items.FirstOrDefault(e => e.Name == name); }
-        }
-
-        public IEnumerator<Ecu> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -154,10 +142,8 @@ namespace SapiLayer1
         }
     }
 
-    public class DiagnosisVariantCollection : IEnumerable<DiagnosisVariant>
+    public class DiagnosisVariantCollection : ItemList<DiagnosisVariant>
     {
-        private readonly List<DiagnosisVariant> items;
-
         internal DiagnosisVariantCollection(IEnumerable<DiagnosisVariant> variants)
         {
             items = variants.ToList();
@@ -177,16 +163,6 @@ namespace SapiLayer1
         internal void Add(DiagnosisVariant variant)
         {
             items.Add(variant);
-        }
-
-        public IEnumerator<DiagnosisVariant> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -210,23 +186,11 @@ namespace SapiLayer1
         public string Type { get { return Definitions.Text(definition, "type"); } }
     }
 
-    public class ConnectionResourceCollection : IEnumerable<ConnectionResource>
+    public class ConnectionResourceCollection : ItemList<ConnectionResource>
     {
-        private readonly List<ConnectionResource> items;
-
         internal ConnectionResourceCollection(IEnumerable<ConnectionResource> resources)
         {
             items = resources.ToList();
-        }
-
-        public IEnumerator<ConnectionResource> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -306,17 +270,10 @@ namespace SapiLayer1
         }
     }
 
-    public class EcuInfoCollection : IEnumerable<EcuInfo>, ICollection
+    public class EcuInfoCollection : ItemCollection<EcuInfo>
     {
-        private readonly List<EcuInfo> items = new List<EcuInfo>();
-
         internal EcuInfoCollection()
         {
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
         }
 
         /// <summary>The info with that qualifier, or null.</summary>
@@ -334,31 +291,6 @@ namespace SapiLayer1
         internal void Add(EcuInfo info)
         {
             items.Add(info);
-        }
-
-        public IEnumerator<EcuInfo> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        void ICollection.CopyTo(Array array, int index)
-        {
-            ((ICollection)items).CopyTo(array, index);
-        }
-
-        bool ICollection.IsSynchronized
-        {
-            get { return false; }
-        }
-
-        object ICollection.SyncRoot
-        {
-            get { return items; }
         }
     }
 

@@ -61,10 +61,8 @@ namespace SapiLayer1
         Event = Snapshot,
     }
 
-    public class FaultCodeCollection : IEnumerable<FaultCode>, ICollection
+    public class FaultCodeCollection : ItemCollection<FaultCode>
     {
-        private readonly List<FaultCode> items;
-
         internal FaultCodeCollection(Channel channel, IEnumerable<XElement> definitions)
         {
             Channel = channel;
@@ -76,11 +74,6 @@ namespace SapiLayer1
 
         /// <summary>Raised after the snapshots were read (sender: this collection).</summary>
         public event SnapshotUpdateEventHandler SnapshotUpdateEvent;
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
 
         /// <summary>The fault code with that qualifier or code, or null.</summary>
         public FaultCode this[string name]
@@ -191,31 +184,6 @@ namespace SapiLayer1
                     handler(this, new ResultEventArgs(error));
                 }
             });
-        }
-
-        public IEnumerator<FaultCode> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        void ICollection.CopyTo(Array array, int index)
-        {
-            ((ICollection)items).CopyTo(array, index);
-        }
-
-        bool ICollection.IsSynchronized
-        {
-            get { return false; }
-        }
-
-        object ICollection.SyncRoot
-        {
-            get { return items; }
         }
     }
 
@@ -520,10 +488,8 @@ namespace SapiLayer1
         }
     }
 
-    public class EnvironmentDataCollection : IEnumerable<EnvironmentData>
+    public class EnvironmentDataCollection : ItemList<EnvironmentData>
     {
-        private readonly List<EnvironmentData> items = new List<EnvironmentData>();
-
         internal EnvironmentDataCollection()
         {
         }
@@ -531,16 +497,6 @@ namespace SapiLayer1
         internal void Add(EnvironmentData data)
         {
             items.Add(data);
-        }
-
-        public IEnumerator<EnvironmentData> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

@@ -22,10 +22,8 @@ namespace SapiLayer1
         public string Value { get; private set; }
     }
 
-    public class ConfigurationItemCollection : IEnumerable<ConfigurationItem>
+    public class ConfigurationItemCollection : ItemList<ConfigurationItem>
     {
-        private readonly List<ConfigurationItem> items;
-
         internal ConfigurationItemCollection(IEnumerable<ConfigurationItem> items)
         {
             this.items = items.ToList();
@@ -35,16 +33,6 @@ namespace SapiLayer1
         public ConfigurationItem this[string name]
         {
             get { return items.FirstOrDefault(i => i.Name == name); }
-        }
-
-        public IEnumerator<ConfigurationItem> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -67,23 +55,11 @@ namespace SapiLayer1
         public EcuCollection Ecus { get; private set; }
     }
 
-    public class CodingFileCollection : IEnumerable<CodingFile>
+    public class CodingFileCollection : ItemList<CodingFile>
     {
-        private readonly List<CodingFile> items;
-
         internal CodingFileCollection(IEnumerable<CodingFile> files)
         {
             items = files.ToList();
-        }
-
-        public IEnumerator<CodingFile> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -103,23 +79,11 @@ namespace SapiLayer1
         public FlashAreaCollection FlashAreas { get; private set; }
     }
 
-    public class FlashFileCollection : IEnumerable<FlashFile>
+    public class FlashFileCollection : ItemList<FlashFile>
     {
-        private readonly List<FlashFile> items;
-
         internal FlashFileCollection(IEnumerable<FlashFile> files)
         {
             items = files.ToList();
-        }
-
-        public IEnumerator<FlashFile> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -133,23 +97,11 @@ namespace SapiLayer1
         public FlashMeaningCollection FlashMeanings { get; private set; }
     }
 
-    public class FlashAreaCollection : IEnumerable<FlashArea>
+    public class FlashAreaCollection : ItemList<FlashArea>
     {
-        private readonly List<FlashArea> items;
-
         internal FlashAreaCollection(IEnumerable<FlashArea> areas)
         {
             items = areas.ToList();
-        }
-
-        public IEnumerator<FlashArea> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -169,23 +121,11 @@ namespace SapiLayer1
         public string FlashKey { get { return Definitions.Text(definition, "flashKey"); } }
     }
 
-    public class FlashMeaningCollection : IEnumerable<FlashMeaning>
+    public class FlashMeaningCollection : ItemList<FlashMeaning>
     {
-        private readonly List<FlashMeaning> items;
-
         internal FlashMeaningCollection(IEnumerable<FlashMeaning> meanings)
         {
             items = meanings.ToList();
-        }
-
-        public IEnumerator<FlashMeaning> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

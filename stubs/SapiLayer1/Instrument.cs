@@ -188,17 +188,10 @@ namespace SapiLayer1
         }
     }
 
-    public class InstrumentCollection : IEnumerable<Instrument>, ICollection
+    public class InstrumentCollection : ItemCollection<Instrument>
     {
-        private readonly List<Instrument> items = new List<Instrument>();
-
         internal InstrumentCollection()
         {
-        }
-
-        public int Count
-        {
-            get { return items.Count; }
         }
 
         /// <summary>The instrument with that qualifier, or null.</summary>
@@ -210,31 +203,6 @@ namespace SapiLayer1
         internal void Add(Instrument instrument)
         {
             items.Add(instrument);
-        }
-
-        public IEnumerator<Instrument> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        void ICollection.CopyTo(Array array, int index)
-        {
-            ((ICollection)items).CopyTo(array, index);
-        }
-
-        bool ICollection.IsSynchronized
-        {
-            get { return false; }
-        }
-
-        object ICollection.SyncRoot
-        {
-            get { return items; }
         }
     }
 

@@ -220,10 +220,8 @@ namespace SapiLayer1
         }
     }
 
-    public class ParameterCollection : IEnumerable<Parameter>, ICollection
+    public class ParameterCollection : ItemCollection<Parameter>
     {
-        private readonly List<Parameter> items;
-
         internal ParameterCollection(Channel channel, IEnumerable<XElement> definitions)
         {
             Channel = channel;
@@ -235,11 +233,6 @@ namespace SapiLayer1
 
         /// <summary>Raised after a write (sender: this collection).</summary>
         public event ParametersWriteCompleteEventHandler ParametersWriteCompleteEvent;
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
 
         /// <summary>The parameter with that qualifier, or null.</summary>
         public Parameter this[string qualifier]
@@ -539,31 +532,6 @@ namespace SapiLayer1
 
             return entries;
         }
-
-        public IEnumerator<Parameter> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        void ICollection.CopyTo(Array array, int index)
-        {
-            ((ICollection)items).CopyTo(array, index);
-        }
-
-        bool ICollection.IsSynchronized
-        {
-            get { return false; }
-        }
-
-        object ICollection.SyncRoot
-        {
-            get { return items; }
-        }
     }
 
     /// <summary>The part-numbered codings of a parameter group.</summary>
@@ -614,10 +582,8 @@ namespace SapiLayer1
         }
     }
 
-    public class CodingParameterGroupCollection : IEnumerable<CodingParameterGroup>
+    public class CodingParameterGroupCollection : ItemList<CodingParameterGroup>
     {
-        private readonly List<CodingParameterGroup> items;
-
         internal CodingParameterGroupCollection(Channel channel, IEnumerable<XElement> definitions)
         {
             items = definitions.Select(d => new CodingParameterGroup(channel, d)).ToList();
@@ -634,16 +600,6 @@ namespace SapiLayer1
         {
             Part wanted = new Part(part);
             return items.SelectMany(g => g.Choices).FirstOrDefault(c => wanted.Equals(c.Part));
-        }
-
-        public IEnumerator<CodingParameterGroup> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -691,10 +647,8 @@ namespace SapiLayer1
         }
     }
 
-    public class CodingParameterCollection : IEnumerable<CodingParameter>
+    public class CodingParameterCollection : ItemList<CodingParameter>
     {
-        private readonly List<CodingParameter> items;
-
         internal CodingParameterCollection(IEnumerable<CodingParameter> parameters)
         {
             items = parameters.ToList();
@@ -704,16 +658,6 @@ namespace SapiLayer1
         public CodingParameter this[string name]
         {
             get { return items.FirstOrDefault(p => p.Name == name); }
-        }
-
-        public IEnumerator<CodingParameter> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -756,23 +700,11 @@ namespace SapiLayer1
         }
     }
 
-    public class CodingChoiceCollection : IEnumerable<CodingChoice>
+    public class CodingChoiceCollection : ItemList<CodingChoice>
     {
-        private readonly List<CodingChoice> items;
-
         internal CodingChoiceCollection(IEnumerable<CodingChoice> choices)
         {
             items = choices.ToList();
-        }
-
-        public IEnumerator<CodingChoice> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

@@ -169,10 +169,8 @@ namespace SapiLayer1
         }
     }
 
-    public class ServiceCollection : IEnumerable<Service>, ICollection
+    public class ServiceCollection : ItemCollection<Service>
     {
-        private readonly List<Service> items;
-
         internal ServiceCollection(Channel channel, IEnumerable<XElement> definitions)
         {
             Channel = channel;
@@ -181,11 +179,6 @@ namespace SapiLayer1
 
         /// <summary>Raised when any of these services completes (sender: the service).</summary>
         public event ServiceCompleteEventHandler ServiceCompleteEvent;
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
 
         public Service this[int index]
         {
@@ -258,31 +251,6 @@ namespace SapiLayer1
             {
                 handler(service, result);
             }
-        }
-
-        public IEnumerator<Service> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        void ICollection.CopyTo(Array array, int index)
-        {
-            ((ICollection)items).CopyTo(array, index);
-        }
-
-        bool ICollection.IsSynchronized
-        {
-            get { return false; }
-        }
-
-        object ICollection.SyncRoot
-        {
-            get { return items; }
         }
     }
 
@@ -361,10 +329,8 @@ namespace SapiLayer1
         }
     }
 
-    public class ServiceInputValueCollection : IEnumerable<ServiceInputValue>
+    public class ServiceInputValueCollection : ItemList<ServiceInputValue>
     {
-        private readonly List<ServiceInputValue> items;
-
         internal ServiceInputValueCollection(IEnumerable<ServiceInputValue> inputs)
         {
             items = inputs.ToList();
@@ -414,16 +380,6 @@ namespace SapiLayer1
                 input.Value = equals >= 0 ? text.Substring(equals + 1).Trim() : text;
             }
         }
-
-        public IEnumerator<ServiceInputValue> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
     }
 
     public class ServiceOutputValue : Presentation
@@ -462,10 +418,8 @@ namespace SapiLayer1
         }
     }
 
-    public class ServiceOutputValueCollection : IEnumerable<ServiceOutputValue>
+    public class ServiceOutputValueCollection : ItemList<ServiceOutputValue>
     {
-        private readonly List<ServiceOutputValue> items;
-
         internal ServiceOutputValueCollection(IEnumerable<ServiceOutputValue> outputs)
         {
             items = outputs.ToList();
@@ -479,16 +433,6 @@ namespace SapiLayer1
         public ServiceOutputValue this[int index]
         {
             get { return items[index]; }
-        }
-
-        public IEnumerator<ServiceOutputValue> GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }
