@@ -6,7 +6,6 @@ namespace EvroRia.Adr
     using EvroRia.Adr.Properties;
     using EvroRia.Common;
     using EvroRia.CrashHandling;
-    using EvroRia.Troubleshooting;
     using EvroRia.Windows.Forms;
     using SapiLayer1;
 

@@ -28,7 +28,7 @@ namespace EvroRia.Adr
         private bool result;
 
         public Comparison(XmlNode node)
-            : this(node, QualifierTypes.Instruments)
+            : this(node, QualifierTypes.Instrument)
         {
         }
         public Comparison(XmlNode node, QualifierTypes type)

@@ -1,4 +1,3 @@
-using EvroRia.Adr.DataProviders;
 using EvroRia.Common;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
 using System;

@@ -1,6 +1,7 @@
 namespace EvroRia.Adr
 {
     using System.Windows.Forms;
+    using Panel = System.Windows.Forms.Panel;
     using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
 
     /// <summary>

@@ -4,7 +4,6 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using EvroRia.Adr.Properties;
 using System.IO;
-using EvroRia.Translations;
 using EvroRia.Interfaces;
 
 namespace EvroRia.Adr

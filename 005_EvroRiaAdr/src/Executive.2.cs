@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 using EvroRia.Common;
-using EvroRia.Common.Recorder;
 using EvroRia.Windows.Forms.Diagnostics;
-using EvroRia.Common.Third_Party_Library_Miscellaneous.IXMLFM;
 using System.ComponentModel;
 using System.Globalization;
 using EvroRia.Adr.StartEngineStep;
-using EvroRia.Adr.DataProviders;
-using EvroRia.Common.Consultant;
-using EvroRia.Common.Logging;
 using System.Drawing.Design;
 using EvroRia.Windows.Forms;
 

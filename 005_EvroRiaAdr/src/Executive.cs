@@ -10,11 +10,7 @@ namespace EvroRia.Adr
 	using EvroRia.Adr.Properties;
 	using EvroRia.Common;
 	using SapiLayer1;
-	using EvroRia.Interface;
-	using EvroRia.Interface.Adr;
-	using EvroRia.Instruments;
 	using EvroRia.Net;
-	using EvroRia.Formatting;
 	using EvroRia.UnitConversion;
     using EvroRia.Windows.Forms;
 

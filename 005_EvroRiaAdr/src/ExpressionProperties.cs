@@ -37,7 +37,7 @@ namespace EvroRia.Adr
                 // statements use Comparison's default.
                 if (node.Name == "ParameterCondition")
                 {
-                    comparison = new Comparison(chosenNode, QualifierTypes.Sensor);
+                    comparison = new Comparison(chosenNode, QualifierTypes.Parameter);
                 }
                 else
                 {

@@ -5,11 +5,8 @@ using EvroRia.Common;
 using EvroRia.Interfaces;
 using System.Windows.Forms;
 using EvroRia.Windows.Forms;
-using EvroRia.Troubleshooting;
 using System.Resources;
-using EvroRia.Instruments;
 using EvroRia.Adr;
-using EvroRia.Windows.Forms.DataDisplay;
 using EvroRia.Adr.MonitorStep;
 using EvroRia.Adr.SnapshotStep;
 

@@ -168,7 +168,7 @@ namespace EvroRia.Adr
                             else
                                 SetState(DiagnosisState.Verifying);
                             CurrentStage.IsActive = true;
-                            if (CurrentStage.LastStatementResult == StageResult.InProgress)
+                            if (CurrentStage.LastStatementResult == StatementResult.InProgress)
                             {
                                 CurrentStage.ExecuteCurrentStatementInStage();
                             }
@@ -387,7 +387,7 @@ namespace EvroRia.Adr
                 // feedback form already up, Cancel ends the session directly.
                 if (CurrentStageIndex < 0 || CurrentStage.StageResult == StageResult.Feedback)
                 {
-                    RaiseFinish(TroubleshootingReturnCode.Cancel);
+                    RaiseFinish(TroubleshootingReturnCode.UserCancellation);
                 }
                 else
                 {
@@ -414,10 +414,10 @@ namespace EvroRia.Adr
                         case DiagnosisState.Finishing:
                         case DiagnosisState.FinishingRunning:
                         case DiagnosisState.CancelingVerify:
-                            RaiseFinish(TroubleshootingReturnCode.Successful);
+                            RaiseFinish(TroubleshootingReturnCode.Success);
                             break;
                         case DiagnosisState.CancelingRunning:
-                            RaiseFinish(TroubleshootingReturnCode.Cancel);
+                            RaiseFinish(TroubleshootingReturnCode.UserCancellation);
                             break;
                         default:
                             throw new InvalidOperationException(
@@ -435,7 +435,7 @@ namespace EvroRia.Adr
 
         void OnFinish(object sender, EventArgs e)
         {
-            RaiseFinish(TroubleshootingReturnCode.Successful);
+            RaiseFinish(TroubleshootingReturnCode.Success);
         }
 
         void DisplayReport()
@@ -879,7 +879,7 @@ namespace EvroRia.Adr
             // is then ended with Abort, and the container starts troubleshooting the selected
             // fault.
             FaultCode code = this.executive.CurrentTroubleshootingData.Codes[executive.CurrentTroubleshootingData.SelectedCode];
-            RaiseFinish(TroubleshootingReturnCode.Abort);
+            RaiseFinish(TroubleshootingReturnCode.Aborted);
             Control topLevelControl = this.provider.TopLevelControl;
             IContainerApplication containerApp = (IContainerApplication)topLevelControl;
             ITroubleshooting fixCodes = containerApp.Troubleshooting;
@@ -930,7 +930,7 @@ namespace EvroRia.Adr
 
         TroubleshootingType ITroubleshootingTask.Type
         {
-            get { return TroubleshootingType.Adr; }
+            get { return TroubleshootingType.Dynamic; }
         }
 
         ITroubleshootingProvider ITroubleshootingTask.Provider
@@ -945,7 +945,7 @@ namespace EvroRia.Adr
 
         void ITroubleshootingTask.Abort()
         {
-            RaiseFinish(TroubleshootingReturnCode.Abort);
+            RaiseFinish(TroubleshootingReturnCode.Aborted);
         }
 
         // public properties
@@ -1033,7 +1033,7 @@ namespace EvroRia.Adr
 
             if (troubleshootingAborted == false)
             {
-                RaiseFinish(TroubleshootingReturnCode.Abort);
+                RaiseFinish(TroubleshootingReturnCode.Aborted);
                 troubleshootingAborted = true;
             }
         }

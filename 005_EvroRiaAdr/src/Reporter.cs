@@ -268,7 +268,7 @@ namespace EvroRia.Adr
 
                     if (!String.IsNullOrEmpty(ecuInfo.Value))
                     {
-                        EcuInfoDataItem item = new EcuInfoDataItem(ecuInfo, new Qualifier(QualifierTypes.Diagnostics, channel.Ecu.Name, ecuInfo.Qualifier));
+                        EcuInfoDataItem item = new EcuInfoDataItem(ecuInfo, new Qualifier(QualifierTypes.EcuInformation, channel.Ecu.Name, ecuInfo.Qualifier));
                         string value;
                         if (String.IsNullOrEmpty(item.Units))
                         {

@@ -8,7 +8,6 @@ using System.Xml.Schema;
 using System.Resources;
 using SapiLayer1;
 
-using TControls = EvroRia.Windows.Forms.Diagnostics.Templates.Controls;
 
 namespace EvroRia.Adr
 {

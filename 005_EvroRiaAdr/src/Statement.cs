@@ -48,6 +48,7 @@ namespace EvroRia.Adr
     /// </summary>
     public enum StatementResult
     {
+        None,
         InProgress,
         Next,
         Option,
@@ -58,7 +59,8 @@ namespace EvroRia.Adr
         GotoVerify,
         Retry,
         FixCode,
-        Feedback
+        Feedback,
+        Cancel
     }
 
     public enum DisplayResult

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Xml;
 using System.Xml.XPath;
 using System.Collections.Generic;
-using EvroRia.Translations;
 
 
 namespace EvroRia.Adr

@@ -83,7 +83,7 @@ namespace EvroRia.Adr
 
             // Every call sends the full button set, so a change to BackEnabled only shows at the
             // next Set call.
-            controls.SetControls(TroubleshootingControlMode.Default,
+            controls.SetControls(TroubleshootingControlMode.Next,
                 EnableBack | EnableButton(TroubleshootingButtons.Next, enabled));
         }
 

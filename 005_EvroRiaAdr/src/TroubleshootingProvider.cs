@@ -16,6 +16,8 @@ using EvroRia.Windows.Forms;
 using SapiLayer1;
 using FaultCodes = System.Collections.Generic.List<EvroRia.Adr.Mediator>;
 
+[assembly: EvroRia.Reflection.TroubleshootingProvider(typeof(EvroRia.Adr.TroubleshootingProvider))]
+
 namespace EvroRia.Adr
 {
     /// <summary>
@@ -117,7 +119,7 @@ namespace EvroRia.Adr
 
         public TroubleshootingType Type
         {
-            get { return TroubleshootingType.ProviderOnline; }
+            get { return TroubleshootingType.Dynamic; }
         }
 
         #endregion Properties
@@ -176,7 +178,7 @@ namespace EvroRia.Adr
             FaultCodes faultCodes;
             // Returns null when the tool is neither online nor allowed to work from logs, or when
             // no fault-code trees were loaded.
-            if (!CanProvideTroubleshooting || !TheAdfs.TryGetValue(TroubleshootingTask.FaultCode, out faultCodes))
+            if (!CanProvideTroubleshooting || !TheAdfs.TryGetValue(TroubleshootingTask.Fault, out faultCodes))
                 return null;
 
             // An empty sequence means any equipment the loaded trees support.
@@ -209,8 +211,8 @@ namespace EvroRia.Adr
         TroubleshootingType ITroubleshootingProvider.HasFaultCode(FaultCode fault, IEnumerable<EquipmentType> equipmentTypes)
         {
             return GetFaultCode(fault, equipmentTypes) == null
-                ? TroubleshootingType.Neither
-                : TroubleshootingType.ProviderOnline;
+                ? TroubleshootingType.None
+                : TroubleshootingType.Dynamic;
         }
 
         bool ITroubleshootingProvider.HasGroups(TroubleshootingTask taskType, IEnumerable<EquipmentType> equipmentTypes)
@@ -237,10 +239,10 @@ namespace EvroRia.Adr
 
             switch (task)
             {
-                case TroubleshootingTask.FaultCode:
+                case TroubleshootingTask.Fault:
                     throw new NotSupportedException("Fault grouping is currently not supported.");
 
-                case TroubleshootingTask.SymptomCode:
+                case TroubleshootingTask.Symptom:
                     flag = CanProvideTroubleshooting;
                     break;
 

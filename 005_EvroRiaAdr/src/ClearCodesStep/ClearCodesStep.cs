@@ -2,9 +2,7 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Drawing;
 
-using EvroRia.Communication.Api;
 using EvroRia.Interfaces;
-using EvroRia.Faults;
 using System.Collections.Generic;
 
  

@@ -40,7 +40,7 @@ namespace EvroRia.Adr.CompareWithRangeCondition
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UIClass));
-            this.text = new EvroRia.Windows.Forms.FormattedDisplay();
+            this.text = new EvroRia.Adr.FormattedDisplay();
             this.SuspendLayout();
             // 
             // text

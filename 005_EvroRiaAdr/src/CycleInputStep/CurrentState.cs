@@ -1,10 +1,7 @@
 using System.Windows.Forms;
 using System.Xml.XPath;
 using EvroRia.Common;
-using EvroRia.Diagnostic;
-using EvroRia.Common.Third_Party_Library_Miscellaneous.IXMLFM;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
-using DataBindingHelper = EvroRia.Common.DataBindingHelper;
 
 
 namespace EvroRia.Adr.CycleInputStep

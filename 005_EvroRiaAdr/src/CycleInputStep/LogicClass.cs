@@ -101,8 +101,8 @@ namespace EvroRia.Adr.CycleInputStep
             // With an Active pulse, a raw 0 is First and anything nonzero is Second. Otherwise
             // this is reversed. With Active, the readings 0, 1, 0 complete the cycle. Starting at
             // 1, the step waits until the first 0.
-            if ((convertedValue == 0 && Properties.CurrentPulse == PulseTypes.Active)
-                || (convertedValue != 0 && Properties.CurrentPulse != PulseTypes.Active))
+            if ((convertedValue == 0 && Properties.CurrentPulse == PropertiesClass.Pulse.On)
+                || (convertedValue != 0 && Properties.CurrentPulse != PropertiesClass.Pulse.On))
             {
                 return Status.First;
             }

@@ -1,3 +1,4 @@
+using EvroRia.Adr.IgnitionOnStep;
 namespace EvroRia.Adr.CycleInputStep
 {
     partial class UIClass

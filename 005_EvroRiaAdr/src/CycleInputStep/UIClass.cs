@@ -1,3 +1,4 @@
+using EvroRia.Adr.IgnitionOnStep;
 using System;
 using EvroRia.Common;
 using EvroRia.Interfaces;
@@ -126,14 +127,14 @@ namespace EvroRia.Adr.CycleInputStep
                     this.trafficSignal1.ActiveSignal = TrafficSignal.ActiveLight.None;
                     break;
                 case CurrentState.WaitForSecondValue:
-                    if (Properties.CurrentPulse == PulsePosition.NegativePulse)
+                    if (Properties.CurrentPulse == PropertiesClass.Pulse.Off)
                         currentState = EvroRia.Adr.Properties.Resources.CycleInputStep_Transition_WaitingForHighLowTransition;
                     else
                         currentState = EvroRia.Adr.Properties.Resources.CycleInputStep_Transition_WaitingForLowHighTransition;
                     this.trafficSignal1.ActiveSignal = TrafficSignal.ActiveLight.Red;
                     break;
                 case CurrentState.WaitForFirstValueAgain:
-                    if (Properties.CurrentPulse == PulsePosition.NegativePulse)
+                    if (Properties.CurrentPulse == PropertiesClass.Pulse.Off)
                         currentState = EvroRia.Adr.Properties.Resources.CycleInputStep_Transition_WaitingForLowHighTransition;
                     else
                         currentState = EvroRia.Adr.Properties.Resources.CycleInputStep_Transition_WaitingForHighLowTransition;

@@ -32,7 +32,7 @@ namespace EvroRia.Adr.ExpressionCondition
         {
             // All starts true and Any starts false, so an empty list gives Yes for All and No for
             // Any. & and | evaluate every comparison.
-            bool result = (Properties.Type == ConditionTypes.All) ? true : false;
+            bool result = (Properties.Type == OperationType.And) ? true : false;
 
             StatementResult returnResult = StatementResult.No;
 
@@ -48,7 +48,7 @@ namespace EvroRia.Adr.ExpressionCondition
                     comp.InstrumentData2 = Executive.CurrentTroubleshootingData[comp.InstrumentOrParameter2];
                 }
                 comp.UpdateConstValueUsingRawValue();
-                if (Properties.Type == ConditionTypes.All)
+                if (Properties.Type == OperationType.And)
                 {
                     result = result & comp.ExecuteComparison();
                 }

@@ -3,7 +3,6 @@ using System.Xml.XPath;
 using EvroRia.Common;
 using System.Windows.Forms;
 using System.Globalization;
-using EvroRia.ExecutionEngine;
 
 namespace EvroRia.Adr.ExpressionCondition
 {

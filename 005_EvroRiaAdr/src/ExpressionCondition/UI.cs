@@ -14,7 +14,7 @@ namespace EvroRia.Adr.ExpressionCondition
     {
         System.ComponentModel.IContainer components = null;
 
-        UnitConversion.FormattedDisplay testDisplay;
+        FormattedDisplay testDisplay;
 
         public UIClass(StatementContainer container, System.Xml.XmlNode node)
             : base(container, node)
@@ -75,7 +75,7 @@ namespace EvroRia.Adr.ExpressionCondition
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UIClass));
-            testDisplay = new UnitConversion.FormattedDisplay();
+            testDisplay = new FormattedDisplay();
             SuspendLayout();
             // 
             // testDisplay

@@ -147,7 +147,7 @@ namespace EvroRia.Adr.ExpressionConditionLive
         {
             // All starts true and ANDs the results. Any starts false and ORs them. With no
             // comparisons, All gives true and Any gives false.
-            bool result = (Properties.Type == ConditionTypes.All) ? true : false;
+            bool result = (Properties.Type == OperationType.And) ? true : false;
 
             foreach (Comparison comp in Properties.Comparisons)
             {
@@ -157,7 +157,7 @@ namespace EvroRia.Adr.ExpressionConditionLive
                 {
                     return false;
                 }
-                if (Properties.Type == ConditionTypes.All)
+                if (Properties.Type == OperationType.And)
                 {
                     // The non-short-circuit & and | evaluate every comparison, even after the
                     // result is already settled.

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.XPath;
 using EvroRia.Common;
 using System.Windows.Forms;
-using EvroRia.ExecutionEngine;
 namespace EvroRia.Adr.ExpressionConditionLive
 {
     /// <summary>

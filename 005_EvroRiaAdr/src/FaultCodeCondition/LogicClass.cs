@@ -1,7 +1,6 @@
 namespace EvroRia.Adr.FaultCodeCondition
 {
     using EvroRia.Common;
-    using Helper;
     using SapiLayer1;
     using System.Linq;
 

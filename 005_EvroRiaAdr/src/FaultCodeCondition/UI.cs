@@ -3,9 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using EvroRia.Adr.Properties;
-using EvroRia.Instruments;
 using EvroRia.Interfaces;
-using EvroRia.Translations;
 
 namespace EvroRia.Adr.FaultCodeCondition
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Xml;
-using EvroRia.Instruments;
 using EvroRia.Interfaces;
 
 namespace EvroRia.Adr.FixCode

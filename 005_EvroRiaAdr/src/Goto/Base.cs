@@ -1,8 +1,6 @@
 using System.Xml;
 
 using EvroRia.Common;
-using EvroRia.PersistentParameters;
-using EvroRia.Troubleshootings;
 
 using SapiLayer1;
 

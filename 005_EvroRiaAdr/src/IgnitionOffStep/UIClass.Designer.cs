@@ -1,3 +1,4 @@
+using EvroRia.Adr.IgnitionOnStep;
 namespace EvroRia.Adr.IgnitionOffStep
 {
     partial class UIClass

@@ -1,3 +1,4 @@
+using EvroRia.Adr.IgnitionOnStep;
 using System.Windows.Forms;
 using System.Xml;
 using EvroRia.Adr.Properties;

@@ -88,13 +88,13 @@ namespace EvroRia.Adr.IgnitionOnStep
 
         private void Logic_DataUpdated(object sender, UpdateEventArgs e)
         {
-            // Argument must be an IgnitionStatus. Any value other than Yes is handled as ignition
+            // Argument must be an IgnitionStatus. Any value other than On is handled as ignition
             // off.
             IgnitionStatus statusOfIgnition = (IgnitionStatus)e.Argument;
 
-            if (statusOfIgnition == IgnitionStatus.Yes)
+            if (statusOfIgnition == IgnitionStatus.On)
             {
-                IgnitionOn.Text = Properties.Resources.MessageIgnitionIsON;
+                IgnitionOn.Text = EvroRia.Adr.Properties.Resources.MessageIgnitionIsON;
                 trafficSignal1.ActiveSignal = TrafficSignal.ActiveLight.Green;
             }
             else
@@ -102,7 +102,7 @@ namespace EvroRia.Adr.IgnitionOnStep
                 // Every off report tries to reconnect and disables Next again.
                 Executive.AutoConnect(this); // If the ignition is off, then re-connect to the ECU. 
 
-                IgnitionOn.Text = Properties.Resources.MessagePleaseTurnTheIgnitionON;
+                IgnitionOn.Text = EvroRia.Adr.Properties.Resources.MessagePleaseTurnTheIgnitionON;
                 trafficSignal1.ActiveSignal = TrafficSignal.ActiveLight.Red;
                 TControls.SetNext(false, ParentContainer);
             }

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Timers;
 
 using EvroRia.Common;
-using EvroRia.Common.Adr;
 using SapiLayer1;
 
 namespace EvroRia.Adr.MonitorStep

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
 using System.Xml.XPath;
-using EvroRia.Instruments;
 
 namespace EvroRia.Adr.MonitorStep
 {

@@ -60,7 +60,7 @@ namespace EvroRia.Adr.ParameterCondition
             allDone = true;
             // All starts at true and ANDs each comparison; any other type starts at false and ORs
             // them. With no comparisons, All gives Yes and the other types give No.
-            bool conditionResult = Properties.Type == ExpressionConditionLive.ConditionType.All;
+            bool conditionResult = Properties.Type == OperationType.And;
             foreach (Comparison comparison in Properties.Comparisons)
             {
                 DataItem dataItem = DataProvider.GetData(comparison.InstrumentData1.Instrument);
@@ -75,7 +75,7 @@ namespace EvroRia.Adr.ParameterCondition
                     comparison.InstrumentData2.SetParameterInfo(dataItem);
                 }
 
-                if (Properties.Type == ExpressionConditionLive.ConditionType.All)
+                if (Properties.Type == OperationType.And)
                 {
                     conditionResult &= comparison.ExecuteComparison();
                 }

@@ -31,7 +31,7 @@ namespace EvroRia.Adr.RecordParametersStep
         {
             string IHECU = element.GetAttribute("ECU");
             string QualifierID = element.GetAttribute("qualifier");
-            InstrumentData instrumentData = new InstrumentData(IHECU, QualifierID, QualifierTypes.Measured);
+            InstrumentData instrumentData = new InstrumentData(IHECU, QualifierID, QualifierTypes.Parameter);
             ParameterData.Add(counter.ToString(CultureInfo.InvariantCulture), instrumentData);
             // Every ECU named by an item becomes a required ECU.
             this.AddRequiredEcu(IHECU);

@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Timers;
 
 using EvroRia.Common;
-using EvroRia.Instruments;
-using EvroRia.Parameters;
 
 using SapiLayer1;
 

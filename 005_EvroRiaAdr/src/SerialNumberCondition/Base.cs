@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.Xml;
 
-using EvroRia.TestPointInstrument;
 namespace EvroRia.Adr.SerialNumberCondition
 {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Xml;
 using System.Xml.XPath;
-using EvroRia.TestPointInstrument;
 
 namespace EvroRia.Adr.SerialNumberCondition
 {

@@ -1,7 +1,6 @@
 using System;
 using EvroRia.Common;
 using SapiLayer1;
-using EvroRia.Troubleshooting;
 
 namespace EvroRia.Adr.ServiceRoutineStep
 {

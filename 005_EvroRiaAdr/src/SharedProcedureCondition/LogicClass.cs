@@ -53,11 +53,11 @@ namespace EvroRia.Adr.SharedProcedureCondition
         {
             // With StartResult any start result is final. With StartResultConditional only a start
             // Fail is recorded, and a Pass waits for the stop result.
-            if (SharedProcedure.ResultSource == ResultSource.StartResult)
+            if (SharedProcedure.ResultSource == ResultSource.FromStartComplete)
             {
                 SetResult(e.Result);
             }
-            else if (SharedProcedure.ResultSource == ResultSource.StartResultConditional && e.Result == Result.Fail)
+            else if (SharedProcedure.ResultSource == ResultSource.FromStartCompleteThenStopComplete && e.Result == Result.Fail)
             {
                 //Set the result to Fail if the Result was "Fail" and the procedure ResultSource is StartResultConditional.
                 SetResult(e.Result);
@@ -72,11 +72,11 @@ namespace EvroRia.Adr.SharedProcedureCondition
         private void OnProcedureStopComplete(object sender, PassFailResultEventArgs e)
         {
             // A stop completion under StartResult breaks the expected order and throws.
-            if (SharedProcedure.ResultSource == ResultSource.StartResult)
+            if (SharedProcedure.ResultSource == ResultSource.FromStartComplete)
             {
                 throw new InvalidOperationException("Expected result from Start but received from Stop");
             }
-            else if (SharedProcedure.ResultSource == ResultSource.StartResultConditional || SharedProcedure.ResultSource == ResultSource.StopResult)
+            else if (SharedProcedure.ResultSource == ResultSource.FromStartCompleteThenStopComplete || SharedProcedure.ResultSource == ResultSource.FromStopComplete)
             {
                 // Under StartResultConditional the stop result replaces any Fail already recorded
                 // at start.

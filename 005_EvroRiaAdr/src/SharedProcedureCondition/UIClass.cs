@@ -71,9 +71,9 @@ namespace EvroRia.Adr.SharedProcedureCondition
             {
                 switch (Logic.Result)
                 {
-                    case EvroRia.Extensions.SharedProcedures.Result.Passed:
+                    case EvroRia.Extensions.SharedProcedures.Result.Pass:
                         return "Pass";
-                    case EvroRia.Extensions.SharedProcedures.Result.Failed:
+                    case EvroRia.Extensions.SharedProcedures.Result.Fail:
                         return "Fail";
                     default:
                         throw new InvalidOperationException("Unknown enumeration.");

@@ -6,8 +6,6 @@ using System.Xml;
 using System.Collections.Generic;
 using EvroRia.Common;
 
-using UnitConversion;
-using EvroRia.UtilityCS;
 
 namespace EvroRia.Adr.SnapshotStep
 {

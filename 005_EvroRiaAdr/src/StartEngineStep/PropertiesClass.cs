@@ -11,7 +11,7 @@ namespace EvroRia.Adr.StartEngineStep
         public PropertiesClass(Parser parser, XmlNode node, bool designerMode) : base(parser, node)
         {
             // Any node name other than exactly "StartEngineStep" is treated as a stop step.
-            statementType = (node.Name == "StartEngineStep") ? EngineStatus.StartEngine : EngineStatus.StopEngine;
+            statementType = (node.Name == "StartEngineStep") ? EngineStatus.Start : EngineStatus.Stop;
 
             if (!designerMode)
             {

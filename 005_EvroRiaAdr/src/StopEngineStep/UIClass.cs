@@ -83,7 +83,7 @@ namespace EvroRia.Adr.StopEngineStep
 			this.dialInstrument1.FreezeValue = false;
 			this.dialInstrument1.Instrument = new EvroRia.Common.Qualifier(EvroRia.Common.QualifierTypes.Instrument, null, null);
 			this.dialInstrument1.Name = "dialInstrument1";
-			this.dialInstrument1.TitlePosition = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.LabelPosition.Default;
+			this.dialInstrument1.TitlePosition = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.LabelPosition.Top;
 			this.dialInstrument1.UnitAlignment = System.Drawing.StringAlignment.Near;
 			// 
 			// UIClass

@@ -9,6 +9,8 @@ using EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting;
 
 namespace EvroRia.Adr.TextCondition 
 {
+    using TroubleshootingControls = EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting.TroubleshootingControls;
+
     /// <summary>
     /// Binds the text condition step's properties and logic to the shared statement UI.
     /// </summary>

@@ -45,7 +45,7 @@ namespace EvroRia.Adr.TextStep
         private void InitializeComponent()
         {
             ComponentResourceManager resources = new ComponentResourceManager(typeof(EvroRia.Adr.TextStep.UIClass));
-            this.text = new EvroRia.Adr.TextStep.FormattedText();
+            this.text = new EvroRia.Adr.FormattedText();
             this.SuspendLayout();
             // 
             // text

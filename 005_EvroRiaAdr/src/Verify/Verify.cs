@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
-using EvroRia.UtilityCS;
 
 namespace EvroRia.Adr.Verify
 {

@@ -1,12 +1,6 @@
 using System;
-using EvroRia.CommModule;
 using EvroRia.Common;
 using System.Windows.Forms;
-using EvroRia.UtilityCS;
-using EvroRia.TimeoutService;
-using Instruments;
-using UnitConversion;
-using EvroRia.GenericDataProvider;
 
 namespace EvroRia.Adr.WithinCondition
 {
