@@ -369,10 +369,11 @@ namespace EvroRia.Windows.Forms.Themed
             Color retVal = SystemColors.Control;
             switch (state)
             {
+                case ValueState.Default:
                 case ValueState.Missing:
                     retVal = BackgroundColor;
                     break;
-                case ValueState.OK:
+                case ValueState.Ok:
                     retVal = OkBackgroundColor;
                     break;
                 case ValueState.Warning:
@@ -422,10 +423,11 @@ namespace EvroRia.Windows.Forms.Themed
             Color retVal = SystemColors.ControlText;
             switch (state)
             {
+                case ValueState.Default:
                 case ValueState.Missing:
                     retVal = PrimaryTextColor;
                     break;
-                case ValueState.OK:
+                case ValueState.Ok:
                     retVal = OkColor;
                     break;
                 case ValueState.Warning:
@@ -476,7 +478,7 @@ namespace EvroRia.Windows.Forms.Themed
             {
                 case ValueState.Missing:
                     break;
-                case ValueState.OK:
+                case ValueState.Ok:
                     break;
                 case ValueState.Warning:
                     break;                
@@ -517,7 +519,7 @@ namespace EvroRia.Windows.Forms.Themed
             {
                 case ValueState.Missing:
                     break;
-                case ValueState.OK:
+                case ValueState.Ok:
                     break;
                 case ValueState.Warning:
                     break;

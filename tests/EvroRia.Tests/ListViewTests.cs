@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -94,6 +95,10 @@ namespace EvroRia.Tests
                 Assert.True(list.InEdit);
                 TextBox box = list.Controls.OfType<TextBox>().Single();
                 Assert.Equal("80 Nm", box.Text);
+                // The box covers the cell it edits, so what is typed can be seen.
+                Rectangle cell = torque.SubItems[1].Bounds;
+                Assert.Equal(cell.Width, box.Width);
+                Assert.Equal(cell.Left - 1, box.Left);
                 box.Text = "95 Nm";
                 list.EndEdit(false);
                 Assert.False(list.InEdit);

@@ -28,6 +28,11 @@ namespace EvroRia.Tests
                 Assert.Equal(night.WarningBackgroundColor, night.GetStateBackColor(ValueState.FaultOff));
                 Assert.Equal(night.OkBackgroundColor, night.GetStateBackColor(ValueState.CoolOff));
                 Assert.Equal(night.BackgroundColor, night.GetStateBackColor(ValueState.Missing));
+                // The states a data item reports most: Ok in the theme's OK colours, Default as plain text.
+                Assert.Equal(night.OkBackgroundColor, night.GetStateBackColor(ValueState.Ok));
+                Assert.Equal(night.OkColor, night.GetStateForeColor(ValueState.Ok));
+                Assert.Equal(night.BackgroundColor, night.GetStateBackColor(ValueState.Default));
+                Assert.Equal(night.PrimaryTextColor, night.GetStateForeColor(ValueState.Default));
                 Assert.Throws<InvalidOperationException>(() => night.GetStateBackColor(ValueState.NotSupported));
 
                 // The "off" states blink, the disabled ones are drawn disabled.

@@ -8,6 +8,24 @@ namespace EvroRia.Tests
     public class UnitConversionTests
     {
         [Fact]
+        public void UnitTableValidatesAgainstItsSchema()
+        {
+            // The converter reports every load and validation error of its unit table on the console.
+            System.IO.TextWriter console = System.Console.Out;
+            System.IO.StringWriter output = new System.IO.StringWriter();
+            System.Console.SetOut(output);
+            try
+            {
+                System.Activator.CreateInstance(typeof(Converter), true);
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Equal("", output.ToString());
+        }
+
+        [Fact]
         public void EnglishToMetricAndBack()
         {
             Conversion conversion = Converter.GlobalInstance.GetConversion("degF", UnitsSystemSelection.Metric);

@@ -422,7 +422,8 @@ namespace EvroRia.Windows.Forms {
                     Win32Rectangle* pRect = &r;
                     Message m = Message.Create(Handle, ListViewMessages.LVM_GETSUBITEMRECT, new IntPtr(row), new IntPtr(pRect));
                     base.WndProc(ref m);
-                    info = r.ToRectangle();
+                    // No answer (Mono's list view): the list view's own bounds of the cell.
+                    info = m.Result != IntPtr.Zero || col >= Items[row].SubItems.Count ? r.ToRectangle() : Items[row].SubItems[col].Bounds;
                 }
             }
             return info;

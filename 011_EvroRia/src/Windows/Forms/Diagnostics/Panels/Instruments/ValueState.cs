@@ -19,7 +19,6 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         ReadyEnabled,
         ReadyCompleted,
         Missing,
-        OK,
         Disabled,
         WarningDisabled,
         SevereWarningOff,
