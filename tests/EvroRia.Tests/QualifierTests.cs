@@ -51,6 +51,25 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void TheEditorsTreeFillsWhenItOpens()
+        {
+            bool filled = false;
+            using (DataItemCondition condition = new DataItemCondition())
+            {
+                EditorService editing = new EditorService(condition, "Qualifier", form =>
+                {
+                    form.Show();
+                    TreeView tree = TestForms.Find<TreeView>(TestForms.Find<QualifierEditorControl>(form));
+                    filled = TestForms.Pump(() => tree.Nodes.Count > 0);
+                    form.Close();
+                    return DialogResult.Cancel;
+                });
+                new QualifierEditor().EditValue(editing, editing, condition.Qualifier);
+            }
+            Assert.True(filled);
+        }
+
+        [Fact]
         public void AServiceCallChosenInItsEditorCarriesTheInputsGivenAndShowsThemAgain()
         {
             Procedure procedure = new Procedure();

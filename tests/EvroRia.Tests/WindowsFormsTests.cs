@@ -14,6 +14,25 @@ namespace EvroRia.Tests
     public class WindowsFormsTests
     {
         [Fact]
+        public void HoveringThePlacesBarShowsItsTip()
+        {
+            using (Form form = new Form())
+            {
+                PlacesBar bar = new PlacesBar();
+                form.Controls.Add(bar);
+                form.Show();
+                // What StartInfoTip does when the pointer reaches a place, then the pointer entering the bar.
+                ToolTip tips = (ToolTip)typeof(PlacesBar).GetField("buttonTooltips", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
+                tips.SetToolTip(bar, "Troubleshooting");
+                tips.Active = true;
+                bool shown = false;
+                tips.Popup += (s, e) => shown = true;
+                typeof(Control).GetMethod("OnMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { EventArgs.Empty });
+                Assert.True(TestForms.Pump(() => shown));
+                Application.DoEvents();
+            }
+        }
+
         public void TrackBarReportsItsValueAndWhoSetIt()
         {
             using (CustomTrackBar trackBar = new CustomTrackBar())
@@ -117,7 +136,11 @@ namespace EvroRia.Tests
                 bar.Find(FindMode.Next);
                 Assert.Empty(form.Searches);
 
-                bar.Items.OfType<ToolStripTextBox>().First().Text = "pump";
+                // The text box is wide enough to see what is typed.
+                form.Show();
+                ToolStripTextBox findText = bar.Items.OfType<ToolStripTextBox>().First();
+                Assert.True(findText.Bounds.Width >= 100);
+                findText.Text = "pump";
                 bar.Find(FindMode.Next);
                 bar.Find(FindMode.Previous);
                 Assert.Equal(new[] { "pump Next", "pump Previous" }, form.Searches);

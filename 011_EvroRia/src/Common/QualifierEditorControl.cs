@@ -84,7 +84,15 @@ namespace EvroRia.Common
             {
                 listDirty = true;
                 Invalidate();
+                // Mono doesn't paint the control under its children: the rebuild is posted too.
+                if (IsHandleCreated) BeginInvoke(new VoidArgsDelegate(BuildList));
             }
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (listDirty) BeginInvoke(new VoidArgsDelegate(BuildList));
         }
 
         /// <summary>

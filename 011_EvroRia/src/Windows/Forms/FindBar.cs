@@ -16,6 +16,8 @@ namespace EvroRia.Windows.Forms
 		public FindBar()
 		{
 			InitializeComponent();
+			// Mono's tool strip lays a text box out at its minimum width only.
+			findText.TextBox.MinimumSize = new System.Drawing.Size(findText.Width, 0);
 
 			ImageList = findImages;
 

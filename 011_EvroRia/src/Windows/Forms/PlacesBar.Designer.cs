@@ -434,6 +434,8 @@ namespace EvroRia.Windows.Forms
             // 
             this.buttonTooltips.Active = false;
             this.buttonTooltips.AutomaticDelay = 0;
+            // Shown at once but kept up the default five seconds: Mono's timer refuses the 0 this leaves.
+            this.buttonTooltips.AutoPopDelay = 5000;
             this.buttonTooltips.ShowAlways = true;
             
             // 
