@@ -403,7 +403,7 @@ namespace EvroRia.Adr
 
         /// <summary>
         /// Runs under fileSystemLock, called from EnsureAdfsLoaded. Files whose names fail to
-        /// decrypt are skipped, and files that are not ADFs yield no stream.
+        /// decrypt are skipped, and so are files that do not parse as ADFs; files that are not ADFs yield no stream.
         /// </summary>
         private void LoadAdfFiles()
         {
@@ -445,6 +445,8 @@ namespace EvroRia.Adr
                     }
                 }
                 catch (BadFileNameException) { }
+                catch (System.Xml.XmlException) { }
+                catch (InvalidAdfException) { }
             }
 
             // Materialized once so the chained Union is not re-evaluated on each read.
