@@ -72,7 +72,7 @@ namespace EvroRia.Adr
             // The stylesheet is written first so the section divs written later pick up their
             // class styles.
             string cssTag = "<style type='text/css'>" + ManageResources.GetResourceString("FormattedDisplay.css") + "</style>";
-            webBrowser.Document.Write(cssTag);
+            webBrowser.Document?.Write(cssTag);
         }
         /// <summary>
         /// Sets the title.
@@ -117,7 +117,7 @@ namespace EvroRia.Adr
         {
             // Each section's id equals its class name, so it is written once and later calls only
             // replace its content.
-            HtmlElement element = webBrowser.Document.GetElementById(className);
+            HtmlElement element = webBrowser.Document?.GetElementById(className);
             if (element != null)
             {
                 element.InnerHtml = text;
@@ -140,7 +140,7 @@ namespace EvroRia.Adr
             xw.Close();
             // Appends to the end of the document, so sections appear in the order they are first
             // set.
-            webBrowser.Document.Write(sb.ToString());
+            webBrowser.Document?.Write(sb.ToString());
         }
     }
 }

@@ -50,7 +50,7 @@ namespace EvroRia.Adr
             set
             {
                 shrunk = value;
-                if (webBrowser.Document.Body != null)
+                if (webBrowser.Document?.Body != null)
                 {
                     webBrowser.Document.Body.SetAttribute("scroll", shrunk ? "NO" : "YES");
                 }

@@ -65,6 +65,8 @@ namespace EvroRia.Adr
 
             // Only *.adf names raise events. The events arrive on a worker thread, which is why
             // the handler takes the same mutex as the loaders.
+            // A language without trees gets an empty folder to watch.
+            Directory.CreateDirectory(Directories.TroubleshootingTrees(Language));
             fileSystemWatcher = new FileSystemWatcher(Directories.TroubleshootingTrees(Language), "*.adf");
             fileSystemWatcher.Changed += OnTreesDirectoryChanged;
             fileSystemWatcher.Created += OnTreesDirectoryChanged;
@@ -403,7 +405,8 @@ namespace EvroRia.Adr
 
         /// <summary>
         /// Runs under fileSystemLock, called from EnsureAdfsLoaded. Files whose names fail to
-        /// decrypt are skipped, and so are files that do not parse as ADFs; files that are not ADFs yield no stream.
+        /// decrypt are skipped, and files that are not ADFs yield no stream. Files that do not parse
+        /// as ADFs are left out.
         /// </summary>
         private void LoadAdfFiles()
         {
