@@ -134,6 +134,7 @@ namespace EvroRia.Adr
         /// </summary>
         public void Save()
         {
+            FileManagement.EnsureWritePossible(userReportName);
             document.Save(userReportName);
 
             // Create a compressed encrypted file for upload. The file will not be transmitted
@@ -151,6 +152,7 @@ namespace EvroRia.Adr
             gzipStream.Close();
 
             string encryptedUploadReportFileName = FileEncryptionProvider.EncryptFileName(uploadReportName);
+            FileManagement.EnsureWritePossible(encryptedUploadReportFileName);
             FileEncryptionProvider.WriteEncryptedFile(encryptedReport.GetBuffer(), encryptedUploadReportFileName, true);
         }
         
