@@ -25,7 +25,7 @@ namespace EvroRia.Adr
             UpdateActiveChannels();
         }
 
-        static Qualifier ignitionStatusQualifier = new Qualifier("virtual", "ignitionStatus");
+        static Qualifier ignitionStatusQualifier = new Qualifier(QualifierTypes.Instrument, "virtual", "ignitionStatus");
         /// <summary>
         /// Only the value 1 maps to Ok. The values 0 and 2, and anything else, map to Default,
         /// which IgnitionStatus reports as Off.
@@ -70,6 +70,16 @@ namespace EvroRia.Adr
             else
             {
                 activeChannels = SapiManager.GlobalInstance.LogFileAllChannels; 
+            }
+
+            // The ignition status is sampled only while its instrument is marked.
+            foreach (SapiLayer1.Channel channel in activeChannels)
+            {
+                SapiLayer1.Instrument ignition = channel.Ecu.Name == ignitionStatusQualifier.Ecu ? channel.Instruments[ignitionStatusQualifier.Name] : null;
+                if (ignition != null)
+                {
+                    ignition.Marked = true;
+                }
             }
 
             OnConnectionChanged();

@@ -131,7 +131,8 @@ namespace EvroRia.Adr.MonitorStep
                 return;
             }
 
-            waitingTime.Text = String.Format(CultureInfo.CurrentCulture, EvroRia.Adr.Properties.Resources.MonitorStatment_WaitTime_Message, e.Argument.ToString());
+            waitingTime.Text = String.Format(CultureInfo.CurrentCulture, EvroRia.Adr.Properties.Resources.MonitorStatment_WaitTime_Message,
+                String.Join(", ", System.Linq.Enumerable.Select(Properties.MonitorData.Instruments.Values, instrument => instrument.InstrumentName)), e.Argument.ToString());
 
             if (String.Equals(e.Argument.ToString(), "0"))
             {
