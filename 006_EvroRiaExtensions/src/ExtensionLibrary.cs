@@ -12,7 +12,6 @@ using EvroRia.Common;
 using EvroRia.CrashHandling;
 using EvroRia.Interfaces;
 using EvroRia.Security.Cryptography;
-using EvroRia.Session;
 
 namespace EvroRia.Extensions {
 	/// <summary>Provides access to extensions that is loaded from the system.</summary>
@@ -107,7 +106,7 @@ namespace EvroRia.Extensions {
 		/// <summary>Creates a C# compiler with a supported compiler version.</summary>
 		/// <returns>The default CodeDomProvider for C#.</returns>
 		public static CodeDomProvider CreateCompiler() {
-			return CodeProvider.Create(EvroRia.Session.Language.CSharp, EvroRia.Session.CompilerVersion.v3_5);
+			return CodeProvider.Create(Language.CSharp, CompilerVersion.Version35);
 		}
 
 		/// <summary>Creates the extension library.</summary>

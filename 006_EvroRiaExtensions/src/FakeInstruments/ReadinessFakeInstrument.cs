@@ -5,7 +5,6 @@ namespace EvroRia.Extensions.FakeInstruments
     using System;
     using System.Globalization;
 
-    using EvroRia.Common.Diagnostics;
     using EvroRia.Extensions.Properties;
     using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
 
@@ -163,7 +162,7 @@ namespace EvroRia.Extensions.FakeInstruments
                     return State[cv];
                 }
 
-                return ValueState.Unavailable;
+                return ValueState.Missing;
             }
         }
 
@@ -236,20 +235,20 @@ namespace EvroRia.Extensions.FakeInstruments
         /// </summary>
         static ValueState[] State = new ValueState[]
         {
-            ValueState.Unreasonable,
-            ValueState.Unreasonable,
-            ValueState.Unreasonable,
-            ValueState.Unreasonable,
-            ValueState.Unreasonable,
-            ValueState.Unreasonable,
-            ValueState.Unreasonable,
-            ValueState.Unreasonable,
-            ValueState.NotApplicable,
-            ValueState.Unreasonable,
-            ValueState.Active,
-            ValueState.Inactive,
-            ValueState.ReadyDisabled,
-            ValueState.Unreasonable,
+            ValueState.NotSupported,
+            ValueState.NotSupported,
+            ValueState.NotSupported,
+            ValueState.NotSupported,
+            ValueState.NotSupported,
+            ValueState.NotSupported,
+            ValueState.NotSupported,
+            ValueState.NotSupported,
+            ValueState.NotReadyNotEnabled,
+            ValueState.NotSupported,
+            ValueState.NotReadyEnabled,
+            ValueState.NotReadyCompleted,
+            ValueState.ReadyNotEnabled,
+            ValueState.NotSupported,
             ValueState.ReadyEnabled,
             ValueState.ReadyCompleted
         };

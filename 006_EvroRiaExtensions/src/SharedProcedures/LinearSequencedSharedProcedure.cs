@@ -97,7 +97,7 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             get
             {
-                return ResultSource.Computed;
+                return ResultSource.FromStopComplete;
             }
         }
 
@@ -278,7 +278,7 @@ namespace EvroRia.Extensions.SharedProcedures
             }
         }
 
-        void HandleProcedureCompletion(EvroRia.Common.Result result)
+        void HandleProcedureCompletion(Result result)
         {
             // When abortOnFailure is not set, a failed child does not end the run and the next
             // child still starts.
@@ -328,8 +328,8 @@ namespace EvroRia.Extensions.SharedProcedures
                 // An Explicit child completes here on both Pass and Fail. Any other non-Implicit
                 // child completes here only on Fail. In every other case completion waits for the
                 // child's StopComplete.
-                if ((e.Result == Result.Pass && CurrentProcedure.ResultSource == ResultSource.Explicit) ||
-                    (e.Result == Result.Fail && CurrentProcedure.ResultSource != ResultSource.Implicit))
+                if ((e.Result == Result.Pass && CurrentProcedure.ResultSource == ResultSource.FromStartComplete) ||
+                    (e.Result == Result.Fail && CurrentProcedure.ResultSource != ResultSource.FromStopComplete))
                 {
                     HandleProcedureCompletion(e.Result);
                 }
@@ -345,7 +345,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     case State.Started:
                         // Explicit children were already handled in StartComplete, so their
                         // StopComplete is not counted a second time.
-                        if (CurrentProcedure.ResultSource != ResultSource.Explicit)
+                        if (CurrentProcedure.ResultSource != ResultSource.FromStartComplete)
                         {
                             HandleProcedureCompletion(e.Result);
                         }

@@ -151,7 +151,7 @@ namespace EvroRia.Extensions.SharedProcedures
             // State must be Start before any child starts, because OnProcedureStartComplete only
             // advances the chain while in Start. Results are cleared so the counts reflect this
             // run only.
-            base.State = State.Start;
+            base.State = State.Starting;
             ResetResults();
             RunProcedures();
         }
@@ -190,7 +190,7 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             // State must be Stop before stopping begins, because OnProcedureStopComplete only
             // advances the chain while in Stop.
-            base.State = State.Stop;
+            base.State = State.Stopping;
             ResetResults();
             StopProcedures();
         }
@@ -206,7 +206,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     procedureBeingStopped = sharedProceduresList[listIndex];
 
                     // A child already in Stop is skipped without recording a result.
-                    if (procedureBeingStopped.State != State.Stop)
+                    if (procedureBeingStopped.State != State.Stopping)
                     {
                         if (procedureBeingStopped.CanStop == true)
                         {
@@ -228,7 +228,7 @@ namespace EvroRia.Extensions.SharedProcedures
                             }
                             else
                             {
-                                base.State = State.Idle;
+                                base.State = State.Stopped;
                                 listIndex = 0;
                                 InternalStopServiceComplete();
                             }
@@ -249,7 +249,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     {
                         procedureBeingStopped = procedure;
 
-                        if (procedure.State != State.Stop)
+                        if (procedure.State != State.Stopping)
                         {
                             if (procedure.CanStop == true)
                             {
@@ -280,7 +280,7 @@ namespace EvroRia.Extensions.SharedProcedures
             {
                 // In asynchronous mode a pass advances to the next child until the last one has
                 // started.
-                if ((base.State == State.Start) && (this.callElementsAsynchronously == true) && (this.listIndex<(this.sharedProceduresList.Count-1)))
+                if ((base.State == State.Starting) && (this.callElementsAsynchronously == true) && (this.listIndex<(this.sharedProceduresList.Count-1)))
                 {
                     this.listIndex++;
                     this.RunProcedures();
@@ -292,7 +292,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     {
                         // Finishes only when one result per child has arrived. The last child's
                         // event args are forwarded.
-                        base.State = State.Done;
+                        base.State = State.Started;
                         this.listIndex = 0;
                         base.OnStartComplete(e);
                     }
@@ -302,7 +302,7 @@ namespace EvroRia.Extensions.SharedProcedures
             {
                 // A failed child returns the sequence to Idle without raising StartComplete, and
                 // later children are not started.
-                base.State = State.Idle;
+                base.State = State.Stopped;
             }
         }
 
@@ -315,7 +315,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
             // In asynchronous mode each stop completion triggers the next child's stop, whatever
             // its result.
-            if ((base.State == State.Stop) && (this.callElementsAsynchronously == true) && (this.listIndex < (this.sharedProceduresList.Count -1)))
+            if ((base.State == State.Stopping) && (this.callElementsAsynchronously == true) && (this.listIndex < (this.sharedProceduresList.Count -1)))
             {
                 this.listIndex++;
                 this.StopProcedures();
@@ -324,7 +324,7 @@ namespace EvroRia.Extensions.SharedProcedures
             else if (this.sharedProceduresListStopResults.Count == this.sharedProceduresList.Count)
             {
                 // If all items have returned results then go to the done state.
-                base.State = State.Idle;
+                base.State = State.Stopped;
                 listIndex = 0;
                 InternalStopServiceComplete();
             }

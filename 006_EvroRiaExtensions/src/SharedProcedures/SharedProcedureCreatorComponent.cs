@@ -195,7 +195,7 @@ namespace EvroRia.Extensions.SharedProcedures
 					{
 						// The gradient follows the monitor service in every mode, not only at
 						// design time.
-						this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.Service, this.monitorCall.Ecu, this.monitorCall.Qualifier);
+						this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutine, this.monitorCall.Ecu, this.monitorCall.Qualifier);
 						if (this.DesignMode && !this.suspended)
 						{
 							this.MatchOtherInputs(this.monitorCall);
@@ -301,7 +301,7 @@ namespace EvroRia.Extensions.SharedProcedures
                 }
                 this.monitorGradient = value;
                 // A replacement gradient is pointed at the current monitor call.
-                this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.Service, this.monitorCall.Ecu, this.monitorCall.Qualifier);
+                this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutine, this.monitorCall.Ecu, this.monitorCall.Qualifier);
             }
         }
         /// <summary>
@@ -329,9 +329,9 @@ namespace EvroRia.Extensions.SharedProcedures
                 // entry per start condition.
                 var result = new List<Qualifier>(new[]
                 {
-                    new Qualifier(QualifierTypes.Service, this.StartCall.Ecu, this.StartCall.Qualifier),
-                    new Qualifier(QualifierTypes.Service, this.StopCall.Ecu, this.StopCall.Qualifier),
-                    new Qualifier(QualifierTypes.Service, this.MonitorCall.Ecu, this.MonitorCall.Qualifier),
+                    new Qualifier(QualifierTypes.ServiceRoutine, this.StartCall.Ecu, this.StartCall.Qualifier),
+                    new Qualifier(QualifierTypes.ServiceRoutine, this.StopCall.Ecu, this.StopCall.Qualifier),
+                    new Qualifier(QualifierTypes.ServiceRoutine, this.MonitorCall.Ecu, this.MonitorCall.Qualifier),
                 });
 
                 result.AddRange(from sc in this.StartConditions select sc.Qualifier);

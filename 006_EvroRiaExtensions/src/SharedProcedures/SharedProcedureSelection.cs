@@ -203,7 +203,7 @@ namespace EvroRia.Extensions.SharedProcedures
                 // empty list gives false.
                 foreach (SharedProcedureBase procedure in comboBox.Items)
                 {
-                    if (procedure.State != State.Idle)
+                    if (procedure.State != State.Stopped)
                     {
                         anyProcedureInProgress = true;
                         break;

@@ -186,7 +186,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     OnServiceComplete(new SingleServiceResultEventArgs(service, exception));
                 }
 
-                this.State = State.Idle;
+                this.State = State.Stopped;
             }
         }
 

@@ -79,7 +79,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     // This writes into the caller's Gradient instance, defaulting it to the
                     // monitor service's output. It requires monitorCall to be non-null in this
                     // case.
-                    this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.Service, monitorCall.Ecu, monitorCall.Qualifier);
+                    this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutine, monitorCall.Ecu, monitorCall.Qualifier);
                 }
 
                 // The result is null when the created item is not a ServiceOutputDataItem.
@@ -125,8 +125,8 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             switch (this.State)
             {
-                case State.Ready:
-                case State.Running:
+                case State.Stopped:
+                case State.Started:
                     this.OnEnabledChanged(e);
                     break;
                 case State.Starting:
@@ -145,10 +145,10 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             switch (this.State)
             {
-                case State.Ready:
+                case State.Stopped:
                     this.OnEnabledChanged(e);
                     break;
-                case State.Running:
+                case State.Started:
                 case State.Starting:
                 case State.Stopping:
                     break;
@@ -220,9 +220,9 @@ namespace EvroRia.Extensions.SharedProcedures
                 // allowStopAlways. Starting and Stopping never allow it.
                 switch (this.State)
                 {
-                    case State.Running:
+                    case State.Started:
                         return (this.stopProcedure.CanStart);
-                    case State.Ready:
+                    case State.Stopped:
                         return (this.allowStopAlways && this.stopProcedure.CanStart);
                     default:
                         return false;
@@ -299,18 +299,18 @@ namespace EvroRia.Extensions.SharedProcedures
 
             if (e.Result == Result.Pass)
             {
-                this.State = State.Running;
+                this.State = State.Started;
                 this.monitorTimer.Start();
             }
             else
             {
-                this.State = State.Ready;
+                this.State = State.Stopped;
             }
         }
 
         private void monitorTimer_Tick(object sender, EventArgs e)
         {
-            if (this.State != State.Running)
+            if (this.State != State.Started)
             {
                 this.monitorTimer.Stop();
                 return;
@@ -339,7 +339,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
         private void monitorProcedure_ServiceComplete(object sender, SingleServiceResultEventArgs e)
         {
-            if (this.State != State.Running) return;
+            if (this.State != State.Started) return;
 
             if (this.reportProgress)
             {
@@ -366,15 +366,15 @@ namespace EvroRia.Extensions.SharedProcedures
                 var state = this.monitorGradient.GetState(this.monitorDataItem);
                 switch (state)
                 {
-                    case ValueState.None:
-                        eventArgs.Action = MonitorAction.RetryMonitor;
+                    case ValueState.Default:
+                        eventArgs.Action = MonitorAction.Continue;
                         break;
-                    case ValueState.Ready:
-                        eventArgs.Action = MonitorAction.InvokeStop;
+                    case ValueState.Ok:
+                        eventArgs.Action = MonitorAction.Stop;
                         this.Result = Result.Pass;
                         break;
                     default:
-                        eventArgs.Action = MonitorAction.InvokeStop;
+                        eventArgs.Action = MonitorAction.Stop;
                         this.Result = Result.Fail;
                         break;
                 }
@@ -420,9 +420,9 @@ namespace EvroRia.Extensions.SharedProcedures
         /// </summary>
         private void monitorProcedure_StartComplete(object sender, PassFailResultEventArgs e)
         {
-            if (this.State != State.Running) return;
+            if (this.State != State.Started) return;
 
-            if (this.CurrentMonitorAction == MonitorAction.RetryMonitor)
+            if (this.CurrentMonitorAction == MonitorAction.Continue)
             {
                 this.monitorTimer.Start();
             }
@@ -437,7 +437,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     this.ReportProgress(passthru.MonitorProcedure_ProgressReport_UnableToInvokeStopRoutine, true);
                     // On this path the stop routine is not run and StopComplete is not raised. The
                     // Result keeps the value set by the last gradient evaluation.
-                    this.State = State.Ready;
+                    this.State = State.Stopped;
                 }
             }
         }
@@ -497,7 +497,7 @@ namespace EvroRia.Extensions.SharedProcedures
             // StopComplete handlers see State Stopping. Ready is set only after they return.
             this.OnStopComplete(e);
 
-            this.State = State.Ready;
+            this.State = State.Stopped;
         }
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace EvroRia.Extensions.SharedProcedures
         /// </summary>
         public override ResultSource ResultSource
         {
-            get { return ResultSource.Manual; }
+            get { return ResultSource.FromStartCompleteThenStopComplete; }
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace EvroRia.Extensions.SharedProcedures
         private void startProcedure_EnabledChanged(object sender, EventArgs e)
         {
             // Availability changes are forwarded only while Ready.
-            if (State == State.Ready) this.OnEnabledChanged(e);
+            if (State == State.Stopped) this.OnEnabledChanged(e);
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace EvroRia.Extensions.SharedProcedures
         /// </summary>
         public override ResultSource ResultSource
         {
-            get { return ResultSource.Manual; }
+            get { return ResultSource.FromStartCompleteThenStopComplete; }
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     this.monitorItem = null;
                     // A running session whose data item disappears is ended with the current
                     // Result.
-                    if ((this.State == State.Running) && (newItem == null)) this.StopInternal();
+                    if ((this.State == State.Started) && (newItem == null)) this.StopInternal();
                 }
 
                 this.monitorItem = newItem;
@@ -203,7 +203,7 @@ namespace EvroRia.Extensions.SharedProcedures
         /// </summary>
         public override bool CanStop
         {
-            get { return (this.State == State.Running); }
+            get { return (this.State == State.Started); }
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace EvroRia.Extensions.SharedProcedures
                 // State must be Running before the synthetic update below, or the handler returns
                 // early. The update evaluates the current value immediately, so a value already
                 // Ready ends the run without waiting for a change.
-                this.State = State.Running;
+                this.State = State.Started;
                 this.timeoutTimer.Start();
 
                 var args = new ResultEventArgs((Exception)null);
@@ -282,7 +282,7 @@ namespace EvroRia.Extensions.SharedProcedures
             }
             else
             {
-                this.State = State.Ready;
+                this.State = State.Stopped;
             }
         }
 
@@ -291,7 +291,7 @@ namespace EvroRia.Extensions.SharedProcedures
         /// </summary>
         private void timeoutTimer_Tick(object sender, EventArgs e)
         {
-            if (this.State != State.Running)
+            if (this.State != State.Started)
             {
                 this.timeoutTimer.Stop();
                 return;
@@ -307,7 +307,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
         private void monitorItem_UpdateEvent(object sender, ResultEventArgs e)
         {
-            if (this.State != State.Running) return;
+            if (this.State != State.Started) return;
 
             var eventArgs = new MonitorDataItemResultEventArgs(sender as DataItem, e.Exception);
 
@@ -318,29 +318,29 @@ namespace EvroRia.Extensions.SharedProcedures
                 var state = this.monitorGradient.GetState(this.monitorItem);
                 switch (state)
                 {
-                    case ValueState.None:
-                        eventArgs.Action = MonitorAction.RetryMonitor;
+                    case ValueState.Default:
+                        eventArgs.Action = MonitorAction.Continue;
                         break;
-                    case ValueState.Ready:
-                        eventArgs.Action = MonitorAction.InvokeStop;
+                    case ValueState.Ok:
+                        eventArgs.Action = MonitorAction.Stop;
                         this.Result = Result.Pass;
                         break;
                     default:
-                        eventArgs.Action = MonitorAction.InvokeStop;
+                        eventArgs.Action = MonitorAction.Stop;
                         this.Result = Result.Fail;
                         break;
                 }
             }
             else
             {
-                eventArgs.Action = MonitorAction.InvokeStop;
+                eventArgs.Action = MonitorAction.Stop;
             }
 
             // Handlers may change Action before it is checked. Setting RetryMonitor keeps the run
             // going until the next update or the timeout.
             this.OnMonitorDataItemUpdated(eventArgs);
 
-            if (eventArgs.Action == MonitorAction.InvokeStop)
+            if (eventArgs.Action == MonitorAction.Stop)
             {
                 if (this.reportProgress)
                 {
@@ -389,7 +389,7 @@ namespace EvroRia.Extensions.SharedProcedures
             this.State = State.Stopping;
             this.timeoutTimer.Stop();
             this.OnStopComplete(new PassFailResultEventArgs(this.Result, null));
-            this.State = State.Ready;
+            this.State = State.Stopped;
         }
 
         private static readonly object EventStartServiceComplete = new object();

@@ -24,7 +24,7 @@ namespace EvroRia.Extensions.SharedProcedures
             {
                 // State is set before the call so a completion raised during Start is not ignored
                 // by the State checks.
-                State = State.Start;
+                State = State.Starting;
                 startProcedure.Start();
             }
             catch (Exception ex)
@@ -36,7 +36,7 @@ namespace EvroRia.Extensions.SharedProcedures
         private void OnStartServiceComplete(object sender, SingleServiceResultEventArgs e)
         {
             // Do not do anything if we are not in start state.
-            if (State == State.Start)
+            if (State == State.Starting)
             {
                 OnStartServiceComplete(e);
             }
@@ -78,7 +78,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
         private void OnStartProcedureComplete(object sender, PassFailResultEventArgs e)
         {
-            if (State == State.Start)
+            if (State == State.Starting)
             {
                 // StartComplete is raised before State changes, so handlers still see Start.
                 OnStartComplete(e);
@@ -86,11 +86,11 @@ namespace EvroRia.Extensions.SharedProcedures
                 if (e.Result == Result.Pass)
                 {
                     // With startIsTerminal, a passing start goes to Idle instead of Done.
-                    State = (this.startIsTerminal == true) ? State.Idle : State.Done;
+                    State = (this.startIsTerminal == true) ? State.Stopped : State.Started;
                 }
                 else
                 {
-                    State = State.Idle;
+                    State = State.Stopped;
                 }
             }
         }
@@ -101,7 +101,7 @@ namespace EvroRia.Extensions.SharedProcedures
             {
                 // State is set to Stop first, because OnStopProcedureComplete and
                 // OnStopServiceComplete ignore events in any other state.
-                State = State.Stop;
+                State = State.Stopping;
                 // The stop service runs as a Start of the stop child. Its StartComplete arrives in
                 // OnStopProcedureComplete.
                 stopProcedure.Start();
@@ -115,7 +115,7 @@ namespace EvroRia.Extensions.SharedProcedures
         private void OnStopServiceComplete(object sender, SingleServiceResultEventArgs e)
         {
             // Do not do anything if we are not in stop state.
-            if (State == State.Stop)
+            if (State == State.Stopping)
             {
                 OnStopServiceComplete(e);
             }
@@ -148,12 +148,12 @@ namespace EvroRia.Extensions.SharedProcedures
         private void OnStopProcedureComplete(object sender, PassFailResultEventArgs e)
         {
             // Do not do anything if we are not in stop state.
-            if (State == State.Stop)
+            if (State == State.Stopping)
             {
                 // StopComplete is raised while State is still Stop, and State becomes Idle
                 // afterwards.
                 OnStopComplete(e);
-                State = State.Idle;
+                State = State.Stopped;
             }
         }
 
@@ -245,7 +245,7 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             // Stopping is allowed only when the stop service can start and no start or stop is in
             // progress (State is Done or Idle).
-            get { return (stopProcedure.CanStart == true) && ((State == State.Done) || (State == State.Idle)); }
+            get { return (stopProcedure.CanStart == true) && ((State == State.Started) || (State == State.Stopped)); }
         }
 
         public override bool CanStart
