@@ -66,7 +66,7 @@ namespace SapiLayer1
             });
         }
 
-        internal Exception ExecuteNow()
+        internal Exception ExecuteNow(string call = null)
         {
             Exception error = null;
             try
@@ -111,7 +111,7 @@ namespace SapiLayer1
                     handler(this, result);
                 }
 
-                Owner.RaiseServiceComplete(this, result);
+                Owner.RaiseServiceComplete(call ?? Qualifier, result);
             });
             return error;
         }
@@ -177,7 +177,7 @@ namespace SapiLayer1
             items = definitions.Select(d => new Service(this, channel, d)).ToList();
         }
 
-        /// <summary>Raised when any of these services completes (sender: the service).</summary>
+        /// <summary>Raised when any of these services completes (sender: the call as Execute was given it, or the qualifier).</summary>
         public event ServiceCompleteEventHandler ServiceCompleteEvent;
 
         public Service this[int index]
@@ -230,7 +230,7 @@ namespace SapiLayer1
                         call.Key.InputValues.ParseValues(call.Value);
                     }
 
-                    Exception error = call.Key.ExecuteNow();
+                    Exception error = call.Key.ExecuteNow(call.Value);
                     if (error != null)
                     {
                         if (synchronous)
@@ -244,12 +244,12 @@ namespace SapiLayer1
             });
         }
 
-        internal void RaiseServiceComplete(Service service, ResultEventArgs result)
+        internal void RaiseServiceComplete(string call, ResultEventArgs result)
         {
             ServiceCompleteEventHandler handler = ServiceCompleteEvent;
             if (handler != null)
             {
-                handler(service, result);
+                handler(call, result);
             }
         }
     }
