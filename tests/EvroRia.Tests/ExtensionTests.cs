@@ -1,49 +1,70 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using EvroRia.Common;
+using EvroRia.Common.Status;
 using EvroRia.Extensions;
+using EvroRia.Extensions.FakeInstruments;
+using EvroRia.Extensions.SharedProcedures;
+using SapiLayer1;
 using Xunit;
 
 namespace EvroRia.Tests
 {
     /// <summary>
-    /// Extensions (006) as a user puts them into ApplicationData/Extensions: the samples in Data/Extensions (a fake
-    /// instrument, a shared procedure), written as .extension files and compiled at start.
+    /// The samples in Data/Extensions (a fake instrument, a shared procedure) as their author writes them into
+    /// ApplicationData/Extensions: as .extension files, compiled by the first start (the host's start-up step).
     /// </summary>
-    public class ExtensionTests : IDisposable
+    public sealed class InstalledExtensions : IDisposable
     {
-        private static readonly string TestDirectory = Path.GetDirectoryName(typeof(ExtensionTests).Assembly.Location);
+        public static readonly string TestDirectory = Path.GetDirectoryName(typeof(InstalledExtensions).Assembly.Location);
 
-        private readonly string extensions = Directories.DrumrollExtensions;
+        public static readonly string Folder = Directories.DrumrollExtensions;
+
+        public const string FakeInstruments = "EstimatedInstruments";
+
+        public static readonly string SharedProcedures = Path.Combine("SharedProcedures", "EngineProcedures");
+
+        public InstalledExtensions()
+        {
+            Install(FakeInstruments);
+            Install(SharedProcedures);
+            Start();
+        }
 
         public void Dispose()
         {
-            foreach (string name in new[] { "EstimatedInstruments", "Broken", Path.Combine("SharedProcedures", "EngineProcedures") })
+            foreach (string name in new[] { FakeInstruments, SharedProcedures, "Broken" })
             {
                 foreach (string extension in new[] { ".cs", ".extension", ".dll", ".dll.mdb", ".pdb" })
                 {
-                    File.Delete(Path.Combine(extensions, name + extension));
+                    File.Delete(Path.Combine(Folder, name + extension));
                 }
             }
         }
 
-        /// <summary>Writes a sample (its .cs form) as the .extension file the program reads, as its author does.</summary>
-        private string Install(string sample)
+        /// <summary>The sample's source with the program's assemblies named where the tests have them.</summary>
+        public static string Source(string sample)
         {
-            string source = Path.Combine(extensions, sample + ".cs");
-            Directory.CreateDirectory(Path.GetDirectoryName(source));
-            // The program compiles references from its own folder; the tests' program folder is the runner's, so the
-            // program's assemblies are named where the tests have them.
-            File.WriteAllText(source, File.ReadAllText(Path.Combine(TestDirectory, "Data", "Extensions", sample + ".cs"))
+            // The program compiles references from its own folder; the tests' program folder is the runner's.
+            return File.ReadAllText(Path.Combine(TestDirectory, "Data", "Extensions", sample + ".cs"))
                 .Replace("<Reference>EvroRia.dll", "<Reference>" + Path.Combine(TestDirectory, "EvroRia.dll"))
-                .Replace("<Reference>SapiLayer1.dll", "<Reference>" + Path.Combine(TestDirectory, "SapiLayer1.dll")));
-            Signed(() => ExtensionLoader.Create(source).WriteExtension());
-            File.Delete(source);
+                .Replace("<Reference>SapiLayer1.dll", "<Reference>" + Path.Combine(TestDirectory, "SapiLayer1.dll"));
+        }
 
-            return Path.ChangeExtension(source, ".extension");
+        /// <summary>Writes the source (the .cs form) as the .extension file the program reads, as its author does.</summary>
+        public static string Install(string name, string source = null)
+        {
+            string path = Path.Combine(Folder, name + ".cs");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, source ?? Source(name));
+            Signed(() => ExtensionLoader.Create(path).WriteExtension());
+            File.Delete(path);
+            return Path.ChangeExtension(path, ".extension");
         }
 
         /// <summary>
@@ -51,7 +72,7 @@ namespace EvroRia.Tests
         /// whose folder is here the runner's: for the start, the first domain's folder is the tests' (as the program's
         /// folder holds EvroRia.dll).
         /// </summary>
-        private static void Start()
+        public static void Start()
         {
             AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
             string runner = setup.ApplicationBase;
@@ -64,6 +85,14 @@ namespace EvroRia.Tests
             {
                 setup.ApplicationBase = runner;
             }
+        }
+
+        /// <summary>What 011 loads from the compiled extensions, loaded anew as at the program's start.</summary>
+        public static void LoadAnew()
+        {
+            FakeInstrumentManager.GlobalInstance.Dispose();
+            typeof(FakeInstrumentManager).GetField("globalInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(SharedProcedureBase).GetField("availableProcedures", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         /// <summary>
@@ -84,19 +113,111 @@ namespace EvroRia.Tests
             Directory.SetCurrentDirectory(current);
             Assert.Null(error);
         }
+    }
+
+    public class ExtensionTests : IClassFixture<InstalledExtensions>, IDisposable
+    {
+        private static string Library(string name)
+        {
+            return Path.Combine(InstalledExtensions.Folder, name + ".dll");
+        }
+
+        public void Dispose()
+        {
+            TestForms.CloseConnections();
+        }
 
         [Fact]
-        public void AnExtensionIsCompiledAtTheFirstStartAndNotAtTheNext()
+        public void ExtensionsCompiledAtTheFirstStartAreLoadedAndNotCompiledAgainAtTheNext()
         {
-            string extension = Install("EstimatedInstruments");
-            string assembly = Path.ChangeExtension(extension, ".dll");
-            Start();
-            Assert.True(File.Exists(assembly));
-            DateTime compiled = File.GetLastWriteTimeUtc(assembly);
-            Assert.Equal(typeof(ExtensionLibrary).Assembly.GetName().Version, AssemblyName.GetAssemblyName(assembly).Version);
+            string fakeInstruments = Library(InstalledExtensions.FakeInstruments);
+            DateTime compiled = File.GetLastWriteTimeUtc(fakeInstruments);
+            Assert.Equal(typeof(ExtensionLibrary).Assembly.GetName().Version, AssemblyName.GetAssemblyName(fakeInstruments).Version);
+            Assert.True(File.Exists(Library(InstalledExtensions.SharedProcedures)));
 
-            Start();
-            Assert.Equal(compiled, File.GetLastWriteTimeUtc(assembly));
+            InstalledExtensions.Start();
+            Assert.Equal(compiled, File.GetLastWriteTimeUtc(fakeInstruments));
+
+            InstalledExtensions.LoadAnew();
+            Assert.Contains(new Qualifier(QualifierTypes.FakeInstrument, FakeInstrumentManager.FakeEcuName, "Oil_Coolant_Temperature_Difference"),
+                FakeInstrumentManager.GlobalInstance.FakeInstrumentQualifiers);
+            Assert.Contains("SP_FastIdle", SharedProcedureBase.AvailableProcedures.Qualifiers);
+        }
+
+        [Fact]
+        public void AnExtensionWhoseSourceChangedIsCompiledAgain()
+        {
+            string library = Library(InstalledExtensions.FakeInstruments);
+            DateTime compiled = File.GetLastWriteTimeUtc(library);
+            InstalledExtensions.Install(InstalledExtensions.FakeInstruments,
+                InstalledExtensions.Source(InstalledExtensions.FakeInstruments).Replace("Oil_Coolant_Temperature_Difference", "Oil_Coolant_Difference"));
+
+            InstalledExtensions.Start();
+
+            Assert.NotEqual(compiled, File.GetLastWriteTimeUtc(library));
+            Assert.NotNull(Assembly.Load(File.ReadAllBytes(library)).GetType("EstimatedInstrumentFactory"));
+            InstalledExtensions.Install(InstalledExtensions.FakeInstruments);
+            InstalledExtensions.Start();
+        }
+
+        [Fact]
+        public void ABrokenExtensionIsReportedAndTheOthersStillCompile()
+        {
+            // Written as a plain .extension (which the program reads too): its source does not compile.
+            string broken = Path.Combine(InstalledExtensions.Folder, "Broken.extension");
+            string source = "public class Broken : IUnknownFactory { }";
+            File.WriteAllText(broken, "<ExtensionLibrary><FileInfo><Version>1</Version></FileInfo><References /><Source>"
+                + BitConverter.ToString(Encoding.UTF8.GetBytes(source)).Replace("-", string.Empty) + "</Source></ExtensionLibrary>");
+            string sharedProcedures = Library(InstalledExtensions.SharedProcedures);
+            File.Delete(sharedProcedures);
+            List<StatusMessage> reported = new List<StatusMessage>();
+            EventHandler<MessageEventArgs> report = (sender, e) => reported.Add(e.Message);
+            StatusLog.NewMessage += report;
+            try
+            {
+                InstalledExtensions.Start();
+            }
+            finally
+            {
+                StatusLog.NewMessage -= report;
+            }
+
+            Assert.False(File.Exists(Path.ChangeExtension(broken, ".dll")));
+            Assert.Contains(reported, m => m.MessageType == StatusMessageType.Error && m.Text.Contains("IUnknownFactory"));
+            Assert.True(File.Exists(sharedProcedures));
+        }
+
+        [Fact]
+        public void TheExtensionsFakeInstrumentComputesFromTheVehiclesInstruments()
+        {
+            InstalledExtensions.LoadAnew();
+            SapiManager.GlobalInstance.RefreshAutoConnect();
+            Instrument oil = Sample("TCM01T", "DT_Transmission_Oil_Temperature");
+            Instrument coolant = Sample("MCM21T", "DT_AS014_Coolant_Temperature");
+
+            DataItem difference = DataItem.Create(new Qualifier(QualifierTypes.FakeInstrument, FakeInstrumentManager.FakeEcuName, "Oil_Coolant_Temperature_Difference"),
+                SapiManager.GlobalInstance.ActiveChannels);
+
+            Assert.Equal((double)oil.InstrumentValues.Current.Value - (double)coolant.InstrumentValues.Current.Value, (double)difference.RawValue, 6);
+            Assert.Equal("degC", difference.RawUnits);
+        }
+
+        /// <summary>Samples the instrument once, then leaves its value as it is.</summary>
+        private static Instrument Sample(string ecu, string qualifier)
+        {
+            Instrument instrument = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == ecu).Instruments[qualifier];
+            using (ManualResetEventSlim sampled = new ManualResetEventSlim())
+            {
+                InstrumentUpdateEventHandler handler = (sender, e) => sampled.Set();
+                instrument.InstrumentUpdateEvent += handler;
+                instrument.Marked = true;
+                Assert.True(sampled.Wait(TimeSpan.FromSeconds(10)));
+                instrument.Marked = false;
+                instrument.InstrumentUpdateEvent -= handler;
+            }
+
+            Thread.Sleep(200);
+            return instrument;
         }
     }
 }
