@@ -141,7 +141,11 @@ namespace EvroRia.Tests
             InstalledExtensions.LoadAnew();
             Assert.Contains(new Qualifier(QualifierTypes.FakeInstrument, FakeInstrumentManager.FakeEcuName, "Oil_Coolant_Temperature_Difference"),
                 FakeInstrumentManager.GlobalInstance.FakeInstrumentQualifiers);
-            Assert.Contains("SP_FastIdle", SharedProcedureBase.AvailableProcedures.Qualifiers);
+            using (SharedProcedureBase fastIdle = SharedProcedureBase.AvailableProcedures["SP_FastIdle"])
+            {
+                Assert.IsType<StartStopServiceSharedProcedure>(fastIdle);
+                Assert.Equal("Fast Idle", fastIdle.Name);
+            }
         }
 
         [Fact]
@@ -218,6 +222,193 @@ namespace EvroRia.Tests
 
             Thread.Sleep(200);
             return instrument;
+        }
+    }
+}
+
+namespace EvroRia.Tests
+{
+    using System.Windows.Forms;
+    using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
+
+    /// <summary>
+    /// Each kind of shared procedure (006) run against the stand-in's services. As in the program, the channels are
+    /// connected on a thread with a Windows Forms synchronization context, where their events and the procedures'
+    /// timers arrive while the test pumps messages.
+    /// </summary>
+    public class SharedProcedureTests : IDisposable
+    {
+        private readonly SynchronizationContext previous = SynchronizationContext.Current;
+
+        public SharedProcedureTests()
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            SapiManager.GlobalInstance.RefreshAutoConnect();
+        }
+
+        public void Dispose()
+        {
+            TestForms.CloseConnections();
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+
+        private static Service Service(string qualifier)
+        {
+            return SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T").Services[qualifier];
+        }
+
+        private static ServiceCall Call(string qualifier, params string[] inputs)
+        {
+            return new ServiceCall("MCM21T", qualifier, inputs);
+        }
+
+        /// <summary>What a run of a procedure reported.</summary>
+        private sealed class Run
+        {
+            public PassFailResultEventArgs Started;
+            public PassFailResultEventArgs Stopped;
+        }
+
+        /// <summary>Starts the procedure and waits until it has left Starting.</summary>
+        private static Run Start(SharedProcedureBase procedure)
+        {
+            Run run = new Run();
+            procedure.StartComplete += (sender, e) => run.Started = e;
+            procedure.StopComplete += (sender, e) => run.Stopped = e;
+            procedure.Start();
+            Assert.True(TestForms.Pump(() => procedure.State != State.Starting));
+            return run;
+        }
+
+        /// <summary>Waits until the procedure has stopped (stopping it first if asked); gives its StopComplete.</summary>
+        private static PassFailResultEventArgs Stopped(SharedProcedureBase procedure, Run run, bool stop)
+        {
+            if (stop)
+            {
+                procedure.Stop();
+            }
+
+            Assert.True(TestForms.Pump(() => run.Stopped != null && procedure.State == State.Stopped));
+            return run.Stopped;
+        }
+
+        [Fact]
+        public void ASingleServiceRunsItsServiceAndPasses()
+        {
+            using (SingleServiceSharedProcedure procedure = new SingleServiceSharedProcedure("Cutout", "SP_Cutout", Call("RT_Cylinder_Cutout", "Cylinder=2"), false))
+            {
+                SingleServiceResultEventArgs service = null;
+                procedure.ServiceComplete += (sender, e) => service = e;
+
+                Assert.Equal(Result.Pass, Start(procedure).Started.Result);
+                Assert.Equal(State.Stopped, procedure.State);
+                Assert.Equal(2.0, Convert.ToDouble(service.Service.OutputValues[0].Value));
+            }
+        }
+
+        [Fact]
+        public void ASingleServiceWhoseServiceIsRefusedFails()
+        {
+            using (SingleServiceSharedProcedure procedure = new SingleServiceSharedProcedure("Speed", "SP_Speed", Call("RT_Set_Engine_Speed", "Speed=3000"), true))
+            {
+                PassFailResultEventArgs result = Start(procedure).Started;
+
+                Assert.Equal(Result.Fail, result.Result);
+                Assert.Equal(0x31, ((CaesarException)result.Exception).NegativeResponseCode);
+                Assert.Equal(State.Stopped, procedure.State);
+                Assert.True(procedure.CanStart);
+            }
+        }
+
+        [Fact]
+        public void AStartStopServiceStartsThenStopsOnRequest()
+        {
+            using (StartStopServiceSharedProcedure procedure = new StartStopServiceSharedProcedure("Fast Idle", "SP_FastIdle",
+                Call("RT_Set_Engine_Speed", "Speed=1200", "Hold=1"), Call("RT_Cancel_Engine_Speed")))
+            {
+                Run run = Start(procedure);
+                Assert.Equal(Result.Pass, run.Started.Result);
+                Assert.Equal(State.Started, procedure.State);
+                Assert.Equal(1200.0, Convert.ToDouble(Service("RT_Set_Engine_Speed").OutputValues[0].Value));
+                Assert.True(procedure.CanStop);
+
+                Assert.Equal(Result.Pass, Stopped(procedure, run, true).Result);
+            }
+        }
+
+        [Fact]
+        public void AStartMonitorStopServiceMonitorsUntilItsGradientIsOkThenStops()
+        {
+            using (StartMonitorStopServiceSharedProcedure procedure = new StartMonitorStopServiceSharedProcedure("Oil Check", "SP_OilCheck",
+                Call("RT_Set_Engine_Speed", "Speed=1200", "Hold=1"), Call("RT_Read_Oil_Pressure_kPa_to_psi"), Call("RT_Cancel_Engine_Speed"),
+                50, Gradient.FromString("(Default),(30,Ok)"), false, null, true))
+            {
+                List<string> progress = new List<string>();
+                procedure.ProgressReport += (sender, e) => progress.Add(e.Message);
+
+                Run run = Start(procedure);
+                Assert.Equal(Result.Pass, run.Started.Result);
+                Assert.Equal(Result.Pass, Stopped(procedure, run, false).Result);
+                Assert.Equal(Result.Pass, procedure.Result);
+                Assert.Equal(ResultSource.FromStartCompleteThenStopComplete, procedure.ResultSource);
+                Assert.Contains("Operation stopped.", progress);
+            }
+        }
+
+        [Fact]
+        public void AStartServiceMonitorDataItemPassesWhenTheInstrumentReachesItsGradient()
+        {
+            Qualifier engineSpeed = new Qualifier(QualifierTypes.Instrument, "MCM21T", "DT_AS010_Engine_Speed");
+            Instrument instrument = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T").Instruments[engineSpeed.Name];
+            instrument.Marked = true;
+            Assert.True(TestForms.Pump(() => instrument.InstrumentValues.Current != null));
+            using (StartServiceMonitorDataItemSharedProcedure procedure = new StartServiceMonitorDataItemSharedProcedure("Speed Check", "SP_SpeedCheck",
+                Call("RT_Set_Engine_Speed", "Speed=1200"), engineSpeed, 5000, Gradient.FromString("(Default),(500,Ok)"), null, false))
+            {
+                Run run = Start(procedure);
+                Assert.Equal(Result.Pass, run.Started.Result);
+                Assert.Equal(Result.Pass, Stopped(procedure, run, false).Result);
+            }
+
+            instrument.Marked = false;
+        }
+
+        [Fact]
+        public void ASequencedProcedureStartsItsProceduresInTurn()
+        {
+            using (SequencedSharedProcedure procedure = new SequencedSharedProcedure("Cutouts", "SP_Cutouts", true, new SharedProcedureBase[]
+                {
+                    new SingleServiceSharedProcedure("Cutout 3", "SP_Cutout3", Call("RT_Cylinder_Cutout", "Cylinder=3"), false),
+                    new SingleServiceSharedProcedure("Cutout 4", "SP_Cutout4", Call("RT_Cylinder_Cutout", "Cylinder=4"), false)
+                }))
+            {
+                Assert.Equal(Result.Pass, Start(procedure).Started.Result);
+                Assert.Equal(State.Started, procedure.State);
+                Assert.Equal(4.0, Convert.ToDouble(Service("RT_Cylinder_Cutout").OutputValues[0].Value));
+            }
+        }
+
+        [Fact]
+        public void ALinearSequencedProcedureRunsEachProcedureToItsEndAndPasses()
+        {
+            List<string> ran = new List<string>();
+            SharedProcedureBase[] steps =
+            {
+                new StartStopServiceSharedProcedure("Fast Idle", "SP_FastIdle", Call("RT_Set_Engine_Speed", "Speed=1200", "Hold=1"), Call("RT_Cancel_Engine_Speed"), true, null),
+                new SingleServiceSharedProcedure("Cutout 5", "SP_Cutout5", Call("RT_Cylinder_Cutout", "Cylinder=5"), false)
+            };
+            foreach (SharedProcedureBase step in steps)
+            {
+                step.StartComplete += (sender, e) => ran.Add(((SharedProcedureBase)sender).Name);
+            }
+
+            using (LinearSequencedSharedProcedure procedure = new LinearSequencedSharedProcedure("Check", "SP_Check", steps, null, true))
+            {
+                Run run = Start(procedure);
+                Assert.Null(run.Started.Exception);
+                Assert.Equal(Result.Pass, Stopped(procedure, run, false).Result);
+                Assert.Equal(new[] { "Fast Idle", "Cutout 5" }, ran);
+            }
         }
     }
 }

@@ -195,7 +195,7 @@ namespace EvroRia.Extensions.SharedProcedures
 					{
 						// The gradient follows the monitor service in every mode, not only at
 						// design time.
-						this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutine, this.monitorCall.Ecu, this.monitorCall.Qualifier);
+						this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutineOutput, this.monitorCall.Ecu, this.monitorCall.Qualifier);
 						if (this.DesignMode && !this.suspended)
 						{
 							this.MatchOtherInputs(this.monitorCall);
@@ -301,7 +301,7 @@ namespace EvroRia.Extensions.SharedProcedures
                 }
                 this.monitorGradient = value;
                 // A replacement gradient is pointed at the current monitor call.
-                this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutine, this.monitorCall.Ecu, this.monitorCall.Qualifier);
+                this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutineOutput, this.monitorCall.Ecu, this.monitorCall.Qualifier);
             }
         }
         /// <summary>

@@ -79,7 +79,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     // This writes into the caller's Gradient instance, defaulting it to the
                     // monitor service's output. It requires monitorCall to be non-null in this
                     // case.
-                    this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutine, monitorCall.Ecu, monitorCall.Qualifier);
+                    this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutineOutput, monitorCall.Ecu, monitorCall.Qualifier);
                 }
 
                 // The result is null when the created item is not a ServiceOutputDataItem.
