@@ -45,6 +45,14 @@ namespace EvroRia.Tests
                     File.Delete(Path.Combine(Folder, name + extension));
                 }
             }
+
+            foreach (string folder in new[] { Path.Combine(Folder, "SharedProcedures"), Folder })
+            {
+                if (!Directory.EnumerateFileSystemEntries(folder).Any())
+                {
+                    Directory.Delete(folder);
+                }
+            }
         }
 
         /// <summary>The sample's source with the program's assemblies named where the tests have them.</summary>
@@ -204,6 +212,51 @@ namespace EvroRia.Tests
 
             Assert.Equal((double)oil.InstrumentValues.Current.Value - (double)coolant.InstrumentValues.Current.Value, (double)difference.RawValue, 6);
             Assert.Equal("degC", difference.RawUnits);
+        }
+
+        [Fact]
+        public void TheExtensionsProcedureIsStartedAndStoppedFromItsDropDownAndButtons()
+        {
+            InstalledExtensions.LoadAnew();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+            try
+            {
+                SapiManager.GlobalInstance.RefreshAutoConnect();
+                using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+                using (SharedProcedureIntegrationComponent integration = new SharedProcedureIntegrationComponent())
+                {
+                    SharedProcedureSelection selection = new SharedProcedureSelection();
+                    System.Windows.Forms.Button startStop = new System.Windows.Forms.Button();
+                    System.Windows.Forms.Label status = new System.Windows.Forms.Label();
+                    Windows.Forms.Diagnostics.Panels.Instruments.Checkmark canStart = new Windows.Forms.Diagnostics.Panels.Instruments.Checkmark();
+                    form.Controls.AddRange(new System.Windows.Forms.Control[] { selection, startStop, status, canStart });
+                    form.Show();
+                    selection.SharedProcedureQualifiers = new Utilities.SubjectCollection(new[] { "SP_FastIdle" });
+                    integration.ProcedureStatusMessageTarget = status;
+                    integration.ProcedureStatusStateTarget = canStart;
+                    integration.StartStopButton = startStop;
+                    integration.ProceduresDropDown = selection;
+
+                    Assert.Equal("Fast Idle", selection.SelectedProcedure.Name);
+                    Assert.True(startStop.Enabled);
+                    Assert.Equal("Start", startStop.Text);
+                    Assert.StartsWith("Fast Idle", status.Text);
+                    Assert.True(canStart.Checked);
+
+                    startStop.PerformClick();
+                    Assert.True(TestForms.Pump(() => selection.SelectedProcedure.State == State.Started && startStop.Text == "Stop"));
+                    Assert.Equal(1200.0, Convert.ToDouble(SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T").Services["RT_Set_Engine_Speed"].OutputValues[0].Value));
+
+                    startStop.PerformClick();
+                    Assert.True(TestForms.Pump(() => selection.SelectedProcedure.State == State.Stopped && startStop.Text == "Start"));
+                }
+            }
+            finally
+            {
+                TestForms.CloseConnections();
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
         }
 
         /// <summary>Samples the instrument once, then leaves its value as it is.</summary>

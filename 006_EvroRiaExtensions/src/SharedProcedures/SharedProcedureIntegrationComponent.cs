@@ -5,6 +5,7 @@ using System.Globalization;
 using EvroRia.Common;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
 using Checkmark = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Checkmark;
+using Label = System.Windows.Forms.Label;
 using System.Diagnostics.CodeAnalysis;
 
 namespace EvroRia.Extensions.SharedProcedures
