@@ -30,6 +30,8 @@ namespace EvroRia.Tests
             Assert.Equal("<Value>secret</Value>", EncryptionProvider.Decrypt(encrypted));
             // SettingsXmlDocument skips a node whose value does not decrypt.
             Assert.ThrowsAny<CryptographicException>(() => EncryptionProvider.Decrypt("plain value"));
+            // One character changed in the first block decrypts to garbage, which the checksum refuses.
+            Assert.ThrowsAny<CryptographicException>(() => EncryptionProvider.Decrypt((encrypted[0] == 'A' ? "B" : "A") + encrypted.Substring(1)));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using EvroRia.Common;
 using EvroRia.Interfaces;
 using EvroRia.Settings;
@@ -66,6 +67,28 @@ namespace EvroRia.Tests
                 File.WriteAllText(path, "<DrumrollXmlDocument />");
                 SettingsXmlDocument.Deserialize(path, out errors);
                 Assert.Contains(errors.ToArray(), e => e is System.Xml.XmlException);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void DamagedEncryptedSettingIsLeftOutWhileTheOthersRead()
+        {
+            string path = Path.GetTempFileName();
+            string name = EvroRia.Security.Cryptography.EncryptionProvider.Encrypt("A damaged setting of two cipher blocks");
+            try
+            {
+                File.WriteAllText(path, "<DrumrollXmlDocument xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"settings_1.xsd\">" +
+                    "<Object type=\"EvroRia.Settings.SettingInformation, EvroRia\"><Property name=\"Name\">" + (name[0] == 'A' ? "B" : "A") + name.Substring(1) + "</Property>" +
+                    "<Property name=\"Group\">" + EvroRia.Security.Cryptography.EncryptionProvider.Encrypt("Tests") + "</Property><Property name=\"Encrypt\">True</Property></Object>" +
+                    "<Object type=\"EvroRia.Settings.SettingInformation, EvroRia\"><Property name=\"Name\">Plain</Property><Property name=\"Group\">Tests</Property></Object></DrumrollXmlDocument>");
+                ArrayList errors;
+                ArrayList stored = SettingsXmlDocument.Deserialize(path, out errors);
+                Assert.Equal(new[] { null, "Plain" }, stored.Cast<SettingInformation>().Select(info => info.Name));
+                Assert.Equal("Tests", ((SettingInformation)stored[0]).Group);
             }
             finally
             {

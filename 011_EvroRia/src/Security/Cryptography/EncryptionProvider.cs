@@ -28,11 +28,16 @@ namespace EvroRia.Security.Cryptography
         /// </summary>
         public static string Encrypt(string value)
         {
-            return Convert.ToBase64String(CodeBytes(Encoding.UTF8.GetBytes(value), 0, true, StringKey));
+            byte[] text = Encoding.UTF8.GetBytes(value);
+            byte[] data = new byte[ChecksumLength + text.Length];
+            Checksum(text, 0).CopyTo(data, 0);
+            text.CopyTo(data, ChecksumLength);
+            return Convert.ToBase64String(CodeBytes(data, 0, true, StringKey));
         }
 
         /// <summary>
-        /// Throws CryptographicException for text that Encrypt did not make, Base64 errors included.
+        /// Throws CryptographicException for text that Encrypt did not make or that was damaged since (the
+        /// text carries its SHA-256 checksum), Base64 errors included.
         /// </summary>
         public static string Decrypt(string value)
         {
@@ -46,7 +51,23 @@ namespace EvroRia.Security.Cryptography
                 throw new CryptographicException(ex.Message, ex);
             }
 
-            return Encoding.UTF8.GetString(CodeBytes(data, 0, false, StringKey));
+            byte[] text = CodeBytes(data, 0, false, StringKey);
+            if (text.Length < ChecksumLength || Convert.ToBase64String(Checksum(text, ChecksumLength)) != Convert.ToBase64String(text, 0, ChecksumLength))
+            {
+                throw new CryptographicException("The encrypted text is damaged.");
+            }
+
+            return Encoding.UTF8.GetString(text, ChecksumLength, text.Length - ChecksumLength);
+        }
+
+        private const int ChecksumLength = 32;
+
+        private static byte[] Checksum(byte[] data, int offset)
+        {
+            using (SHA256 sha = SHA256.Create())
+            {
+                return sha.ComputeHash(data, offset, data.Length - offset);
+            }
         }
 
         /// <summary>
