@@ -22,6 +22,15 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void LocalizedFoldersAreTheUiCulturesOwn()
+        {
+            // Under LANG=C the UI culture is the invariant one, named "", and a localized folder is its root itself.
+            string troubleshooting = EvroRia.Common.Directories.LocalizedTroubleshooting(System.Globalization.CultureInfo.CurrentUICulture);
+            Assert.Equal("en-US", Path.GetFileName(troubleshooting));
+            Assert.Equal("Troubleshooting", Path.GetFileName(Path.GetDirectoryName(troubleshooting)));
+        }
+
+        [Fact]
         public void LinkMapIsCheckedAgainstItsEmbeddedSchema()
         {
             LinkCollection links = ReadMap(
