@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using EvroRia.Common;
+using EvroRia.Interfaces;
+using EvroRia.Reflection;
+using EvroRia.Windows.Forms;
+
+namespace EvroRia.ContainerApplication
+{
+    /// <summary>
+    /// The host's main window: a places bar filled from the [assembly: Panel] attributes of EvroRia.dll, the chosen
+    /// place's view beside it, and the menu strip into which the shown view's menu proxy merges its menu.
+    /// </summary>
+    public sealed class ContainerForm : Form, IContainerApplication
+    {
+        private readonly MenuStrip menu = new MenuStrip();
+        private readonly PlacesBar placesBar = new PlacesBar();
+        private readonly Panel content = new Panel();
+        private readonly Dictionary<IPlace, PanelAttribute> panels = new Dictionary<IPlace, PanelAttribute>();
+        private readonly Dictionary<IPlace, IMenuProxy> proxies = new Dictionary<IPlace, IMenuProxy>();
+        private readonly Dictionary<IPlace, Control> views = new Dictionary<IPlace, Control>();
+        private IMenuProxy mergedProxy;
+
+        public ContainerForm()
+        {
+            Text = ApplicationInformation.ProductName;
+            Size = new System.Drawing.Size(1024, 700);
+            content.Dock = DockStyle.Fill;
+            placesBar.Dock = DockStyle.Left;
+            Controls.Add(content);
+            Controls.Add(placesBar);
+            Controls.Add(menu);
+            MainMenuStrip = menu;
+
+            foreach (PanelAttribute panel in typeof(PanelAttribute).Assembly.GetCustomAttributes(typeof(PanelAttribute), false))
+            {
+                if (ApplicationInformation.IsViewVisible(panel.PositionIdentifier))
+                {
+                    IPlace place = placesBar.Add(panel);
+                    panels.Add(place, panel);
+                    if (panel.MenuProxy != null)
+                    {
+                        PropertyInfo global = panel.MenuProxy.GetProperty("GlobalInstance", BindingFlags.Public | BindingFlags.Static);
+                        IMenuProxy proxy = (IMenuProxy)(global != null ? global.GetValue(null, null) : Activator.CreateInstance(panel.MenuProxy));
+                        proxy.ContainerApplication = this;
+                        proxy.Place = place;
+                        proxies.Add(place, proxy);
+                    }
+                }
+            }
+
+            placesBar.Width = Math.Max(placesBar.IdealWidth, 120);
+            placesBar.SelectionChange += (sender, e) => ShowPlace(e.Place);
+            placesBar.SelectionClick += (sender, e) => ShowPlace(e.Place);
+            if (placesBar.SelectedIndex >= 0)
+            {
+                ShowPlace(placesBar.Places[placesBar.SelectedIndex]);
+            }
+        }
+
+        public PlacesBar PlacesBar
+        {
+            get { return placesBar; }
+        }
+
+        /// <summary>The view shown in the content area; null before any.</summary>
+        public Control CurrentView
+        {
+            get { return content.Controls.Cast<Control>().FirstOrDefault(c => c.Visible); }
+        }
+
+        public ITroubleshooting Troubleshooting
+        {
+            get
+            {
+                IPlace place = panels.Keys.FirstOrDefault(p => p.Identifier == PanelIdentifier.Troubleshooting);
+                if (place == null)
+                {
+                    return null;
+                }
+
+                PreloadPlace(place);
+                return views[place] as ITroubleshooting;
+            }
+        }
+
+        public ToolStrip Menu
+        {
+            get { return menu; }
+        }
+
+        public void SelectPlace(IPlace place)
+        {
+            placesBar.SelectMatch(place);
+        }
+
+        public void SelectPlace(PanelIdentifier place, string location)
+        {
+            placesBar.SelectMatch(place);
+        }
+
+        /// <summary>Creates the place's view, hidden in the content area, unless it exists.</summary>
+        public void PreloadPlace(IPlace place)
+        {
+            if (!views.ContainsKey(place) && panels.ContainsKey(place))
+            {
+                Control view = (Control)Activator.CreateInstance(panels[place].Type);
+                views.Add(place, view);
+                view.Visible = false;
+                view.Dock = DockStyle.Fill;
+                content.Controls.Add(view);
+            }
+        }
+
+        private void ShowPlace(IPlace place)
+        {
+            PreloadPlace(place);
+            foreach (KeyValuePair<IPlace, Control> view in views)
+            {
+                view.Value.Visible = view.Key.Equals(place);
+            }
+
+            IMenuProxy proxy;
+            proxies.TryGetValue(place, out proxy);
+            if (mergedProxy != proxy)
+            {
+                if (mergedProxy != null && mergedProxy.Menu != null)
+                {
+                    ToolStripManager.RevertMerge(menu, mergedProxy.Menu);
+                }
+
+                if (proxy != null && proxy.Menu != null)
+                {
+                    ToolStripManager.Merge(proxy.Menu, menu);
+                }
+
+                mergedProxy = proxy;
+            }
+        }
+    }
+}
