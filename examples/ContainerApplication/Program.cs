@@ -31,6 +31,7 @@ namespace EvroRia.ContainerApplication
             {
                 // The form gives this thread its Windows Forms context first: the channels raise their events there.
                 ContainerForm form = new ContainerForm();
+                StartupProgressForm.UpdateExtensions();
                 SapiManager.GlobalInstance.RefreshAutoConnect();
                 Application.Run(form);
             }

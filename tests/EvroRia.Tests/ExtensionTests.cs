@@ -80,14 +80,14 @@ namespace EvroRia.Tests
         /// whose folder is here the runner's: for the start, the first domain's folder is the tests' (as the program's
         /// folder holds EvroRia.dll).
         /// </summary>
-        public static void Start()
+        public static void Start(Action step = null)
         {
             AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
             string runner = setup.ApplicationBase;
             setup.ApplicationBase = TestDirectory;
             try
             {
-                Signed(() => ExtensionLibrary.UpdateExtensions(null));
+                Signed(step ?? (() => ExtensionLibrary.UpdateExtensions(null)));
             }
             finally
             {
@@ -154,6 +154,17 @@ namespace EvroRia.Tests
                 Assert.IsType<StartStopServiceSharedProcedure>(fastIdle);
                 Assert.Equal("Fast Idle", fastIdle.Name);
             }
+        }
+
+        [Fact]
+        public void TheHostsStartUpStepCompilesTheExtensionsShowingItsProgress()
+        {
+            string library = Library(InstalledExtensions.FakeInstruments);
+            File.Delete(library);
+
+            InstalledExtensions.Start(ContainerApplication.StartupProgressForm.UpdateExtensions);
+
+            Assert.True(File.Exists(library));
         }
 
         [Fact]
