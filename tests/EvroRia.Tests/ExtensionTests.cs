@@ -46,6 +46,11 @@ namespace EvroRia.Tests
                 }
             }
 
+            // The start listed the extensions among the program's components (the About dialog's groups).
+            System.Collections.IDictionary groups = (System.Collections.IDictionary)typeof(CrashHandling.ComponentInformationGroups)
+                .GetField("list", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            groups.Remove("Extensions");
+
             foreach (string folder in new[] { Path.Combine(Folder, "SharedProcedures"), Folder })
             {
                 if (!Directory.EnumerateFileSystemEntries(folder).Any())
