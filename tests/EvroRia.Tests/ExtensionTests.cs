@@ -425,6 +425,58 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void AProcedureCreatorComponentOffersItsProcedureWhileItExists()
+        {
+            using (SharedProcedureCreatorComponent creator = new SharedProcedureCreatorComponent())
+            {
+                // As a form's generated code sets it up (SharedProcedureCreatorComponentCodeDomSerializer).
+                creator.Suspend();
+                creator.Name = "Oil Check";
+                creator.Qualifier = "SP_PanelOilCheck";
+                creator.StartCall = Call("RT_Set_Engine_Speed", "Speed=1200", "Hold=1");
+                creator.MonitorCall = Call("RT_Read_Oil_Pressure_kPa_to_psi");
+                creator.StopCall = Call("RT_Cancel_Engine_Speed");
+                creator.MonitorInterval = 50;
+                creator.MonitorGradient = Gradient.FromString("(Default),(30,Ok)");
+                creator.Resume();
+                MonitorServiceResultEventArgs monitored = null;
+                creator.MonitorServiceComplete += (sender, e) => monitored = e;
+
+                using (SharedProcedureBase procedure = SharedProcedureBase.AvailableProcedures["SP_PanelOilCheck"])
+                {
+                    Assert.Equal("Oil Check", procedure.Name);
+                    Run run = Start(procedure);
+                    Assert.Equal(Result.Pass, Stopped(procedure, run, false).Result);
+                    Assert.Equal(MonitorAction.Stop, monitored.Action);
+                }
+            }
+
+            Assert.DoesNotContain("SP_PanelOilCheck", SharedProcedureBase.AvailableProcedures.Qualifiers);
+        }
+
+        [Fact]
+        public void TheSelectionsProceduresAreChosenInItsEditorFromTheAvailableOnes()
+        {
+            using (SharedProcedureCreatorComponent creator = new SharedProcedureCreatorComponent { Qualifier = "SP_PanelOilCheck" })
+            using (SharedProcedureSelection selection = new SharedProcedureSelection())
+            {
+                string[] offered = null;
+                EditorService editing = new EditorService(selection, "SharedProcedureQualifiers", null, dropDown =>
+                {
+                    CheckedListBox list = TestForms.Find<CheckedListBox>(dropDown);
+                    offered = list.Items.Cast<string>().ToArray();
+                    list.SetItemChecked(list.Items.IndexOf("SP_PanelOilCheck"), true);
+                });
+
+                System.Drawing.Design.UITypeEditor editor = (System.Drawing.Design.UITypeEditor)editing.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor));
+                object chosen = editor.EditValue(editing, editing, selection.SharedProcedureQualifiers);
+
+                Assert.Contains("SP_PanelOilCheck", offered);
+                Assert.Equal(new[] { "SP_PanelOilCheck" }, (IEnumerable<string>)chosen);
+            }
+        }
+
+        [Fact]
         public void AStartServiceMonitorDataItemPassesWhenTheInstrumentReachesItsGradient()
         {
             Qualifier engineSpeed = new Qualifier(QualifierTypes.Instrument, "MCM21T", "DT_AS010_Engine_Speed");

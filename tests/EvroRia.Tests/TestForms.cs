@@ -50,11 +50,14 @@ namespace EvroRia.Tests
     {
         private readonly Func<Form, DialogResult> answer;
 
-        public EditorService(object instance, string property, Func<Form, DialogResult> answer)
+        private readonly Action<Control> dropDown;
+
+        public EditorService(object instance, string property, Func<Form, DialogResult> answer, Action<Control> dropDown = null)
         {
             Instance = instance;
             PropertyDescriptor = TypeDescriptor.GetProperties(instance)[property];
             this.answer = answer;
+            this.dropDown = dropDown;
         }
 
         public object Instance { get; private set; }
@@ -80,8 +83,13 @@ namespace EvroRia.Tests
         {
         }
 
+        /// <summary>The user's part in the drop-down, done before it closes.</summary>
         public void DropDownControl(Control control)
         {
+            if (dropDown != null)
+            {
+                dropDown(control);
+            }
         }
 
         public bool OnComponentChanging()
