@@ -71,19 +71,21 @@ namespace EvroRia.Extensions {
 				ExtensionPaths = from fi in root.GetFiles("*.extension", SearchOption.AllDirectories) select fi.FullName;
 
 				foreach (string extensionPath in ExtensionPaths) {
-					ExtensionLoader loader = ExtensionLoader.Create(extensionPath);
-					information.Add(loader.FullPath, loader.Name, loader.Version.ToString(CultureInfo.InvariantCulture), true);
+					ExtensionLibrary library = null;
 
-					if (progress != null) {
-						progress.OverallStatusText = string.Format(CultureInfo.CurrentCulture,
-							EvroRia.Extensions.Properties.Resources.Format_LoadingExtensionProgress, loader.Name);
-					}
-
-					ExtensionLibrary library = new ExtensionLibrary(loader.FullPath);
-
-					// Only checksum and XML errors are logged and skipped; any other exception
-					// stops the remaining extensions.
+					// Only checksum and XML errors (a damaged or unreadable definition) are logged
+					// and skipped; any other exception stops the remaining extensions.
 					try {
+						ExtensionLoader loader = ExtensionLoader.Create(extensionPath);
+						information.Add(loader.FullPath, loader.Name, loader.Version.ToString(CultureInfo.InvariantCulture), true);
+
+						if (progress != null) {
+							progress.OverallStatusText = string.Format(CultureInfo.CurrentCulture,
+								EvroRia.Extensions.Properties.Resources.Format_LoadingExtensionProgress, loader.Name);
+						}
+
+						library = new ExtensionLibrary(loader.FullPath);
+
 						if (library.IsUpdateRequired()) {
 							library.CompileExtension(loader);
 						}

@@ -38,7 +38,7 @@ namespace EvroRia.Tests
 
         public void Dispose()
         {
-            foreach (string name in new[] { FakeInstruments, SharedProcedures, "Broken" })
+            foreach (string name in new[] { FakeInstruments, SharedProcedures, "Broken", "Damaged" })
             {
                 foreach (string extension in new[] { ".cs", ".extension", ".dll", ".dll.mdb", ".pdb" })
                 {
@@ -196,6 +196,9 @@ namespace EvroRia.Tests
             string source = "public class Broken : IUnknownFactory { }";
             File.WriteAllText(broken, "<ExtensionLibrary><FileInfo><Version>1</Version></FileInfo><References /><Source>"
                 + BitConverter.ToString(Encoding.UTF8.GetBytes(source)).Replace("-", string.Empty) + "</Source></ExtensionLibrary>");
+            // And one damaged: not the XML it should be.
+            string damaged = Path.Combine(InstalledExtensions.Folder, "Damaged.extension");
+            File.WriteAllText(damaged, "<ExtensionLibrary><FileInfo>");
             string sharedProcedures = Library(InstalledExtensions.SharedProcedures);
             File.Delete(sharedProcedures);
             List<StatusMessage> reported = new List<StatusMessage>();
@@ -212,6 +215,7 @@ namespace EvroRia.Tests
 
             Assert.False(File.Exists(Path.ChangeExtension(broken, ".dll")));
             Assert.Contains(reported, m => m.MessageType == StatusMessageType.Error && m.Text.Contains("IUnknownFactory"));
+            Assert.Contains(reported, m => m.MessageType == StatusMessageType.Fatal);
             Assert.True(File.Exists(sharedProcedures));
         }
 
