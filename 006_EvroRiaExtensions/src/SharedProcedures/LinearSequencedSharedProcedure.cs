@@ -325,7 +325,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     OnStartComplete(new PassFailResultEventArgs(null));
                 }
 
-                // An Explicit child completes here on both Pass and Fail. Any other non-Implicit
+                // A FromStartComplete child completes here on both Pass and Fail. Any other (not FromStopComplete)
                 // child completes here only on Fail. In every other case completion waits for the
                 // child's StopComplete.
                 if ((e.Result == Result.Pass && CurrentProcedure.ResultSource == ResultSource.FromStartComplete) ||
@@ -343,7 +343,7 @@ namespace EvroRia.Extensions.SharedProcedures
                 switch (State)
                 {
                     case State.Started:
-                        // Explicit children were already handled in StartComplete, so their
+                        // FromStartComplete children were already handled in StartComplete, so their
                         // StopComplete is not counted a second time.
                         if (CurrentProcedure.ResultSource != ResultSource.FromStartComplete)
                         {

@@ -148,8 +148,8 @@ namespace EvroRia.Extensions.SharedProcedures
 
         protected override void StartInternal()
         {
-            // State must be Start before any child starts, because OnProcedureStartComplete only
-            // advances the chain while in Start. Results are cleared so the counts reflect this
+            // State must be Starting before any child starts, because OnProcedureStartComplete only
+            // advances the chain while Starting. Results are cleared so the counts reflect this
             // run only.
             base.State = State.Starting;
             ResetResults();
@@ -188,8 +188,8 @@ namespace EvroRia.Extensions.SharedProcedures
 
         protected override void StopInternal()
         {
-            // State must be Stop before stopping begins, because OnProcedureStopComplete only
-            // advances the chain while in Stop.
+            // State must be Stopping before stopping begins, because OnProcedureStopComplete only
+            // advances the chain while Stopping.
             base.State = State.Stopping;
             ResetResults();
             StopProcedures();
@@ -205,7 +205,7 @@ namespace EvroRia.Extensions.SharedProcedures
                 {
                     procedureBeingStopped = sharedProceduresList[listIndex];
 
-                    // A child already in Stop is skipped without recording a result.
+                    // A child already Stopping is skipped without recording a result.
                     if (procedureBeingStopped.State != State.Stopping)
                     {
                         if (procedureBeingStopped.CanStop == true)
@@ -300,7 +300,7 @@ namespace EvroRia.Extensions.SharedProcedures
             }
             else
             {
-                // A failed child returns the sequence to Idle without raising StartComplete, and
+                // A failed child returns the sequence to Stopped without raising StartComplete, and
                 // later children are not started.
                 base.State = State.Stopped;
             }

@@ -164,7 +164,7 @@ namespace EvroRia.Extensions.SharedProcedures
         #endregion
         /// <summary>
         /// Ends a run, but only while the state is Starting. Called with null on success. While
-        /// Starting with no run recorded, it only returns the state to Idle.
+        /// Starting with no run recorded, it only returns the state to Stopped.
         /// </summary>
         private void StopService(Exception exception)
         {

@@ -118,7 +118,7 @@ namespace EvroRia.Extensions.SharedProcedures
         }
 
         /// <summary>
-        /// CanStop depends on stopProcedure only while Ready or Running, so changes are forwarded
+        /// CanStop depends on stopProcedure only while Stopped or Started, so changes are forwarded
         /// only in those states. Any state value outside the four listed throws.
         /// </summary>
         private void stopProcedure_EnabledChanged(object sender, EventArgs e)
@@ -138,7 +138,7 @@ namespace EvroRia.Extensions.SharedProcedures
         }
 
         /// <summary>
-        /// Start-routine availability is forwarded only while Ready. Changes during a run are
+        /// Start-routine availability is forwarded only while Stopped. Changes during a run are
         /// ignored.
         /// </summary>
         private void startProcedure_EnabledChanged(object sender, EventArgs e)
@@ -216,7 +216,7 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             get
             {
-                // Running allows stop whenever the stop routine can run. Ready allows it only with
+                // Started allows stop whenever the stop routine can run. Stopped allows it only with
                 // allowStopAlways. Starting and Stopping never allow it.
                 switch (this.State)
                 {
@@ -319,7 +319,7 @@ namespace EvroRia.Extensions.SharedProcedures
             if (this.monitorProcedure.CanStart)
             {
                 // The timer is stopped before the call so that only one monitor call is
-                // outstanding. It restarts only in monitorProcedure_StartComplete on RetryMonitor.
+                // outstanding. It restarts only in monitorProcedure_StartComplete on Continue.
                 // If the monitor cannot start yet, the timer keeps running and the next tick tries
                 // again.
                 this.monitorTimer.Stop();
@@ -361,7 +361,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
             if (e.Succeeded && this.monitorGradient != null)
             {
-                // The gradient reads monitorDataItem, not e.Service. None keeps polling, Ready
+                // The gradient reads monitorDataItem, not e.Service. Default keeps polling, Ok
                 // stops with Pass, and every other state stops with Fail.
                 var state = this.monitorGradient.GetState(this.monitorDataItem);
                 switch (state)
@@ -449,8 +449,8 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             try
             {
-                // State leaves Running before the stop routine starts. Late monitor results and
-                // timer ticks then see a state other than Running and are ignored.
+                // State leaves Started before the stop routine starts. Late monitor results and
+                // timer ticks then see a state other than Started and are ignored.
                 this.State = State.Stopping;
                 this.monitorTimer.Stop();
                 this.stopProcedure.Start();
@@ -494,7 +494,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
         private void stopProcedure_StartComplete(object sender, PassFailResultEventArgs e)
         {
-            // StopComplete handlers see State Stopping. Ready is set only after they return.
+            // StopComplete handlers see State Stopping. Stopped is set only after they return.
             this.OnStopComplete(e);
 
             this.State = State.Stopped;

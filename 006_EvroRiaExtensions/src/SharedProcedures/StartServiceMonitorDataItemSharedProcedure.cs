@@ -107,7 +107,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
         private void startProcedure_EnabledChanged(object sender, EventArgs e)
         {
-            // Availability changes are forwarded only while Ready.
+            // Availability changes are forwarded only while Stopped.
             if (State == State.Stopped) this.OnEnabledChanged(e);
         }
 
@@ -214,7 +214,7 @@ namespace EvroRia.Extensions.SharedProcedures
             try
             {
                 // Result starts as Fail, so a run ended by timeout, an error or a lost data item
-                // reports Fail unless the gradient reached Ready.
+                // reports Fail unless the gradient reached Ok.
                 this.Result = Result.Fail;
                 this.State = State.Starting;
                 this.startProcedure.Start();
@@ -271,9 +271,9 @@ namespace EvroRia.Extensions.SharedProcedures
 
             if (e.Result == Result.Pass)
             {
-                // State must be Running before the synthetic update below, or the handler returns
+                // State must be Started before the synthetic update below, or the handler returns
                 // early. The update evaluates the current value immediately, so a value already
-                // Ready ends the run without waiting for a change.
+                // Ok ends the run without waiting for a change.
                 this.State = State.Started;
                 this.timeoutTimer.Start();
 
@@ -336,7 +336,7 @@ namespace EvroRia.Extensions.SharedProcedures
                 eventArgs.Action = MonitorAction.Stop;
             }
 
-            // Handlers may change Action before it is checked. Setting RetryMonitor keeps the run
+            // Handlers may change Action before it is checked. Setting Continue keeps the run
             // going until the next update or the timeout.
             this.OnMonitorDataItemUpdated(eventArgs);
 

@@ -80,12 +80,12 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             if (State == State.Starting)
             {
-                // StartComplete is raised before State changes, so handlers still see Start.
+                // StartComplete is raised before State changes, so handlers still see Starting.
                 OnStartComplete(e);
 
                 if (e.Result == Result.Pass)
                 {
-                    // With startIsTerminal, a passing start goes to Idle instead of Done.
+                    // With startIsTerminal, a passing start goes to Stopped instead of Started.
                     State = (this.startIsTerminal == true) ? State.Stopped : State.Started;
                 }
                 else
@@ -99,7 +99,7 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             try
             {
-                // State is set to Stop first, because OnStopProcedureComplete and
+                // State is set to Stopping first, because OnStopProcedureComplete and
                 // OnStopServiceComplete ignore events in any other state.
                 State = State.Stopping;
                 // The stop service runs as a Start of the stop child. Its StartComplete arrives in
@@ -150,7 +150,7 @@ namespace EvroRia.Extensions.SharedProcedures
             // Do not do anything if we are not in stop state.
             if (State == State.Stopping)
             {
-                // StopComplete is raised while State is still Stop, and State becomes Idle
+                // StopComplete is raised while State is still Stopping, and State becomes Stopped
                 // afterwards.
                 OnStopComplete(e);
                 State = State.Stopped;
@@ -244,7 +244,7 @@ namespace EvroRia.Extensions.SharedProcedures
         public override bool CanStop
         {
             // Stopping is allowed only when the stop service can start and no start or stop is in
-            // progress (State is Done or Idle).
+            // progress (State is Started or Stopped).
             get { return (stopProcedure.CanStart == true) && ((State == State.Started) || (State == State.Stopped)); }
         }
 
