@@ -46,6 +46,12 @@ namespace EvroRia.Tests
                 }
             }
 
+            // The sources the program compiled from.
+            foreach (string source in Directory.GetFiles(Path.GetTempPath(), "EvroRia.Extensions.*.cs"))
+            {
+                File.Delete(source);
+            }
+
             // The start listed the extensions among the program's components (the About dialog's groups).
             System.Collections.IDictionary groups = (System.Collections.IDictionary)typeof(CrashHandling.ComponentInformationGroups)
                 .GetField("list", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
