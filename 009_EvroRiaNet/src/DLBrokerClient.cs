@@ -1,6 +1,5 @@
 using EvroRia.Common;
 using EvroRia.Common.Status;
-using EvroRia.Common.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

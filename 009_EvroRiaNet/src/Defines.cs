@@ -89,7 +89,8 @@ namespace EvroRia.Net
     {
         //
         // Summary:
-        //     Drumroll Log
-        DrumrollLog
+        //     Drumroll Log ("Logfile" in the server's requests)
+        Logfile,
+        DrumrollLog = Logfile
     }
 }

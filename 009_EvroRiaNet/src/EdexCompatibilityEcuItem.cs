@@ -6,7 +6,6 @@ namespace EvroRia.Net
   using System.Text;
   using System.Xml;
   using Common;
-  using Common.Ecu;
   using SapiLayer1;
 
   /// <summary>

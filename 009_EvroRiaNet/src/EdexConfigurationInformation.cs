@@ -2,7 +2,6 @@ namespace EvroRia.Net {
   using Common;
   using Security;
   using Security.Cryptography;
-  using EvroRia.Common.Ecu;
 
   using Crypto = Security.Cryptography;
 }

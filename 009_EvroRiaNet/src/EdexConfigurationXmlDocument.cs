@@ -7,7 +7,6 @@ namespace EvroRia.Net {
   using Common;
   using Security;
   using Security.Cryptography;
-  using EvroRia.Common.Ecu;
 
   /// <summary>
   /// This class knows how to deserialize/serialize edex xml files for config/calibration information

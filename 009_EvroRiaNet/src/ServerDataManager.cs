@@ -173,7 +173,7 @@ namespace EvroRia.Net
                     DeviceInformation di = information.GetInformationForDevice(identifier);
                     if (di != null)
                     {
-                        if (information.GetStatusForDataSource(di.DataSource) == UnitInformation.UnitStatus.Ok)
+                        if (information.GetStatusForDataSource(di.DataSource) == EvroRia.Net.UnitInformation.UnitStatus.Ok)
                         {
                             if (information.SettingsInformation.Count > 0 || di.EdexFiles.Count > 0)
                             {
@@ -184,7 +184,7 @@ namespace EvroRia.Net
                 }
                 else
                 {
-                    if (information.Status == UnitInformation.UnitStatus.Ok)
+                    if (information.Status == EvroRia.Net.UnitInformation.UnitStatus.Ok)
                     {
                         if (information.SettingsInformation.Count > 0
                             || information.DeviceInformation.Any(di => di.EdexFiles.Count > 0))
@@ -995,7 +995,7 @@ namespace EvroRia.Net
                 UnitInformation unit = GetAndUpdateUnit(uploads, rfi.Engine, rfi.Vehicle);
                 if (unit == null)
                 {
-                    unit = new UnitInformation(rfi.Engine, rfi.Vehicle, UnitInformation.UnitStatus.Upload);
+                    unit = new UnitInformation(rfi.Engine, rfi.Vehicle, EvroRia.Net.UnitInformation.UnitStatus.Upload);
                     uploads.Add(unit);
                 }
                 unit.RequestedFiles.Add(rfi);
@@ -1469,13 +1469,13 @@ namespace EvroRia.Net
 
                                 // A settings file for a unit already held with status Ok is queued
                                 // as PendingUpload. Any other file is queued as Upload.
-                                if (sameISOUnit != null && sameISOUnit.Status == UnitInformation.UnitStatus.Ok)
+                                if (sameISOUnit != null && sameISOUnit.Status == EvroRia.Net.UnitInformation.UnitStatus.Ok)
                                 {
-                                    knownUnit = new UnitInformation(info.EngineSerialNumber, info.VehicleIdentity, UnitInformation.UnitStatus.PendingUpload);
+                                    knownUnit = new UnitInformation(info.EngineSerialNumber, info.VehicleIdentity, EvroRia.Net.UnitInformation.UnitStatus.PendingUpload);
                                 }
                                 else
                                 {
-                                    knownUnit = new UnitInformation(info.EngineSerialNumber, info.VehicleIdentity, UnitInformation.UnitStatus.Upload);
+                                    knownUnit = new UnitInformation(info.EngineSerialNumber, info.VehicleIdentity, EvroRia.Net.UnitInformation.UnitStatus.Upload);
                                 }
 
                                 uploads.Add(knownUnit);
@@ -1491,7 +1491,7 @@ namespace EvroRia.Net
                             UnitInformation knownUnit = GetAndUpdateUnit(uploads, info.EngineSerialNumber, info.VehicleIdentity);
                             if (knownUnit == null)
                             {
-                                knownUnit = new UnitInformation(info.EngineSerialNumber, info.VehicleIdentity, UnitInformation.UnitStatus.Upload);
+                                knownUnit = new UnitInformation(info.EngineSerialNumber, info.VehicleIdentity, EvroRia.Net.UnitInformation.UnitStatus.Upload);
                                 uploads.Add(knownUnit);
                             }
 
@@ -2242,7 +2242,7 @@ namespace EvroRia.Net
             {
                 // Any Edex file or unit response code other than "0" marks the unit
                 // ServerErrorOrWarning. Files are unzipped only for code "0".
-                UnitInformation.UnitStatus retval = UnitInformation.UnitStatus.Ok;
+                UnitInformation.UnitStatus retval = EvroRia.Net.UnitInformation.UnitStatus.Ok;
                 Dictionary<string, Collection<EdexFileInformation>> data = new Dictionary<string, Collection<EdexFileInformation>>();
 
                 #region Unit Information
@@ -2277,7 +2277,7 @@ namespace EvroRia.Net
                             }
                             else
                             {
-                                retval = UnitInformation.UnitStatus.ServerErrorOrWarning;
+                                retval = EvroRia.Net.UnitInformation.UnitStatus.ServerErrorOrWarning;
                                 if (string.IsNullOrEmpty(description))
                                 {
                                     description = "General failure gathering device data";
@@ -2296,7 +2296,7 @@ namespace EvroRia.Net
                 string responseString = node.Attributes["responseCode"].Value;
                 if (!responseString.Equals("0"))
                 {
-                    retval = UnitInformation.UnitStatus.ServerErrorOrWarning;
+                    retval = EvroRia.Net.UnitInformation.UnitStatus.ServerErrorOrWarning;
                     if (node.Attributes["description"] != null)
                     {
                         statusMessage = string.Format(CultureInfo.InvariantCulture, "{0} - {1}", responseString, node.Attributes["description"].Value);

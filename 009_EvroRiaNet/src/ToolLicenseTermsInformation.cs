@@ -7,7 +7,6 @@ namespace EvroRia.Net {
   using EvroRia.Common;
   using EvroRia.Security;
   using EvroRia.Security.Cryptography;
-  using EvroRia.SOA;
 
   using Crypto = EvroRia.Security.Cryptography;
 

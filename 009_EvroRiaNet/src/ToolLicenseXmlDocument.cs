@@ -9,7 +9,6 @@ namespace EvroRia.Net
   using System.Xml.Schema;
 
   using EvroRia.Common;
-  using EvroRia.Diagnostics;
   using EvroRia.Security;
   using EvroRia.Security.Cryptography;
 

@@ -357,8 +357,8 @@
                   // sanity check
                   if (baseStatus == UnitStatus.Ok || baseStatus == UnitStatus.ServerErrorOrWarning)
                   {
-                      if (GetStatusForDataSource(DeviceInformation.DeviceDataSource.Depot) == UnitStatus.Ok
-                      && GetStatusForDataSource(DeviceInformation.DeviceDataSource.Edex) == UnitStatus.Ok
+                      if (GetStatusForDataSource(EvroRia.Net.DeviceInformation.DeviceDataSource.Depot) == UnitStatus.Ok
+                      && GetStatusForDataSource(EvroRia.Net.DeviceInformation.DeviceDataSource.Edex) == UnitStatus.Ok
                       && EdexFileServerErrors.Count == 0
                       && !MissingDevices.Any()) // If there are missing devices this unit isn't ok.
                       {
@@ -376,13 +376,13 @@
           /// Gets the unit status for a data source.
           /// </summary>
           /// <param name="dataSource">The data source.</param>
-          public UnitStatus GetStatusForDataSource(DeviceInformation.DeviceDataSource dataSource)
+          public UnitStatus GetStatusForDataSource(EvroRia.Net.DeviceInformation.DeviceDataSource dataSource)
           {
               switch (dataSource)
               {
-                  case DeviceInformation.DeviceDataSource.Depot:
+                  case EvroRia.Net.DeviceInformation.DeviceDataSource.Depot:
                       return depotStatus;
-                  case DeviceInformation.DeviceDataSource.Edex:
+                  case EvroRia.Net.DeviceInformation.DeviceDataSource.Edex:
                       return edexStatus;
                   default:
                       // Unknown and any other value report ServerErrorOrWarning.
@@ -485,7 +485,7 @@
               var ds = deviceInfo.DataSource;
               switch (ds)
               {
-                  case DeviceInformation.DeviceDataSource.Depot:
+                  case EvroRia.Net.DeviceInformation.DeviceDataSource.Depot:
                       {
                           foreach (string serverError in depotServerErrors)
                               errorBuilder.AppendLine(ServerDataManager.GetServerErrorText(serverError));
@@ -493,7 +493,7 @@
                               errorBuilder.AppendLine(ServerDataManager.GetWarningDataType(serverWarning));
                       }
                       break;
-                  case DeviceInformation.DeviceDataSource.Edex:
+                  case EvroRia.Net.DeviceInformation.DeviceDataSource.Edex:
                       {
                           foreach (string serverError in edexServerErrors)
                               errorBuilder.AppendLine(ServerDataManager.GetServerErrorText(serverError));
@@ -515,7 +515,7 @@
           public string EdexStatusDisplayText
           {
               // TrimEnd removes the trailing newline left by AppendLine.
-              get { return GetStatusDisplayTextForDataSource(DeviceInformation.DeviceDataSource.Edex).TrimEnd(); }
+              get { return GetStatusDisplayTextForDataSource(EvroRia.Net.DeviceInformation.DeviceDataSource.Edex).TrimEnd(); }
           }
   
           /// <summary>
@@ -524,7 +524,7 @@
           /// <value>The a depot data display text.</value>
           public string DepotStatusDisplayText
           {
-              get { return GetStatusDisplayTextForDataSource(DeviceInformation.DeviceDataSource.Depot).TrimEnd(); }
+              get { return GetStatusDisplayTextForDataSource(EvroRia.Net.DeviceInformation.DeviceDataSource.Depot).TrimEnd(); }
           }
   
           /// <summary>
@@ -560,23 +560,23 @@
           /// <returns>
           /// Edex if the device is an EDEX device, Depot if it is any other known device, Unknown otherwise.
           /// </returns>
-          private static DeviceInformation.DeviceDataSource GetDataSource(string device)
+          private static EvroRia.Net.DeviceInformation.DeviceDataSource GetDataSource(string device)
           {
               // A device name that SAPI does not know yields Unknown.
               Ecu ecu = Sapi.GetSapi().Ecus[device];
               if (ecu != null)
                   return ecu.IsDataSourceEdex()
-                             ? DeviceInformation.DeviceDataSource.Edex
-                             : DeviceInformation.DeviceDataSource.Depot;
+                             ? EvroRia.Net.DeviceInformation.DeviceDataSource.Edex
+                             : EvroRia.Net.DeviceInformation.DeviceDataSource.Depot;
   
-              return DeviceInformation.DeviceDataSource.Unknown;
+              return EvroRia.Net.DeviceInformation.DeviceDataSource.Unknown;
           }
   
           /// <summary>
           /// Gets the display text for a specific data source
           /// </summary>
           /// <returns>A display text string for a specific data source</returns>
-          private string GetStatusDisplayTextForDataSource(DeviceInformation.DeviceDataSource dataSource)
+          private string GetStatusDisplayTextForDataSource(EvroRia.Net.DeviceInformation.DeviceDataSource dataSource)
           {
               switch (Status)
               {
@@ -599,7 +599,7 @@
                   case UnitStatus.Pending:
                       // While pending, the depot always shows pending; other sources show not
                       // applicable when there is no vehicle identity.
-                      if (dataSource != DeviceInformation.DeviceDataSource.Depot
+                      if (dataSource != EvroRia.Net.DeviceInformation.DeviceDataSource.Depot
                           && string.IsNullOrEmpty(this.VehicleIdentity))
                           return Properties.Resources.UnitInformationNA;
                       return Properties.Resources.UnitInformationRequestPending;
@@ -608,7 +608,7 @@
                       StringBuilder errorBuilder = new StringBuilder();
                       switch (dataSource)
                       {
-                          case DeviceInformation.DeviceDataSource.Depot:
+                          case EvroRia.Net.DeviceInformation.DeviceDataSource.Depot:
                               {
                                   foreach (string serverError in depotServerErrors)
                                       errorBuilder.AppendLine(ServerDataManager.GetServerErrorText(serverError));
@@ -616,7 +616,7 @@
                                       errorBuilder.AppendLine(ServerDataManager.GetWarningDataType(serverWarning));
                               }
                               break;
-                          case DeviceInformation.DeviceDataSource.Edex:
+                          case EvroRia.Net.DeviceInformation.DeviceDataSource.Edex:
                               {
                                   foreach (string serverError in edexServerErrors)
                                       errorBuilder.AppendLine(ServerDataManager.GetServerErrorText(serverError));
@@ -825,7 +825,7 @@
           /// this may also cause the status to be downgraded from OK to Pending.
           /// </remarks>
           /// <param name="unitInformation">the up to date information included in the depot or EDEX server response</param>
-          public void UpdateUnit(UnitInformation unitInformation, DeviceInformation.DeviceDataSource dataSource)
+          public void UpdateUnit(UnitInformation unitInformation, EvroRia.Net.DeviceInformation.DeviceDataSource dataSource)
           {
               // The request time only moves forward; an older response keeps the current time.
               if (Sapi.TimeFromString(unitInformation.time) > Sapi.TimeFromString(this.time))
@@ -848,14 +848,14 @@
               // Depot-only fields are taken only for a depot merge and EDEX errors only for an
               // EDEX merge. For Unknown, neither set changes. The error and warning lists are the
               // response's own list objects.
-              if (dataSource == DeviceInformation.DeviceDataSource.Depot)
+              if (dataSource == EvroRia.Net.DeviceInformation.DeviceDataSource.Depot)
               {
                   fixedAtTest = unitInformation.fixedAtTest;
                   depotServerErrors = unitInformation.depotServerErrors;
                   depotServerWarnings = unitInformation.depotServerWarnings;
                   depotStatus = unitInformation.depotStatus;
               }
-              else if (dataSource == DeviceInformation.DeviceDataSource.Edex)
+              else if (dataSource == EvroRia.Net.DeviceInformation.DeviceDataSource.Edex)
               {
                   edexServerErrors = unitInformation.edexServerErrors;
                   edexStatus = unitInformation.edexStatus;

@@ -9,7 +9,10 @@ namespace EvroRia.Interfaces
     public enum ClientConnectionCompleteStatus
     {
         ApplicationShutdown,    // return whether the client application should also close
-        Complete = 1            // done, whether or not it succeeded
+        Complete = 1,           // done, whether or not it succeeded
+        Success = ApplicationShutdown,  // 009: downloaded components were installed or the licence needs a restart
+        Default = Complete,
+        Failure = Complete
     }
 
     public class ClientConnectionCompleteEventArgs : EventArgs

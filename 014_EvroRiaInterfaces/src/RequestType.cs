@@ -12,6 +12,18 @@ namespace EvroRia.Interfaces
         Request,
         EdexRequest,
         GetRequest,
-        DownloadPatch
+        DownloadPatch,
+        // 009's steps; Depot, Edex, Upload and Events go on the wire in lower case as a file's type.
+        GetRequests = GetRequest,
+        GetRequestsForEvents = DownloadPatch + 1,
+        GetUnitPackage,
+        Response,
+        ServerRequests,
+        Update,
+        FinalTransfer,
+        PatchFile,
+        Depot,
+        Edex,
+        Upload
     }
 }

@@ -1,4 +1,6 @@
 namespace EvroRia.Net.DLBroker {
+    using EvroRia.Net.DLBrokerAuth;
+
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     public class BrokerService_30Client : System.ServiceModel.ClientBase<BrokerService_30>, BrokerService_30 {
@@ -66,7 +68,8 @@ namespace EvroRia.Net.DLBroker {
         }
         
         public BrokerService_30Client(string endpointConfigurationName, string remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
+                base(EvroRia.SOASecurity.BrokerEndpoint.CreateBinding(endpointConfigurationName), new System.ServiceModel.EndpointAddress(remoteAddress)) {
+            EvroRia.SOASecurity.BrokerEndpoint.AddCredentials(this.Endpoint, endpointConfigurationName);
         }
         
         public BrokerService_30Client(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 

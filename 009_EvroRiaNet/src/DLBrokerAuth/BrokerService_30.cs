@@ -1,6 +1,7 @@
 #pragma warning disable 1591
 
 namespace EvroRia.Net.DLBrokerAuth {
+    using EvroRia.Net.DLBroker;
     using System;
     using System.CodeDom.Compiler;
     using System.ServiceModel;

@@ -5,6 +5,7 @@ using System.ServiceModel.Channels;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
+using EvroRia.Net.DLBroker;
 
 namespace EvroRia.Net.DLBrokerAuth {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

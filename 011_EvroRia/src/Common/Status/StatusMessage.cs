@@ -58,6 +58,14 @@ namespace EvroRia.Common.Status
         }
 
         /// <summary>
+        /// A message without a sender (009 writes these).
+        /// </summary>
+        public StatusMessage(string text, StatusMessageType type)
+            : this(text, type, null)
+        {
+        }
+
+        /// <summary>
         /// Gets the text.
         /// </summary>
         /// <value>The text.</value>

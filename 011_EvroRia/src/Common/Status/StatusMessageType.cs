@@ -23,6 +23,7 @@ namespace EvroRia.Common.Status
         Problem,
         Fatal,
         ProgramError,
-        ProgramNotice
+        ProgramNotice,
+        Debug = DebugInfo
     }
 }
