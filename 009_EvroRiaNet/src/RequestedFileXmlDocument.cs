@@ -188,7 +188,7 @@ namespace EvroRia.Net
                 RequestedFileXmlDocument document = new RequestedFileXmlDocument(settings);
                 document.Save(stream);
 
-                FileEncryptionProvider.WriteEncryptedFile(stream.GetBuffer(), encryptedPath,
+                FileEncryptionProvider.WriteEncryptedFile(stream.ToArray(), encryptedPath,
                     EncryptionType.Legacy);
             }
             else

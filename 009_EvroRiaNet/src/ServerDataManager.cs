@@ -1158,7 +1158,7 @@ namespace EvroRia.Net
                 MemoryStream stream = new MemoryStream();
                 events.OwnerDocument.Save(stream);
 
-                FileEncryptionProvider.WriteEncryptedFile(stream.GetBuffer(), eventsFileName, EncryptionType.DataIntegrityCheck);
+                FileEncryptionProvider.WriteEncryptedFile(stream.ToArray(), eventsFileName, EncryptionType.DataIntegrityCheck);
 
                 StationLogManager.Write(operation, targetEngineSerialNumber, targetVehicleIdentificationNumber, channel.Ecu.Name, status);
             }
@@ -1374,7 +1374,7 @@ namespace EvroRia.Net
             }
 
             string parameterFileName = FileEncryptionProvider.EncryptFileName(Path.Combine(path, fileName));
-            FileEncryptionProvider.WriteEncryptedFile(stream.GetBuffer(), parameterFileName, true);
+            FileEncryptionProvider.WriteEncryptedFile(stream.ToArray(), parameterFileName, true);
         }
 
         public static void LoadSettings(string path, string file, ParameterFileFormat format, ParameterCollection parameters, StringDictionary unknownList)
@@ -2536,7 +2536,7 @@ namespace EvroRia.Net
                         gzipStream.Write(stream.GetBuffer(), 0, (int)stream.Length);
                     }
                     string encryptedName = FileEncryptionProvider.EncryptFileName(path);
-                    FileEncryptionProvider.WriteEncryptedFile(encodedStream.GetBuffer(), encryptedName, true);
+                    FileEncryptionProvider.WriteEncryptedFile(encodedStream.ToArray(), encryptedName, true);
                 }
             }
         }

@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using EvroRia.Common;
+using EvroRia.Interfaces;
+using EvroRia.Net;
+using EvroRia.Settings;
+using SapiLayer1;
+using Xunit;
+
+namespace EvroRia.Tests
+{
+    /// <summary>
+    /// Server communication (009) against the stand-in server (stubs/StandInServer), which .ci/run starts on
+    /// https://localhost:48481/ with the account technician:evroria (STANDIN_PORT names another port).
+    /// </summary>
+    public class NetTests : IDisposable
+    {
+        private const string User = "technician";
+        private const string Password = "evroria";
+
+        private static readonly ushort Port = ushort.Parse(Environment.GetEnvironmentVariable("STANDIN_PORT") ?? "48481");
+
+        private readonly SynchronizationContext previousContext = SynchronizationContext.Current;
+        private readonly List<string> filesMade = new List<string>();
+
+        public NetTests()
+        {
+            // The connection runs as in the program: its replies come back on the window thread.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            NetworkSettings settings = NetworkSettings.GlobalInstance;
+            settings.DLBrokerServer = "localhost";
+            settings.DLBrokerPort = Port;
+            settings.DepotServer = "localhost";
+            settings.DepotPort = Port;
+            settings.UserName = User;
+            Directory.CreateDirectory(Directories.DrumrollUploadData);
+            Directory.CreateDirectory(Directories.DrumrollDownloadData);
+            ServerDataManager.GlobalInstance.Load();
+        }
+
+        public void Dispose()
+        {
+            TestForms.CloseConnections();
+            foreach (string file in filesMade.Where(File.Exists))
+            {
+                File.Delete(file);
+            }
+
+            foreach (string name in new[] { "MCM21T_R08.cff", "MCM21T_R09.cff", "TCM01T_R03.cff" })
+            {
+                File.Delete(Path.Combine(Sapi.GetSapi().ConfigurationItems["CBFFiles"].Value, name));
+                File.Delete(Path.Combine(Sapi.GetSapi().ConfigurationItems["CBFFiles"].Value, name + ".bak"));
+            }
+
+            foreach (string file in Directory.GetFiles(Directories.DrumrollDownloadData))
+            {
+                File.Delete(file);
+            }
+
+            SynchronizationContext.SetSynchronizationContext(previousContext);
+        }
+
+        /// <summary>Records what the connection reports, as the progress window would show it.</summary>
+        private sealed class Progress : IProgressBar
+        {
+            public int Maximum { get; set; }
+
+            public int Value { get; set; }
+
+            public string OverallStatusText { get; set; }
+
+            public string ComponentStatusText { get; set; }
+
+            public Control MarshalControl
+            {
+                get { return null; }
+            }
+
+            public string Message { get; private set; }
+
+            public bool Cancelled { get; private set; }
+
+            public void AllDone(bool success, bool canceled, string message)
+            {
+                Cancelled = canceled;
+                Message = message;
+            }
+        }
+
+        /// <summary>Answers each dialog of type T that opens while it runs with answer (true: done with it).</summary>
+        private static System.Windows.Forms.Timer Answer<T>(Func<T, bool> answer) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            var answered = new HashSet<Form>();
+            timer.Tick += (sender, e) =>
+            {
+                foreach (T form in Application.OpenForms.OfType<T>().Where(f => f.Visible && !answered.Contains(f)).ToList())
+                {
+                    answered.Add(form);
+                    if (answer(form))
+                    {
+                        timer.Stop();
+                    }
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>Presses the first button of each message box shown (Mono's MessageBox is a form of buttons).</summary>
+        private static System.Windows.Forms.Timer AnswerMessageBoxes(List<string> shown)
+        {
+            return Answer<Form>(form =>
+            {
+                if (form.GetType().Name == "MessageBoxForm")
+                {
+                    shown.Add(form.Text);
+                    form.Controls.OfType<Button>().First().PerformClick();
+                }
+
+                return false;
+            });
+        }
+
+        private static bool LogOn(PasswordDialog dialog, string password)
+        {
+            dialog.Password = password;
+            ((Button)dialog.AcceptButton).PerformClick();
+            return false;
+        }
+
+        /// <summary>Runs a connection with the client through to its Complete event (a minute at most).</summary>
+        private static ClientConnectionCompleteEventArgs Run(IServerClient client, Collection<UnitInformation> requests, Collection<UnitInformation> uploads, IProgressBar progress)
+        {
+            ClientConnectionCompleteEventArgs result = null;
+            EventHandler<ClientConnectionCompleteEventArgs> complete = (sender, e) => result = e;
+            client.Complete += complete;
+            try
+            {
+                Assert.True(progress == null ? client.Go(requests, uploads) : client.Go(requests, uploads, progress));
+                DateTime end = DateTime.Now.AddMinutes(1);
+                while (result == null && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+            }
+            finally
+            {
+                client.Complete -= complete;
+            }
+
+            Assert.NotNull(result);
+            return result;
+        }
+
+        private static IServerClient Broker
+        {
+            get { return (IServerClient)typeof(ServerClient).Assembly.GetType("EvroRia.Net.DLBrokerClient").GetProperty("GlobalInstance").GetValue(null); }
+        }
+
+        private static IServerClient Depot
+        {
+            get { return (IServerClient)typeof(ServerClient).Assembly.GetType("EvroRia.Net.HttpClient").GetProperty("GlobalInstance").GetValue(null); }
+        }
+
+        /// <summary>Connects the engine, records an event and saves its settings for upload; the units to upload.</summary>
+        private Collection<UnitInformation> Record(out Channel engine)
+        {
+            SapiManager.GlobalInstance.RefreshAutoConnect();
+            engine = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T");
+            engine.Parameters.Read(true);
+            ServerDataManager.UpdateEventsFile(engine, "CONNECT", SapiManager.GetEngineSerialNumber(engine), SapiManager.GetVehicleIdentificationNumber(engine), "OK", string.Empty, string.Empty);
+            string settingsFile = Utility.GetSettingsFileName(engine, "TEST", FileNameInformation.SettingsFileFormat.VerFile);
+            ServerDataManager.SaveSettings(engine.Parameters, Directories.DrumrollUploadData, settingsFile, ParameterFileFormat.VerFile);
+            filesMade.Add(Security.Cryptography.FileEncryptionProvider.EncryptFileName(Path.Combine(Directories.DrumrollUploadData, settingsFile)));
+            filesMade.Add(Security.Cryptography.FileEncryptionProvider.EncryptFileName(Directories.DrumrollEventsFile));
+            var uploads = new Collection<UnitInformation>();
+            ServerDataManager.GlobalInstance.GetUploadUnits(uploads, ServerDataManager.UploadType.Settings);
+            return uploads;
+        }
+
+        private static Collection<UnitInformation> Request(Channel engine)
+        {
+            return new Collection<UnitInformation> { new UnitInformation(SapiManager.GetEngineSerialNumber(engine), SapiManager.GetVehicleIdentificationNumber(engine), UnitInformation.UnitStatus.Pending) };
+        }
+
+        [Fact]
+        public void ABrokerConnectionLogsOnUploadsAndUnpacksTheUnitPackageWhoseFirmwareAndUnitsTheDataManagerLists()
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            var messages = new List<string>();
+            var progress = new Progress();
+            ClientConnectionCompleteEventArgs result;
+            using (Answer<PasswordDialog>(dialog => LogOn(dialog, Password)))
+            using (AnswerMessageBoxes(messages))
+            {
+                result = Run(Broker, Request(engine), uploads, progress);
+            }
+
+            Assert.True(result.Success, progress.Message);
+            ServerDataManager data = ServerDataManager.GlobalInstance;
+            Assert.Contains("MCM21T_R09.cff", data.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
+            Assert.Equal(3, data.CompatibilityTable.Version);
+            Assert.Equal("2026-11-02T08:00:00", data.EdexCompatibilityTable.Version);
+            Assert.Contains(data.EdexIncompatibilityTable.FlashwareItems, item => item.PartNumber.Number == "A0054481640");
+            Assert.Contains("UPLOAD", StationLogManager.Read());
+        }
+
+        /// <summary>A broker connection that logs on with password, its messages and its result.</summary>
+        private ClientConnectionCompleteEventArgs RunBroker(string password, Progress progress, List<string> messages)
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            SOASecurity.LoginCredentials.BinarySecurityTokenValue = string.Empty;
+            using (Answer<PasswordDialog>(dialog => LogOn(dialog, password)))
+            using (AnswerMessageBoxes(messages))
+            {
+                return Run(Broker, Request(engine), uploads, progress);
+            }
+        }
+
+        [Fact]
+        public void TheLicenceAnswerRefusesAndLeavesTheRegistrationInvalid()
+        {
+            var messages = new List<string>();
+            Assert.True(RunBroker(Password, new Progress(), messages).Success);
+
+            ToolLicenseInformation licence = ServerDataManager.GlobalInstance.ToolLicenseInformation;
+            Assert.False(licence.IsValid);
+            Assert.Contains(licence.ToolLicenseErrors, error => error.Severity == "Error" && error.Id == "SIS0001");
+            Assert.False(ServerRegistration.GlobalInstance.Valid);
+            Assert.Single(messages);
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedWithItsMessage()
+        {
+            var progress = new Progress();
+            ClientConnectionCompleteEventArgs result = RunBroker("not the password", progress, new List<string>());
+            Assert.False(result.Success);
+            Assert.Equal("Server authentication failed.", progress.Message);
+        }
+
+        [Fact]
+        public void AServerThatDoesNotAnswerIsReported()
+        {
+            NetworkSettings.GlobalInstance.DLBrokerPort = 9;
+            var progress = new Progress();
+            ClientConnectionCompleteEventArgs result = RunBroker(Password, progress, new List<string>());
+            Assert.False(result.Success);
+            Assert.StartsWith("Communications endpoint could not be found.", progress.Message);
+        }
+
+        [Fact]
+        public void ADepotConnectionUploadsAndUnpacksTheUnitPackage()
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            var progress = new Progress();
+            ClientConnectionCompleteEventArgs result = Run(Depot, Request(engine), uploads, progress);
+
+            Assert.True(result.Success, progress.Message);
+            Assert.Contains("TCM01T_R03.cff", ServerDataManager.GlobalInstance.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
+            Assert.Equal(3, ServerDataManager.GlobalInstance.CompatibilityTable.Version);
+            // The depot's licence ends as it is granted.
+            Assert.False(ServerRegistration.GlobalInstance.Valid);
+        }
+
+        [Fact]
+        public void ATransferCancelledInTheProgressWindowStops()
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            SOASecurity.LoginCredentials.BinarySecurityTokenValue = string.Empty;
+            Form progressWindow = null;
+            ClientConnectionCompleteEventArgs result;
+            using (Answer<PasswordDialog>(dialog =>
+            {
+                LogOn(dialog, Password);
+                // The log-on is under way: the user cancels in the progress window.
+                progressWindow = Application.OpenForms["UpdateDialog"];
+                ((Button)progressWindow.CancelButton).PerformClick();
+                return true;
+            }))
+            {
+                result = Run(Broker, Request(engine), uploads, null);
+            }
+
+            Assert.False(result.Success);
+            // Cancelled, the window closes (a failure would leave it open with its errors).
+            Assert.True(TestForms.Pump(() => progressWindow.IsDisposed));
+        }
+    }
+}
