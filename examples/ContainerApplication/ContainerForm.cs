@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using EvroRia.Common;
 using EvroRia.Interfaces;
+using EvroRia.Net;
 using EvroRia.Reflection;
 using EvroRia.Windows.Forms;
 
@@ -34,6 +36,7 @@ namespace EvroRia.ContainerApplication
             Controls.Add(placesBar);
             Controls.Add(menu);
             MainMenuStrip = menu;
+            AddServerMenu();
 
             foreach (PanelAttribute panel in typeof(PanelAttribute).Assembly.GetCustomAttributes(typeof(PanelAttribute), false))
             {
@@ -59,6 +62,55 @@ namespace EvroRia.ContainerApplication
             {
                 ShowPlace(placesBar.Places[placesBar.SelectedIndex]);
             }
+        }
+
+        /// <summary>
+        /// The host's Server menu: connect to the server (009: log on, upload what was recorded, get the unit package)
+        /// and export the tool licence it delivered. The server data are loaded first; a connection that installed
+        /// downloaded components closes the host so that they can be installed.
+        /// </summary>
+        private void AddServerMenu()
+        {
+            ServerDataManager.GlobalInstance.Load();
+            ToolLicenseInformationExportToolLicenseCommand export = new ToolLicenseInformationExportToolLicenseCommand();
+            ToolStripMenuItem exportItem = new ToolStripMenuItem(export.DisplayName, null, (sender, e) => export.Execute());
+            ToolStripMenuItem connectItem = new ToolStripMenuItem("&Connect to Server", null, (sender, e) => ConnectToServer());
+            ToolStripMenuItem server = new ToolStripMenuItem("&Server", null, connectItem, exportItem);
+            server.DropDownOpening += (sender, e) =>
+            {
+                connectItem.Enabled = !ServerClient.GlobalInstance.InUse;
+                export.RaiseCanExecuteChanged();
+                exportItem.Enabled = export.CanExecute;
+            };
+            menu.Items.Add(server);
+            EventHandler<ClientConnectionCompleteEventArgs> complete = (sender, e) =>
+            {
+                if (e.Status == ClientConnectionCompleteStatus.ApplicationShutdown)
+                {
+                    Close();
+                }
+            };
+            ServerClient.GlobalInstance.Complete += complete;
+            Disposed += (sender, e) => ServerClient.GlobalInstance.Complete -= complete;
+        }
+
+        /// <summary>Asks the server about the units connected and uploads the settings saved for it.</summary>
+        private static void ConnectToServer()
+        {
+            Collection<UnitInformation> requests = new Collection<UnitInformation>();
+            foreach (SapiLayer1.Channel channel in SapiManager.GlobalInstance.ActiveChannels.Where(c => c.Online))
+            {
+                string engine = SapiManager.GetEngineSerialNumber(channel);
+                string vehicle = SapiManager.GetVehicleIdentificationNumber(channel);
+                if ((Utility.IsProvided(engine) || Utility.IsProvided(vehicle)) && !requests.Any(unit => unit.IsSameIdentification(engine, vehicle)))
+                {
+                    requests.Add(new UnitInformation(engine ?? string.Empty, vehicle ?? string.Empty, UnitInformation.UnitStatus.Pending));
+                }
+            }
+
+            Collection<UnitInformation> uploads = new Collection<UnitInformation>();
+            ServerDataManager.GlobalInstance.GetUploadUnits(uploads, ServerDataManager.UploadType.Settings);
+            ServerClient.GlobalInstance.Go(requests, uploads);
         }
 
         public PlacesBar PlacesBar

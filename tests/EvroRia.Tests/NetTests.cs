@@ -134,15 +134,15 @@ namespace EvroRia.Tests
             return false;
         }
 
-        /// <summary>Runs a connection with the client through to its Complete event (a minute at most).</summary>
-        private static ClientConnectionCompleteEventArgs Run(IServerClient client, Collection<UnitInformation> requests, Collection<UnitInformation> uploads, IProgressBar progress)
+        /// <summary>Starts a connection with go and runs it through to the client's Complete event (a minute at most).</summary>
+        private static ClientConnectionCompleteEventArgs Run(IServerClient client, Func<bool> go)
         {
             ClientConnectionCompleteEventArgs result = null;
             EventHandler<ClientConnectionCompleteEventArgs> complete = (sender, e) => result = e;
             client.Complete += complete;
             try
             {
-                Assert.True(progress == null ? client.Go(requests, uploads) : client.Go(requests, uploads, progress));
+                Assert.True(go());
                 DateTime end = DateTime.Now.AddMinutes(1);
                 while (result == null && DateTime.Now < end)
                 {
@@ -157,6 +157,20 @@ namespace EvroRia.Tests
 
             Assert.NotNull(result);
             return result;
+        }
+
+        private static ClientConnectionCompleteEventArgs Run(IServerClient client, Collection<UnitInformation> requests, Collection<UnitInformation> uploads, IProgressBar progress)
+        {
+            return Run(client, () => progress == null ? client.Go(requests, uploads) : client.Go(requests, uploads, progress));
+        }
+
+        /// <summary>The host's Server menu item named text, as the user finds it.</summary>
+        private static ToolStripMenuItem ServerMenu(ContainerHost host, string text)
+        {
+            ToolStripMenuItem server = host.Form.Menu.Items.OfType<ToolStripMenuItem>().Single(item => item.Text == "&Server");
+            server.ShowDropDown();
+            server.HideDropDown();
+            return server.DropDownItems.OfType<ToolStripMenuItem>().Single(item => item.Text == text);
         }
 
         private static IServerClient Broker
@@ -191,20 +205,21 @@ namespace EvroRia.Tests
         }
 
         [Fact]
-        public void ABrokerConnectionLogsOnUploadsAndUnpacksTheUnitPackageWhoseFirmwareAndUnitsTheDataManagerLists()
+        public void TheHostsConnectCommandLogsOnUploadsAndUnpacksTheUnitPackageWhoseFirmwareTheDataManagerLists()
         {
             Channel engine;
-            Collection<UnitInformation> uploads = Record(out engine);
+            Record(out engine);
+            SOASecurity.LoginCredentials.BinarySecurityTokenValue = string.Empty;
             var messages = new List<string>();
-            var progress = new Progress();
             ClientConnectionCompleteEventArgs result;
+            using (ContainerHost host = new ContainerHost())
             using (Answer<PasswordDialog>(dialog => LogOn(dialog, Password)))
             using (AnswerMessageBoxes(messages))
             {
-                result = Run(Broker, Request(engine), uploads, progress);
+                result = Run(Broker, () => { ServerMenu(host, "&Connect to Server").PerformClick(); return true; });
             }
 
-            Assert.True(result.Success, progress.Message);
+            Assert.True(result.Success);
             ServerDataManager data = ServerDataManager.GlobalInstance;
             Assert.Contains("MCM21T_R09.cff", data.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
             Assert.Equal(3, data.CompatibilityTable.Version);
