@@ -312,5 +312,65 @@ namespace EvroRia.Tests
             // Cancelled, the window closes (a failure would leave it open with its errors).
             Assert.True(TestForms.Pump(() => progressWindow.IsDisposed));
         }
+
+        [Fact]
+        public void TheToolLicenceTheServerDeliveredIsExported()
+        {
+            Assert.True(RunBroker(Password, new Progress(), new List<string>()).Success);
+            string export = Path.Combine(Path.GetTempPath(), "LicenseInfo-" + Guid.NewGuid().ToString("N") + ".txt");
+            filesMade.Add(export);
+            using (ContainerHost host = new ContainerHost())
+            using (Answer<Form>(form =>
+            {
+                // The save dialog (Mono draws its own): the file name typed, then Save.
+                List<Control> controls = Controls(form).ToList();
+                Control name = controls.OfType<ComboBox>().SingleOrDefault(box => box.Text == "LicenseInfo.txt");
+                if (name == null)
+                {
+                    return false;
+                }
+
+                name.Text = export;
+                controls.OfType<Button>().Single(button => button.Text == "Save").PerformClick();
+                return true;
+            }))
+            {
+                ServerMenu(host, "Export License Information").PerformClick();
+            }
+
+            string text = File.ReadAllText(export);
+            Assert.Contains("STANDIN-" + ApplicationInformation.ComputerId, text);
+            Assert.Contains(ApplicationInformation.ComputerId, text);
+            // The error the licence was refused with.
+            Assert.Contains("-SIS0001", text);
+        }
+
+        [Fact]
+        public void ACompatibilityCheckWarnsOfAMismatchedUnitWithTheSetsTheServerListed()
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            Assert.True(Run(Depot, Request(engine), uploads, new Progress()).Success);
+
+            // Connected: the engine at R08.01 with the transmission at R02.00, a pair the server's table does not list.
+            CompatibilityTable table = ServerDataManager.GlobalInstance.CompatibilityTable;
+            Assert.False(table.IsCurrentSoftwareCompatible());
+            Assert.True(table.IsCompatibleWithCurrentSoftware(new Software("MCM21T", "R09.00")));
+            var target = new Software("TCM01T", "R03.00");
+            Assert.False(table.IsCompatibleWithCurrentSoftware(target));
+            using (var warning = new CompatibilityWarningDialog("The software is not compatible with the unit.", target, "Target"))
+            {
+                warning.AddCompatibilityInfo(table.CreateCompatibleList(target), "Compatible set {0}");
+                ListView list = TestForms.Find<ListView>(warning);
+                Assert.Equal(new[] { "Target", "Compatible set 1" }, list.Groups.Cast<ListViewGroup>().Select(g => g.Header));
+                Assert.Equal(new[] { "MCM21T R09.00", "TCM01T R03.00" }, list.Groups[1].Items.Cast<ListViewItem>().Where(i => i.Text.Length > 0)
+                    .Select(i => i.Text + " " + i.SubItems[3].Text));
+            }
+        }
+
+        private static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child)));
+        }
     }
 }
