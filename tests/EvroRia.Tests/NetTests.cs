@@ -225,6 +225,17 @@ namespace EvroRia.Tests
             Assert.Equal(3, data.CompatibilityTable.Version);
             Assert.Equal("2026-11-02T08:00:00", data.EdexCompatibilityTable.Version);
             Assert.Contains(data.EdexIncompatibilityTable.FlashwareItems, item => item.PartNumber.Number == "A0054481640");
+
+            // Kept in the download folder, the server data read back (and validate against their schemas) at the next start.
+            var loadErrors = new List<string>();
+            EventHandler<Common.Status.MessageEventArgs> logged = (sender, e) => loadErrors.Add(e.Message.Text);
+            Common.Status.StatusLog.NewMessage += logged;
+            data.Load();
+            Common.Status.StatusLog.NewMessage -= logged;
+            Assert.Empty(loadErrors);
+            Assert.Contains("MCM21T_R09.cff", data.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
+            Assert.Equal(3, data.CompatibilityTable.Version);
+            Assert.NotNull(data.EdexIncompatibilityTable);
             Assert.Contains("UPLOAD", StationLogManager.Read());
         }
 
