@@ -69,7 +69,7 @@ namespace EvroRia.Net
                 return false;
             }
 
-            this.Send(type, GetAddress(type), content, file.ContentType + "; name=" + file.FileName);
+            this.Send(type, GetAddress(type), content, file.ContentType);
             return true;
         }
 

@@ -92,6 +92,49 @@ namespace EvroRia.Tests
             }
         }
 
+        /// <summary>A branding whose tool may reprogram units, so that it asks the server about the units connected.</summary>
+        private sealed class ReprogrammingBranding : Product.BrandingBase
+        {
+            private readonly Product.BrandingBase branding;
+
+            public ReprogrammingBranding(Product.BrandingBase branding)
+            {
+                this.branding = branding;
+            }
+
+            public override string ProductName
+            {
+                get { return branding.ProductName; }
+            }
+
+            public override bool CanReprogramDepotUnits
+            {
+                get { return true; }
+            }
+
+            public override bool CanReprogramEdexUnits
+            {
+                get { return true; }
+            }
+        }
+
+        /// <summary>Hands ApplicationInformation the reprogramming branding until disposed.</summary>
+        private sealed class Reprogramming : IDisposable
+        {
+            private static readonly System.Reflection.FieldInfo Branding = typeof(ApplicationInformation).GetField("branding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            private readonly object previous = Branding.GetValue(null);
+
+            public Reprogramming()
+            {
+                Branding.SetValue(null, new ReprogrammingBranding((Product.BrandingBase)previous));
+            }
+
+            public void Dispose()
+            {
+                Branding.SetValue(null, previous);
+            }
+        }
+
         /// <summary>Answers each dialog of type T that opens while it runs with answer (true: done with it).</summary>
         private static System.Windows.Forms.Timer Answer<T>(Func<T, bool> answer) where T : Form
         {
@@ -205,7 +248,7 @@ namespace EvroRia.Tests
         }
 
         [Fact]
-        public void TheHostsConnectCommandLogsOnUploadsAndUnpacksTheUnitPackageWhoseFirmwareTheDataManagerLists()
+        public void TheHostsConnectCommandLogsOnUploadsAndUnpacksTheUnitPackageWhoseFirmwareAndUnitsTheDataManagerLists()
         {
             Channel engine;
             Record(out engine);
@@ -213,6 +256,7 @@ namespace EvroRia.Tests
             var messages = new List<string>();
             ClientConnectionCompleteEventArgs result;
             using (ContainerHost host = new ContainerHost())
+            using (new Reprogramming())
             using (Answer<PasswordDialog>(dialog => LogOn(dialog, Password)))
             using (AnswerMessageBoxes(messages))
             {
@@ -225,6 +269,7 @@ namespace EvroRia.Tests
             Assert.Equal(3, data.CompatibilityTable.Version);
             Assert.Equal("2026-11-02T08:00:00", data.EdexCompatibilityTable.Version);
             Assert.Contains(data.EdexIncompatibilityTable.FlashwareItems, item => item.PartNumber.Number == "A0054481640");
+            AssertUnit(engine);
 
             // Kept in the download folder, the server data read back (and validate against their schemas) at the next start.
             var loadErrors = new List<string>();
@@ -284,17 +329,33 @@ namespace EvroRia.Tests
             Assert.StartsWith("Communications endpoint could not be found.", progress.Message);
         }
 
+        /// <summary>The unit the engine belongs to, as the server answered for it: the settings uploaded and the firmware offered.</summary>
+        private static void AssertUnit(Channel engine)
+        {
+            ServerDataManager data = ServerDataManager.GlobalInstance;
+            UnitInformation unit = data.GetUnitInformationByVehicleIdentity(SapiManager.GetVehicleIdentificationNumber(engine));
+            Assert.NotNull(unit);
+            Assert.Equal(SapiManager.GetEngineSerialNumber(engine), unit.EngineNumber);
+            Assert.Contains(unit.SettingsInformation, settings => settings.Device == "MCM21T");
+            Assert.True(unit.GetInformationForDevice("MCM21T").FirmwareOptionAvailable(data.GetFirmwareInformationForVersion("R09.00")));
+        }
+
         [Fact]
         public void ADepotConnectionUploadsAndUnpacksTheUnitPackage()
         {
             Channel engine;
             Collection<UnitInformation> uploads = Record(out engine);
             var progress = new Progress();
-            ClientConnectionCompleteEventArgs result = Run(Depot, Request(engine), uploads, progress);
+            ClientConnectionCompleteEventArgs result;
+            using (new Reprogramming())
+            {
+                result = Run(Depot, Request(engine), uploads, progress);
+            }
 
             Assert.True(result.Success, progress.Message);
             Assert.Contains("TCM01T_R03.cff", ServerDataManager.GlobalInstance.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
             Assert.Equal(3, ServerDataManager.GlobalInstance.CompatibilityTable.Version);
+            AssertUnit(engine);
             // The depot's licence ends as it is granted.
             Assert.False(ServerRegistration.GlobalInstance.Valid);
         }
