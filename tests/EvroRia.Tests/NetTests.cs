@@ -1,0 +1,448 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using EvroRia.Common;
+using EvroRia.Interfaces;
+using EvroRia.Net;
+using EvroRia.Settings;
+using SapiLayer1;
+using Xunit;
+
+namespace EvroRia.Tests
+{
+    /// <summary>
+    /// Server communication (009) against the stand-in server (stubs/StandInServer), which .ci/run starts on
+    /// https://localhost:48481/ with the account technician:evroria (STANDIN_PORT names another port).
+    /// </summary>
+    public class NetTests : IDisposable
+    {
+        private const string User = "technician";
+        private const string Password = "evroria";
+
+        private static readonly ushort Port = ushort.Parse(Environment.GetEnvironmentVariable("STANDIN_PORT") ?? "48481");
+
+        private readonly SynchronizationContext previousContext = SynchronizationContext.Current;
+        private readonly List<string> filesMade = new List<string>();
+
+        public NetTests()
+        {
+            // The connection runs as in the program: its replies come back on the window thread.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            NetworkSettings settings = NetworkSettings.GlobalInstance;
+            settings.DLBrokerServer = "localhost";
+            settings.DLBrokerPort = Port;
+            settings.DepotServer = "localhost";
+            settings.DepotPort = Port;
+            settings.UserName = User;
+            Directory.CreateDirectory(Directories.DrumrollUploadData);
+            Directory.CreateDirectory(Directories.DrumrollDownloadData);
+            ServerDataManager.GlobalInstance.Load();
+        }
+
+        public void Dispose()
+        {
+            TestForms.CloseConnections();
+            foreach (string file in filesMade.Where(File.Exists))
+            {
+                File.Delete(file);
+            }
+
+            foreach (string name in new[] { "MCM21T_R08.cff", "MCM21T_R09.cff", "TCM01T_R03.cff" })
+            {
+                File.Delete(Path.Combine(Sapi.GetSapi().ConfigurationItems["CBFFiles"].Value, name));
+                File.Delete(Path.Combine(Sapi.GetSapi().ConfigurationItems["CBFFiles"].Value, name + ".bak"));
+            }
+
+            foreach (string file in Directory.GetFiles(Directories.DrumrollDownloadData))
+            {
+                File.Delete(file);
+            }
+
+            SynchronizationContext.SetSynchronizationContext(previousContext);
+        }
+
+        /// <summary>Records what the connection reports, as the progress window would show it.</summary>
+        private sealed class Progress : IProgressBar
+        {
+            public int Maximum { get; set; }
+
+            public int Value { get; set; }
+
+            public string OverallStatusText { get; set; }
+
+            public string ComponentStatusText { get; set; }
+
+            public Control MarshalControl
+            {
+                get { return null; }
+            }
+
+            public string Message { get; private set; }
+
+            public bool Cancelled { get; private set; }
+
+            public void AllDone(bool success, bool canceled, string message)
+            {
+                Cancelled = canceled;
+                Message = message;
+            }
+        }
+
+        /// <summary>A branding whose tool may reprogram units, so that it asks the server about the units connected.</summary>
+        private sealed class ReprogrammingBranding : Product.BrandingBase
+        {
+            private readonly Product.BrandingBase branding;
+
+            public ReprogrammingBranding(Product.BrandingBase branding)
+            {
+                this.branding = branding;
+            }
+
+            public override string ProductName
+            {
+                get { return branding.ProductName; }
+            }
+
+            public override bool CanReprogramDepotUnits
+            {
+                get { return true; }
+            }
+
+            public override bool CanReprogramEdexUnits
+            {
+                get { return true; }
+            }
+        }
+
+        /// <summary>Hands ApplicationInformation the reprogramming branding until disposed.</summary>
+        private sealed class Reprogramming : IDisposable
+        {
+            private static readonly System.Reflection.FieldInfo Branding = typeof(ApplicationInformation).GetField("branding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            private readonly object previous = Branding.GetValue(null);
+
+            public Reprogramming()
+            {
+                Branding.SetValue(null, new ReprogrammingBranding((Product.BrandingBase)previous));
+            }
+
+            public void Dispose()
+            {
+                Branding.SetValue(null, previous);
+            }
+        }
+
+        /// <summary>Answers each dialog of type T that opens while it runs with answer (true: done with it).</summary>
+        private static System.Windows.Forms.Timer Answer<T>(Func<T, bool> answer) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            var answered = new HashSet<Form>();
+            timer.Tick += (sender, e) =>
+            {
+                foreach (T form in Application.OpenForms.OfType<T>().Where(f => f.Visible && !answered.Contains(f)).ToList())
+                {
+                    answered.Add(form);
+                    if (answer(form))
+                    {
+                        timer.Stop();
+                    }
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>Presses the first button of each message box shown (Mono's MessageBox is a form of buttons).</summary>
+        private static System.Windows.Forms.Timer AnswerMessageBoxes(List<string> shown)
+        {
+            return Answer<Form>(form =>
+            {
+                if (form.GetType().Name == "MessageBoxForm")
+                {
+                    shown.Add(form.Text);
+                    form.Controls.OfType<Button>().First().PerformClick();
+                }
+
+                return false;
+            });
+        }
+
+        private static bool LogOn(PasswordDialog dialog, string password)
+        {
+            dialog.Password = password;
+            ((Button)dialog.AcceptButton).PerformClick();
+            return false;
+        }
+
+        /// <summary>Starts a connection with go and runs it through to the client's Complete event (a minute at most).</summary>
+        private static ClientConnectionCompleteEventArgs Run(IServerClient client, Func<bool> go)
+        {
+            ClientConnectionCompleteEventArgs result = null;
+            EventHandler<ClientConnectionCompleteEventArgs> complete = (sender, e) => result = e;
+            client.Complete += complete;
+            try
+            {
+                Assert.True(go());
+                DateTime end = DateTime.Now.AddMinutes(1);
+                while (result == null && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+            }
+            finally
+            {
+                client.Complete -= complete;
+            }
+
+            Assert.NotNull(result);
+            return result;
+        }
+
+        private static ClientConnectionCompleteEventArgs Run(IServerClient client, Collection<UnitInformation> requests, Collection<UnitInformation> uploads, IProgressBar progress)
+        {
+            return Run(client, () => progress == null ? client.Go(requests, uploads) : client.Go(requests, uploads, progress));
+        }
+
+        /// <summary>The host's Server menu item named text, as the user finds it.</summary>
+        private static ToolStripMenuItem ServerMenu(ContainerHost host, string text)
+        {
+            ToolStripMenuItem server = host.Form.Menu.Items.OfType<ToolStripMenuItem>().Single(item => item.Text == "&Server");
+            server.ShowDropDown();
+            server.HideDropDown();
+            return server.DropDownItems.OfType<ToolStripMenuItem>().Single(item => item.Text == text);
+        }
+
+        private static IServerClient Broker
+        {
+            get { return (IServerClient)typeof(ServerClient).Assembly.GetType("EvroRia.Net.DLBrokerClient").GetProperty("GlobalInstance").GetValue(null); }
+        }
+
+        private static IServerClient Depot
+        {
+            get { return (IServerClient)typeof(ServerClient).Assembly.GetType("EvroRia.Net.HttpClient").GetProperty("GlobalInstance").GetValue(null); }
+        }
+
+        /// <summary>Connects the engine, records an event and saves its settings for upload; the units to upload.</summary>
+        private Collection<UnitInformation> Record(out Channel engine)
+        {
+            SapiManager.GlobalInstance.RefreshAutoConnect();
+            engine = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T");
+            engine.Parameters.Read(true);
+            ServerDataManager.UpdateEventsFile(engine, "CONNECT", SapiManager.GetEngineSerialNumber(engine), SapiManager.GetVehicleIdentificationNumber(engine), "OK", string.Empty, string.Empty);
+            string settingsFile = Utility.GetSettingsFileName(engine, "TEST", FileNameInformation.SettingsFileFormat.VerFile);
+            ServerDataManager.SaveSettings(engine.Parameters, Directories.DrumrollUploadData, settingsFile, ParameterFileFormat.VerFile);
+            filesMade.Add(Security.Cryptography.FileEncryptionProvider.EncryptFileName(Path.Combine(Directories.DrumrollUploadData, settingsFile)));
+            filesMade.Add(Security.Cryptography.FileEncryptionProvider.EncryptFileName(Directories.DrumrollEventsFile));
+            var uploads = new Collection<UnitInformation>();
+            ServerDataManager.GlobalInstance.GetUploadUnits(uploads, ServerDataManager.UploadType.Settings);
+            return uploads;
+        }
+
+        private static Collection<UnitInformation> Request(Channel engine)
+        {
+            return new Collection<UnitInformation> { new UnitInformation(SapiManager.GetEngineSerialNumber(engine), SapiManager.GetVehicleIdentificationNumber(engine), UnitInformation.UnitStatus.Pending) };
+        }
+
+        [Fact]
+        public void TheHostsConnectCommandLogsOnUploadsAndUnpacksTheUnitPackageWhoseFirmwareAndUnitsTheDataManagerLists()
+        {
+            Channel engine;
+            Record(out engine);
+            SOASecurity.LoginCredentials.BinarySecurityTokenValue = string.Empty;
+            var messages = new List<string>();
+            ClientConnectionCompleteEventArgs result;
+            using (ContainerHost host = new ContainerHost())
+            using (new Reprogramming())
+            using (Answer<PasswordDialog>(dialog => LogOn(dialog, Password)))
+            using (AnswerMessageBoxes(messages))
+            {
+                result = Run(Broker, () => { ServerMenu(host, "&Connect to Server").PerformClick(); return true; });
+            }
+
+            Assert.True(result.Success);
+            ServerDataManager data = ServerDataManager.GlobalInstance;
+            Assert.Contains("MCM21T_R09.cff", data.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
+            Assert.Equal(3, data.CompatibilityTable.Version);
+            Assert.Equal("2026-11-02T08:00:00", data.EdexCompatibilityTable.Version);
+            Assert.Contains(data.EdexIncompatibilityTable.FlashwareItems, item => item.PartNumber.Number == "A0054481640");
+            AssertUnit(engine);
+
+            // Kept in the download folder, the server data read back (and validate against their schemas) at the next start.
+            var loadErrors = new List<string>();
+            EventHandler<Common.Status.MessageEventArgs> logged = (sender, e) => loadErrors.Add(e.Message.Text);
+            Common.Status.StatusLog.NewMessage += logged;
+            data.Load();
+            Common.Status.StatusLog.NewMessage -= logged;
+            Assert.Empty(loadErrors);
+            Assert.Contains("MCM21T_R09.cff", data.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
+            Assert.Equal(3, data.CompatibilityTable.Version);
+            Assert.NotNull(data.EdexIncompatibilityTable);
+            Assert.Contains("UPLOAD", StationLogManager.Read());
+        }
+
+        /// <summary>A broker connection that logs on with password, its messages and its result.</summary>
+        private ClientConnectionCompleteEventArgs RunBroker(string password, Progress progress, List<string> messages)
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            SOASecurity.LoginCredentials.BinarySecurityTokenValue = string.Empty;
+            using (Answer<PasswordDialog>(dialog => LogOn(dialog, password)))
+            using (AnswerMessageBoxes(messages))
+            {
+                return Run(Broker, Request(engine), uploads, progress);
+            }
+        }
+
+        [Fact]
+        public void TheLicenceAnswerRefusesAndLeavesTheRegistrationInvalid()
+        {
+            var messages = new List<string>();
+            Assert.True(RunBroker(Password, new Progress(), messages).Success);
+
+            ToolLicenseInformation licence = ServerDataManager.GlobalInstance.ToolLicenseInformation;
+            Assert.False(licence.IsValid);
+            Assert.Contains(licence.ToolLicenseErrors, error => error.Severity == "Error" && error.Id == "SIS0001");
+            Assert.False(ServerRegistration.GlobalInstance.Valid);
+            Assert.Single(messages);
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefusedWithItsMessage()
+        {
+            var progress = new Progress();
+            ClientConnectionCompleteEventArgs result = RunBroker("not the password", progress, new List<string>());
+            Assert.False(result.Success);
+            Assert.Equal("Server authentication failed.", progress.Message);
+        }
+
+        [Fact]
+        public void AServerThatDoesNotAnswerIsReported()
+        {
+            NetworkSettings.GlobalInstance.DLBrokerPort = 9;
+            var progress = new Progress();
+            ClientConnectionCompleteEventArgs result = RunBroker(Password, progress, new List<string>());
+            Assert.False(result.Success);
+            Assert.StartsWith("Communications endpoint could not be found.", progress.Message);
+        }
+
+        /// <summary>The unit the engine belongs to, as the server answered for it: the settings uploaded and the firmware offered.</summary>
+        private static void AssertUnit(Channel engine)
+        {
+            ServerDataManager data = ServerDataManager.GlobalInstance;
+            UnitInformation unit = data.GetUnitInformationByVehicleIdentity(SapiManager.GetVehicleIdentificationNumber(engine));
+            Assert.NotNull(unit);
+            Assert.Equal(SapiManager.GetEngineSerialNumber(engine), unit.EngineNumber);
+            Assert.Contains(unit.SettingsInformation, settings => settings.Device == "MCM21T");
+            Assert.True(unit.GetInformationForDevice("MCM21T").FirmwareOptionAvailable(data.GetFirmwareInformationForVersion("R09.00")));
+        }
+
+        [Fact]
+        public void ADepotConnectionUploadsAndUnpacksTheUnitPackage()
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            var progress = new Progress();
+            ClientConnectionCompleteEventArgs result;
+            using (new Reprogramming())
+            {
+                result = Run(Depot, Request(engine), uploads, progress);
+            }
+
+            Assert.True(result.Success, progress.Message);
+            Assert.Contains("TCM01T_R03.cff", ServerDataManager.GlobalInstance.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
+            Assert.Equal(3, ServerDataManager.GlobalInstance.CompatibilityTable.Version);
+            AssertUnit(engine);
+            // The depot's licence ends as it is granted.
+            Assert.False(ServerRegistration.GlobalInstance.Valid);
+        }
+
+        [Fact]
+        public void ATransferCancelledInTheProgressWindowStops()
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            SOASecurity.LoginCredentials.BinarySecurityTokenValue = string.Empty;
+            Form progressWindow = null;
+            ClientConnectionCompleteEventArgs result;
+            using (Answer<PasswordDialog>(dialog =>
+            {
+                LogOn(dialog, Password);
+                // The log-on is under way: the user cancels in the progress window.
+                progressWindow = Application.OpenForms["UpdateDialog"];
+                ((Button)progressWindow.CancelButton).PerformClick();
+                return true;
+            }))
+            {
+                result = Run(Broker, Request(engine), uploads, null);
+            }
+
+            Assert.False(result.Success);
+            // Cancelled, the window closes (a failure would leave it open with its errors).
+            Assert.True(TestForms.Pump(() => progressWindow.IsDisposed));
+        }
+
+        [Fact]
+        public void TheToolLicenceTheServerDeliveredIsExported()
+        {
+            Assert.True(RunBroker(Password, new Progress(), new List<string>()).Success);
+            string export = Path.Combine(Path.GetTempPath(), "LicenseInfo-" + Guid.NewGuid().ToString("N") + ".txt");
+            filesMade.Add(export);
+            using (ContainerHost host = new ContainerHost())
+            using (Answer<Form>(form =>
+            {
+                // The save dialog (Mono draws its own): the file name typed, then Save.
+                List<Control> controls = Controls(form).ToList();
+                Control name = controls.OfType<ComboBox>().SingleOrDefault(box => box.Text == "LicenseInfo.txt");
+                if (name == null)
+                {
+                    return false;
+                }
+
+                name.Text = export;
+                controls.OfType<Button>().Single(button => button.Text == "Save").PerformClick();
+                return true;
+            }))
+            {
+                ServerMenu(host, "Export License Information").PerformClick();
+            }
+
+            string text = File.ReadAllText(export);
+            Assert.Contains("STANDIN-" + ApplicationInformation.ComputerId, text);
+            Assert.Contains(ApplicationInformation.ComputerId, text);
+            // The error the licence was refused with.
+            Assert.Contains("-SIS0001", text);
+        }
+
+        [Fact]
+        public void ACompatibilityCheckWarnsOfAMismatchedUnitWithTheSetsTheServerListed()
+        {
+            Channel engine;
+            Collection<UnitInformation> uploads = Record(out engine);
+            Assert.True(Run(Depot, Request(engine), uploads, new Progress()).Success);
+
+            // Connected: the engine at R08.01 with the transmission at R02.00, a pair the server's table does not list.
+            CompatibilityTable table = ServerDataManager.GlobalInstance.CompatibilityTable;
+            Assert.False(table.IsCurrentSoftwareCompatible());
+            Assert.True(table.IsCompatibleWithCurrentSoftware(new Software("MCM21T", "R09.00")));
+            var target = new Software("TCM01T", "R03.00");
+            Assert.False(table.IsCompatibleWithCurrentSoftware(target));
+            using (var warning = new CompatibilityWarningDialog("The software is not compatible with the unit.", target, "Target"))
+            {
+                warning.AddCompatibilityInfo(table.CreateCompatibleList(target), "Compatible set {0}");
+                ListView list = TestForms.Find<ListView>(warning);
+                Assert.Equal(new[] { "Target", "Compatible set 1" }, list.Groups.Cast<ListViewGroup>().Select(g => g.Header));
+                Assert.Equal(new[] { "MCM21T R09.00", "TCM01T R03.00" }, list.Groups[1].Items.Cast<ListViewItem>().Where(i => i.Text.Length > 0)
+                    .Select(i => i.Text + " " + i.SubItems[3].Text));
+            }
+        }
+
+        private static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child)));
+        }
+    }
+}
