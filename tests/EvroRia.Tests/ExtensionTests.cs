@@ -238,6 +238,15 @@ namespace EvroRia.Tests
 
             Assert.Equal((double)oil.InstrumentValues.Current.Value - (double)coolant.InstrumentValues.Current.Value, (double)difference.RawValue, 6);
             Assert.Equal("degC", difference.RawUnits);
+
+            // The other kinds an extension builds from: a percentage of one instrument's value on another's.
+            PercentageFakeInstrument share = PercentageFakeInstrument.Create("Oil on Coolant", "Oil_On_Coolant",
+                new Qualifier(QualifierTypes.Instrument, "MCM21T", "DT_AS014_Coolant_Temperature"),
+                new Qualifier(QualifierTypes.Instrument, "TCM01T", "DT_Transmission_Oil_Temperature"), SapiManager.GlobalInstance.ActiveChannels);
+            Assert.Equal((double)oil.InstrumentValues.Current.Value * 100 / (double)coolant.InstrumentValues.Current.Value, (double)share.Value, 6);
+            Assert.Null(PercentageFakeInstrument.Create("Oil on Speed", "Oil_On_Speed",
+                new Qualifier(QualifierTypes.Instrument, "MCM21T", "DT_AS010_Engine_Speed"),
+                new Qualifier(QualifierTypes.Instrument, "TCM01T", "DT_Transmission_Oil_Temperature"), SapiManager.GlobalInstance.ActiveChannels));
         }
 
         [Fact]
