@@ -74,11 +74,25 @@ namespace EvroRia.Tests
 
             public string OverallStatusText { get; set; }
 
-            public string ComponentStatusText { get; set; }
+            private readonly Thread owner = Thread.CurrentThread;
+            private string componentStatusText;
 
-            public Control MarshalControl
+            /// <summary>Set where the connection reported from another thread than the window's.</summary>
+            public bool OffThread { get; private set; }
+
+            public string ComponentStatusText
             {
-                get { return null; }
+                get { return componentStatusText; }
+                set { componentStatusText = value; OffThread |= Thread.CurrentThread != owner; }
+            }
+
+            public Control MarshalControl { get; } = CreateMarshalControl();
+
+            private static Control CreateMarshalControl()
+            {
+                Control control = new Control();
+                control.CreateControl();
+                return control;
             }
 
             public string Message { get; private set; }
@@ -301,7 +315,10 @@ namespace EvroRia.Tests
         public void TheLicenceAnswerRefusesAndLeavesTheRegistrationInvalid()
         {
             var messages = new List<string>();
-            Assert.True(RunBroker(Password, new Progress(), messages).Success);
+            var progress = new Progress();
+            Assert.True(RunBroker(Password, progress, messages).Success);
+            // The broker's replies come back on the window's thread.
+            Assert.False(progress.OffThread);
 
             ToolLicenseInformation licence = ServerDataManager.GlobalInstance.ToolLicenseInformation;
             Assert.False(licence.IsValid);

@@ -60,6 +60,12 @@ namespace EvroRia.Net.DLBroker {
         
         private System.EventHandler<GetUserAuthorizationCompletedEventArgs> getUserAuthorizationCompleted;
         
+        /// <summary>Mono's ClientBase completes an operation on its I/O thread: the completion goes to the caller's context, as .NET's does.</summary>
+        private System.Threading.SendOrPostCallback InCallersContext(System.Threading.SendOrPostCallback callback) {
+            System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current ?? new System.Threading.SynchronizationContext();
+            return state => context.Post(callback, state);
+        }
+        
         public BrokerService_30Client() {
         }
         
@@ -318,7 +324,7 @@ namespace EvroRia.Net.DLBroker {
                 this.onEndGetRequestsDelegate = new System.ServiceModel.ClientBase<BrokerService_30>.EndOperationDelegate(this.OnEndGetRequests);
             }
             if ((this.onGetRequestsCompletedDelegate == null)) {
-                this.onGetRequestsCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnGetRequestsCompleted);
+                this.onGetRequestsCompletedDelegate = this.InCallersContext(this.OnGetRequestsCompleted);
             }
             base.InvokeAsync(this.onBeginGetRequestsDelegate, new object[] {
                         toolId,
@@ -402,7 +408,7 @@ namespace EvroRia.Net.DLBroker {
                 this.onEndUploadFilesDelegate = new System.ServiceModel.ClientBase<BrokerService_30>.EndOperationDelegate(this.OnEndUploadFiles);
             }
             if ((this.onUploadFilesCompletedDelegate == null)) {
-                this.onUploadFilesCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnUploadFilesCompleted);
+                this.onUploadFilesCompletedDelegate = this.InCallersContext(this.OnUploadFilesCompleted);
             }
             base.InvokeAsync(this.onBeginUploadFilesDelegate, new object[] {
                         toolId,
@@ -487,7 +493,7 @@ namespace EvroRia.Net.DLBroker {
                 this.onEndUploadEventsDelegate = new System.ServiceModel.ClientBase<BrokerService_30>.EndOperationDelegate(this.OnEndUploadEvents);
             }
             if ((this.onUploadEventsCompletedDelegate == null)) {
-                this.onUploadEventsCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnUploadEventsCompleted);
+                this.onUploadEventsCompletedDelegate = this.InCallersContext(this.OnUploadEventsCompleted);
             }
             base.InvokeAsync(this.onBeginUploadEventsDelegate, new object[] {
                         toolId,
@@ -572,7 +578,7 @@ namespace EvroRia.Net.DLBroker {
                 this.onEndDownloadPatchDelegate = new System.ServiceModel.ClientBase<BrokerService_30>.EndOperationDelegate(this.OnEndDownloadPatch);
             }
             if ((this.onDownloadPatchCompletedDelegate == null)) {
-                this.onDownloadPatchCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnDownloadPatchCompleted);
+                this.onDownloadPatchCompletedDelegate = this.InCallersContext(this.OnDownloadPatchCompleted);
             }
             base.InvokeAsync(this.onBeginDownloadPatchDelegate, new object[] {
                         toolId,
@@ -659,7 +665,7 @@ namespace EvroRia.Net.DLBroker {
                 this.onEndGetUnitPackageDelegate = new System.ServiceModel.ClientBase<BrokerService_30>.EndOperationDelegate(this.OnEndGetUnitPackage);
             }
             if ((this.onGetUnitPackageCompletedDelegate == null)) {
-                this.onGetUnitPackageCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnGetUnitPackageCompleted);
+                this.onGetUnitPackageCompletedDelegate = this.InCallersContext(this.OnGetUnitPackageCompleted);
             }
             base.InvokeAsync(this.onBeginGetUnitPackageDelegate, new object[] {
                         toolId,
@@ -744,7 +750,7 @@ namespace EvroRia.Net.DLBroker {
                 this.onEndAuthenticateDelegate = new System.ServiceModel.ClientBase<BrokerService_30>.EndOperationDelegate(this.OnEndAuthenticate);
             }
             if ((this.onAuthenticateCompletedDelegate == null)) {
-                this.onAuthenticateCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnAuthenticateCompleted);
+                this.onAuthenticateCompletedDelegate = this.InCallersContext(this.OnAuthenticateCompleted);
             }
             base.InvokeAsync(this.onBeginAuthenticateDelegate, new object[] {
                         toolId,
@@ -878,7 +884,7 @@ namespace EvroRia.Net.DLBroker {
                 this.onEndGetUserAuthorizationDelegate = new System.ServiceModel.ClientBase<BrokerService_30>.EndOperationDelegate(this.OnEndGetUserAuthorization);
             }
             if ((this.onGetUserAuthorizationCompletedDelegate == null)) {
-                this.onGetUserAuthorizationCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnGetUserAuthorizationCompleted);
+                this.onGetUserAuthorizationCompletedDelegate = this.InCallersContext(this.OnGetUserAuthorizationCompleted);
             }
             base.InvokeAsync(this.onBeginGetUserAuthorizationDelegate, new object[] {
                         UserID}, this.onEndGetUserAuthorizationDelegate, this.onGetUserAuthorizationCompletedDelegate, userState);
