@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Schema;
+using EvroRia.Common;
+using EvroRia.Interfaces;
+using EvroRia.Reflection;
+using SapiLayer1;
+using Xunit;
+
+namespace EvroRia.Tests
+{
+    /// <summary>
+    /// The ADR provider (005) in the example host's troubleshooting view, on the stand-in's vehicle, with the ADFs of
+    /// Data/Troubleshooting/Trees, which the host's test helper puts where the program reads the troubleshooting data
+    /// of the tests' language: a fault procedure for the engine's pending SPN 157 FMI 18 that walks every statement
+    /// kind a run uses, a symptom procedure for the transmission, and an ADF that does not parse. The wizard and the run
+    /// are driven by the view's buttons; what each run leaves is its report (and the report's encrypted copy for
+    /// upload), which the tests read and remove.
+    /// </summary>
+    public class AdrTests
+    {
+        private static Control Find(Control parent, string name)
+        {
+            return parent.Controls.Find(name, true).First();
+        }
+
+        private static string Page(Control view)
+        {
+            return string.Join(",", Find(view, "panelContent").Controls.Cast<Control>().Where(c => c.Visible).Select(c => c.Name));
+        }
+
+        /// <summary>The view's own buttons, the option buttons of a question among them (a question's own controls are hidden).</summary>
+        private static Button Button(Control view, string text)
+        {
+            return Find(view.Controls["troubleshootingControls"], "flowLayoutPanel").Controls.OfType<Button>()
+                .FirstOrDefault(b => b.Visible && b.Enabled && (b.Name == text || b.Text == text));
+        }
+
+        /// <summary>Presses the button once it is enabled (a step waits on its logic), within 30 seconds.</summary>
+        private static void Press(Control view, string button)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (Button(view, button) == null && DateTime.Now < end)
+            {
+                TestForms.Pump(() => Button(view, button) != null);
+            }
+
+            Assert.True(Button(view, button) != null, button + " is not available on " + Statement(view));
+            Button(view, button).PerformClick();
+            Application.DoEvents();
+        }
+
+        private static void Pick(Control view, string list, string text)
+        {
+            ListView listView = (ListView)Find(view, list);
+            Assert.True(TestForms.Pump(() => listView.Items.Cast<ListViewItem>().Any(i => i.Text.Contains(text))), text + " is not listed");
+            listView.Items.Cast<ListViewItem>().First(i => i.Text.Contains(text)).Selected = true;
+            Application.DoEvents();
+        }
+
+        /// <summary>The statement the run shows: the full name of its control.</summary>
+        private static string Statement(Control view)
+        {
+            Control panel = view.Controls.Find("statementPanel", true).LastOrDefault(c => c.Visible);
+            Control statement = panel == null ? null : panel.Controls.Cast<Control>().LastOrDefault(c => c.Visible);
+            return statement == null ? Page(view) : statement.GetType().FullName;
+        }
+
+        /// <summary>Presses Next until the run shows the statement named, and gives it.</summary>
+        private static Control NextUntil(Control view, string statement)
+        {
+            for (int step = 0; step < 30 && !Statement(view).EndsWith(statement); step++)
+            {
+                Press(view, "buttonNext");
+            }
+
+            Assert.EndsWith(statement, Statement(view));
+            return view.Controls.Find("statementPanel", true).Last(c => c.Visible).Controls.Cast<Control>().Last(c => c.Visible);
+        }
+
+        /// <summary>
+        /// Puts the test ADFs where the program reads them, opens the troubleshooting view in the host with the vehicle
+        /// connected and runs the test; then removes what the run and the test left: the ADFs, the reports.
+        /// </summary>
+        private static void Adr(Action<ContainerHost, Control> test)
+        {
+            string[] uploads = Directory.Exists(Directories.DrumrollUploadData) ? Directory.GetFiles(Directories.DrumrollUploadData) : new string[0];
+            // The vehicle's events come on the window thread, as in the program (the run's controls and the panels'
+            // instruments are not made for other threads); the tests pump its messages while they wait.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
+            {
+                using (ContainerHost host = new ContainerHost())
+                {
+                    Control view = host.Open(PanelIdentifier.Troubleshooting);
+                    SapiManager.GlobalInstance.RefreshAutoConnect();
+                    try
+                    {
+                        test(host, view);
+                    }
+                    finally
+                    {
+                        // A run still going is ended as the user ends it: Cancel (confirmed), no feedback, Cancel.
+                        for (int i = 0; i < 3 && host.Form.Troubleshooting.InProgress; i++)
+                        {
+                            TestForms.DismissingMessageBoxes(() => Button(view, "buttonCancel").PerformClick(), "Yes");
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                TestForms.CloseConnections();
+                SynchronizationContext.SetSynchronizationContext(context);
+                foreach (string report in Reports())
+                {
+                    File.Delete(report);
+                }
+
+                if (Directory.Exists(Directories.DrumrollUploadData))
+                {
+                    foreach (string upload in Directory.GetFiles(Directories.DrumrollUploadData).Except(uploads))
+                    {
+                        File.Delete(upload);
+                    }
+                }
+            }
+        }
+
+        private static FaultCode EngineFault(string code)
+        {
+            Channel engine = SapiManager.GlobalInstance.ActiveChannels.Cast<Channel>().Single(c => c.Ecu.Name == "MCM21T");
+            Assert.True(TestForms.Pump(() => engine.FaultCodes.Cast<FaultCode>().Any(f => f.Code == code)));
+            return engine.FaultCodes.Cast<FaultCode>().Single(f => f.Code == code);
+        }
+
+        private static string[] Reports()
+        {
+            return Directory.Exists(Directories.TroubleshootingReports) ? Directory.GetFiles(Directories.TroubleshootingReports, "*.TroubleshootingReport") : new string[0];
+        }
+
+        /// <summary>The report of the run, checked against the schema the program validates it with.</summary>
+        private static XmlDocument Report()
+        {
+            XmlDocument report = new XmlDocument();
+            report.Load(Reports().Single());
+            report.Schemas.Add(XmlSchema.Read(typeof(PanelAttribute).Assembly.GetManifestResourceStream("EvroRia.Adr.AdrReport.xsd"), null));
+            List<string> errors = new List<string>();
+            report.Validate((sender, e) => errors.Add(e.Message));
+            Assert.Empty(errors);
+            return report;
+        }
+
+        private static string Result(XmlDocument report, string statement)
+        {
+            return string.Join(",", report.SelectNodes("/DrumrollFile/" + statement + "/Result").Cast<XmlNode>().Select(n => n.InnerText));
+        }
+
+        [Fact]
+        public void AFaultProcedureChosenInTheWizardRunsToItsEndThroughAYesAndANoBranchAndWritesItsReport()
+        {
+            Adr((host, view) =>
+            {
+                Assert.True(TestForms.Pump(() => Page(view).Contains("ChooseTypePage") && Button(view, "buttonNext") != null), Page(view));
+                ((RadioButton)Find(view, "radioFault")).Checked = true;
+                Press(view, "buttonNext");
+                Pick(view, "listFaults", "P0087-00");
+                // The engine is the one equipment that fits: its page is skipped.
+                Press(view, "buttonNext");
+                Assert.Contains("TroubleshootPage", Page(view));
+                Assert.Contains("SPN 157 FMI 18", Find(view, "labelStatus").Text);
+
+                // Stage 1 measures and takes its Yes branch (the engine speed stays above 500 rpm); the question of
+                // stage 2 is answered No, which leads through the idle speed parameter (600 rpm: Yes) to the codes
+                // being cleared.
+                NextUntil(view, "TextCondition.UIClass");
+                Press(view, "No");
+                NextUntil(view, "FeedbackForm");
+                ((TextBox)Find(view, "comments")).Text = "Sensor connector cleaned";
+                Press(view, "buttonNext");
+                Assert.EndsWith("DisplayReport", Statement(view));
+                Press(view, "buttonFinish");
+                Assert.False(host.Form.Troubleshooting.InProgress);
+
+                XmlDocument report = Report();
+                Assert.Equal("fc_157_18", report.SelectSingleNode("/DrumrollFile/Identifier").InnerText);
+                Assert.Equal("Completed", report.SelectSingleNode("/DrumrollFile/Result").InnerText);
+                Assert.Equal("1,2,3,5", string.Join(",", report.SelectNodes("/DrumrollFile/Stage/@ID").Cast<XmlNode>().Select(n => n.Value)));
+                Assert.Equal("Yes,Yes", Result(report, "ExpressionCondition"));
+                Assert.Equal("No", Result(report, "TextCondition"));
+                Assert.Equal("Yes", Result(report, "ParameterCondition"));
+                Assert.Equal("157", report.SelectSingleNode("/DrumrollFile/ClearCodesStep/ClearedCodes/Code/@spn").Value);
+                Assert.Equal("Sensor connector cleaned", report.SelectSingleNode("/DrumrollFile/Comment").InnerText);
+                // The encrypted copy for upload (named with its own time: the report's name after its 17 digits of time,
+                // the last written) reads back as the gzipped report.
+                string upload = Directory.GetFiles(Directories.DrumrollUploadData).Where(f => Security.Cryptography.FileEncryptionProvider.DecryptFileName(f).EndsWith(Path.GetFileName(Reports().Single()).Substring(17)))
+                    .OrderBy(f => File.GetLastWriteTimeUtc(f)).Last();
+                using (Stream gzip = new System.IO.Compression.GZipStream(new MemoryStream(Security.Cryptography.FileEncryptionProvider.ReadEncryptedFile(upload, false)), System.IO.Compression.CompressionMode.Decompress))
+                {
+                    XmlDocument copy = new XmlDocument();
+                    copy.Load(gzip);
+                    Assert.Equal(report.OuterXml, copy.OuterXml);
+                }
+            });
+        }
+        [Fact]
+        public void ASymptomProcedureIsChosenByItsGroupAndRunToItsEnd()
+        {
+            Adr((host, view) =>
+            {
+                Assert.True(TestForms.Pump(() => Page(view).Contains("ChooseTypePage") && Button(view, "buttonNext") != null), Page(view));
+                ((RadioButton)Find(view, "radioSymptom")).Checked = true;
+                Press(view, "buttonNext");
+                // The transmission is the one equipment with symptoms: its page is skipped.
+                Assert.True(Find(view, "ChooseSymptomPage").Visible, Page(view));
+                Pick(view, "listSymptoms", "Slow shifting");
+                Press(view, "buttonNext");
+                Pick(view, "listProcedures", "The transmission shifts slowly");
+                Press(view, "buttonNext");
+                Assert.Contains("TroubleshootPage", Page(view));
+
+                NextUntil(view, "TextCondition.UIClass");
+                Press(view, "No");
+                NextUntil(view, "FeedbackForm");
+                Press(view, "buttonNext");
+                Press(view, "buttonFinish");
+
+                XmlDocument report = Report();
+                Assert.Equal("S_SlowShift", report.SelectSingleNode("/DrumrollFile/Identifier").InnerText);
+                Assert.Equal("The transmission shifts slowly", report.SelectSingleNode("/DrumrollFile/Description").InnerText);
+                Assert.Equal("No", Result(report, "TextCondition"));
+                Assert.NotNull(report.SelectSingleNode("/DrumrollFile/Finished"));
+            });
+        }
+
+        [Fact]
+        public void AWaitStepGoesOnOnceTheInstrumentMeetsItsCondition()
+        {
+            Adr((host, view) =>
+            {
+                host.Form.Troubleshooting.StartTroubleshootingFault(EngineFault("P0087-00"));
+                Control wait = NextUntil(view, "ExpressionConditionLive.UIClass");
+                Assert.Contains("wait until all are true", Find(wait, "text").Text);
+                Assert.Contains("the value of Engine Speed > 1000", Find(wait, "text").Text);
+                ListView values = (ListView)Find(wait, "instrumentList");
+                // Next comes with the reading that meets the condition (the stand-in's engine speed is a wave from 600 to
+                // 1800 rpm).
+                Assert.True(TestForms.Pump(() => Button(view, "buttonNext") != null) || TestForms.Pump(() => Button(view, "buttonNext") != null));
+                Assert.True(double.Parse(values.Items["DT_AS010_Engine_Speed"].SubItems[1].Text, CultureInfo.CurrentCulture) > 1000);
+            });
+        }
+
+        [Fact]
+        public void ACancelledRunAsksForFeedbackAndReportsIt()
+        {
+            Adr((host, view) =>
+            {
+                host.Form.Troubleshooting.StartTroubleshootingFault(EngineFault("P0087-00"));
+                NextUntil(view, "IgnitionOnStep.UIClass");
+                Button(view, "buttonCancel").PerformClick();
+                Application.DoEvents();
+                Assert.EndsWith("FeedbackForm", Statement(view));
+                ((TextBox)Find(view, "memberId")).Text = "M-1";
+                ((TextBox)Find(view, "comments")).Text = "Stopped early";
+                Press(view, "buttonNext");
+                Assert.EndsWith("DisplayReport", Statement(view));
+                // Cancel on the report ends the run as cancelled.
+                Button(view, "buttonCancel").PerformClick();
+                Application.DoEvents();
+                Assert.False(host.Form.Troubleshooting.InProgress);
+
+                XmlDocument report = Report();
+                Assert.Equal("Cancelled", report.SelectSingleNode("/DrumrollFile/Result").InnerText);
+                Assert.Equal("M-1", report.SelectSingleNode("/DrumrollFile/MemberInformation/@id").Value);
+                Assert.Equal("Stopped early", report.SelectSingleNode("/DrumrollFile/Comment").InnerText);
+                Assert.Null(report.SelectSingleNode("/DrumrollFile/Finished"));
+            });
+        }
+
+        [Fact]
+        public void AnAdfThatDoesNotParseIsLeftOutWhileTheOthersLoad()
+        {
+            Adr((host, view) =>
+            {
+                // broken.adf would be the procedure of the engine's SPN 3058 FMI 7.
+                Assert.Equal(TroubleshootingType.None, host.Form.Troubleshooting.CanTroubleshootFault(EngineFault("P0401-00")));
+                Assert.Equal(TroubleshootingType.Dynamic, host.Form.Troubleshooting.CanTroubleshootFault(EngineFault("P0087-00")));
+                Assert.Equal(TroubleshootingType.Unknown, host.Form.Troubleshooting.CanTroubleshootSymptoms());
+            });
+        }
+    }
+}
