@@ -108,7 +108,7 @@ namespace EvroRia.Tests
                     finally
                     {
                         // A run still going is ended as the user ends it: Cancel (confirmed), no feedback, Cancel.
-                        for (int i = 0; i < 3 && host.Form.Troubleshooting.InProgress; i++)
+                        for (int i = 0; i < 3 && host.Form.Troubleshooting.InProgress && Button(view, "buttonCancel") != null; i++)
                         {
                             TestForms.DismissingMessageBoxes(() => Button(view, "buttonCancel").PerformClick(), "Yes");
                         }
@@ -191,7 +191,7 @@ namespace EvroRia.Tests
 
                 XmlDocument report = Report();
                 Assert.Equal("fc_157_18", report.SelectSingleNode("/DrumrollFile/Identifier").InnerText);
-                Assert.Equal("Completed", report.SelectSingleNode("/DrumrollFile/Result").InnerText);
+                Assert.Equal(TroubleshootingReturnCode.Success.ToString(), report.SelectSingleNode("/DrumrollFile/Result").InnerText);
                 Assert.Equal("1,2,3,5", string.Join(",", report.SelectNodes("/DrumrollFile/Stage/@ID").Cast<XmlNode>().Select(n => n.Value)));
                 Assert.Equal("Yes,Yes", Result(report, "ExpressionCondition"));
                 Assert.Equal("No", Result(report, "TextCondition"));
@@ -264,20 +264,18 @@ namespace EvroRia.Tests
             {
                 host.Form.Troubleshooting.StartTroubleshootingFault(EngineFault("P0087-00"));
                 NextUntil(view, "IgnitionOnStep.UIClass");
-                Button(view, "buttonCancel").PerformClick();
+                TestForms.DismissingMessageBoxes(() => Button(view, "buttonCancel").PerformClick(), "Yes");
                 Application.DoEvents();
                 Assert.EndsWith("FeedbackForm", Statement(view));
                 ((TextBox)Find(view, "memberId")).Text = "M-1";
                 ((TextBox)Find(view, "comments")).Text = "Stopped early";
-                Press(view, "buttonNext");
-                Assert.EndsWith("DisplayReport", Statement(view));
-                // Cancel on the report ends the run as cancelled.
-                Button(view, "buttonCancel").PerformClick();
+                // Cancel on the feedback form ends the run as cancelled, with the feedback given.
+                TestForms.DismissingMessageBoxes(() => Button(view, "buttonCancel").PerformClick(), "Yes");
                 Application.DoEvents();
                 Assert.False(host.Form.Troubleshooting.InProgress);
 
                 XmlDocument report = Report();
-                Assert.Equal("Cancelled", report.SelectSingleNode("/DrumrollFile/Result").InnerText);
+                Assert.Equal(TroubleshootingReturnCode.UserCancellation.ToString(), report.SelectSingleNode("/DrumrollFile/Result").InnerText);
                 Assert.Equal("M-1", report.SelectSingleNode("/DrumrollFile/MemberInformation/@id").Value);
                 Assert.Equal("Stopped early", report.SelectSingleNode("/DrumrollFile/Comment").InnerText);
                 Assert.Null(report.SelectSingleNode("/DrumrollFile/Finished"));
