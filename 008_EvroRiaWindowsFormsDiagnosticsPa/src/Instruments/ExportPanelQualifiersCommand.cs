@@ -60,24 +60,6 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 }
             }
 
-            /// <summary>
-            /// Virtual qualifiers are replaced by their mapped targets, which are not mapped again;
-            /// VirtualHardware qualifiers are dropped.
-            /// </summary>
-            private static System.Collections.Generic.IEnumerable<Qualifier> MapQualifier(Qualifier qualifier)
-            {
-                if (qualifier.Ecu == "virtual")
-                {
-                    foreach (var mapped in MappingsManager.GlobalInstance.GetTargets(qualifier))
-                    {
-                        yield return mapped;
-                    }
-                }
-                else if (qualifier.Type != QualifierTypes.VirtualHardware)
-                {
-                    yield return qualifier;
-                }
-            }
         }
 
         #endregion

@@ -6,7 +6,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
     /// </summary>
     public class InputOutputControlView : PanelBase
     {
-        public InputOutputControlView():base(EvroRia.Reflection.PanelIdentifier.IoControl)
+        public InputOutputControlView():base(EvroRia.Reflection.PanelIdentifier.InputOutputControl)
         {
 
         }

@@ -536,7 +536,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 foreach (var panelFile in this.tabs)
                 {
                     if (
-                        (panelFile.TargetHosts & TargetHosts.RdssLaptop) == TargetHosts.RdssLaptop
+                        (panelFile.TargetHosts & PanelTargets.Drumroll) == PanelTargets.Drumroll
                         && EvroRia.Settings.LicenseManager.GlobalInstance.AccessLevel >= panelFile.MinDynamicAccessLevel
                         && ApplicationInformation.IsPanelVisible(this.panelId, panelFile.PanelName, panelFile.MinProductAccessLevel)
                         && TestDevicePreconditions(panelFile, connectedDevices, connectedEquipment)
@@ -693,7 +693,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             foreach (var panelFile in this.dialogs)
             {
                 if (
-                    (panelFile.TargetHosts & TargetHosts.RdssLaptop) == TargetHosts.RdssLaptop
+                    (panelFile.TargetHosts & PanelTargets.Drumroll) == PanelTargets.Drumroll
                     && EvroRia.Settings.LicenseManager.GlobalInstance.AccessLevel >= panelFile.MinDynamicAccessLevel
                     && ApplicationInformation.IsPanelVisible(this.panelId, panelFile.PanelName, panelFile.MinProductAccessLevel)
                     && TestDevicePreconditions(panelFile, connectedDevices, connectedEquipment)

@@ -714,13 +714,25 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             return true;
          }
          /// <summary>
-         /// Non-DTC qualifiers pass through unchanged. A DTC qualifier expands, for every ECU that
+         /// Virtual qualifiers are replaced by their mapped targets, which are not mapped again;
+         /// VirtualHardware qualifiers are dropped; other non-DTC qualifiers pass through unchanged.
+         /// A DTC qualifier expands, for every ECU that
          /// defines it, into the DTC instrument followed by one qualifier per instrument parameter.
          /// ECUs without it are skipped, and a DTC that no ECU defines yields nothing.
          /// </summary>
          static IEnumerable<Qualifier> MapQualifier(Qualifier qualifier)
          {
-            if (qualifier.Type != QualifierTypes.Dtc)
+            if (qualifier.Ecu == "virtual")
+            {
+               foreach (var mapped in MappingsManager.GlobalInstance.GetTargets(qualifier))
+               {
+                  yield return mapped;
+               }
+            }
+            else if (qualifier.Type == QualifierTypes.VirtualHardware)
+            {
+            }
+            else if (qualifier.Type != QualifierTypes.Dtc)
             {
                yield return qualifier;
             }

@@ -131,10 +131,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     // Advanced-diagnostics-only panels are described by category alone. Location
                     // and IsDialog are not consulted, so this path never throws for an unsupported
                     // location.
-                    case PanelTargets.AdvancedDiagnostics:
+                    case PanelTargets.Adr:
                         return string.Format(CultureInfo.CurrentCulture, Resources.PanelInfo_FormatLocation_AdvancedDiagnostics, panel.Category);
 
-                    case PanelTargets.Drumroll | PanelTargets.AdvancedDiagnostics:
+                    case PanelTargets.Drumroll | PanelTargets.Adr:
                         return GetTargetAndLocationAsString(location, panel, Resources.PanelInfo_TargetHosts_DrumrollAndAdr);
 
                     case PanelTargets.All:
@@ -177,11 +177,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                     // These identifiers are valid but have no location text. They throw with a
                     // separate message so they can be told apart from unknown values.
-                    case PanelIdentifier.Connections:
-                    case PanelIdentifier.EcuInfo:
-                    case PanelIdentifier.Programming:
+                    case PanelIdentifier.Identification:
+                    case PanelIdentifier.ProgramDevice:
+                    case PanelIdentifier.Flash:
                     case PanelIdentifier.Troubleshooting:
-                    case PanelIdentifier.Settings:
+                    case PanelIdentifier.ApplicationStatus:
                         throw new ArgumentException("Unsupported location", "location");
 
                     default:
@@ -322,31 +322,31 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     case PanelUseCases.None:
                         return Resources.PanelInfo_Availability_None;
 
-                    case PanelUseCases.NoConnections:
+                    case PanelUseCases.WhenNoConnections:
                         return Resources.PanelInfo_Availability_WhenNoConnections;
 
-                    case PanelUseCases.LogFiles:
+                    case PanelUseCases.WithLogFiles:
                         return Resources.PanelInfo_Availability_WithLogFiles;
 
-                    case PanelUseCases.OfflineParameterEditing:
+                    case PanelUseCases.WhenOfflineParameterEditing:
                         return Resources.PanelInfo_Availability_WhenOfflineParameterEditing;
 
-                    case PanelUseCases.Online:
+                    case PanelUseCases.WhenOnline:
                         return Resources.PanelInfo_Availability_WhenOnline;
 
-                    case PanelUseCases.Online | PanelUseCases.LogFiles:
+                    case PanelUseCases.WhenOnline | PanelUseCases.WithLogFiles:
                         return Resources.PanelInfo_Availability_WhenOnlineOrWithLogFiles;
 
-                    case PanelUseCases.Online | PanelUseCases.OfflineParameterEditing | PanelUseCases.LogFiles:
+                    case PanelUseCases.WhenOnline | PanelUseCases.WhenOfflineParameterEditing | PanelUseCases.WithLogFiles:
                         return Resources.PanelInfo_Availability_WithOnlineOrOfflineChannels;
 
-                    case PanelUseCases.Online | PanelUseCases.OfflineParameterEditing:
+                    case PanelUseCases.WhenOnline | PanelUseCases.WhenOfflineParameterEditing:
                         return Resources.PanelInfo_Availability_WhenParameterEditing;
 
-                    case PanelUseCases.Online | PanelUseCases.OfflineParameterEditing | PanelUseCases.LogFiles | PanelUseCases.NoConnections:
+                    case PanelUseCases.WhenOnline | PanelUseCases.WhenOfflineParameterEditing | PanelUseCases.WithLogFiles | PanelUseCases.WhenNoConnections:
                         return Resources.PanelInfo_Availability_WhenDoingAnything;
 
-                    case PanelUseCases.OfflineParameterEditing | PanelUseCases.LogFiles:
+                    case PanelUseCases.WhenOfflineParameterEditing | PanelUseCases.WithLogFiles:
                         return Resources.PanelInfo_Availability_WithLogFilesOrWhenOfflineParameterEditing;
 
                     default:

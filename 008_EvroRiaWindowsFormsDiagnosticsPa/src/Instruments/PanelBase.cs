@@ -104,19 +104,19 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
             switch (panelId)
             {
-                case PanelIdentifier.Instrument:
+                case PanelIdentifier.Instruments:
                     directory = Directories.InstrumentTabs;
                     file = "InstrumentTabs.dll";
                     this.name = "Instrument";
                     break;
 
-                case PanelIdentifier.Parameter:
+                case PanelIdentifier.Parameters:
                     directory = Directories.ParameterTabs;
                     file = "ParameterTabs.dll";
                     this.name = "Parameter";
                     break;
 
-                case PanelIdentifier.ServiceRoutine:
+                case PanelIdentifier.ServiceRoutines:
                     directory = Directories.ServiceRoutineTabs;
                     file = "ServiceRoutineTabs.dll";
                     this.name = "Service Routine";
@@ -128,7 +128,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     this.name = "Input Output Control";
                     break;
 
-                case PanelIdentifier.FaultCode:
+                case PanelIdentifier.Faults:
                     directory = Directories.FaultCodeTabs;
                     file = "FaultCodeTabs.dll";
                     this.name = "Fault Code";
@@ -276,13 +276,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             foreach (SapiLayer1.Channel channel in SapiManager.GlobalInstance.AllActiveChannels)
             {
                 //// Add the device name.
-                devices[channel.Ecu.Name] = PanelUseCases.AllValid;
+                devices[channel.Ecu.Name] = PanelUseCases.WhenDoingAnything;
 
                 //// Add the equipment name, if there is one.
                 string equipmentName = channel.Ecu.EquipmentName();
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    equipments[equipmentName] = PanelUseCases.AllValid;
+                    equipments[equipmentName] = PanelUseCases.WhenDoingAnything;
                 }
             }
 
@@ -293,7 +293,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 from viewAndPanel in panelsMap
                 let panel = viewAndPanel.Value
                 from file in panel.tabs.Union(panel.dialogs)    ////// For every known *.panel file, look at each qualifier.
-                where (file.TargetHosts & PanelTargets.Instruments) == PanelTargets.Instruments
+                where (file.TargetHosts & PanelTargets.Drumroll) == PanelTargets.Drumroll
                 where EvroRia.Settings.LicenseManager.GlobalInstance.AccessLevel >= file.MinDynamicAccessLevel
                 where ApplicationInformation.IsPanelVisible(viewAndPanel.Key, file.PanelName, file.MinProductAccessLevel)
                 where panel.TestDevicePreconditions(file, devices, equipments)
@@ -333,13 +333,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     if (allowLog)
                     {
                         // Once logging is allowed, a tab that accepts either logging state is
-                        // widened to accept both. For example, a tab marked NotLogging alone
-                        // becomes NotLogging | ChannelOpenLogging, so it stays valid while a log
+                        // widened to accept both. For example, a tab marked WhenOnline alone
+                        // becomes WhenOnline | WithLogFiles, so it stays valid while a log
                         // is open.
-                        if (((originalUseCase & PanelUseCases.NotLogging) == PanelUseCases.NotLogging) ||
-                            ((originalUseCase & PanelUseCases.ChannelOpenLogging) == PanelUseCases.ChannelOpenLogging))
+                        if (((originalUseCase & PanelUseCases.WhenOnline) == PanelUseCases.WhenOnline) ||
+                            ((originalUseCase & PanelUseCases.WithLogFiles) == PanelUseCases.WithLogFiles))
                         {
-                            info.UseCases = originalUseCase | PanelUseCases.ChannelOpenLogging | PanelUseCases.NotLogging;
+                            info.UseCases = originalUseCase | PanelUseCases.WithLogFiles | PanelUseCases.WhenOnline;
                         }
                     }
 
@@ -465,13 +465,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
         private PanelUseCases DetermineCurrentUseCases()
         {
-            PanelUseCases useCases = PanelUseCases.NoConnections;
+            PanelUseCases useCases = PanelUseCases.WhenNoConnections;
 
             if (this.AreThereConnections)
             {
-                // AllInvalid is the empty starting mask here. With connections present but every
+                // None is the empty starting mask here. With connections present but every
                 // channel closed or aborted, it stays the result.
-                useCases = PanelUseCases.AllInvalid;
+                useCases = PanelUseCases.None;
 
                 foreach (SapiLayer1.Channel channel in this.activeChannels)
                 {
@@ -484,7 +484,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                     // All three use-case bits have been seen, so further channels cannot add
                     // anything.
-                    if (useCases == (PanelUseCases.ChannelOpenLogging | PanelUseCases.ChannelOpenNotLogging | PanelUseCases.NotLogging))
+                    if (useCases == (PanelUseCases.WithLogFiles | PanelUseCases.WhenOfflineParameterEditing | PanelUseCases.WhenOnline))
                     {
                         // No sense checking beyond this point.
                         break;
@@ -497,8 +497,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
         /// <summary>
         /// The use case follows the state plus whether a log file exists. SessionStart maps to
-        /// ChannelOpenNotLogging or ChannelOpenLogging. Closed and Abort give null and add nothing.
-        /// Any other state maps to NotLogging or ChannelOpenLogging.
+        /// WhenOfflineParameterEditing or WithLogFiles. Closed and Abort give null and add nothing.
+        /// Any other state maps to WhenOnline or WithLogFiles.
         /// </summary>
         private static PanelUseCases? GetChannelUseCase(SapiLayer1.Channel channel)
         {
@@ -507,7 +507,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             switch (channel.CommunicationsState)
             {
                 case SapiLayer1.CommunicationsState.SessionStart:
-                    useCase = channel.LogFile == null ? PanelUseCases.ChannelOpenNotLogging : PanelUseCases.ChannelOpenLogging;
+                    useCase = channel.LogFile == null ? PanelUseCases.WhenOfflineParameterEditing : PanelUseCases.WithLogFiles;
                     break;
 
                 case SapiLayer1.CommunicationsState.Closed:
@@ -515,7 +515,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     break;
 
                 default:
-                    useCase = channel.LogFile == null ? PanelUseCases.NotLogging : PanelUseCases.ChannelOpenLogging;
+                    useCase = channel.LogFile == null ? PanelUseCases.WhenOnline : PanelUseCases.WithLogFiles;
                     break;
             }
 
@@ -525,9 +525,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private bool IsUseCaseValid(PanelUseCases useCase)
         {
             // A tab is valid when it shares at least one bit with the current use cases. For
-            // example, a tab marked NotLogging | ChannelOpenLogging is invalid when only
-            // ChannelOpenNotLogging is current.
-            return (useCase & this.currentUseCases) != PanelUseCases.AllInvalid;
+            // example, a tab marked WhenOnline | WithLogFiles is invalid when only
+            // WhenOfflineParameterEditing is current.
+            return (useCase & this.currentUseCases) != PanelUseCases.None;
         }
 
         private void MarkTabsDirty()

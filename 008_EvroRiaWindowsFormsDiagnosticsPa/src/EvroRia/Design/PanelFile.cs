@@ -47,8 +47,8 @@ namespace EvroRia.Design
         private string category = string.Empty;
         private FilterTypes filters = FilterTypes.Manufacturer;
         private string displayName = "<Untitled>";
-        private PanelUseCases useCases = PanelUseCases.All;
-        private PanelTargets targetHosts = PanelTargets.LabPC;
+        private PanelUseCases useCases = PanelUseCases.WhenDoingAnything;
+        private PanelTargets targetHosts = PanelTargets.Drumroll;
         private QualifierCollection requiredQualifiers = new QualifierCollection(QualifierTypes.All);
         private QualifierCollection prohibitedQualifiers = new QualifierCollection(QualifierTypes.All);
         private FaultCondition requiredFaultCondition = new FaultCondition();
@@ -226,11 +226,11 @@ namespace EvroRia.Design
                     {
                         if (AllDevicesRequired)
                         {
-                            useCases = PanelUseCases.Exclusive;
+                            useCases = PanelUseCases.WithOnlineOrOfflineChannels;
                         }
                         else
                         {
-                            useCases = PanelUseCases.All;
+                            useCases = PanelUseCases.WhenDoingAnything;
                         }
                     }
                 }
@@ -1084,7 +1084,7 @@ namespace EvroRia.Design
 
                 if (unrestrictedDevices && devices.Count == 0)
                 {
-                    available = UseCaseMatch(PanelUseCases.DuringInit);
+                    available = UseCaseMatch(PanelUseCases.WhenNoConnections);
                 }
                 else if (!unrestrictedDevices && AllDevicesRequired)
                 {
