@@ -66,12 +66,8 @@ namespace EvroRia.Design
             "System.Drawing.dll",
             "System.Xml.dll",
             "System.Windows.Forms.dll",
-            "Instruments.dll",
-            "Interfaces.dll",
-            "Extensions.dll",
-            "CommonCS.dll",
-            "Sapi.dll",
-            "Help.dll"
+            "EvroRia.dll",
+            "SapiLayer1.dll"
         });
 
         private static class Version
