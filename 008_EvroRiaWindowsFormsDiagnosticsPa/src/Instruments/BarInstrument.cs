@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using EvroRia.Common;
 using System.ComponentModel.Design;
-using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Serialization;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 {

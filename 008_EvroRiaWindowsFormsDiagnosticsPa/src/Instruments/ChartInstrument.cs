@@ -16,7 +16,6 @@ using EvroRia.Windows.Forms.Themed;
 using System.Drawing;
 using System.ComponentModel;
 using System.ComponentModel.Design;
-using EvroRia.Windows.Forms.Design;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 {

@@ -12,8 +12,6 @@ using System.Drawing.Imaging;
 
 using SapiLayer1;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
-using EvroRia.Diagnostics;
-using EvroRia.Common.Helpers;
 
 #endregion
 

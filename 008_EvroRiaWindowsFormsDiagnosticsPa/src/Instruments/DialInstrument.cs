@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Resources;
 using System.Drawing.Drawing2D;
-using System.Windows.Forms.Data;
 using EvroRia.Windows.Forms.Themed;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
@@ -70,7 +68,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         	this.digitalReadoutInstrumentValue.FreezeValue = false;
         	this.digitalReadoutInstrumentValue.Instrument = new EvroRia.Common.Qualifier(EvroRia.Common.QualifierTypes.Supported, null, null);
         	this.digitalReadoutInstrumentValue.Name = "digitalReadoutInstrumentValue";
-        	this.digitalReadoutInstrumentValue.TitleOrientation = EvroRia.Windows.Forms.Label.TextOrientation.Vertical;
+        	this.digitalReadoutInstrumentValue.TitleOrientation = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Label.TextOrientation.Vertical;
         	this.digitalReadoutInstrumentValue.TitlePosition = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.LabelPosition.None;
         	this.digitalReadoutInstrumentValue.UnitAlignment = System.Drawing.StringAlignment.Near;
         	// 

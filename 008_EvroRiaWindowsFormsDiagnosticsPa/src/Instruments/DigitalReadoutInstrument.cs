@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Design;
 using System.Windows.Forms;
-using Extensions;
-using UnitConversion;
+using EvroRia.Extensions;
+using EvroRia.UnitConversion;
 using SapiLayer1;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments

@@ -56,20 +56,20 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private Button offButton;
         private Button onButton;
         private TrackBar percentTrackBar;
-        private Label label2;
-        private Label label1;
-        private Label label3;
+        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label label3;
         private Button analogSetTo;
-        private Label label7;
-        private Label label6;
+        private System.Windows.Forms.Label label7;
+        private System.Windows.Forms.Label label6;
         private ColumnHeader statusColumn;
         private Button stopButton;
         private ColumnHeader actualColumn;
         private ColumnHeader commandedColumn;
         private ColumnHeader unitsColumn;
         private TrackBar durationTrackBar;
-        private Label secondsLabel;
-        private Label durationLabel;
+        private System.Windows.Forms.Label secondsLabel;
+        private System.Windows.Forms.Label durationLabel;
         private DecimalTextBox percentTextBox;
         private DecimalTextBox durationTextBox;
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using System.Windows.Forms.Data;
 using EvroRia.Common;
 using EvroRia.Windows.Forms.Themed;
 using System.Drawing.Design;

@@ -6,7 +6,6 @@ using EvroRia.Extensions;
 using EvroRia.Help;
 using EvroRia.Interfaces;
 using EvroRia.Reflection;
-using EvroRia.Windows.Actions;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments

@@ -2,14 +2,12 @@
 
 using EvroRia.Common;
 using EvroRia.Design;
-using EvroRia.Globalization;
 using EvroRia.Help;
 using EvroRia.Collections;
 using EvroRia.Extensions;
 using EvroRia.Interfaces;
 using EvroRia.Net;
 using EvroRia.Reflection;
-using EvroRia.Reporting;
 using EvroRia.Text;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
 using System;

@@ -12,7 +12,6 @@ using EvroRia.Help;
 using EvroRia.Interfaces;
 using EvroRia.Reflection;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
-using SAPI;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 {

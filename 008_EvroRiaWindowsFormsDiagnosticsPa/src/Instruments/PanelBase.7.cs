@@ -9,18 +9,8 @@ using EvroRia.Extensions.FakeInstruments;
 using EvroRia.Help;
 using EvroRia.Interfaces;
 using EvroRia.Reflection;
-using EvroRia.Requests;
-using EvroRia.VehicleClients;
-using EvroRia.Windows.Design;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
-using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Spacers;
-using EvroRia.Windows.Forms.DtcDatalog;
-using EvroRia.Windows.Forms.Passthru;
-using EvroRia.Windows.Forms.Requests.CommandExtensions;
-using EvroRia.Windows.Forms.Requests.ControlExtensions;
-using EvroRia.Windows.Forms.RequestTester;
 using SapiLayer1;
-using Html = EvroRia.HtmlElements.Html;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 {

@@ -7,10 +7,8 @@ using System.Linq;
 using System.Windows.Forms;
 using EvroRia.Common;
 using EvroRia.Extensions.FakeInstruments;
-using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Spacers;
 using EvroRia.Windows.Forms.Themed;
 using SapiLayer1;
-using Ecu = EvroRia.VehicleClients.Ecu;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 {

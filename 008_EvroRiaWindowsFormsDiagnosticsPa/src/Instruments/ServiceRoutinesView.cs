@@ -1,14 +1,9 @@
 using System.Timers;
 using System.Windows.Forms;
 using EvroRia.Common;
-using EvroRia.Config;
-using EvroRia.Controls;
-using EvroRia.Dialogs;
-using EvroRia.Forms;
 using EvroRia.Reflection;
 using EvroRia.Utilities;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
-using EcmDataSet;
 using SapiLayer1;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments

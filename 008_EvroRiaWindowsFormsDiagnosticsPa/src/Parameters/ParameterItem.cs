@@ -7,7 +7,6 @@ using System.Resources;
 using System.Windows.Forms;
 using EvroRia.Windows.Forms;
 using EvroRia.Common;
-using EvroRia.Popups;
 using SapiLayer1;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
 
