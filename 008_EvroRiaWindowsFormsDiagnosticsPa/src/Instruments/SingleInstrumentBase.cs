@@ -15,9 +15,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
     /// <summary>
     /// Lists the qualifier types this instrument accepts. The context menu below still opens only
-    /// for ChannelData.
+    /// for Instrument qualifiers.
     /// </summary>
-    [InstrumentType(QualifierTypes.ChannelData | QualifierTypes.ChannelStatus | QualifierTypes.Freeze | QualifierTypes.FreezeHeader | QualifierTypes.ParameterInfo | QualifierTypes.ParameterData | QualifierTypes.DataItem)]
+    [InstrumentType(QualifierTypes.Instrument | QualifierTypes.EcuInformation | QualifierTypes.FaultCode | QualifierTypes.Parameter | QualifierTypes.FakeInstrument)]
     public class SingleInstrumentBase : UserControl, IInstrumentTitleCallback
     {
         private ContextMenuStrip contextMenuStrip;
@@ -632,7 +632,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     // menu available for it.
                     if (value.Type == QualifierTypes.None)
                     {
-                        value = Qualifier.ChangeType(value, QualifierTypes.ChannelData);
+                        value = Qualifier.ChangeType(value, QualifierTypes.Instrument);
                     }
 
                     qualifier = value;
@@ -961,7 +961,7 @@ this.manipulationToolStripMenuItem});
             // The menu is suppressed entirely when there is no item or the instrument is not
             // channel data. The manipulation entry is shown only when the form reports that this
             // item can be manipulated.
-            if (dataItem == null || Instrument.Type != QualifierTypes.ChannelData)
+            if (dataItem == null || Instrument.Type != QualifierTypes.Instrument)
             {
                 e.Cancel = true;
             }

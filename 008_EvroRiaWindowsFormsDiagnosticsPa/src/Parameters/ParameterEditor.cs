@@ -8,7 +8,7 @@ using SapiLayer1;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
 {
-    [InstrumentType(QualifierTypes.Display)]
+    [InstrumentType(QualifierTypes.Parameter)]
     public class ParameterEditor : SingleInstrumentBase
     {
         #region private variables
