@@ -252,7 +252,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // it reads.
             foreach (FilterTypes filterType in Enum.GetValues(typeof(FilterTypes)))
             {
-                if (FilterTypes.None != filterType)
+                if (FilterTypes.AlwaysVisible != filterType)
                 {
                     if (true == SettingsManager.GlobalInstance.GetValue<bool>(filterType.ToString(), "Filters", true))
                     {

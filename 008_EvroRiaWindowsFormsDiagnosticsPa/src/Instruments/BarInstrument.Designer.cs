@@ -10,7 +10,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 		private System.ComponentModel.IContainer components = null;
 		private BarControl barControl1;
 		private DigitalReadoutInstrument digitalReadoutInstrumentValue;
-		private TableLayoutPanel tableLayoutPanel;
+		private System.Windows.Forms.TableLayoutPanel tableLayoutPanel;
 
 		/// <summary>
 		/// Clean up any resources being used.

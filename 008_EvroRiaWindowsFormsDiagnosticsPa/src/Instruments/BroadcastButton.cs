@@ -113,7 +113,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 {
                     // Stopping halts only the timer. A pass already under way finishes and is not
                     // followed by another, since StopComplete re-arms only while Running.
-                    return (State == State.Running);
+                    return (State == State.Started);
                 }
             }
 
@@ -130,7 +130,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             protected override void StartInternal()
             {
                 monitorTimer.Start();
-                State = State.Running;
+                State = State.Started;
                 // Completes at once, so the button leaves its busy state and shows the stop text
                 // while the first pass still waits one interval.
                 OnStartComplete(new PassFailResultEventArgs(null));
@@ -139,7 +139,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             protected override void StopInternal()
             {
                 monitorTimer.Stop();
-                State = State.Ready;
+                State = State.Stopped;
                 OnStopComplete(new PassFailResultEventArgs(null));
             }
 
@@ -149,7 +149,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 // after the pass ends.
                 monitorTimer.Stop();
 
-                if (State == State.Running)
+                if (State == State.Started)
                 {
                     if (procedureToBroadcast.CanStart)
                     {
@@ -166,7 +166,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     {
                         // When the inner sequence cannot start, broadcasting ends by returning to
                         // Ready without calling Stop.
-                        State = State.Ready;
+                        State = State.Stopped;
                     }
                 }
             }
@@ -175,7 +175,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 // Forwarded only while Ready, so the inner sequence's enable toggles during a pass
                 // do not refresh the button mid-broadcast.
-                if (State == State.Ready)
+                if (State == State.Stopped)
                 {
                     OnEnabledChanged(e);
                 }
@@ -183,7 +183,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
             private void procedureToBroadcast_StopComplete(object sender, PassFailResultEventArgs e)
             {
-                if (State == State.Running)
+                if (State == State.Started)
                 {
                     monitorTimer.Start();
                 }

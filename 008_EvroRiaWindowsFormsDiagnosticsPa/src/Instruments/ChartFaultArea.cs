@@ -421,7 +421,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         //modify the cursor to indicate there is tool tip
                         toolTipText = String.Format(CultureInfo.CurrentCulture,
                                         Resources.MessageFormatFaultToolTip,
-                                        fg.Incident.FaultCode.FormatDisplayString(FaultCodeDisplayIncludeInfo.ESN),
+                                        fg.Incident.FaultCode.FormatDisplayString(FaultCodeDisplayIncludeInfo.EcuName),
                                         fg.Incident.ToStatusString(),
                                         fg.StartTime,
                                         fg.EndTime);

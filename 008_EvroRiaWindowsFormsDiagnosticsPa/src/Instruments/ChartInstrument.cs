@@ -349,7 +349,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             this.listLegend.EditableColumn = -1;
             this.listLegend.Name = "listLegend";
             this.listLegend.PreserveRowColors = true;
-            this.listLegend.ShowGlyphs = GlyphBehavior.Duplicates;
+            this.listLegend.ShowGlyphs = GlyphBehavior.ShowWithChildrenOnly;
             this.listLegend.UseCompatibleStateImageBehavior = false;
             this.listLegend.SelectedIndexChanged += new System.EventHandler(this.listLegend_SelectedIndexChanged);
             resources.ApplyResources(this.traceDescription, "traceDescription");

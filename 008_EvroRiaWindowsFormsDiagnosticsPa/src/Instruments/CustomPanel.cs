@@ -705,7 +705,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 .ThenBy(c => c.Parent.PointToScreen(c.Location).X)
                 .ToList();
 
-            if (direction == FindMode.Last)
+            if (direction == FindMode.Previous)
             {
                 // Searching backward walks the same order reversed, so index + 1 still means the
                 // next control in the search direction.

@@ -387,7 +387,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         if(!FreezeValue)
         {
           string valueString = string.Empty;
-          ValueState valueState = ValueState.Undetermined;
+          ValueState valueState = ValueState.Default;
 
           if(this.DataItem != null && this.DataItem.Value != null)
           {
@@ -449,19 +449,19 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
       {
         switch(state)
         {
-          case ValueState.Normal:
+          case ValueState.Ok:
             gradientPicture.Image = Properties.Resources.StateChecked;
             break;
-          case ValueState.NotChecked:
+          case ValueState.Disabled:
             gradientPicture.Image = Properties.Resources.StateUnchecked;
             break;
-          case ValueState.Caution:
+          case ValueState.Warning:
             gradientPicture.Image = Properties.Resources.StateWarning;
             break;
-          case ValueState.Error:
+          case ValueState.SevereWarning:
             gradientPicture.Image = Properties.Resources.StateSevereWarning;
             break;
-          case ValueState.ColdMode:
+          case ValueState.Cool:
             gradientPicture.Image = Properties.Resources.StateCool;
             break;
           default:

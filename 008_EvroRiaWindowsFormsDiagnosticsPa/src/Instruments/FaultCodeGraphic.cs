@@ -136,7 +136,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                     graphics.FillRectangle(faultBrush, faultFootPrint);
                     graphics.DrawRectangle(borderPen, faultFootPrint);
-                    graphics.DrawString(incident.FaultCode.FormatDisplayString(FaultCodeDisplayIncludeInfo.MIL | FaultCodeDisplayIncludeInfo.Lamp), Container.Chart.Utensils.ThemeFont, new SolidBrush(ThemeProvider.GlobalInstance.ActiveTheme.FaultColor), faultFootPrint, stringFormat);
+                    graphics.DrawString(incident.FaultCode.FormatDisplayString(FaultCodeDisplayIncludeInfo.None), Container.Chart.Utensils.ThemeFont, new SolidBrush(ThemeProvider.GlobalInstance.ActiveTheme.FaultColor), faultFootPrint, stringFormat);
                 }
             }    
         }

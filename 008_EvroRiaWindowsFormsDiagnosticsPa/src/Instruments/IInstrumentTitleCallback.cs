@@ -103,6 +103,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         /// <summary>
         /// Indicates that a label should be displayed at the right edge of an instrument.
         /// </summary>
-        Right
+        Right,
+        /// <summary>
+        /// Indicates that a label should be displayed over the instrument, taking none of its space.
+        /// </summary>
+        Overlay
     }
 }

@@ -169,10 +169,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // - VALUE
             if (valueSubItem != null)
             {
-                // With no value, the text is null, Normal state colours apply, and the tooltip
+                // With no value, the text is null, Ok state colours apply, and the tooltip
                 // names the ECU and item that sent no data.
                 string tmpValue = null;
-                ValueState tmpState = ValueState.Normal;
+                ValueState tmpState = ValueState.Ok;
                 if (dataItem.Value != null)
                 {
                     tmpValue = dataItem.ValueAsString(dataItem.Value);

@@ -284,8 +284,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			// While frozen, the last represented state is kept regardless of new data.
 			if (!this.FreezeValue)
 			{
-				// OffState is used when there is no data item or no value.
-				ValueState representedState = ValueState.OffState;
+				// Disabled is used when there is no data item or no value.
+				ValueState representedState = ValueState.Disabled;
 
 				if ((this.DataItem != null) && (this.DataItem.Value != null))
 				{

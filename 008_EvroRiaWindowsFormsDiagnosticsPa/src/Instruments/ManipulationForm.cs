@@ -27,7 +27,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private Form mainForm;
         private ManualResetEvent formStartedEvent;
         private System.ComponentModel.IContainer components;
-        private TableLayoutPanel tableLayoutPanel;
+        private System.Windows.Forms.TableLayoutPanel tableLayoutPanel;
         private Button buttonAdd;
         private Button buttonRemove;
         private ListViewEx listViewExContent;

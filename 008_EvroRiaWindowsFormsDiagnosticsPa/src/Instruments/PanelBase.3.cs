@@ -174,7 +174,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
          // Next search all of the other tabs.
          int currentIndex = this.tabControl.TabPages.IndexOf(this.tabControl.SelectedTab);
-         if (direction == FindMode.Forward)
+         if (direction == FindMode.Next)
          {
             tabPagesToSearch = sourceTabs.Skip(currentIndex + 1).Concat(sourceTabs.Take(currentIndex));
          }

@@ -38,28 +38,28 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         }
                         return Resources.PanelInfo_FaultCondition_None;
 
-                    case FaultConditionType.NoFaultsPresent:
+                    case FaultConditionType.WhenNoFaultsArePresent:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_NoFaultsPresentWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_NoFaultsPresent;
 
-                    case FaultConditionType.AnyFaultsPresent:
+                    case FaultConditionType.WhenAnyFaultsArePresent:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AnyFaultsPresentWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_AnyFaultsPresent;
 
-                    case FaultConditionType.NoActionableFaults:
+                    case FaultConditionType.WhenNoFaultsAreActionable:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_NoActionableFaultsWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_NoActionableFaults;
 
-                    case FaultConditionType.AnyActionableFaults:
+                    case FaultConditionType.WhenAnyFaultsAreActionable:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AnyActionableFaultsWithQualifiers;
@@ -68,28 +68,28 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                     // For the specific-fault types, an empty list selects the "NoQualifiers" text
                     // rather than throwing.
-                    case FaultConditionType.AnySpecificFaults:
+                    case FaultConditionType.WhenAnySpecifiedFaultsArePresent:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AnySpecificFaultsWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_AnySpecificFaultsNoQualifiers;
 
-                    case FaultConditionType.AllSpecificFaults:
+                    case FaultConditionType.WhenAllSpecifiedFaultsAreAPresent:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AllSpecificFaultsWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_AllSpecifcFaultsNoQualifiers;
 
-                    case FaultConditionType.AnySpecificActionableFaults:
+                    case FaultConditionType.WhenAnySpecifiedFaultsAreActionable:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AnySpecificActionableFaultsWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_AnySpecificActionableFaultsNoQualifiers;
 
-                    case FaultConditionType.AllSpecificActionableFaults:
+                    case FaultConditionType.WhenAllSpecifiedFaultsAreActionable:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AllSpecificActionableFaultsWithQualifiers;

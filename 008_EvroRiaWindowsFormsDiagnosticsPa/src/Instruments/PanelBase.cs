@@ -48,7 +48,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private int totalNumberOfFilterableItems = 0;
         private int numberOfMenuItemsFiltered = 0;
         private int totalNumberOfMenuFilterableItems = 0;
-        private readonly Link defaultContextLink = null;
+        private readonly Link defaultContextLink = default(Link);
         private PanelUseCases currentUseCases;
         /// <summary>
         /// Set when tab validity may have changed and a refresh is still outstanding.
@@ -660,7 +660,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     {
                         // Filters are merged across all panels without duplicates, and Invalid is
                         // never kept.
-                        if (!this.panelFilters.Contains(filter) && filter != FilterTypes.Invalid)
+                        if (!this.panelFilters.Contains(filter) && filter != FilterTypes.AlwaysVisible)
                         {
                             this.panelFilters.Add(filter);
                         }

@@ -238,7 +238,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         /// Initializes a new instance of the <see cref="QualifierSelection"/> class.
         /// </summary>
         public QualifierSelection()
-            : this( QualifierTypes.Pid )
+            : this( QualifierTypes.Instrument )
         {
         }
 
@@ -247,14 +247,14 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         /// type of qualifier.
         /// </summary>
         /// <param name="type">
-        /// The type of qualifier to use, which cannot be <see cref="QualifierTypes.Unknown"/>.
+        /// The type of qualifier to use, which cannot be <see cref="QualifierTypes.None"/>.
         /// </param>
-        /// <exception cref="ArgumentOutOfRangeException"><paramref name="type"/> is <see cref="QualifierTypes.Unknown"/>.</exception>
+        /// <exception cref="ArgumentOutOfRangeException"><paramref name="type"/> is <see cref="QualifierTypes.None"/>.</exception>
         public QualifierSelection( QualifierTypes type )
         {
             // Checked before InitializeComponent, so no child controls are created for a rejected
             // type.
-            if( type == QualifierTypes.Unknown )
+            if( type == QualifierTypes.None )
             {
                 throw new ArgumentOutOfRangeException( "type", "Qualifier type can not be Unknown" );
             }
@@ -939,7 +939,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             resources.ApplyResources( this.qualifierList, "qualifierList" );
             this.qualifierList.FullRowSelect = true;
             this.qualifierList.Name = "qualifierList";
-            this.qualifierList.QualifierTypes = EvroRia.Common.QualifierTypes.Pid;
+            this.qualifierList.QualifierTypes = EvroRia.Common.QualifierTypes.Instrument;
             this.qualifierList.ShowLines = false;
             // 
             // openFileDialog
@@ -1029,8 +1029,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private QualifiersTreeView qualifierList;
         private Timer searchTimer;
         private System.ComponentModel.IContainer components;
-        private TableLayoutPanel tableLayoutPanel1;
-        private Label searchLabel;
+        private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
+        private System.Windows.Forms.Label searchLabel;
         private OpenFileDialog openFileDialog;
         private SaveFileDialog saveFileDialog;
         private ToolStrip toolStrip;

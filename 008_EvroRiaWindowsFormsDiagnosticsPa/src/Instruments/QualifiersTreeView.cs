@@ -29,7 +29,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 		private bool includeDiscrete = false;
 		private bool includeDump = false;
 		private bool showHidden = false;
-		private QualifierTypes qualifierType = QualifierTypes.Parameter;
+		private QualifierTypes qualifierType = QualifierTypes.Instrument;
 
 		#endregion Fields
 
@@ -315,7 +315,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 				if (!ShowCheckedOnly || ((ICollection<Qualifier>)SelectedItems).Contains(qual))
 				{
 					string qualifierDisplay = dataItem.Name;
-                    if (SapiManager.GlobalInstance.ListBy == ListByType.Message && type == QualifierTypes.Parameter)
+                    if (SapiManager.GlobalInstance.ListBy == ListByType.Message && type == QualifierTypes.Instrument)
 					{
                         qualifierDisplay = ((Instrument)dataItem).ByMessageDisplayName();
 					}
@@ -346,28 +346,28 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 channelItem.BackColor = System.Drawing.SystemColors.Control;
 				// QualifierTypes is treated as flags. Each set bit adds its own section of groups
 				// to the channel node, always in this fixed order.
-				if ((qualifierType & QualifierTypes.Parameter) != 0)
+				if ((qualifierType & QualifierTypes.Instrument) != 0)
 				{
-                    if (SapiManager.GlobalInstance.ListBy == ListByType.Group)
+                    if (SapiManager.GlobalInstance.ListBy == ListByType.Unit)
 					{
-						AddQualifiers(channelItem, channel.Instruments, QualifierTypes.Parameter);
+						AddQualifiers(channelItem, channel.Instruments, QualifierTypes.Instrument);
 					}
 					else
 					{
 						AddMessages(channelItem, channel.Instruments.ByVisibleMessage());
 					}
 				}
-				if ((qualifierType & QualifierTypes.RoutineStatus) != 0)
+				if ((qualifierType & QualifierTypes.EcuInformation) != 0)
 				{
-					AddQualifiers(channelItem, channel.EcuInfos, QualifierTypes.RoutineStatus);
+					AddQualifiers(channelItem, channel.EcuInfos, QualifierTypes.EcuInformation);
 				}
-				if ((qualifierType & QualifierTypes.Measurement) != 0)
+				if ((qualifierType & QualifierTypes.Parameter) != 0)
 				{
-					AddQualifiers(channelItem, channel.Parameters, QualifierTypes.Measurement);
+					AddQualifiers(channelItem, channel.Parameters, QualifierTypes.Parameter);
 				}
-				if ((qualifierType & QualifierTypes.RoutineControl) != 0)
+				if ((qualifierType & QualifierTypes.ServiceRoutine) != 0)
 				{
-					AddQualifiers(channelItem, channel.Services, QualifierTypes.RoutineControl);
+					AddQualifiers(channelItem, channel.Services, QualifierTypes.ServiceRoutine);
 				}
 				// Channels with no listable items are left out entirely, so filtering can remove
 				// whole ECUs from the tree.
@@ -417,7 +417,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			}
 			foreach (Group group in messageGroup)
 			{
-                AddQualifierGroupListItem(group, ecuItem.Nodes, QualifierTypes.Parameter);
+                AddQualifierGroupListItem(group, ecuItem.Nodes, QualifierTypes.Instrument);
 			}
 		}
 
@@ -428,7 +428,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			{
 				// Routine controls are grouped by their own GroupName. All other types are grouped
 				// by the unit dimension from UnitDisplayGroup.
-				var name = type == QualifierTypes.RoutineControl
+				var name = type == QualifierTypes.ServiceRoutine
 					? item.GroupName
                     : UnitDisplayGroup(item);
 				list.Add(name, item);
@@ -463,16 +463,16 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			// exceptions are only thrown for visible items or when hidden ones are shown.
 			if (dataItem.Visible || showHidden) {
 				switch (type) {
-					case QualifierTypes.Parameter:
+					case QualifierTypes.Instrument:
 						var param = dataItem as Instrument;
 						isListable = IsListableType(param.Type);
 						break;
-					case QualifierTypes.Measurement:
+					case QualifierTypes.Parameter:
 						var meas = dataItem as Parameter;
 						isListable = IsListableType(meas.Type);
 						break;
-					case QualifierTypes.RoutineControl:
-					case QualifierTypes.RoutineStatus:
+					case QualifierTypes.ServiceRoutine:
+					case QualifierTypes.EcuInformation:
 						isListable = true;
 						break;
 					case QualifierTypes.None:

@@ -242,7 +242,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                             // This is the same validity test as in readinessItem_UpdateEvent; the
                             // two must stay identical.
-                            if (readinessItem.ValueState != ValueState.NotInitialized && readinessItem.ValueState != ValueState.NotReady)
+                            if (readinessItem.ValueState != ValueState.Default && readinessItem.ValueState != ValueState.NotSupported)
                             {
                                 AddReadinessLabel(readinessItem, panel);
                             }
@@ -345,7 +345,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         {
             DataItem readinessItem = sender as DataItem;
 
-            bool hasValidInformation = readinessItem.ValueState != ValueState.NotInitialized && readinessItem.ValueState != ValueState.NotReady;
+            bool hasValidInformation = readinessItem.ValueState != ValueState.Default && readinessItem.ValueState != ValueState.NotSupported;
 
             // If the row is gone because the channel was removed, the update is ignored.
             var panel = Controls["panel" + readinessItem.Channel.Ecu.Name] as Panel;

@@ -306,7 +306,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             get
             {
                 // Unlike IsBusy, this is true for every state except Ready, including Running.
-                return (this.busy || (this.SharedProcedure != null && (this.SharedProcedure.State != State.Ready)));
+                return (this.busy || (this.SharedProcedure != null && (this.SharedProcedure.State != State.Stopped)));
             }
         }
         #endregion

@@ -8,7 +8,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 {
     internal class StyledChartLabel
     {
-        public enum DrawStyle { ToLeft, ToRight, NoLineOrLabelText };
+        public enum DrawStyle { ToLeft, ToRight, NoLineOrLabelText, MarkerOnlyLabelFirst };
         enum SeriesPosition { NotInSeries, First, Last, Continuation };
 
         /// <summary>

@@ -1354,13 +1354,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 switch (containerApplication.Troubleshooting.CanTroubleshootFault(code))
                 {
-                    case TroubleshootingType.Native:
-                    case TroubleshootingType.Web:
+                    case TroubleshootingType.Static:
+                    case TroubleshootingType.Dynamic:
                         troubleshootFaultToolStripMenuItem.Enabled = true;
                         break;
 
                     case TroubleshootingType.None:
-                    case TroubleshootingType.NotApplicable:
+                    case TroubleshootingType.Unknown:
                         troubleshootFaultToolStripMenuItem.Enabled = false;
                         break;
                 }

@@ -692,7 +692,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                         points.Add(currentPoint = new PointF(endX, value));
 
-                        if (Container.Chart.ShowSamplePoints != SamplePointVisibility.Never
+                        if (Container.Chart.ShowSamplePoints != SamplePointVisibility.None
                             && (Container.Chart.ShowSamplePoints == SamplePointVisibility.Always
                                 || Container.HotTrace == this))
                         {

@@ -1131,8 +1131,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
             this.listView.EditableColumn = 2;
             this.listView.GridLines = true;
             this.listView.Name = "listView";
-            this.listView.ShowGlyphs = GlyphBehavior.Always;
-            this.listView.ShowStateImages = ImageBehavior.Always;
+            this.listView.ShowGlyphs = GlyphBehavior.Show;
+            this.listView.ShowStateImages = ImageBehavior.Show;
             this.listView.StateImageList = this.stateImages;
             this.listView.UseCompatibleStateImageBehavior = false;
             this.listView.BeforeItemEdit += new System.EventHandler<EvroRia.Windows.Forms.Diagnostics.Panels.Parameters.ListViewExEditEventArgs>(this.OnBeforeItemEdit);

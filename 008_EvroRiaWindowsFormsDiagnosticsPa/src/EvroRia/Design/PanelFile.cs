@@ -45,7 +45,7 @@ namespace EvroRia.Design
         private bool allDevicesRequired;
         private bool isDialog;
         private string category = string.Empty;
-        private FilterTypes filters = FilterTypes.Manufacturer;
+        private FilterTypes filters = FilterTypes.General;
         private string displayName = "<Untitled>";
         private PanelUseCases useCases = PanelUseCases.WhenDoingAnything;
         private PanelTargets targetHosts = PanelTargets.Drumroll;
@@ -695,7 +695,7 @@ namespace EvroRia.Design
         /// </summary>
         public static CodeDomProvider CreateCodeProvider()
         {
-            return CodeProvider.Create(Language.CSharp, CompilerVersion.CSharp3_5);
+            return CodeProvider.Create(Language.CSharp, CompilerVersion.Version35);
         }
 
         private static string[] ProcessPropertyLine(string line)
@@ -739,7 +739,7 @@ namespace EvroRia.Design
         {
             var result = new PanelFile();
 
-            FaultConditionType requiredFaultConditionType = FaultConditionType.Any;
+            FaultConditionType requiredFaultConditionType = FaultConditionType.None;
             IEnumerable<Qualifier> requiredFaultConditionQualifiers = new List<Qualifier>();
 
             using (StreamReader reader = new StreamReader(fileName))
