@@ -87,7 +87,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 }
                 else
                 {
-                    this.ShowMessageBox(
+                    ControlHelpers.ShowMessageBox(this, 
                         String.Format(CultureInfo.CurrentCulture, Resources.Format_UnableToLocateFile, FileName),
                          MessageBoxButtons.OK,
                         MessageBoxIcon.Error,
@@ -96,7 +96,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
             else
             {
-                this.ShowMessageBox(
+                ControlHelpers.ShowMessageBox(this, 
                     Resources.Message_NoContentConfigured,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error,

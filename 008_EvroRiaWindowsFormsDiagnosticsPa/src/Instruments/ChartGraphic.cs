@@ -77,7 +77,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         /// <summary>
         /// The properties that the chart's qualifier carries for this graphic.
         /// </summary>
-        public Dictionary<string, string> AdditionalProperties { get; set; }
+        public IDictionary<string, string> AdditionalProperties { get; set; }
 
         public bool IsBeingDragging
         {
@@ -165,6 +165,19 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             using (var brush = new SolidBrush(color))
             {
                 graphics.FillRectangle(brush, Container.Footprint.Left, (float)Math.Min(top, bottom), Container.Footprint.Width, (float)Math.Abs(bottom - top));
+            }
+        }
+
+        /// <summary>
+        /// Puts a graphic being dragged back where the drag began.
+        /// </summary>
+        public void CancelTraceDrag()
+        {
+            if (graphicBeingDragged == this)
+            {
+                TopPosition = dragInitialTopPosition;
+                BottomPosition = dragInitialBottomPosition;
+                graphicBeingDragged = null;
             }
         }
 

@@ -164,7 +164,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 var procedure = SharedProcedureIntegrator.ProceduresDropDown.SelectedProcedure;
                 if (procedure != null && ManipulationForm.CanManipulate(procedure))
                 {
-                    (sender as Control).PointToScreen(e.Location).ShowManipulationMenuStrip(procedure);
+                    ManipulationForm.ShowManipulationMenuStrip((sender as Control).PointToScreen(e.Location), procedure);
                 }
 
             }

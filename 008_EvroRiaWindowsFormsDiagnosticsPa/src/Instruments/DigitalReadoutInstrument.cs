@@ -482,7 +482,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
       {
         int titleOffset = 0;
         if((this.InstrumentTitle.Dock == DockStyle.Bottom || this.InstrumentTitle.Dock == DockStyle.Top) 
-          && this.InstrumentTitle.TitlePosition != TitlePosition.Overlay)
+          && this.InstrumentTitle.TitlePosition != LabelPosition.Overlay)
         {
           titleOffset = this.InstrumentTitle.Height;
         }

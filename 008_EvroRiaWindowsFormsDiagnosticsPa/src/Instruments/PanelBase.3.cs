@@ -541,6 +541,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
       /// ct still equals that snapshot. If another thread changed it in between, the loop retries
       /// with the newer value, so no concurrent subscription is lost.
       /// </summary>
+      private EventHandler ct;
+
       public event EventHandler FilteredContentChanged
       {
          add

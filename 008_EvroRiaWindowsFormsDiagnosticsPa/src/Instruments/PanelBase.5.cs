@@ -222,6 +222,37 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
 
             #endregion
+
+            /// <summary>
+            /// Why the service call doesn't fit the channel's service: missing, a named input it lacks, or (for
+            /// inputs given by position) another number of inputs; null when it fits.
+            /// </summary>
+            private static string ServiceCallExists(SapiLayer1.Channel channel, ServiceCall serviceCall)
+            {
+                SapiLayer1.Service service = channel.Services[serviceCall.Qualifier];
+                if (service == null)
+                {
+                    return Resources.Message_ValidateFailureReasonMissing;
+                }
+
+                if (serviceCall.Inputs.All(input => input.Contains("=")))
+                {
+                    foreach (string input in serviceCall.Inputs)
+                    {
+                        string name = input.Substring(0, input.IndexOf('=')).Trim();
+                        if (service.InputValues[name] == null)
+                        {
+                            return string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ValidateFailureReasonArgumentNotFound, name, serviceCall.Declaration);
+                        }
+                    }
+                }
+                else if (service.InputValues.Count != serviceCall.Inputs.Count)
+                {
+                    return string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ValidateFailureReasonInputCountMismatch, serviceCall.Declaration);
+                }
+
+                return null;
+            }
         }
     }
 }

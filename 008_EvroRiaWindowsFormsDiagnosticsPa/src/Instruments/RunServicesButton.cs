@@ -132,10 +132,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // Each call becomes its own single-service procedure, qualified by that call's hash
             // code, and runs in collection order.
             var sequenceOfProcedures = serviceCalls
-                .Select(sc => new SingleServiceSharedProcedure(sc.Qualifier, sc.GetHashCode().ToString(CultureInfo.InvariantCulture), sc))
+                .Select(sc => new SingleServiceSharedProcedure(sc.Qualifier, sc.GetHashCode().ToString(CultureInfo.InvariantCulture), sc, false))
                 .ToList();
 
-            return new LinearSequencedSharedProcedure(name, qualifier, sequenceOfProcedures);
+            return new LinearSequencedSharedProcedure(name, qualifier, sequenceOfProcedures, Enumerable.Empty<DataItemCondition>(), false);
         }
 
         /// <summary>

@@ -1103,7 +1103,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ListParameter));
-            this.listView = new EvroRia.Windows.Forms.Diagnostics.Panels.Parameters.ListViewEx();
+            this.listView = new EvroRia.Windows.Forms.ListViewEx();
             this.columnParameter = new System.Windows.Forms.ColumnHeader();
             this.columnValue = new System.Windows.Forms.ColumnHeader();
             this.columnUnits = new System.Windows.Forms.ColumnHeader();
@@ -1135,8 +1135,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
             this.listView.ShowStateImages = ImageBehavior.Show;
             this.listView.StateImageList = this.stateImages;
             this.listView.UseCompatibleStateImageBehavior = false;
-            this.listView.BeforeItemEdit += new System.EventHandler<EvroRia.Windows.Forms.Diagnostics.Panels.Parameters.ListViewExEditEventArgs>(this.OnBeforeItemEdit);
-            this.listView.AfterItemEdit += new System.EventHandler<EvroRia.Windows.Forms.Diagnostics.Panels.Parameters.ListViewExEditEventArgs>(this.OnAfterItemEdit);
+            this.listView.BeforeItemEdit += new System.EventHandler<EvroRia.Windows.Forms.ListViewExEditEventArgs>(this.OnBeforeItemEdit);
+            this.listView.AfterItemEdit += new System.EventHandler<EvroRia.Windows.Forms.ListViewExEditEventArgs>(this.OnAfterItemEdit);
             this.listView.MouseMove += new System.Windows.Forms.MouseEventHandler(this.OnMouseMove);
             // 
             // columnParameter

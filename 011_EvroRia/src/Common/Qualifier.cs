@@ -1,11 +1,14 @@
 using System;
 using System.CodeDom;
+using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
 using EvroRia.Common.Design;
+using SapiLayer1;
 
 namespace EvroRia.Common
 {
@@ -26,6 +29,8 @@ namespace EvroRia.Common
         private readonly string ecu;
         private readonly string qualifier;
         private readonly QualifierTypes type;
+        [NonSerialized]
+        private readonly string[] qualifiers;
 
         public string Ecu
         {
@@ -107,6 +112,79 @@ namespace EvroRia.Common
             this.type = type;
             this.ecu = ecu;
             this.qualifier = qualifier;
+            this.qualifiers = null;
+        }
+
+        /// <summary>
+        /// A qualifier naming further qualifiers of its ECU, as a fault code names the parameters recorded with it.
+        /// </summary>
+        public Qualifier(QualifierTypes type, string ecu, string qualifier, IEnumerable<string> qualifiers)
+            : this(type, ecu, qualifier)
+        {
+            this.qualifiers = qualifiers == null ? null : qualifiers.ToArray();
+        }
+
+        /// <summary>
+        /// The qualifier of an item of a channel's description: instrument, parameter, ECU info, service or fault code.
+        /// </summary>
+        public Qualifier(IDiogenesDataItem item)
+            : this(TypeOf(item), item.Channel.Ecu.Name, item.Qualifier)
+        {
+        }
+
+        private static QualifierTypes TypeOf(IDiogenesDataItem item)
+        {
+            if (item is Instrument) return QualifierTypes.Instrument;
+            if (item is Parameter) return QualifierTypes.Parameter;
+            if (item is EcuInfo) return QualifierTypes.EcuInformation;
+            if (item is Service) return QualifierTypes.ServiceRoutine;
+            if (item is FaultCode) return QualifierTypes.FaultCode;
+            return QualifierTypes.None;
+        }
+
+        /// <summary>
+        /// The further qualifiers this one names; none unless it was made with them.
+        /// </summary>
+        [Browsable(false)]
+        public IEnumerable<string> Qualifiers
+        {
+            get
+            {
+                return this.qualifiers ?? Enumerable.Empty<string>();
+            }
+        }
+
+        /// <summary>
+        /// Whether the channel's description holds this qualifier: in the collection its type names (any collection
+        /// for an untyped one), and, unless ignoreEcu, with the channel's ECU as its own.
+        /// </summary>
+        public bool Exists(Channel channel, bool ignoreEcu)
+        {
+            if (channel == null || (!ignoreEcu && channel.Ecu.Name != this.ecu))
+            {
+                return false;
+            }
+
+            switch (this.type)
+            {
+                case QualifierTypes.Instrument:
+                    return channel.Instruments[this.qualifier] != null;
+                case QualifierTypes.Parameter:
+                    return channel.Parameters[this.qualifier] != null;
+                case QualifierTypes.EcuInformation:
+                    return channel.EcuInfos[this.qualifier] != null;
+                case QualifierTypes.ServiceRoutine:
+                case QualifierTypes.ServiceRoutineOutput:
+                    return channel.Services[this.qualifier] != null;
+                case QualifierTypes.FaultCode:
+                    return channel.FaultCodes[this.qualifier] != null;
+                case QualifierTypes.None:
+                    return channel.Instruments[this.qualifier] != null || channel.Parameters[this.qualifier] != null
+                        || channel.EcuInfos[this.qualifier] != null || channel.Services[this.qualifier] != null
+                        || channel.FaultCodes[this.qualifier] != null;
+                default:
+                    return true;
+            }
         }
 
         /// <summary>
