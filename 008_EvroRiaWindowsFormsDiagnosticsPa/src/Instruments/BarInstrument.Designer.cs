@@ -57,7 +57,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			this.digitalReadoutInstrumentValue.Alignment = System.Drawing.StringAlignment.Center;
 			resources.ApplyResources(this.digitalReadoutInstrumentValue, "digitalReadoutInstrumentValue");
 			this.digitalReadoutInstrumentValue.FreezeValue = false;
-			this.digitalReadoutInstrumentValue.Instrument = new EvroRia.Common.Qualifier(EvroRia.Common.QualifierTypes.DtcCount, null, null);
+			this.digitalReadoutInstrumentValue.Instrument = new EvroRia.Common.Qualifier(EvroRia.Common.QualifierTypes.Instrument, null, null);
 			this.digitalReadoutInstrumentValue.Name = "digitalReadoutInstrumentValue";
 			this.digitalReadoutInstrumentValue.TitleOrientation = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Label.TextOrientation.Vertical;
 			this.digitalReadoutInstrumentValue.TitlePosition = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.LabelPosition.None;

@@ -513,7 +513,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         #endregion
 
         #region Private Data
-        private QualifierCollection qualifiers = new QualifierCollection(QualifierTypes.InstrumentData);
+        private QualifierCollection qualifiers = new QualifierCollection(QualifierTypes.Instrument);
         private SapiLayer1.ChannelBaseCollection activeChannels;
         private bool tracesDirty = false;
         private bool stateDirty = false;
@@ -646,13 +646,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
         private void OnInstrumentDescriptorInsert(object sender, CollectionChangedEventArgs<Qualifier> e)
         {
-            // Literal qualifiers are replaced by an InstrumentData copy. Removing first and then
+            // Untyped qualifiers are replaced by an Instrument copy. Removing first and then
             // adding raises ItemRemoved and then ItemAdded again for the copy, and that second
             // pass takes the else branch, so the traces are invalidated without doing it here.
-            if (e.Item.Type == QualifierTypes.Literal)
+            if (e.Item.Type == QualifierTypes.None)
             {
                 qualifiers.Remove(e.Item);
-                qualifiers.Add(Qualifier.ChangeType(e.Item, QualifierTypes.InstrumentData));
+                qualifiers.Add(Qualifier.ChangeType(e.Item, QualifierTypes.Instrument));
             }
             else
             {

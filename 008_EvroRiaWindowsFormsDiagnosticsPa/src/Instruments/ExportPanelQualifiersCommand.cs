@@ -37,13 +37,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     // Each panel contributes the qualifiers referenced in its user code plus those
                     // in its designer code, each listed once per panel.
                     var panelQualifiers = panels.SelectMany(panel =>
-                        QualifierReferences.GetQualifierReferences(panel.UserSource, QualifierTypes.All).Select(qr => qr.Qualifier)
+                        QualifierReferences.GetQualifierReferences(panel.UserSource, PanelFile.AllQualifierTypes).Select(qr => qr.Qualifier)
                         .Union(QualifierReferences.GetQualifiers(panel.DesignerSource))
                         .Distinct()
                         .ToList());
 
                     var extensionQualifiers = extensions.SelectMany(loader => 
-                        QualifierReferences.GetQualifierReferences(loader.Source, QualifierTypes.All)
+                        QualifierReferences.GetQualifierReferences(loader.Source, PanelFile.AllQualifierTypes)
                             .Select(qr => qr.Qualifier).ToList());
 
                     // OrderBy is stable, so the last OrderBy wins: rows end up sorted by Ecu, then

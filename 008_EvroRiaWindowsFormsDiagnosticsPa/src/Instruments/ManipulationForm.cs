@@ -78,12 +78,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 else
                 {
                     var extensionLoader = ExtensionLoader.Create(Path.ChangeExtension(selectedFactory.GetType().Assembly.Location, ".extension"));
-                    var referenceCollection = QualifierReferences.GetQualifierReferences(extensionLoader.Source, QualifierTypes.Instrument | QualifierTypes.List);
+                    var referenceCollection = QualifierReferences.GetQualifierReferences(extensionLoader.Source, QualifierTypes.Instrument | QualifierTypes.ServiceRoutine);
                     
                     // List qualifiers become Service qualifiers with the same controller and name.
                     qualifiers = referenceCollection.Select(qualifierRef => new {qualifierRef, qualifier = qualifierRef.Qualifier})
-                                                    .Select(c => (c.qualifier.Type == QualifierTypes.List) 
-                                                                        ? new Qualifier(QualifierTypes.Service, c.qualifier.Ecu, c.qualifier.Name)
+                                                    .Select(c => (c.qualifier.Type == QualifierTypes.ServiceRoutine) 
+                                                                        ? new Qualifier(QualifierTypes.ServiceRoutine, c.qualifier.Ecu, c.qualifier.Name)
                                                                         : c.qualifier);
                 }
 
@@ -217,7 +217,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                                         where s.OutputValues != null && s.OutputValues.Count == 1
                                         select s)
                 {
-                    services.AddQualifier(service.Name, new Qualifier(QualifierTypes.Service, channel.Ecu.Name, service.Qualifier));
+                    services.AddQualifier(service.Name, new Qualifier(QualifierTypes.ServiceRoutine, channel.Ecu.Name, service.Qualifier));
                 }
                 baseItem.Add(services);
 
@@ -325,7 +325,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 foreach (var item in from service in channel.Services
                                      where service.OutputValues != null && service.OutputValues.Any(ov => ov.ManipulatedValue != null)
                                      select service)
-                    AddItem(new Qualifier(QualifierTypes.Service, channel.Ecu.Name, item.Qualifier));
+                    AddItem(new Qualifier(QualifierTypes.ServiceRoutine, channel.Ecu.Name, item.Qualifier));
 
                 foreach (var item in from faultCode in channel.FaultCodes
                                      where faultCode.ManipulatedValue != null

@@ -46,7 +46,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                switch (qualifier.Type)
                {
-                  case QualifierTypes.Service:
+                  case QualifierTypes.ServiceRoutine:
                      if (channel.Services[qualifier.Name] != null)
                         available = true;
                      break;
@@ -61,12 +61,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         available = true;
                      break;
 
-                  case QualifierTypes.Information:
+                  case QualifierTypes.EcuInformation:
                      if (channel.EcuInfos[qualifier.Name] != null)
                         available = true;
                      break;
 
-                  // Only reached when a channel's ECU matches, so an unsupported type such as Dtc
+                  // Only reached when a channel's ECU matches, so an unsupported type such as FaultCode
                   // throws only when that ECU is connected. Otherwise it quietly yields false.
                   default:
                      throw new ArgumentOutOfRangeException("qualifier", "Qualifier type not supported");
@@ -717,7 +717,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
          }
          /// <summary>
          /// Virtual qualifiers are replaced by their mapped targets, which are not mapped again;
-         /// VirtualHardware qualifiers are dropped; other non-DTC qualifiers pass through unchanged.
+         /// other non-DTC qualifiers pass through unchanged.
          /// A DTC qualifier expands, for every ECU that
          /// defines it, into the DTC instrument followed by one qualifier per instrument parameter.
          /// ECUs without it are skipped, and a DTC that no ECU defines yields nothing.
@@ -731,10 +731,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                   yield return mapped;
                }
             }
-            else if (qualifier.Type == QualifierTypes.VirtualHardware)
-            {
-            }
-            else if (qualifier.Type != QualifierTypes.Dtc)
+            else if (qualifier.Type != QualifierTypes.FaultCode)
             {
                yield return qualifier;
             }

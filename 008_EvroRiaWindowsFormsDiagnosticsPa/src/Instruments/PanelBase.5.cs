@@ -51,11 +51,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 // Each panel's user source references are joined with the qualifiers found in its
                 // designer source. ToList parses each source once, while the panels query itself
                 // is re-run on every use.
-                var panelreferences = panels.Select(panel => new { panel, qualifiers = QualifierReferences.GetQualifierReferences(panel.Panel.UserSource, QualifierTypes.Device | QualifierTypes.Flag | QualifierTypes.Msg, true).Select(qr => qr.Qualifier).Union(QualifierReferences.GetQualifiers(panel.Panel.DesignerSource)).ToList() })
+                var panelreferences = panels.Select(panel => new { panel, qualifiers = QualifierReferences.GetQualifierReferences(panel.Panel.UserSource, PanelFile.AllQualifierTypes, true).Select(qr => qr.Qualifier).Union(QualifierReferences.GetQualifiers(panel.Panel.DesignerSource)).ToList() })
                                                      .Select(c => new { PanelInfo = new { Location = c.panel.Location.ToString(), Name = c.panel.Panel.PanelName }, Qualifiers = c.qualifiers })
                                                      .ToList();
 
-                var extensionreferences = extensionLoaders.Select(loader => new { loader, qualifiers = QualifierReferences.GetQualifierReferences(loader.Source, QualifierTypes.Device | QualifierTypes.Flag | QualifierTypes.Msg, true).Select(qr => qr.Qualifier).ToList() })
+                var extensionreferences = extensionLoaders.Select(loader => new { loader, qualifiers = QualifierReferences.GetQualifierReferences(loader.Source, PanelFile.AllQualifierTypes, true).Select(qr => qr.Qualifier).ToList() })
                                          .Select(c => new { PanelInfo = new { Location = "Extensions", Name = c.loader.Name }, Qualifiers = c.qualifiers })
                                          .ToList();
 

@@ -192,10 +192,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         writer.WriteLine(Resources.PanelInfo_FormatLocation, Resources.PanelInfo_TargetHosts_Extensions);
 
         // Extensions are scanned for the same four qualifier types as panel user source.
-        var qualifiers = QualifierReferences.GetQualifierReferences(loader.Source, QualifierTypes.ProductModelYear |
-                                                                                      QualifierTypes.Model |
-                                                                                      QualifierTypes.Equipment |
-                                                                                      QualifierTypes.Ecu).Select(x => x.Qualifier);
+        var qualifiers = QualifierReferences.GetQualifierReferences(loader.Source, PanelFile.AllQualifierTypes).Select(x => x.Qualifier);
 
         AddReferencedQualifierInformation(writer, qualifiers, Resources.PanelInfo_ExtensionSource);
       }
@@ -263,10 +260,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
           writer.WriteLine(Resources.PanelInfo_NoProhibiteddQualifiers);
         }
 
-        var userQualifiers = QualifierReferences.GetQualifierReferences(panel.UserSource, QualifierTypes.ProductModelYear |
-                                                                                      QualifierTypes.Model |
-                                                                                      QualifierTypes.Equipment |
-                                                                                      QualifierTypes.Ecu).Select(x => x.Qualifier);
+        var userQualifiers = QualifierReferences.GetQualifierReferences(panel.UserSource, PanelFile.AllQualifierTypes).Select(x => x.Qualifier);
 
         AddReferencedQualifierInformation(writer, userQualifiers, Resources.PanelInfo_UserSource);
 

@@ -187,23 +187,22 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 switch (type)
                 {
-                    case QualifierTypes.EcuInfo:
+                    case QualifierTypes.EcuInformation:
                         return Resources.PanelInfo_QualifierType_EcuInfo;
 
-                    case QualifierTypes.FakeInstruments:
+                    case QualifierTypes.FakeInstrument:
                         return Resources.PanelInfo_QualifierType_FakeInstruments;
 
-                    case QualifierTypes.Instruments:
+                    case QualifierTypes.Instrument:
                         return Resources.PanelInfo_QualifierType_Instruments;
 
-                    case QualifierTypes.Parameters:
+                    case QualifierTypes.Parameter:
                         return Resources.PanelInfo_QualifierType_Parameter;
 
-                    case QualifierTypes.Actions:
-                    case QualifierTypes.Services:
+                    case QualifierTypes.ServiceRoutine:
                         return Resources.PanelInfo_QualifierType_ServiceRoutine;
 
-                    case QualifierTypes.FaultCodes:
+                    case QualifierTypes.FaultCode:
                         return Resources.PanelInfo_QualifierType_FaultCode;
 
                     case QualifierTypes.None:

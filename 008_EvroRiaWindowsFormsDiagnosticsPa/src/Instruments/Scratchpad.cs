@@ -44,7 +44,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         /// </summary>
         private NotifyCollection<ScratchpadDescriptor> descriptors = new NotifyCollection<ScratchpadDescriptor>();
 
-        private QualifierCollection qualifierCollection = new QualifierCollection(QualifierTypes.Output);
+        private QualifierCollection qualifierCollection = new QualifierCollection(QualifierTypes.Instrument | QualifierTypes.EcuInformation | QualifierTypes.Parameter | QualifierTypes.FakeInstrument | QualifierTypes.ServiceRoutineOutput);
 
         /// <summary>
         /// Set when the shown instruments may no longer match the qualifiers and channels. Cleared

@@ -769,7 +769,7 @@ this.manipulationToolStripMenuItem});
             // In every other case the text stays null and the tooltips are cleared.
             if (dataItem == null)
             {
-                if (qualifier.Ecu == "virtual" || qualifier.Type == QualifierTypes.VirtualModule)
+                if (qualifier.Ecu == "virtual")
                 {
                     newToolTipText = string.Format(CultureInfo.CurrentCulture, Properties.Resources.MessageFormat_CouldNotLinkToVirtual, qualifier.Name);
                 }

@@ -49,12 +49,19 @@ namespace EvroRia.Design
         private string displayName = "<Untitled>";
         private PanelUseCases useCases = PanelUseCases.WhenDoingAnything;
         private PanelTargets targetHosts = PanelTargets.Drumroll;
-        private QualifierCollection requiredQualifiers = new QualifierCollection(QualifierTypes.All);
-        private QualifierCollection prohibitedQualifiers = new QualifierCollection(QualifierTypes.All);
+        private QualifierCollection requiredQualifiers = new QualifierCollection(AllQualifierTypes);
+        private QualifierCollection prohibitedQualifiers = new QualifierCollection(AllQualifierTypes);
         private FaultCondition requiredFaultCondition = new FaultCondition();
         private Action loadRequiredQualifiers;
         private Action loadProhibitedQualifiers;
         #endregion
+
+        /// <summary>
+        /// Every qualifier type: what a panel's required and prohibited qualifiers and its source's references may be.
+        /// </summary>
+        internal const QualifierTypes AllQualifierTypes = QualifierTypes.Instrument | QualifierTypes.ServiceRoutine | QualifierTypes.Parameter
+            | QualifierTypes.EcuInformation | QualifierTypes.FakeInstrument | QualifierTypes.FaultCode | QualifierTypes.ServiceRoutineOutput
+            | QualifierTypes.ParameterGroup;
 
         internal static readonly ReadOnlyCollection<string> DefaultReferences =
             new ReadOnlyCollection<string>(new string[]
