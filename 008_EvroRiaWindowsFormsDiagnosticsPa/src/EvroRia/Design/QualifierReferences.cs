@@ -108,34 +108,27 @@ namespace EvroRia.Design
         
         /// <summary>
         /// The checks run in a fixed order, and the first hit wins. A name that is both an
-        /// instrument and a service comes back as Widget. Returns Empty when no allowed type knows
+        /// instrument and a service comes back as Instrument. Returns None when no allowed type knows
         /// the name.
         /// </summary>
         internal static EvroRia.Common.QualifierTypes MatchQualifier(
             Channel channel, string name, EvroRia.Common.QualifierTypes possibleTypes)
         {
-            if ((possibleTypes & EvroRia.Common.QualifierTypes.Widget) != 0
+            if ((possibleTypes & EvroRia.Common.QualifierTypes.Instrument) != 0
                 && channel.Instruments[name] != null)
             {
-                return EvroRia.Common.QualifierTypes.Widget;
+                return EvroRia.Common.QualifierTypes.Instrument;
             }
-            if ((possibleTypes & EvroRia.Common.QualifierTypes.EcuInfo) != 0)
+            if ((possibleTypes & EvroRia.Common.QualifierTypes.EcuInformation) != 0)
             {
                 // An EcuInfo hit also counts when only GetItemContaining finds the name.
                 if (channel.EcuInfos[name] != null || channel.EcuInfos.GetItemContaining(name) != null)
-                    return EvroRia.Common.QualifierTypes.EcuInfo;
+                    return EvroRia.Common.QualifierTypes.EcuInformation;
             }
-            if ((possibleTypes & EvroRia.Common.QualifierTypes.Service) != 0
+            if ((possibleTypes & EvroRia.Common.QualifierTypes.ServiceRoutine) != 0
                      && channel.Services[name] != null)
             {
-                return EvroRia.Common.QualifierTypes.Service;
-            }
-            // This is reached only when Service is not in possibleTypes, since the lookup is the
-            // same.
-            if ((possibleTypes & EvroRia.Common.QualifierTypes.ServiceCall) != 0
-                     && channel.Services[name] != null)
-            {
-                return EvroRia.Common.QualifierTypes.ServiceCall;
+                return EvroRia.Common.QualifierTypes.ServiceRoutine;
             }
             if ((possibleTypes & EvroRia.Common.QualifierTypes.Parameter) != 0
                      && channel.Parameters[name] != null)
@@ -148,7 +141,7 @@ namespace EvroRia.Design
                 return EvroRia.Common.QualifierTypes.FaultCode;
             }
             
-            return QualifierTypes.Empty;
+            return QualifierTypes.None;
         }
         
         /// <summary>
@@ -195,7 +188,7 @@ namespace EvroRia.Design
                         if (channel != null)
                         {
                             QualifierTypes qualifierType = MatchQualifier(channel, match.Value, possibleTypes);
-                            if (qualifierType != QualifierTypes.Empty)
+                            if (qualifierType != QualifierTypes.None)
                             {
                                 foundAtLeastOne = true;
                                 
@@ -227,9 +220,9 @@ namespace EvroRia.Design
         }
         
         /// <summary>
-        /// Only Widget, Service and EcuInfo (by prefix) and Parameter (by the varcode pattern) are
-        /// searched. Other bits in types are ignored. With Widget|Parameter the prefix pass gets
-        /// Widget only, and the varcode pass gets Parameter.
+        /// Only Instrument, ServiceRoutine and EcuInformation (by prefix) and Parameter (by the varcode pattern) are
+        /// searched. Other bits in types are ignored. With Instrument|Parameter the prefix pass gets
+        /// Instrument only, and the varcode pass gets Parameter.
         /// </summary>
         public static IEnumerable<QualifierReference> GetQualifierReferences(string text, QualifierTypes types,
                                                                              bool searchAllVariants)
@@ -253,11 +246,11 @@ namespace EvroRia.Design
             IEnumerable<QualifierReference> widgets = new List<QualifierReference>();
             IEnumerable<QualifierReference> varcodes = new List<QualifierReference>();
             
-            if ((types & (QualifierTypes.Widget | QualifierTypes.Service | QualifierTypes.EcuInfo)) != 0)
+            if ((types & (QualifierTypes.Instrument | QualifierTypes.ServiceRoutine | QualifierTypes.EcuInformation)) != 0)
             {
-                widgets = GetQualifierReferencesOfType(types & (QualifierTypes.Widget |
-                                                                QualifierTypes.Service |
-                                                                QualifierTypes.EcuInfo),
+                widgets = GetQualifierReferencesOfType(types & (QualifierTypes.Instrument |
+                                                                QualifierTypes.ServiceRoutine |
+                                                                QualifierTypes.EcuInformation),
                                                        ecuNames, searchAllVariants,
                                                        Instantiator.Instance.regexQualifiers.Matches(text));
             }
@@ -289,8 +282,8 @@ namespace EvroRia.Design
                     break;
                 case "EvroRia.Common.ServiceCall":
                     var serviceCall = ServiceCall.FromCreateExpression(source);
-                    // A ServiceCall is recorded as a Service qualifier of its ECU.
-                    qual = new Qualifier(QualifierTypes.Service, serviceCall.Ecu, serviceCall.Qualifier);
+                    // A ServiceCall is recorded as a ServiceRoutine qualifier of its ECU.
+                    qual = new Qualifier(QualifierTypes.ServiceRoutine, serviceCall.Ecu, serviceCall.Qualifier);
                     break;
             }
 
@@ -298,7 +291,7 @@ namespace EvroRia.Design
             {
                 // Only an untyped qualifier bound to a real ECU is resolved. "virtual" has no
                 // variants to look the name up in.
-                if (qual.Type == QualifierTypes.Empty && !String.IsNullOrEmpty(qual.Ecu) && qual.Ecu != "virtual")
+                if (qual.Type == QualifierTypes.None && !String.IsNullOrEmpty(qual.Ecu) && qual.Ecu != "virtual")
                 {
                     var variants = SapiManager.GetCurrentDiagnosisVariants(qual.Ecu);
                     
@@ -313,9 +306,9 @@ namespace EvroRia.Design
                         {
                             // FaultCode is not among the types tried here.
                             QualifierTypes type = MatchQualifier(channel, qual.Name,
-                                                                 QualifierTypes.Widget | QualifierTypes.Service |
-                                                                 QualifierTypes.Parameter | QualifierTypes.EcuInfo);
-                            if (type != QualifierTypes.Empty)
+                                                                 QualifierTypes.Instrument | QualifierTypes.ServiceRoutine |
+                                                                 QualifierTypes.Parameter | QualifierTypes.EcuInformation);
+                            if (type != QualifierTypes.None)
                             {
                                 qual = new Qualifier(type, qual.Ecu, qual.Name);
                             }
