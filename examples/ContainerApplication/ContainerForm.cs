@@ -121,6 +121,16 @@ namespace EvroRia.ContainerApplication
             foreach (KeyValuePair<IPlace, Control> view in views)
             {
                 view.Value.Visible = view.Key.Equals(place);
+                // A view that does something on activation is told when it is shown and when it is left.
+                ISupportActivation activation = view.Value as ISupportActivation;
+                if (activation != null && view.Value.Visible)
+                {
+                    activation.Activate();
+                }
+                else if (activation != null)
+                {
+                    activation.Deactivate();
+                }
             }
 
             IMenuProxy proxy;

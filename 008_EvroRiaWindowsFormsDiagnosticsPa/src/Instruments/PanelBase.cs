@@ -604,7 +604,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                 if (!ComponentInformationGroups.GlobalInstance.GroupIdentifiers.Contains(groupIdentifier))
                 {
-                    ComponentInformationGroups.GlobalInstance.Add(groupIdentifier, string.Format(CultureInfo.CurrentCulture, InterfaceResources.Panels_VersionInfo_GroupNameFormat, this.name), new ComponentInformation(new List<EvroRia.Interfaces.ICommand> { PanelBase.exportPanelInfoCommand, PanelBase.exportPanelQualifiersCommand, PanelBase.validatePanelQualifiersCommand, PanelBase.exportPanelLogicCommand }.ToList()));
+                    ComponentInformationGroups.GlobalInstance.Add(groupIdentifier, string.Format(CultureInfo.CurrentCulture, InterfaceResources.Panels_VersionInfo_GroupNameFormat, ApplicationInformation.Version, this.name), new ComponentInformation(new List<EvroRia.Interfaces.ICommand> { PanelBase.exportPanelInfoCommand, PanelBase.exportPanelQualifiersCommand, PanelBase.validatePanelQualifiersCommand, PanelBase.exportPanelLogicCommand }.ToList()));
                 }
 
                 panelInformationForGroup = ComponentInformationGroups.GlobalInstance.GetGroupInformation(groupIdentifier);

@@ -73,8 +73,9 @@ namespace EvroRia.Design
             "System.Drawing.dll",
             "System.Xml.dll",
             "System.Windows.Forms.dll",
-            "EvroRia.dll",
-            "SapiLayer1.dll"
+            // This build's own assemblies, from where the program loaded them.
+            typeof(PanelFile).Assembly.Location,
+            typeof(SapiLayer1.Channel).Assembly.Location
         });
 
         private static class Version
