@@ -79,7 +79,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     // This writes into the caller's Gradient instance, defaulting it to the
                     // monitor service's output. It requires monitorCall to be non-null in this
                     // case.
-                    this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.Service, monitorCall.Ecu, monitorCall.Qualifier);
+                    this.monitorGradient.Qualifier = new Qualifier(QualifierTypes.ServiceRoutineOutput, monitorCall.Ecu, monitorCall.Qualifier);
                 }
 
                 // The result is null when the created item is not a ServiceOutputDataItem.
@@ -118,15 +118,15 @@ namespace EvroRia.Extensions.SharedProcedures
         }
 
         /// <summary>
-        /// CanStop depends on stopProcedure only while Ready or Running, so changes are forwarded
+        /// CanStop depends on stopProcedure only while Stopped or Started, so changes are forwarded
         /// only in those states. Any state value outside the four listed throws.
         /// </summary>
         private void stopProcedure_EnabledChanged(object sender, EventArgs e)
         {
             switch (this.State)
             {
-                case State.Ready:
-                case State.Running:
+                case State.Stopped:
+                case State.Started:
                     this.OnEnabledChanged(e);
                     break;
                 case State.Starting:
@@ -138,17 +138,17 @@ namespace EvroRia.Extensions.SharedProcedures
         }
 
         /// <summary>
-        /// Start-routine availability is forwarded only while Ready. Changes during a run are
+        /// Start-routine availability is forwarded only while Stopped. Changes during a run are
         /// ignored.
         /// </summary>
         private void startProcedure_EnabledChanged(object sender, EventArgs e)
         {
             switch (this.State)
             {
-                case State.Ready:
+                case State.Stopped:
                     this.OnEnabledChanged(e);
                     break;
-                case State.Running:
+                case State.Started:
                 case State.Starting:
                 case State.Stopping:
                     break;
@@ -216,13 +216,13 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             get
             {
-                // Running allows stop whenever the stop routine can run. Ready allows it only with
+                // Started allows stop whenever the stop routine can run. Stopped allows it only with
                 // allowStopAlways. Starting and Stopping never allow it.
                 switch (this.State)
                 {
-                    case State.Running:
+                    case State.Started:
                         return (this.stopProcedure.CanStart);
-                    case State.Ready:
+                    case State.Stopped:
                         return (this.allowStopAlways && this.stopProcedure.CanStart);
                     default:
                         return false;
@@ -299,18 +299,18 @@ namespace EvroRia.Extensions.SharedProcedures
 
             if (e.Result == Result.Pass)
             {
-                this.State = State.Running;
+                this.State = State.Started;
                 this.monitorTimer.Start();
             }
             else
             {
-                this.State = State.Ready;
+                this.State = State.Stopped;
             }
         }
 
         private void monitorTimer_Tick(object sender, EventArgs e)
         {
-            if (this.State != State.Running)
+            if (this.State != State.Started)
             {
                 this.monitorTimer.Stop();
                 return;
@@ -319,7 +319,7 @@ namespace EvroRia.Extensions.SharedProcedures
             if (this.monitorProcedure.CanStart)
             {
                 // The timer is stopped before the call so that only one monitor call is
-                // outstanding. It restarts only in monitorProcedure_StartComplete on RetryMonitor.
+                // outstanding. It restarts only in monitorProcedure_StartComplete on Continue.
                 // If the monitor cannot start yet, the timer keeps running and the next tick tries
                 // again.
                 this.monitorTimer.Stop();
@@ -339,7 +339,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
         private void monitorProcedure_ServiceComplete(object sender, SingleServiceResultEventArgs e)
         {
-            if (this.State != State.Running) return;
+            if (this.State != State.Started) return;
 
             if (this.reportProgress)
             {
@@ -361,20 +361,20 @@ namespace EvroRia.Extensions.SharedProcedures
 
             if (e.Succeeded && this.monitorGradient != null)
             {
-                // The gradient reads monitorDataItem, not e.Service. None keeps polling, Ready
+                // The gradient reads monitorDataItem, not e.Service. Default keeps polling, Ok
                 // stops with Pass, and every other state stops with Fail.
                 var state = this.monitorGradient.GetState(this.monitorDataItem);
                 switch (state)
                 {
-                    case ValueState.None:
-                        eventArgs.Action = MonitorAction.RetryMonitor;
+                    case ValueState.Default:
+                        eventArgs.Action = MonitorAction.Continue;
                         break;
-                    case ValueState.Ready:
-                        eventArgs.Action = MonitorAction.InvokeStop;
+                    case ValueState.Ok:
+                        eventArgs.Action = MonitorAction.Stop;
                         this.Result = Result.Pass;
                         break;
                     default:
-                        eventArgs.Action = MonitorAction.InvokeStop;
+                        eventArgs.Action = MonitorAction.Stop;
                         this.Result = Result.Fail;
                         break;
                 }
@@ -420,9 +420,9 @@ namespace EvroRia.Extensions.SharedProcedures
         /// </summary>
         private void monitorProcedure_StartComplete(object sender, PassFailResultEventArgs e)
         {
-            if (this.State != State.Running) return;
+            if (this.State != State.Started) return;
 
-            if (this.CurrentMonitorAction == MonitorAction.RetryMonitor)
+            if (this.CurrentMonitorAction == MonitorAction.Continue)
             {
                 this.monitorTimer.Start();
             }
@@ -437,7 +437,7 @@ namespace EvroRia.Extensions.SharedProcedures
                     this.ReportProgress(passthru.MonitorProcedure_ProgressReport_UnableToInvokeStopRoutine, true);
                     // On this path the stop routine is not run and StopComplete is not raised. The
                     // Result keeps the value set by the last gradient evaluation.
-                    this.State = State.Ready;
+                    this.State = State.Stopped;
                 }
             }
         }
@@ -449,8 +449,8 @@ namespace EvroRia.Extensions.SharedProcedures
         {
             try
             {
-                // State leaves Running before the stop routine starts. Late monitor results and
-                // timer ticks then see a state other than Running and are ignored.
+                // State leaves Started before the stop routine starts. Late monitor results and
+                // timer ticks then see a state other than Started and are ignored.
                 this.State = State.Stopping;
                 this.monitorTimer.Stop();
                 this.stopProcedure.Start();
@@ -494,10 +494,10 @@ namespace EvroRia.Extensions.SharedProcedures
 
         private void stopProcedure_StartComplete(object sender, PassFailResultEventArgs e)
         {
-            // StopComplete handlers see State Stopping. Ready is set only after they return.
+            // StopComplete handlers see State Stopping. Stopped is set only after they return.
             this.OnStopComplete(e);
 
-            this.State = State.Ready;
+            this.State = State.Stopped;
         }
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace EvroRia.Extensions.SharedProcedures
         /// </summary>
         public override ResultSource ResultSource
         {
-            get { return ResultSource.Manual; }
+            get { return ResultSource.FromStartCompleteThenStopComplete; }
         }
 
         /// <summary>
