@@ -167,6 +167,17 @@ namespace EvroRia.ContainerApplication
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The menu proxies outlive the window: the merged one takes its menu back.
+            if (disposing && mergedProxy != null && mergedProxy.Menu != null)
+            {
+                ToolStripManager.RevertMerge(menu, mergedProxy.Menu);
+            }
+
+            base.Dispose(disposing);
+        }
+
         private void ShowPlace(IPlace place)
         {
             PreloadPlace(place);
@@ -187,6 +198,12 @@ namespace EvroRia.ContainerApplication
 
             IMenuProxy proxy;
             proxies.TryGetValue(place, out proxy);
+            if (proxy != null)
+            {
+                // One proxy may serve several places (the panels' actions menu): it works for the one shown.
+                proxy.Place = place;
+            }
+
             if (mergedProxy != proxy)
             {
                 if (mergedProxy != null && mergedProxy.Menu != null)

@@ -62,6 +62,14 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             clients.Add(client);
         }
 
+        /// <summary>
+        /// Removes a PanelBase that is disposed, so its dialogs leave the menu.
+        /// </summary>
+        public void RemoveClient(PanelBase client)
+        {
+            clients.Remove(client);
+        }
+
         //-------------------------------------------------------//
 
         /// <summary>
@@ -213,7 +221,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 IEnumerable<string> activeFilterNames = ActiveFilterList().OrderBy(p => p.ToDisplayString()).Select(f => f.ToDisplayString());
 
                 string tooltipString = string.Format(CultureInfo.CurrentCulture, Resources.Tooltip_Format_ActionsShowingSelectedContent,
-                    string.Join(", ", activeFilterNames));
+                    string.Join(", ", activeFilterNames), string.Empty);
 
                 // With no active filter the joined list would be empty, so a fixed message
                 // replaces the whole first line. The count line is still appended.

@@ -88,7 +88,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 else
                 {
                     ControlHelpers.ShowMessageBox(this, 
-                        String.Format(CultureInfo.CurrentCulture, Resources.Format_UnableToLocateFile, FileName),
+                        String.Format(CultureInfo.CurrentCulture, Resources.Format_UnableToLocateFile, Environment.NewLine, FileName),
                          MessageBoxButtons.OK,
                         MessageBoxIcon.Error,
                         MessageBoxDefaultButton.Button1);

@@ -457,7 +457,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 // Format and show the result.
                 this.chart.Cursor = Cursors.Hand;
-                return String.Format(CultureInfo.CurrentCulture, Resources.MessageFormatClearingPoint, sb.ToString());
+                return String.Format(CultureInfo.CurrentCulture, Resources.MessageFormatClearingPoint, sb.ToString(), this.inRangeClearingPoints.Count);
             }
             return string.Empty;
         }

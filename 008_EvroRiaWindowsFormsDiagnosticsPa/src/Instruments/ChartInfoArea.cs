@@ -137,7 +137,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                             //Digital trace
                             if (HotTrace.HotTraceInfo.Transition)
                             {
-                                text = string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTransitionLabelFormat, HotTrace.HotTraceInfo.Time.ToString(Instruments.Properties.Resources.ChartTimeFormat, CultureInfo.CurrentCulture));
+                                text = string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTransitionLabelFormat, HotTrace.HotTraceInfo.Time.ToString(Instruments.Properties.Resources.ChartTimeFormat, CultureInfo.CurrentCulture), HotTrace.Name);
                             }
                             else
                             {

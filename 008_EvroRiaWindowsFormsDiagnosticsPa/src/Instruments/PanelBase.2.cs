@@ -1017,6 +1017,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
 
             EnsureTabPageLoaded(tabPage);
+            MarkShownInstruments();
 
             // The old chain is unsubscribed before it is replaced so only the current page raises
             // link changes.

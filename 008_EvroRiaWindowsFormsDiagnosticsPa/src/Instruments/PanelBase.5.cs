@@ -111,7 +111,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                             // points per variant, so its second variant reports 20 + 40 + 4 = 64.
                             // Integer division can leave the total short of 100.
                             var ecuProgress = 20 + (currentEcu * ecuMultiplier) + (currentVariant * variantMultiplier);
-                            worker.ReportProgress(ecuProgress, string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, ecu.Name, variant.Name));
+                            worker.ReportProgress(ecuProgress, string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, currentVariant + 1, ecu.DiagnosisVariants.Count, variant.Name));
                             // Cancelling stops the whole run. Reports already written for earlier
                             // ECUs stay on disk.
                             if (worker.CancellationPending) return;
@@ -186,7 +186,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     else
                     {
                         var ecuProgress = 20 + (currentEcu * ecuMultiplier);
-                        worker.ReportProgress(ecuProgress, string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, ecuName, "*"));
+                        worker.ReportProgress(ecuProgress, string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, 1, 1, ecuName));
                         if (worker.CancellationPending) return;
 
                         // With no ECU to open a channel on, only qualifiers that pass
@@ -224,34 +224,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             #endregion
 
             /// <summary>
-            /// Why the service call doesn't fit the channel's service: missing, a named input it lacks, or (for
-            /// inputs given by position) another number of inputs; null when it fits.
+            /// Why the service call doesn't fit the channel: its service is missing, or CheckInputs' reason; null when
+            /// it fits.
             /// </summary>
             private static string ServiceCallExists(SapiLayer1.Channel channel, ServiceCall serviceCall)
             {
-                SapiLayer1.Service service = channel.Services[serviceCall.Qualifier];
-                if (service == null)
-                {
-                    return Resources.Message_ValidateFailureReasonMissing;
-                }
-
-                if (serviceCall.Inputs.All(input => input.Contains("=")))
-                {
-                    foreach (string input in serviceCall.Inputs)
-                    {
-                        string name = input.Substring(0, input.IndexOf('=')).Trim();
-                        if (service.InputValues[name] == null)
-                        {
-                            return string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ValidateFailureReasonArgumentNotFound, name, serviceCall.Declaration);
-                        }
-                    }
-                }
-                else if (service.InputValues.Count != serviceCall.Inputs.Count)
-                {
-                    return string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ValidateFailureReasonInputCountMismatch, serviceCall.Declaration);
-                }
-
-                return null;
+                return channel.Services[serviceCall.Qualifier] == null ? Resources.Message_ValidateFailureReasonMissing : CheckInputs(channel, serviceCall);
             }
         }
     }

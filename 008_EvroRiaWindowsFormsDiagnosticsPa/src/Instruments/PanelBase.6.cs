@@ -118,7 +118,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // extension give 4 items reporting 25, 50, 75, 100. With no panels and no extensions
             // neither loop runs, so a zero totalItems is never divided by.
             worker.ReportProgress(currentItem++ * 100 / totalItems,
-              String.Format(CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, entry.Location, entry.Panel.PanelName));
+              String.Format(CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, currentItem - 1, totalItems, entry.Panel.PanelName));
 
             GetPanelInformation(writer, entry.Location, entry.Panel);
 
@@ -130,7 +130,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             var loader = ExtensionLoader.Create(extensionPath);
             
             worker.ReportProgress(currentItem++ * 100 / totalItems,
-              String.Format(CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, "Extensions", Path.GetFileNameWithoutExtension(loader.FullPath)));
+              String.Format(CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, currentItem - 1, totalItems, Path.GetFileNameWithoutExtension(loader.FullPath)));
 
             GetExtensionInformation(writer, loader);
 
@@ -157,11 +157,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
               foreach (var qualifierTypeGroup in group.GroupBy(q => q.Type))
               {
-                writer.WriteLine(Resources.PanelInfo_FormatQualifierTypeGroup, GetQualifierTypeAsString(qualifierTypeGroup.Key));
+                writer.WriteLine(Resources.PanelInfo_FormatQualifierTypeGroup, GetQualifierTypeAsString(qualifierTypeGroup.Key), qualifierTypeGroup.Count());
 
                 foreach (var qualifier in qualifierTypeGroup)
                 {
-                  writer.WriteLine(Resources.PanelInfo_FormatQualifier, qualifier.Ecu, qualifier.Name);
+                  writer.WriteLine(Resources.PanelInfo_FormatQualifier, qualifier.Name, qualifier.Ecu);
                 }
               }
             }
@@ -203,7 +203,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         writer.WriteLine(Resources.PanelInfo_FormatVersion, panel.FileVersion);
         writer.WriteLine(Resources.PanelInfo_FormatFilePath, panel.FilePath);
         writer.WriteLine(Resources.PanelInfo_FormatLocation, GetLocationAsString(location, panel));
-        writer.WriteLine(Resources.PanelInfo_FormatMinProduct, GetProductFromLevel(panel.MinProductAccessLevel));
+        writer.WriteLine(Resources.PanelInfo_FormatMinProduct, ApplicationInformation.ProductName, GetProductFromLevel(panel.MinProductAccessLevel));
         // A minimum dynamic access level of 0 is reported as needing no licence rather than as the
         // number.
         writer.WriteLine(Resources.PanelInfo_FormatMinLicense, panel.MinDynamicAccessLevel == 0 ? Resources.PanelInfo_MinimumLicense_NoLicenseRequired : panel.MinDynamicAccessLevel.ToString(CultureInfo.CurrentCulture));
@@ -223,11 +223,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
           foreach (var group in qualifiersByType)
           {
-            writer.WriteLine(Resources.PanelInfo_FormatQualifierTypeGroup, GetQualifierTypeAsString(group.Key));
+            writer.WriteLine(Resources.PanelInfo_FormatQualifierTypeGroup, GetQualifierTypeAsString(group.Key), group.Count());
 
             foreach (var qualifier in group)
             {
-              writer.WriteLine(Resources.PanelInfo_FormatQualifier, qualifier.Ecu, qualifier.Name);
+              writer.WriteLine(Resources.PanelInfo_FormatQualifier, qualifier.Name, qualifier.Ecu);
             }
           }
         }
@@ -246,11 +246,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
           foreach (var group in qualifiersByType)
           {
-            writer.WriteLine(Resources.PanelInfo_FormatQualifierTypeGroup, GetQualifierTypeAsString(group.Key));
+            writer.WriteLine(Resources.PanelInfo_FormatQualifierTypeGroup, GetQualifierTypeAsString(group.Key), group.Count());
 
             foreach (var qualifier in group)
             {
-              writer.WriteLine(Resources.PanelInfo_FormatQualifier, qualifier.Ecu, qualifier.Name);
+              writer.WriteLine(Resources.PanelInfo_FormatQualifier, qualifier.Name, qualifier.Ecu);
             }
           }
         }

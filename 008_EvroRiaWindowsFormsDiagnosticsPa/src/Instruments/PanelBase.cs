@@ -184,6 +184,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
 
             SapiManager.GlobalInstance.ActiveChannelsChanged -= this.OnActiveChannelsChanged;
+            this.menuProxy.RemoveClient(this);
             // Passing null detaches the collection and every channel handler, so active channels
             // no longer reference this control.
             this.SetActiveChannels(null);
@@ -444,6 +445,35 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             channel.CommunicationsStateUpdateEvent += this.OnCommunicationsStateUpdateEvent;
             channel.FaultCodes.FaultCodesUpdateEvent += this.FaultCodes_FaultCodesUpdateEvent;
             this.RefreshUseCases();
+            this.MarkShownInstruments();
+        }
+
+        /// <summary>
+        /// The channels sample the instruments that the shown tab's panel names: InstrumentCacheManager marks them,
+        /// each at its own cache time.
+        /// </summary>
+        private void MarkShownInstruments()
+        {
+            // Mono's SelectedTab throws while there are no pages.
+            int index = this.tabControl.SelectedIndex;
+            TabPage tabPage = index >= 0 && index < this.tabControl.TabPages.Count ? this.tabControl.TabPages[index] : null;
+            PanelFile panel = tabPage == null ? null : this.tabs.FirstOrDefault(t => t.RealNamespaceName == tabPage.Name);
+            if (panel == null || this.activeChannels == null)
+            {
+                return;
+            }
+
+            foreach (SapiLayer1.Channel channel in this.activeChannels)
+            {
+                foreach (Qualifier qualifier in panel.GetReferencedQualifiers(QualifierTypes.Instrument).Where(q => q.Ecu == channel.Ecu.Name))
+                {
+                    SapiLayer1.Instrument instrument = channel.Instruments[qualifier.Name];
+                    if (instrument != null)
+                    {
+                        InstrumentCacheManager.MarkInstrument(channel, qualifier.Name, (ushort)instrument.CacheTimeout);
+                    }
+                }
+            }
         }
 
         private void FaultCodes_FaultCodesUpdateEvent(object sender, SapiLayer1.ResultEventArgs e)

@@ -771,7 +771,7 @@ this.manipulationToolStripMenuItem});
             {
                 if (qualifier.Ecu == "virtual")
                 {
-                    newToolTipText = string.Format(CultureInfo.CurrentCulture, Properties.Resources.MessageFormat_CouldNotLinkToVirtual, qualifier.Name);
+                    newToolTipText = string.Format(CultureInfo.CurrentCulture, Properties.Resources.MessageFormat_CouldNotLinkToVirtual, qualifier.Ecu, qualifier.Name);
                 }
                 else
                 {

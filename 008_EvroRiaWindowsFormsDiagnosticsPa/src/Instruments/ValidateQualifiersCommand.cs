@@ -123,7 +123,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         // Only the first argument name that is not found is reported.
                         if (null != argname)
                         {
-                            return string.Format(CultureInfo.CurrentCulture, Resources.MessageFormat_ValidateFailureReasonArgumentNotFound, argname);
+                            return string.Format(CultureInfo.CurrentCulture, Resources.MessageFormat_ValidateFailureReasonArgumentNotFound, argname, serviceCall.Declaration);
                         }
                     }
                     else if (serviceCall.Inputs.Count != service.InputValues.Count)

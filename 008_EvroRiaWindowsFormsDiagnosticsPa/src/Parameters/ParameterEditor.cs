@@ -414,6 +414,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
 
         protected override void Dispose(bool disposing)
         {
+            // The channel outlives the editor: a disposed editor no longer hears its state.
+            if (disposing && channel != null)
+                channel.CommunicationsStateUpdateEvent -= OnCommunicationsStateUpdateEvent;
             if (disposing && (components != null))
                 components.Dispose();
             base.Dispose(disposing);

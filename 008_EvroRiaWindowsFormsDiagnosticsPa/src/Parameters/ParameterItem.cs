@@ -100,7 +100,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
             ItemState state = GetItemState(dataItem, null, ((DataItem)dataItem).IsReadOnly);
 
             if (subItemValue.Text.Length > 0 && (state == ItemState.Edited || state == ItemState.OutOfRange))
-                subItemValue.Tag = String.Format(System.Globalization.CultureInfo.InvariantCulture, Resources.ParameterItem_UpdateSubItemValueText_Original_Value, ((DataItem)dataItem).ValueAsString(dataItem.OriginalValue));
+                subItemValue.Tag = String.Format(System.Globalization.CultureInfo.InvariantCulture, Resources.ParameterItem_UpdateSubItemValueText_Original_Value, Environment.NewLine, ((DataItem)dataItem).ValueAsString(dataItem.OriginalValue), ((DataItem)dataItem).ValueAsString(((DataItem)dataItem).Value));
             else
                 subItemValue.Tag = null;
         }

@@ -1,0 +1,405 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using EvroRia.Common;
+using EvroRia.Common.Status;
+using EvroRia.CrashHandling;
+using EvroRia.Design;
+using EvroRia.Reflection;
+using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
+using EvroRia.Windows.Forms.Diagnostics.Panels.Parameters;
+using SapiLayer1;
+using Xunit;
+
+namespace EvroRia.Tests
+{
+    /// <summary>
+    /// The sample panels in Data/Panels as their author imports them (.panel.txt) and installs them (.panel) into the
+    /// views' tab folders; the views compile them when the host opens them.
+    /// </summary>
+    public sealed class InstalledPanels : IDisposable
+    {
+        public static readonly string TestDirectory = Path.GetDirectoryName(typeof(InstalledPanels).Assembly.Location);
+
+        private readonly List<string> folders = new List<string>();
+
+        public static PanelFile Import(string sample)
+        {
+            return PanelFile.Import(Path.Combine(TestDirectory, "Data", "Panels", sample + ".panel.txt"));
+        }
+
+        /// <summary>Imports the sample, changed by change where given, and installs it as the view's panel file.</summary>
+        public PanelFile Install(string folder, string sample, Func<string, string> change = null)
+        {
+            PanelFile panel;
+            if (change == null)
+            {
+                panel = Import(sample);
+            }
+            else
+            {
+                string changed = Path.Combine(Path.GetTempPath(), sample + ".panel.txt");
+                File.WriteAllText(changed, change(File.ReadAllText(Path.Combine(TestDirectory, "Data", "Panels", sample + ".panel.txt"))));
+                panel = PanelFile.Import(changed);
+                File.Delete(changed);
+            }
+
+            Directory.CreateDirectory(folder);
+            folders.Add(folder);
+            panel.Serialize(Path.Combine(folder, sample + ".panel"));
+            return panel;
+        }
+
+        public void Dispose()
+        {
+            foreach (string folder in folders.Distinct().Where(Directory.Exists))
+            {
+                Directory.Delete(folder, true);
+            }
+
+            // The views registered their panels' groups with the component information, which the process keeps.
+            System.Collections.IDictionary groups = (System.Collections.IDictionary)typeof(ComponentInformationGroups)
+                .GetField("list", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (string identifier in groups.Keys.Cast<string>().Where(k => k.EndsWith("Panels", StringComparison.Ordinal)).ToList())
+            {
+                groups.Remove(identifier);
+            }
+        }
+    }
+
+    public class PanelTests : IDisposable
+    {
+        public void Dispose()
+        {
+            TestForms.CloseConnections();
+        }
+
+        private static CustomPanel ShownPanel(Control view, string displayName)
+        {
+            TabControl tabs = view.Controls.OfType<TabControl>().Single();
+            TabPage page = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == displayName);
+            tabs.SelectedTab = page;
+            Application.DoEvents();
+            return page.Controls.OfType<CustomPanel>().Single();
+        }
+
+        /// <summary>
+        /// Connects the stand-in's engine as the program does, from the window thread: the channels raise their events
+        /// there (the tests pump it), not on their own threads.
+        /// </summary>
+        private static Channel Connect()
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
+            {
+                SapiManager.GlobalInstance.RefreshAutoConnect();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            return SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T");
+        }
+
+        /// <summary>Closes the connections while the panels still listen, and lets them hear it.</summary>
+        private static void Leave()
+        {
+            TestForms.CloseConnections();
+            Drain();
+        }
+
+        /// <summary>Lets the window thread handle what the channels posted to it.</summary>
+        private static void Drain()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>Closes the last window that appears with the title, after looking at it; the answer is what look saw.</summary>
+        private static System.Windows.Forms.Timer Close<T>(string title, Func<Form, T> look, T[] seen)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                Form window = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == title);
+                if (window != null)
+                {
+                    timer.Stop();
+                    seen[0] = look(window);
+                    window.Close();
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>Does the work of one of the panels' commands, as its progress form does once the destination is chosen.</summary>
+        private static void RunCommand(string command, string destination)
+        {
+            Type type = typeof(PanelBase).GetNestedType(command, BindingFlags.NonPublic);
+            MethodInfo work = type.GetMethod("DoWorkAction", BindingFlags.NonPublic | BindingFlags.Static);
+            Exception error = null;
+            using (BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true })
+            {
+                // On a thread of its own, as the progress form's worker runs it: only the program's code on the stack.
+                Thread thread = new Thread(() =>
+                {
+                    try { work.Invoke(null, new object[] { worker, new DoWorkEventArgs(destination) }); }
+                    catch (TargetInvocationException e) { error = e.InnerException; }
+                });
+                thread.Start();
+                thread.Join();
+            }
+
+            Assert.Null(error);
+        }
+
+        private static T Control<T>(Control panel, string name) where T : Control
+        {
+            return (T)panel.Controls[name];
+        }
+
+        /// <summary>Clicks the button of a run-service, run-services or shared-procedure control.</summary>
+        private static void Run(Control control)
+        {
+            Button button = TestForms.Find<Button>(control);
+            Assert.True(TestForms.Pump(() => button.Enabled));
+            button.PerformClick();
+        }
+
+        [Fact]
+        public void EachViewIsListedAndShowsItsSamplePanelCompiled()
+        {
+            using (new InstalledExtensions())
+            using (InstalledPanels panels = new InstalledPanels())
+            {
+                panels.Install(Directories.InstrumentTabs, "Engine");
+                panels.Install(Directories.InstrumentTabs, "BatteryDialog");
+                panels.Install(Directories.ServiceRoutineTabs, "EngineRoutines");
+                panels.Install(Directories.InputOutputControlTabs, "EngineOutputs");
+                using (ContainerHost host = new ContainerHost())
+                {
+                    Assert.Contains(PanelIdentifier.Instruments, host.Form.PlacesBar.Places.Select(p => p.Identifier));
+                    CustomPanel engine = ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine");
+                    Assert.Equal(new[] { "BarInstrument", "DialInstrument", "DigitalReadoutInstrument", "LedInstrument", "ChartInstrument", "ReadinessControl", "Scratchpad" },
+                        engine.Controls.Cast<Control>().Select(c => c.GetType().Name));
+                    CustomPanel routines = ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines");
+                    Assert.Equal(7, routines.Controls.Count);
+                    CustomPanel outputs = ShownPanel(host.Open(PanelIdentifier.InputOutputControl), "Engine Outputs");
+                    Assert.IsType<InputOutputControl>(outputs.Controls[0]);
+                }
+            }
+        }
+
+        [Fact]
+        public void AnInstrumentShowsTheStandInsValueWithItsUnit()
+        {
+            using (new InstalledExtensions())
+            using (InstalledPanels panels = new InstalledPanels())
+            {
+                panels.Install(Directories.InstrumentTabs, "Engine");
+                panels.Install(Directories.InstrumentTabs, "BatteryDialog");
+                using (ContainerHost host = new ContainerHost())
+                {
+                    CustomPanel engine = ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine");
+                    DigitalReadoutInstrument readout = Control<DigitalReadoutInstrument>(engine, "readoutVehicleSpeed");
+                    Connect();
+                    ScalingLabel value = TestForms.Find<ScalingLabel>(readout);
+                    Assert.True(TestForms.Pump(() =>
+                    {
+                        readout.Invalidate();
+                        return !string.IsNullOrEmpty(value.Text);
+                    }));
+                    Assert.InRange(double.Parse(value.Text, System.Globalization.CultureInfo.CurrentCulture), 0, 90);
+                    Assert.Equal("km/h", readout.DataItem.RawUnits);
+                    Assert.Equal(readout.DataItem.Units, readout.Unit);
+                    Assert.NotEmpty(readout.Unit);
+                    Leave();
+                }
+            }
+        }
+
+        [Fact]
+        public void AServiceButtonRunsItsServiceOnTheStandIn()
+        {
+            using (new InstalledExtensions())
+            using (InstalledPanels panels = new InstalledPanels())
+            {
+                panels.Install(Directories.ServiceRoutineTabs, "EngineRoutines");
+                using (ContainerHost host = new ContainerHost())
+                {
+                    CustomPanel routines = ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines");
+                    Channel channel = Connect();
+                    Service cutout = channel.Services["RT_Cylinder_Cutout"];
+                    bool done = false;
+                    cutout.ServiceCompleteEvent += (sender, e) => done = true;
+                    Run(Control<RunServiceButton>(routines, "runCutout"));
+                    Assert.True(TestForms.Pump(() => done));
+                    Assert.Equal(3, Convert.ToInt32(cutout.OutputValues[0].Value));
+                    Leave();
+                }
+            }
+        }
+
+        [Fact]
+        public void AParameterChangedInTheEditorIsWrittenToTheStandIn()
+        {
+            using (new InstalledExtensions())
+            using (InstalledPanels panels = new InstalledPanels())
+            {
+                panels.Install(Directories.ServiceRoutineTabs, "EngineRoutines");
+                using (ContainerHost host = new ContainerHost())
+                {
+                    CustomPanel routines = ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines");
+                    Channel channel = Connect();
+                    channel.Parameters.Read(true);
+                    Parameter idle = channel.Parameters["PA_Idle_Speed"];
+                    TextBox text = TestForms.Find<TextBox>(Control<Control>(routines, "editorIdleSpeed"));
+                    Assert.True(TestForms.Pump(() => !text.ReadOnly));
+                    // The user types once the values read have been shown.
+                    Drain();
+                    text.Text = "650";
+                    Assert.True(TestForms.Pump(() => Convert.ToDouble(idle.Value) == 650));
+                    Control<Button>(routines, "buttonWrite").PerformClick();
+                    Assert.True(TestForms.Pump(() => Convert.ToDouble(idle.LastPersistedValue) == 650));
+                    Leave();
+                }
+            }
+        }
+
+        [Fact]
+        public void AParameterFileIsAppliedToTheStandIn()
+        {
+            using (new InstalledExtensions())
+            using (InstalledPanels panels = new InstalledPanels())
+            {
+                panels.Install(Directories.ServiceRoutineTabs, "EngineRoutines");
+                using (ContainerHost host = new ContainerHost())
+                {
+                    CustomPanel routines = ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines");
+                    Channel channel = Connect();
+                    channel.Parameters.Read(true);
+                    Parameter limit = channel.Parameters["PA_Road_Speed_Limit"];
+                    Assert.Equal(105, Convert.ToDouble(limit.Value));
+                    Control<Button>(routines, "buttonApplyFile").PerformClick();
+                    Assert.True(TestForms.Pump(() => Convert.ToDouble(limit.LastPersistedValue) == 90));
+                    Leave();
+                }
+            }
+        }
+
+        [Fact]
+        public void ThePanelCommandsExportInformationQualifiersValidationAndLogic()
+        {
+            string output = Path.Combine(Path.GetTempPath(), "PanelCommands");
+            Directory.CreateDirectory(output);
+            using (new InstalledExtensions())
+            using (InstalledPanels panels = new InstalledPanels())
+            {
+                panels.Install(Directories.InstrumentTabs, "Engine", text => text.Replace("DT_AS030_Battery_Voltage", "DT_Missing_Instrument"));
+                panels.Install(Directories.InstrumentTabs, "BatteryDialog");
+                using (ContainerHost host = new ContainerHost())
+                {
+                    ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine");
+                    Assert.Equal(new[] { "Export Panel Information...", "Export Panel Qualifier Usage...", "Validate Panel Qualifier Usage...", "Export Panel Decision Logic..." },
+                        ComponentInformationGroups.GlobalInstance.GetGroupInformation("InstrumentPanels").Command.Select(c => c.DisplayName));
+
+                    RunCommand("ExportPanelInformationCommand", Path.Combine(output, "PanelInfo.txt"));
+                    string information = File.ReadAllText(Path.Combine(output, "PanelInfo.txt"));
+                    Assert.Contains("Engine", information);
+                    Assert.Contains("DT_AS010_Engine_Speed", information);
+
+                    RunCommand("ExportPanelQualifiersCommand", Path.Combine(output, "PanelQualifiers.csv"));
+                    string[] qualifiers = File.ReadAllLines(Path.Combine(output, "PanelQualifiers.csv"));
+                    Assert.Equal("Ecu,Type,Qualifier", qualifiers[0]);
+                    Assert.Contains("MCM21T,Instrument,DT_AS014_Coolant_Temperature", qualifiers);
+
+                    RunCommand("ValidateQualifiersCommand", Path.Combine(output, "Missing.csv"));
+                    string[] missing = File.ReadAllLines(Path.Combine(output, "Missing.MCM21T.csv"));
+                    Assert.Equal("Ecu,Variant,View,Panel,Qualifier,Type,Reason", missing[0]);
+                    Assert.Equal(new[] { "MCM21T_R07", "MCM21T_R08" }, missing.Skip(1).Where(l => l.Contains("DT_Missing_Instrument")).Select(l => l.Split(',')[1]).OrderBy(v => v));
+                    Assert.DoesNotContain(missing, l => l.Contains("DT_AS010_Engine_Speed"));
+
+                    RunCommand("ExportPanelLogicCommand", output);
+                    string logic = File.ReadAllText(Path.Combine(output, "Instruments", "Engine.panel.txt"));
+                    Assert.Contains("// DisplayName       = Engine", logic);
+                    Assert.Contains("public partial class EnginePanel : CustomPanel", logic);
+                    Assert.True(File.Exists(Path.Combine(output, "Instruments", "BatteryDialog.panel.txt")));
+                    Assert.True(File.Exists(Path.Combine(output, "extensions", "EngineProcedures.extension.txt")));
+                }
+            }
+
+            Directory.Delete(output, true);
+        }
+
+        [Fact]
+        public void APanelThatDoesNotCompileIsReportedWhileTheOtherViewsShowTheirs()
+        {
+            List<string> reported = new List<string>();
+            EventHandler<MessageEventArgs> report = (sender, e) => reported.Add(e.Message.Text);
+            StatusLog.NewMessage += report;
+            try
+            {
+                using (new InstalledExtensions())
+                using (InstalledPanels panels = new InstalledPanels())
+                {
+                    panels.Install(Directories.InstrumentTabs, "Engine", text => text.Replace("InitializeComponent();", "InitializeComponent()"));
+                    panels.Install(Directories.ServiceRoutineTabs, "EngineRoutines");
+                    using (ContainerHost host = new ContainerHost())
+                    {
+                        string[] warning = new string[1];
+                        using (Close(ApplicationInformation.ProductName, window => window.Text, warning))
+                        {
+                            Control instruments = host.Open(PanelIdentifier.Instruments);
+                            Assert.True(TestForms.Pump(() => warning[0] != null));
+                            Assert.Empty(instruments.Controls.OfType<TabControl>().Single().TabPages);
+                        }
+
+                        Assert.Contains(reported, r => r.Contains("error CS1002"));
+                        Assert.Equal(7, ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines").Controls.Count);
+                    }
+                }
+            }
+            finally
+            {
+                StatusLog.NewMessage -= report;
+            }
+        }
+
+        [Fact]
+        public void ADialogPanelOpensFromTheActionsMenu()
+        {
+            using (new InstalledExtensions())
+            using (InstalledPanels panels = new InstalledPanels())
+            {
+                panels.Install(Directories.InstrumentTabs, "Engine");
+                panels.Install(Directories.InstrumentTabs, "BatteryDialog");
+                using (ContainerHost host = new ContainerHost())
+                {
+                    host.Open(PanelIdentifier.Instruments);
+                    ToolStripMenuItem actions = host.Form.Menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Actions");
+                    actions.ShowDropDown();
+                    ToolStripMenuItem category = actions.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Engine");
+                    ToolStripMenuItem dialog = category.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Battery Check");
+                    string[] shown = new string[1];
+                    using (Close("Battery Check", window => TestForms.Find<DigitalReadoutInstrument>(window).Instrument.Name, shown))
+                    {
+                        dialog.PerformClick();
+                    }
+
+                    Assert.Equal("DT_AS030_Battery_Voltage", shown[0]);
+                }
+            }
+        }
+    }
+}
