@@ -243,17 +243,17 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard
 
         private void OnMenuPrintClicked(object sender, EventArgs e)
         {
-            EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard.PrintHelper.ShowPrintDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
+            EvroRia.Windows.Forms.PrintHelper.ShowPrintDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
         }
 
         private void OnMenuPrintPreviewClicked(object sender, EventArgs e)
         {
-            EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard.PrintHelper.ShowPrintPreviewDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
+            EvroRia.Windows.Forms.PrintHelper.ShowPrintPreviewDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
         }
 
         private void OnPrintSplitButtonClicked(object sender, EventArgs e)
         {
-            EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard.PrintHelper.ShowPrintDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
+            EvroRia.Windows.Forms.PrintHelper.ShowPrintDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
         }
 
         private void OnBeforeExpand(object sender, TreeViewCancelEventArgs e)

@@ -145,15 +145,15 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita {
         }
 
         private void OnPrintButtonClick(object sender, EventArgs e) {
-            PrintHelper.ShowPrintDialog(topicViewer.PageTitle, topicViewer);
+            PrintHelper.ShowPrintDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
         }
 
         private void OnPrintTopicClick(object sender, EventArgs e) {
-            PrintHelper.ShowPrintDialog(topicViewer.PageTitle, topicViewer);
+            PrintHelper.ShowPrintDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
         }
 
         private void OnPrintPreviewTopicClick(object sender, EventArgs e) {
-            PrintHelper.ShowPrintPreviewDialog(topicViewer.PageTitle, topicViewer);
+            PrintHelper.ShowPrintPreviewDialog(topicViewer.PageTitle, topicViewer, IncludeInfo.None);
         }
 
         private void OnViewerPageChanged(object sender, EventArgs e) {

@@ -11,10 +11,6 @@ using System.Xml.Linq;
 using System.Collections;
 
 using EvroRia.Common;
-using EvroRia.Common.Configuration;
-using EvroRia.Common.Diagnostics;
-using EvroRia.Common.DiagnosticsTroubleshooting;
-using EvroRia.Common.Plugin;
 using EvroRia.Common.Status;
 using EvroRia.Interfaces;
 using EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita.Properties;

@@ -68,7 +68,14 @@ namespace EvroRia.Interfaces
         Static = 0,
         Dynamic = 1,
         None = 2,
-        Unknown = 3
+        Unknown = 3,
+        // Other names the providers use, each one of the four kinds above: the fault list and the view's header
+        // know only those. DITA topics are static documents; trees and computed statistics are built from data.
+        Common = Static,
+        Other = Static,
+        Trees = Dynamic,
+        ComputedStats = Dynamic,
+        NotAvailable = None
     }
 
     /// <summary>
@@ -77,6 +84,14 @@ namespace EvroRia.Interfaces
     public enum TroubleshootingTask
     {
         Fault = 0,
-        Symptom = 1
+        Symptom = 1,
+        // The names the view and the providers ask with: groups are symptom groups (a guide has no fault groups).
+        Faults = Fault,
+        FaultCode = Fault,
+        Symptoms = Symptom,
+        Dynamic = Symptom,
+        Group = Symptom,
+        /// <summary>A DITA topic found for a fault, whatever task was asked for.</summary>
+        Generic = 2
     }
 }

@@ -11,7 +11,18 @@ namespace EvroRia.Interfaces
         YesNo,
         Option,
         Next,
-        Finish
+        Finish,
+        // SetMode lays out YesNo, Option, Finish and PassFail (Next with Back), and refuses NoButtons: the pages
+        // and providers name the Next layout after what they show.
+        PassFail = Next,
+        Wizard = Next,
+        StandardPageControls = Next,
+        NextReset = Next,
+        TaskControls = Next,
+        Engineering = Next,
+        All = Next,
+        Inactive = Next,
+        NoButtons = None
     }
 
     /// <summary>
@@ -26,7 +37,11 @@ namespace EvroRia.Interfaces
         Finish  = 0x04,
         Yes     = 0x08,
         No      = 0x10,
-        Option  = 0x20
+        Option  = 0x20,
+        Cancel  = 0x40,
+        AnyOption = Option,
+        Forward = Next,
+        Both    = Back | Next
     }
 
     /// <summary>

@@ -97,7 +97,16 @@ namespace EvroRia.Interfaces
         /// Another reason prevented the task from completing; such as the troubleshooting
         /// host shutting down while the task was iin progress
         /// </summary>
-        Aborted
+        Aborted,
+
+        /// <summary>
+        /// The task failed; no task finishes with it (they refuse it)
+        /// </summary>
+        Failed,
+
+        Completed = Success,
+        Cancelled = UserCancellation,
+        UnknownError = Failed
     }
 
     /// <summary>

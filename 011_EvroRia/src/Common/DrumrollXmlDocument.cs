@@ -64,6 +64,11 @@ namespace EvroRia.Common
             get { return document.OuterXml; }
         }
 
+        protected XmlNameTable NameTable
+        {
+            get { return document.NameTable; }
+        }
+
         private string SchemaFileName
         {
             get { return string.Format(CultureInfo.InvariantCulture, "{0}_{1}.xsd", DocumentClass, SchemaVersion); }

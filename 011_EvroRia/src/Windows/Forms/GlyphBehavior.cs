@@ -7,6 +7,9 @@ namespace EvroRia.Windows.Forms
     {
         Show,
         Hide,
-        ShowWithChildrenOnly
+        ShowWithChildrenOnly,
+        Always = Show,
+        Default = Show,
+        Sorted = ShowWithChildrenOnly
     }
 }

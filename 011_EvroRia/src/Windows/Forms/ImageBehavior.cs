@@ -17,6 +17,10 @@ namespace EvroRia.Windows.Forms
         /// Show the image (and any associated panel thumbnails) only when
         /// any associated validation is successful.
         /// </summary>
-        ShowWhenValidOnly
+        ShowWhenValidOnly,
+        Always = Show,
+        Default = Show,
+        Never = Hide,
+        Defined = ShowWhenValidOnly
     }
 }

@@ -202,7 +202,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                 throw new InvalidOperationException("Back button should not be enabled for this page in automated wizard");
             }
 
-            Wizard.SetActivePage(Wizard.Issue == TroubleshootingIssue.Symptom ? TroubleshootingStep.ChooseIssue : TroubleshootingStep.ChooseFault);
+            Wizard.SetActivePage(Wizard.Issue == TroubleshootingIssue.Symptom ? TroubleshootingStep.ChooseType : TroubleshootingStep.ChooseFault);
         }
 
         // Handles the selection change event.

@@ -37,7 +37,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
             System.Windows.Forms.Label labelSelect;
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ChooseSymptomPage));
             this.panelSelectSymptom = new System.Windows.Forms.Panel();
-            this.listSymptoms = new EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting.ListViewEx();
+            this.listSymptoms = new EvroRia.Windows.Forms.ListViewEx();
             this.nameColumn = new System.Windows.Forms.ColumnHeader();
             this.iconTypes = new System.Windows.Forms.ImageList(this.components);
             this.imageList1 = new System.Windows.Forms.ImageList(this.components);

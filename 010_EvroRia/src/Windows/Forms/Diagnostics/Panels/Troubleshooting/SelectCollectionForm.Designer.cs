@@ -34,7 +34,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SelectCollectionForm));
             System.Windows.Forms.Label labelSelect;
             this.buttonView = new System.Windows.Forms.Button();
-            this.listGuides = new EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting.ListViewEx();
+            this.listGuides = new EvroRia.Windows.Forms.ListViewEx();
             this.columnName = new System.Windows.Forms.ColumnHeader();
             this.columnDescription = new System.Windows.Forms.ColumnHeader();
             this.columnLanguage = new System.Windows.Forms.ColumnHeader();
@@ -118,7 +118,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
         #endregion
 
         private Button buttonView;
-        private EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting.ListViewEx listGuides;
+        private EvroRia.Windows.Forms.ListViewEx listGuides;
         private ColumnHeader columnName;
         private ColumnHeader columnDescription;
         private ColumnHeader columnLanguage;

@@ -604,7 +604,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
 			this.buttonYes = new System.Windows.Forms.Button();
 			this.buttonNo = new System.Windows.Forms.Button();
 			this.flowLayoutPanel = new System.Windows.Forms.FlowLayoutPanel();
-			this.etchedLine = new EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting.EtchedLine();
+			this.etchedLine = new EvroRia.Windows.Forms.EtchedLine();
 			this.flowLayoutPanel.SuspendLayout();
 			this.SuspendLayout();
 			// 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using EvroRia.Collections;
 using EvroRia.Common;
-using EvroRia.Configuration;
 using EvroRia.Interfaces;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
