@@ -192,7 +192,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard
                     {
                         // Anchors inside the current page are found by id or name and scrolled to
                         // without navigating.
-                        HtmlElement targetElement = this.Document.All[targetName];
+                        HtmlElement targetElement = this.Document == null ? null : this.Document.All[targetName];
                         if (targetElement != null)
                         {
                             targetElement.ScrollIntoView(true);

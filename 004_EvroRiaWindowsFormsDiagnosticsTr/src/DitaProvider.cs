@@ -358,7 +358,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
 		/// <returns>True, if troubleshooting groups exist for the equipment, otherwise false.</returns>
 		public bool HasGroups(TroubleshootingTask taskType, IEnumerable<EquipmentType> equipmentTypes)
 		{
-			if (taskType == TroubleshootingTask.Fault)
+			if (taskType == TroubleshootingTask.Symptom)
 			{
 				var equipmentNames = equipmentTypes.Select(x => x.Name).Distinct().ToList().AsReadOnly();
 
@@ -397,7 +397,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
 
 			IEnumerable<ITroubleshootingGroup> groups = Enumerable.Empty<ITroubleshootingGroup>();
 
-			if (taskType == TroubleshootingTask.Fault)
+			if (taskType == TroubleshootingTask.Symptom)
 			{
 				groups = DitaCaches
 					.Where(cache => DitaCache.SupportedEquipment(cache).Contains(equipmentType.Name))

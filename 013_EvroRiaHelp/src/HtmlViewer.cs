@@ -675,7 +675,7 @@ namespace EvroRia.Help
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EvroRia.Help.HtmlViewer));
-            this.htmlView = new System.Windows.Forms.WebBrowser();
+            this.htmlView = new Browser();
             this.SuspendLayout();
             // 
             // htmlView
@@ -703,5 +703,20 @@ namespace EvroRia.Help
 
         private IContainer components;
         private WebBrowser htmlView;
+
+        /// <summary>
+        /// A refresh reloads the document; without one (Mono's browser has no engine) there is nothing to reload, and
+        /// Mono's own refresh fails there, which it calls when a dialog disables the form.
+        /// </summary>
+        private sealed class Browser : WebBrowser
+        {
+            public override void Refresh()
+            {
+                if (Document != null)
+                {
+                    base.Refresh();
+                }
+            }
+        }
     }
 }

@@ -26,6 +26,8 @@ namespace EvroRia.ContainerApplication
 
         public ContainerForm()
         {
+            // The program's message boxes take the open form of this name as their owner.
+            Name = "MainForm";
             Text = ApplicationInformation.ProductName;
             Size = new System.Drawing.Size(1024, 700);
             content.Dock = DockStyle.Fill;

@@ -12,7 +12,8 @@ using System.Xml.Linq;
 namespace SapiLayer1
 {
     /// <summary>
-    /// What a channel is doing. Connected and OnLine are other names of Online (the idle state of a live channel).
+    /// What a channel is doing. Connected, OnLine and Communications_Normal_Messaging_Complete are other names of Online
+    /// (the idle state of a live channel).
     /// FaultCodesCleared and ClearActivity only mark clearings in the CommunicationsStateValues.
     /// </summary>
     public enum CommunicationsState
@@ -52,13 +53,13 @@ namespace SapiLayer1
         UninitializedState,
         Communications,
         Communications_Init_Complete,
-        Communications_Normal_Messaging_Complete,
         Communications_Information_Message_Complete,
         Communications_Halted,
         Communications_Idle,
         Communications_Pending,
         Connected = Online,
         OnLine = Online,
+        Communications_Normal_Messaging_Complete = Online,
     }
 
     /// <summary>One entry of a channel's state history.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -6,18 +7,21 @@ using EvroRia.Common;
 using EvroRia.ContainerApplication;
 using EvroRia.Interfaces;
 using EvroRia.Reflection;
+using EvroRia.Security.Cryptography;
 using Xunit;
 
 namespace EvroRia.Tests
 {
     /// <summary>
     /// The example host's main form behind the licence gate, with the host's branding: ApplicationInformation takes the
-    /// branding from the program's entry assembly, which in the runner is not the host, so the tests hand it the host's
-    /// own for their time and the File Converter's back afterwards.
+    /// branding from the program's entry assembly, which in the runner is not the host, so a ContainerHost hands it the
+    /// host's own for its time and the File Converter's back afterwards. The form is made once for the run and hidden
+    /// between tests (its views stay, as in the program: a second troubleshooting view throws).
     /// </summary>
     internal sealed class ContainerHost : IDisposable
     {
         private static readonly FieldInfo Branding = typeof(ApplicationInformation).GetField("branding", BindingFlags.NonPublic | BindingFlags.Static);
+        private static ContainerForm form;
         private readonly object previous;
 
         public ContainerHost()
@@ -25,12 +29,15 @@ namespace EvroRia.Tests
             Assert.NotNull(ApplicationInformation.ProductName);
             previous = Branding.GetValue(null);
             Branding.SetValue(null, Activator.CreateInstance(typeof(ContainerForm).Assembly.GetType("EvroRia.Product.Branding")));
-            Form = new ContainerForm();
-            Form.Show();
+            form = form ?? new ContainerForm();
+            form.Show();
             Application.DoEvents();
         }
 
-        public ContainerForm Form { get; private set; }
+        public ContainerForm Form
+        {
+            get { return form; }
+        }
 
         /// <summary>Selects the place of the panel through the container, as a view or the history does.</summary>
         public Control Open(PanelIdentifier identifier)
@@ -42,8 +49,59 @@ namespace EvroRia.Tests
 
         public void Dispose()
         {
-            Form.Dispose();
+            form.Hide();
             Branding.SetValue(null, previous);
+        }
+    }
+
+    /// <summary>
+    /// The program's data that the tests read where the program reads it, put there once before the first test (the
+    /// program reads it once: the providers when the troubleshooting view first needs them, the link map on its first
+    /// use) and removed when the run ends: Data/Troubleshooting as the troubleshooting data of the tests' language,
+    /// Data/Online Help/linkmap.xml as the help's link map (under its encrypted name; the file itself is plain).
+    /// </summary>
+    internal static class InstalledData
+    {
+        private static bool installed;
+
+        public static string TroubleshootingFolder
+        {
+            get { return Directories.LocalizedTroubleshooting(System.Globalization.CultureInfo.GetCultureInfo("en-US")); }
+        }
+
+        public static void Install()
+        {
+            if (installed)
+            {
+                return;
+            }
+
+            installed = true;
+            string data = Path.Combine(Path.GetDirectoryName(typeof(InstalledData).Assembly.Location), "Data");
+            string source = Path.Combine(data, "Troubleshooting");
+            var copies = Directory.GetFiles(source, "*", SearchOption.AllDirectories)
+                .Select(f => new { From = f, To = Path.Combine(TroubleshootingFolder, f.Substring(source.Length + 1)) }).ToList();
+            copies.Add(new { From = Path.Combine(data, "Online Help", "linkmap.xml"), To = FileEncryptionProvider.EncryptFileName(Directories.LinkMapFile) });
+            foreach (var copy in copies)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(copy.To));
+                File.Copy(copy.From, copy.To, true);
+            }
+
+            // The folders the copies leave empty go too, up to the data folder.
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                foreach (var copy in copies)
+                {
+                    File.Delete(copy.To);
+                    for (string folder = Path.GetDirectoryName(copy.To);
+                        folder.Length > Directories.ApplicationData.Length && !Directory.EnumerateFileSystemEntries(folder).Any();
+                        folder = Path.GetDirectoryName(folder))
+                    {
+                        Directory.Delete(folder);
+                    }
+                }
+            };
         }
     }
 
@@ -53,6 +111,7 @@ namespace EvroRia.Tests
         public void TheHostListsEveryPanelOfTheLibraryAndShowsTheChosenView()
         {
             PanelAttribute[] panels = typeof(PanelAttribute).Assembly.GetCustomAttributes(typeof(PanelAttribute), false).Cast<PanelAttribute>().ToArray();
+            Assert.Contains(panels, p => p.PositionIdentifier == PanelIdentifier.Troubleshooting);
             using (ContainerHost host = new ContainerHost())
             {
                 Assert.Equal("EvroRia® Container Application", host.Form.Text);
@@ -69,6 +128,9 @@ namespace EvroRia.Tests
                         Assert.Equal(panel.PositionIdentifier, proxy.Place.Identifier);
                     }
                 }
+
+                // The troubleshooting view is the container's ITroubleshooting, which the fault list and the providers ask for.
+                Assert.Same(host.Open(PanelIdentifier.Troubleshooting), host.Form.Troubleshooting);
             }
         }
     }

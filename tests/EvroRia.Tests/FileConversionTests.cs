@@ -64,28 +64,6 @@ namespace EvroRia.Tests
             return File.ReadAllLines(path).ToList();
         }
 
-        /// <summary>Runs action while closing every message box it shows (Mono's), and gives their texts.</summary>
-        private static List<string> DismissingMessageBoxes(Action action)
-        {
-            List<string> texts = new List<string>();
-            using (Timer timer = new Timer())
-            {
-                timer.Interval = 50;
-                timer.Tick += (sender, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    {
-                        texts.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
-                        box.Close();
-                    }
-                };
-                timer.Start();
-                action();
-            }
-
-            return texts;
-        }
-
         private static T Find<T>(Control parent, string name) where T : Control
         {
             return (T)parent.Controls.Find(name, true).Single();
@@ -231,7 +209,7 @@ namespace EvroRia.Tests
                 Assert.Equal(new[] { "Broken.DrumrollLog", "Sample.DrumrollLog" }, files.Files.Select(f => f.ToString()));
 
                 DoWorkEventArgs work = new DoWorkEventArgs(files.Files);
-                List<string> messages = DismissingMessageBoxes(() =>
+                List<string> messages = TestForms.DismissingMessageBoxes(() =>
                     typeof(LogFileConverter).GetMethod("BackgroundWorkerDoWork", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { window, work }));
 
                 string message = Assert.Single(messages);
@@ -324,7 +302,7 @@ namespace EvroRia.Tests
         public void TheAboutDialogListsTheComponentGroupsAndTheirVisibleEntries()
         {
             AboutDialog about = null;
-            List<string> messages = DismissingMessageBoxes(() => about = new AboutDialog(ComponentInformationGroups.GlobalInstance));
+            List<string> messages = TestForms.DismissingMessageBoxes(() => about = new AboutDialog(ComponentInformationGroups.GlobalInstance));
             using (about)
             {
                 Assert.Empty(messages);
@@ -353,7 +331,7 @@ namespace EvroRia.Tests
             {
                 // The handler CrashHandler.Initialize sets on the application domain.
                 MethodInfo handler = typeof(CrashHandler).GetMethod("OnUnhandledException", BindingFlags.Static | BindingFlags.NonPublic);
-                messages = DismissingMessageBoxes(() => handler.Invoke(null, new object[] { AppDomain.CurrentDomain, new UnhandledExceptionEventArgs(exception, false) }));
+                messages = TestForms.DismissingMessageBoxes(() => handler.Invoke(null, new object[] { AppDomain.CurrentDomain, new UnhandledExceptionEventArgs(exception, false) }));
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -28,6 +29,39 @@ namespace EvroRia.Tests
         public static T Find<T>(Control parent) where T : Control
         {
             return parent.Controls.OfType<T>().FirstOrDefault() ?? parent.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
+        }
+
+        /// <summary>
+        /// Runs action while closing every message box it shows (Mono's), or pressing its button named press, and gives
+        /// their texts.
+        /// </summary>
+        public static List<string> DismissingMessageBoxes(Action action, string press = null)
+        {
+            List<string> texts = new List<string>();
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+            {
+                timer.Interval = 50;
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        texts.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box));
+                        Button button = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", string.Empty) == press);
+                        if (button != null)
+                        {
+                            button.PerformClick();
+                        }
+                        else
+                        {
+                            box.Close();
+                        }
+                    }
+                };
+                timer.Start();
+                action();
+            }
+
+            return texts;
         }
 
         /// <summary>Closes the connections and deletes the recording they started.</summary>

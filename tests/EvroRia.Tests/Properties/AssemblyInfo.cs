@@ -13,7 +13,8 @@ namespace EvroRia.Tests
 {
     /// <summary>
     /// Keeps Windows Forms from installing its synchronization context on the test thread when a test creates a
-    /// control: the runner would post the rest of its work there, where no message loop runs.
+    /// control: the runner would post the rest of its work there, where no message loop runs. Puts the program's data
+    /// that the tests read in place before the first test.
     /// </summary>
     [AttributeUsage(AttributeTargets.Assembly)]
     internal sealed class NoFormsSynchronizationContextAttribute : BeforeAfterTestAttribute
@@ -21,6 +22,7 @@ namespace EvroRia.Tests
         public override void Before(MethodInfo methodUnderTest)
         {
             WindowsFormsSynchronizationContext.AutoInstall = false;
+            InstalledData.Install();
         }
     }
 }

@@ -252,7 +252,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                 switch (wizard.Issue)
                 {
                     case TroubleshootingIssue.Fault:
-                        step = ((TroubleshootingView)wizard).CodeToTroubleshoot == null ? TroubleshootingStep.ChooseFault : TroubleshootingStep.ChooseProcedure;
+                        step = ((TroubleshootingView)wizard).CodeToTroubleshoot == null ? TroubleshootingStep.ChooseFault : TroubleshootingStep.Troubleshoot;
                         break;
                     case TroubleshootingIssue.Symptom:
                         step = TroubleshootingStep.ChooseSymptom;
