@@ -36,6 +36,9 @@ namespace EvroRia.ContainerApplication
             Controls.Add(placesBar);
             Controls.Add(menu);
             MainMenuStrip = menu;
+            // The views print through PrintHelper's hidden browser, which the main form hosts.
+            PrintHelper.Initialize();
+            PrintHelper.SetParent(this);
 
             foreach (PanelAttribute panel in typeof(PanelAttribute).Assembly.GetCustomAttributes(typeof(PanelAttribute), false))
             {

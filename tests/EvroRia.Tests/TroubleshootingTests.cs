@@ -136,6 +136,11 @@ namespace EvroRia.Tests
                 Assert.Contains("href=\"internal:s1\"", html);
                 Assert.Contains("href=\"graphic:Solenoid.png\"", html);
                 Assert.Contains(Path.Combine(InstalledData.TroubleshootingFolder, "Graphics", "Solenoid.png"), html);
+
+                // Following the cross-reference shows the concept.
+                HtmlViewer topics = TestForms.Find<HtmlViewer>(TestForms.Find<DitaProvider>(view));
+                topics.NavigateTo(topics.CurrentPage, "xlink:about-transmission.xml");
+                Assert.Contains("The DT12 is an automated manual transmission.", topics.ToHtml());
             });
         }
 
@@ -210,6 +215,87 @@ namespace EvroRia.Tests
                 {
                     library.Dispose();
                 }
+            }
+        }
+
+        [Fact]
+        public void TheGuideViewerBrowsesItsChaptersAndTopicsBackAndForth()
+        {
+            using (ContainerHost host = new ContainerHost())
+            {
+                ViewCollections(host, form =>
+                {
+                    Pick(form, "listGuides", "DD15 Engine Guide");
+                    Press(form, "buttonView");
+                });
+                Form viewer = Application.OpenForms.Cast<Form>().Single(f => f.Text == "DD15 Engine Guide - Engine fault codes");
+                try
+                {
+                    HtmlViewer topics = TestForms.Find<HtmlViewer>(viewer);
+                    Assert.Contains("Troubleshooting the DD15 engine.", topics.ToHtml());
+                    TreeNode chapter = TestForms.Find<TreeView>(viewer).Nodes.Cast<TreeNode>().Single().Nodes.Cast<TreeNode>().Single();
+                    Assert.Equal("1 Fault Codes", chapter.Text);
+                    chapter.Expand();
+                    Assert.Equal(new[] { "Coolant Temperature Circuit High", "Oil Pressure Too Low" }, chapter.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                    // The guide's front page links to a topic (a link the user follows).
+                    topics.NavigateTo(topics.CurrentPage, "uri:fc_100_1");
+                    Assert.Contains("Check the oil level.", topics.ToHtml());
+
+                    ToolStrip navigation = TestForms.Find<ToolStrip>(viewer);
+                    ((ToolStripSplitButton)navigation.Items["toolStripSplitButtonBack"]).PerformButtonClick();
+                    Assert.Contains("Troubleshooting the DD15 engine.", topics.ToHtml());
+                    ((ToolStripSplitButton)navigation.Items["toolStripSplitButtonForward"]).PerformButtonClick();
+                    Assert.Contains("Check the oil level.", topics.ToHtml());
+                }
+                finally
+                {
+                    viewer.Dispose();
+                }
+            }
+        }
+
+        private sealed class Option : ITroubleshootingOption
+        {
+            public Option(string name)
+            {
+                Name = name;
+            }
+
+            public string Name { get; private set; }
+
+            public object Tag { get; set; }
+        }
+
+        [Fact]
+        public void TheControlsLayOutTheButtonsOfEachModeAndRefuseTheOthers()
+        {
+            using (Form form = new Form())
+            {
+                TroubleshootingControls controls = new TroubleshootingControls();
+                form.Controls.Add(controls);
+                form.Show();
+                Func<string, Button> button = name => (Button)Find(controls, name);
+                Assert.Equal(TroubleshootingControlMode.PassFail, controls.Mode);
+
+                controls.SetControls(TroubleshootingControlMode.YesNo, TroubleshootingButtons.Yes | TroubleshootingButtons.No);
+                Assert.True(button("buttonYes").Enabled && button("buttonNo").Enabled && button("buttonNo").Visible);
+                Assert.False(button("buttonNext").Visible || button("buttonBack").Enabled);
+                Assert.Throws<ArgumentException>(() => controls.SetControls(TroubleshootingControlMode.YesNo, TroubleshootingButtons.Next));
+
+                // An option mode: one button per option, only the selected one enabled, its click naming its option.
+                ITroubleshootingOption chosen = null;
+                controls.Option += (sender, e) => chosen = e.TroubleshootingOption;
+                controls.SetControls(TroubleshootingButtons.Back, new[] { new Option("Open circuit"), new Option("Short circuit") }, "Short circuit");
+                Button[] options = Find(controls, "flowLayoutPanel").Controls.OfType<Button>().Where(b => b.Text.EndsWith("circuit")).ToArray();
+                Assert.Equal(new[] { false, true }, options.OrderBy(b => b.Text).Select(b => b.Enabled));
+                options.Single(b => b.Enabled).PerformClick();
+                Assert.Equal("Short circuit", chosen.Name);
+
+                // Finishing leaves nothing to cancel.
+                controls.SetControls(TroubleshootingControlMode.Finish, TroubleshootingButtons.Finish);
+                Assert.True(button("buttonFinish").Enabled);
+                Assert.False(button("buttonCancel").Enabled);
+                Assert.Throws<ArgumentException>(() => controls.SetControls(TroubleshootingControlMode.NoButtons, TroubleshootingButtons.None));
             }
         }
 
