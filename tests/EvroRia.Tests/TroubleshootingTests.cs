@@ -58,6 +58,7 @@ namespace EvroRia.Tests
             using (ContainerHost host = new ContainerHost())
             {
                 Control view = host.Open(PanelIdentifier.Troubleshooting);
+                Assert.True(Find(view, "labelOffline").Visible && !Find(view, "buttonNext").Enabled, "no equipment is connected yet");
                 // The channels raise their events on the window's thread, as in the host: they are connected once the
                 // thread has its Windows Forms context (for this test only: the runner would post its own work there).
                 SynchronizationContext runner = SynchronizationContext.Current;
