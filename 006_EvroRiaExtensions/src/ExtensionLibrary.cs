@@ -12,7 +12,6 @@ using EvroRia.Common;
 using EvroRia.CrashHandling;
 using EvroRia.Interfaces;
 using EvroRia.Security.Cryptography;
-using EvroRia.Session;
 
 namespace EvroRia.Extensions {
 	/// <summary>Provides access to extensions that is loaded from the system.</summary>
@@ -72,19 +71,21 @@ namespace EvroRia.Extensions {
 				ExtensionPaths = from fi in root.GetFiles("*.extension", SearchOption.AllDirectories) select fi.FullName;
 
 				foreach (string extensionPath in ExtensionPaths) {
-					ExtensionLoader loader = ExtensionLoader.Create(extensionPath);
-					information.Add(loader.FullPath, loader.Name, loader.Version.ToString(CultureInfo.InvariantCulture), true);
+					ExtensionLibrary library = null;
 
-					if (progress != null) {
-						progress.OverallStatusText = string.Format(CultureInfo.CurrentCulture,
-							EvroRia.Extensions.Properties.Resources.Format_LoadingExtensionProgress, loader.Name);
-					}
-
-					ExtensionLibrary library = new ExtensionLibrary(loader.FullPath);
-
-					// Only checksum and XML errors are logged and skipped; any other exception
-					// stops the remaining extensions.
+					// Only checksum and XML errors (a damaged or unreadable definition) are logged
+					// and skipped; any other exception stops the remaining extensions.
 					try {
+						ExtensionLoader loader = ExtensionLoader.Create(extensionPath);
+						information.Add(loader.FullPath, loader.Name, loader.Version.ToString(CultureInfo.InvariantCulture), true);
+
+						if (progress != null) {
+							progress.OverallStatusText = string.Format(CultureInfo.CurrentCulture,
+								EvroRia.Extensions.Properties.Resources.Format_LoadingExtensionProgress, loader.Name);
+						}
+
+						library = new ExtensionLibrary(loader.FullPath);
+
 						if (library.IsUpdateRequired()) {
 							library.CompileExtension(loader);
 						}
@@ -107,7 +108,7 @@ namespace EvroRia.Extensions {
 		/// <summary>Creates a C# compiler with a supported compiler version.</summary>
 		/// <returns>The default CodeDomProvider for C#.</returns>
 		public static CodeDomProvider CreateCompiler() {
-			return CodeProvider.Create(EvroRia.Session.Language.CSharp, EvroRia.Session.CompilerVersion.v3_5);
+			return CodeProvider.Create(Language.CSharp, CompilerVersion.Version35);
 		}
 
 		/// <summary>Creates the extension library.</summary>

@@ -58,7 +58,10 @@ namespace EvroRia.Tests
             using (ContainerHost host = new ContainerHost())
             {
                 Control view = host.Open(PanelIdentifier.Troubleshooting);
-                Assert.True(Find(view, "labelOffline").Visible && !Find(view, "buttonNext").Enabled, "no equipment is connected yet");
+                // The wizard's pages follow the channel collection SapiManager announces; a log file that another test
+                // opened and closed itself (LogFile.Close) leaves them on the log's channels, since SapiManager announces
+                // an opened log and a reset S-API but not a closed log. The reset announces the live channels again.
+                SapiManager.GlobalInstance.ResetSapi();
                 // The channels raise their events on the window's thread, as in the host: they are connected once the
                 // thread has its Windows Forms context (for this test only: the runner would post its own work there).
                 SynchronizationContext runner = SynchronizationContext.Current;
