@@ -11,10 +11,6 @@ using System.Xml.Linq;
 using System.Collections;
 
 using EvroRia.Common;
-using EvroRia.Common.Configuration;
-using EvroRia.Common.Diagnostics;
-using EvroRia.Common.DiagnosticsTroubleshooting;
-using EvroRia.Common.Plugin;
 using EvroRia.Common.Status;
 using EvroRia.Interfaces;
 using EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita.Properties;
@@ -362,7 +358,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
 		/// <returns>True, if troubleshooting groups exist for the equipment, otherwise false.</returns>
 		public bool HasGroups(TroubleshootingTask taskType, IEnumerable<EquipmentType> equipmentTypes)
 		{
-			if (taskType == TroubleshootingTask.Fault)
+			if (taskType == TroubleshootingTask.Symptom)
 			{
 				var equipmentNames = equipmentTypes.Select(x => x.Name).Distinct().ToList().AsReadOnly();
 
@@ -401,7 +397,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
 
 			IEnumerable<ITroubleshootingGroup> groups = Enumerable.Empty<ITroubleshootingGroup>();
 
-			if (taskType == TroubleshootingTask.Fault)
+			if (taskType == TroubleshootingTask.Symptom)
 			{
 				groups = DitaCaches
 					.Where(cache => DitaCache.SupportedEquipment(cache).Contains(equipmentType.Name))

@@ -28,6 +28,8 @@ namespace EvroRia.ContainerApplication
 
         public ContainerForm()
         {
+            // The program's message boxes take the open form of this name as their owner.
+            Name = "MainForm";
             Text = ApplicationInformation.ProductName;
             Size = new System.Drawing.Size(1024, 700);
             content.Dock = DockStyle.Fill;
@@ -36,6 +38,9 @@ namespace EvroRia.ContainerApplication
             Controls.Add(placesBar);
             Controls.Add(menu);
             MainMenuStrip = menu;
+            // The views print through PrintHelper's hidden browser, which the main form hosts.
+            PrintHelper.Initialize();
+            PrintHelper.SetParent(this);
             AddServerMenu();
 
             foreach (PanelAttribute panel in typeof(PanelAttribute).Assembly.GetCustomAttributes(typeof(PanelAttribute), false))

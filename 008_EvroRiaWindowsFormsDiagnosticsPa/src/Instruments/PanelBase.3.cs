@@ -452,7 +452,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // channels being active (ADR)
             this.InvokeTabRefreshAsRequired();
 
-            TabPage selectedTab = this.tabControl.SelectedTab;
+            TabPage selectedTab = this.tabControl.TabPages.Count > 0 ? this.tabControl.SelectedTab : null;
             if (null != selectedTab)
             {
                ViewHistory.GlobalInstance.Add(this.panelId, selectedTab.Name, selectedTab.Text);

@@ -611,7 +611,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private void LoadPanels(string[] panelPaths)
         {
             // Register known commands only once.
-            IComponentInformation extensions = ComponentInformationGroups.GlobalInstance.GetGroupInformation("Extensions");
+            // GetGroupInformation throws for a group that isn't there (before the extensions were brought up to date).
+            IComponentInformation extensions = ComponentInformationGroups.GlobalInstance.GroupIdentifiers.Contains("Extensions")
+                ? ComponentInformationGroups.GlobalInstance.GetGroupInformation("Extensions") : null;
 
             // The extension commands are registered as a set. Testing for the first one keeps
             // later panel kinds from adding them again.

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using EvroRia.Collections;
 using EvroRia.Common;
-using EvroRia.Configuration;
 using EvroRia.Interfaces;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
@@ -253,7 +252,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                 switch (wizard.Issue)
                 {
                     case TroubleshootingIssue.Fault:
-                        step = ((TroubleshootingView)wizard).CodeToTroubleshoot == null ? TroubleshootingStep.ChooseFault : TroubleshootingStep.ChooseProcedure;
+                        step = ((TroubleshootingView)wizard).CodeToTroubleshoot == null ? TroubleshootingStep.ChooseFault : TroubleshootingStep.Troubleshoot;
                         break;
                     case TroubleshootingIssue.Symptom:
                         step = TroubleshootingStep.ChooseSymptom;
