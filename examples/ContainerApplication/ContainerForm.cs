@@ -28,6 +28,8 @@ namespace EvroRia.ContainerApplication
 
         public ContainerForm()
         {
+            // The program's message boxes take the open form of this name as their owner.
+            Name = "MainForm";
             Text = ApplicationInformation.ProductName;
             Size = new System.Drawing.Size(1024, 700);
             content.Dock = DockStyle.Fill;
@@ -36,6 +38,9 @@ namespace EvroRia.ContainerApplication
             Controls.Add(placesBar);
             Controls.Add(menu);
             MainMenuStrip = menu;
+            // The views print through PrintHelper's hidden browser, which the main form hosts.
+            PrintHelper.Initialize();
+            PrintHelper.SetParent(this);
             AddServerMenu();
 
             foreach (PanelAttribute panel in typeof(PanelAttribute).Assembly.GetCustomAttributes(typeof(PanelAttribute), false))
@@ -167,16 +172,43 @@ namespace EvroRia.ContainerApplication
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The menu proxies outlive the window: the merged one takes its menu back.
+            if (disposing && mergedProxy != null && mergedProxy.Menu != null)
+            {
+                ToolStripManager.RevertMerge(menu, mergedProxy.Menu);
+            }
+
+            base.Dispose(disposing);
+        }
+
         private void ShowPlace(IPlace place)
         {
             PreloadPlace(place);
             foreach (KeyValuePair<IPlace, Control> view in views)
             {
                 view.Value.Visible = view.Key.Equals(place);
+                // A view that does something on activation is told when it is shown and when it is left.
+                ISupportActivation activation = view.Value as ISupportActivation;
+                if (activation != null && view.Value.Visible)
+                {
+                    activation.Activate();
+                }
+                else if (activation != null)
+                {
+                    activation.Deactivate();
+                }
             }
 
             IMenuProxy proxy;
             proxies.TryGetValue(place, out proxy);
+            if (proxy != null)
+            {
+                // One proxy may serve several places (the panels' actions menu): it works for the one shown.
+                proxy.Place = place;
+            }
+
             if (mergedProxy != proxy)
             {
                 if (mergedProxy != null && mergedProxy.Menu != null)

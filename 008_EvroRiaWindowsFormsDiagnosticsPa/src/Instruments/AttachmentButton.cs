@@ -87,8 +87,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 }
                 else
                 {
-                    this.ShowMessageBox(
-                        String.Format(CultureInfo.CurrentCulture, Resources.Format_UnableToLocateFile, FileName),
+                    ControlHelpers.ShowMessageBox(this, 
+                        String.Format(CultureInfo.CurrentCulture, Resources.Format_UnableToLocateFile, Environment.NewLine, FileName),
                          MessageBoxButtons.OK,
                         MessageBoxIcon.Error,
                         MessageBoxDefaultButton.Button1);
@@ -96,7 +96,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
             else
             {
-                this.ShowMessageBox(
+                ControlHelpers.ShowMessageBox(this, 
                     Resources.Message_NoContentConfigured,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error,

@@ -10,7 +10,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 		private System.ComponentModel.IContainer components = null;
 		private BarControl barControl1;
 		private DigitalReadoutInstrument digitalReadoutInstrumentValue;
-		private TableLayoutPanel tableLayoutPanel;
+		private System.Windows.Forms.TableLayoutPanel tableLayoutPanel;
 
 		/// <summary>
 		/// Clean up any resources being used.
@@ -57,7 +57,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			this.digitalReadoutInstrumentValue.Alignment = System.Drawing.StringAlignment.Center;
 			resources.ApplyResources(this.digitalReadoutInstrumentValue, "digitalReadoutInstrumentValue");
 			this.digitalReadoutInstrumentValue.FreezeValue = false;
-			this.digitalReadoutInstrumentValue.Instrument = new EvroRia.Common.Qualifier(EvroRia.Common.QualifierTypes.DtcCount, null, null);
+			this.digitalReadoutInstrumentValue.Instrument = new EvroRia.Common.Qualifier(EvroRia.Common.QualifierTypes.Instrument, null, null);
 			this.digitalReadoutInstrumentValue.Name = "digitalReadoutInstrumentValue";
 			this.digitalReadoutInstrumentValue.TitleOrientation = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Label.TextOrientation.Vertical;
 			this.digitalReadoutInstrumentValue.TitlePosition = EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.LabelPosition.None;

@@ -16,7 +16,6 @@ using EvroRia.Windows.Forms.Themed;
 using System.Drawing;
 using System.ComponentModel;
 using System.ComponentModel.Design;
-using EvroRia.Windows.Forms.Design;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 {
@@ -350,7 +349,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             this.listLegend.EditableColumn = -1;
             this.listLegend.Name = "listLegend";
             this.listLegend.PreserveRowColors = true;
-            this.listLegend.ShowGlyphs = GlyphBehavior.Duplicates;
+            this.listLegend.ShowGlyphs = GlyphBehavior.ShowWithChildrenOnly;
             this.listLegend.UseCompatibleStateImageBehavior = false;
             this.listLegend.SelectedIndexChanged += new System.EventHandler(this.listLegend_SelectedIndexChanged);
             resources.ApplyResources(this.traceDescription, "traceDescription");
@@ -514,7 +513,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         #endregion
 
         #region Private Data
-        private QualifierCollection qualifiers = new QualifierCollection(QualifierTypes.InstrumentData);
+        private QualifierCollection qualifiers = new QualifierCollection(QualifierTypes.Instrument);
         private SapiLayer1.ChannelBaseCollection activeChannels;
         private bool tracesDirty = false;
         private bool stateDirty = false;
@@ -647,13 +646,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
         private void OnInstrumentDescriptorInsert(object sender, CollectionChangedEventArgs<Qualifier> e)
         {
-            // Literal qualifiers are replaced by an InstrumentData copy. Removing first and then
+            // Untyped qualifiers are replaced by an Instrument copy. Removing first and then
             // adding raises ItemRemoved and then ItemAdded again for the copy, and that second
             // pass takes the else branch, so the traces are invalidated without doing it here.
-            if (e.Item.Type == QualifierTypes.Literal)
+            if (e.Item.Type == QualifierTypes.None)
             {
                 qualifiers.Remove(e.Item);
-                qualifiers.Add(Qualifier.ChangeType(e.Item, QualifierTypes.InstrumentData));
+                qualifiers.Add(Qualifier.ChangeType(e.Item, QualifierTypes.Instrument));
             }
             else
             {

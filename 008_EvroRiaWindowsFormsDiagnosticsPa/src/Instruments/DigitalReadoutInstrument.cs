@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Design;
 using System.Windows.Forms;
-using Extensions;
-using UnitConversion;
+using EvroRia.Extensions;
+using EvroRia.UnitConversion;
 using SapiLayer1;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
@@ -387,7 +387,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         if(!FreezeValue)
         {
           string valueString = string.Empty;
-          ValueState valueState = ValueState.Undetermined;
+          ValueState valueState = ValueState.Default;
 
           if(this.DataItem != null && this.DataItem.Value != null)
           {
@@ -449,19 +449,19 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
       {
         switch(state)
         {
-          case ValueState.Normal:
+          case ValueState.Ok:
             gradientPicture.Image = Properties.Resources.StateChecked;
             break;
-          case ValueState.NotChecked:
+          case ValueState.Disabled:
             gradientPicture.Image = Properties.Resources.StateUnchecked;
             break;
-          case ValueState.Caution:
+          case ValueState.Warning:
             gradientPicture.Image = Properties.Resources.StateWarning;
             break;
-          case ValueState.Error:
+          case ValueState.SevereWarning:
             gradientPicture.Image = Properties.Resources.StateSevereWarning;
             break;
-          case ValueState.ColdMode:
+          case ValueState.Cool:
             gradientPicture.Image = Properties.Resources.StateCool;
             break;
           default:
@@ -482,7 +482,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
       {
         int titleOffset = 0;
         if((this.InstrumentTitle.Dock == DockStyle.Bottom || this.InstrumentTitle.Dock == DockStyle.Top) 
-          && this.InstrumentTitle.TitlePosition != TitlePosition.Overlay)
+          && this.InstrumentTitle.TitlePosition != LabelPosition.Overlay)
         {
           titleOffset = this.InstrumentTitle.Height;
         }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using System.Windows.Forms.Data;
 using EvroRia.Common;
 using EvroRia.Windows.Forms.Themed;
 using System.Drawing.Design;
@@ -285,8 +284,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			// While frozen, the last represented state is kept regardless of new data.
 			if (!this.FreezeValue)
 			{
-				// OffState is used when there is no data item or no value.
-				ValueState representedState = ValueState.OffState;
+				// Disabled is used when there is no data item or no value.
+				ValueState representedState = ValueState.Disabled;
 
 				if ((this.DataItem != null) && (this.DataItem.Value != null))
 				{

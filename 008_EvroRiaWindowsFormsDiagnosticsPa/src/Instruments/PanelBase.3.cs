@@ -46,7 +46,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                switch (qualifier.Type)
                {
-                  case QualifierTypes.Service:
+                  case QualifierTypes.ServiceRoutine:
                      if (channel.Services[qualifier.Name] != null)
                         available = true;
                      break;
@@ -61,12 +61,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         available = true;
                      break;
 
-                  case QualifierTypes.Information:
+                  case QualifierTypes.EcuInformation:
                      if (channel.EcuInfos[qualifier.Name] != null)
                         available = true;
                      break;
 
-                  // Only reached when a channel's ECU matches, so an unsupported type such as Dtc
+                  // Only reached when a channel's ECU matches, so an unsupported type such as FaultCode
                   // throws only when that ECU is connected. Otherwise it quietly yields false.
                   default:
                      throw new ArgumentOutOfRangeException("qualifier", "Qualifier type not supported");
@@ -174,7 +174,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
          // Next search all of the other tabs.
          int currentIndex = this.tabControl.TabPages.IndexOf(this.tabControl.SelectedTab);
-         if (direction == FindMode.Forward)
+         if (direction == FindMode.Next)
          {
             tabPagesToSearch = sourceTabs.Skip(currentIndex + 1).Concat(sourceTabs.Take(currentIndex));
          }
@@ -452,7 +452,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // channels being active (ADR)
             this.InvokeTabRefreshAsRequired();
 
-            TabPage selectedTab = this.tabControl.SelectedTab;
+            TabPage selectedTab = this.tabControl.TabPages.Count > 0 ? this.tabControl.SelectedTab : null;
             if (null != selectedTab)
             {
                ViewHistory.GlobalInstance.Add(this.panelId, selectedTab.Name, selectedTab.Text);
@@ -541,6 +541,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
       /// ct still equals that snapshot. If another thread changed it in between, the loop retries
       /// with the newer value, so no concurrent subscription is lost.
       /// </summary>
+      private EventHandler ct;
+
       public event EventHandler FilteredContentChanged
       {
          add
@@ -714,13 +716,22 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             return true;
          }
          /// <summary>
-         /// Non-DTC qualifiers pass through unchanged. A DTC qualifier expands, for every ECU that
+         /// Virtual qualifiers are replaced by their mapped targets, which are not mapped again;
+         /// other non-DTC qualifiers pass through unchanged.
+         /// A DTC qualifier expands, for every ECU that
          /// defines it, into the DTC instrument followed by one qualifier per instrument parameter.
          /// ECUs without it are skipped, and a DTC that no ECU defines yields nothing.
          /// </summary>
          static IEnumerable<Qualifier> MapQualifier(Qualifier qualifier)
          {
-            if (qualifier.Type != QualifierTypes.Dtc)
+            if (qualifier.Ecu == "virtual")
+            {
+               foreach (var mapped in MappingsManager.GlobalInstance.GetTargets(qualifier))
+               {
+                  yield return mapped;
+               }
+            }
+            else if (qualifier.Type != QualifierTypes.FaultCode)
             {
                yield return qualifier;
             }

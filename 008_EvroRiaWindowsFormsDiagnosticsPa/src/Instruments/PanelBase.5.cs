@@ -2,14 +2,12 @@
 
 using EvroRia.Common;
 using EvroRia.Design;
-using EvroRia.Globalization;
 using EvroRia.Help;
 using EvroRia.Collections;
 using EvroRia.Extensions;
 using EvroRia.Interfaces;
 using EvroRia.Net;
 using EvroRia.Reflection;
-using EvroRia.Reporting;
 using EvroRia.Text;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
 using System;
@@ -53,11 +51,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 // Each panel's user source references are joined with the qualifiers found in its
                 // designer source. ToList parses each source once, while the panels query itself
                 // is re-run on every use.
-                var panelreferences = panels.Select(panel => new { panel, qualifiers = QualifierReferences.GetQualifierReferences(panel.Panel.UserSource, QualifierTypes.Device | QualifierTypes.Flag | QualifierTypes.Msg, true).Select(qr => qr.Qualifier).Union(QualifierReferences.GetQualifiers(panel.Panel.DesignerSource)).ToList() })
+                var panelreferences = panels.Select(panel => new { panel, qualifiers = QualifierReferences.GetQualifierReferences(panel.Panel.UserSource, PanelFile.AllQualifierTypes, true).Select(qr => qr.Qualifier).Union(QualifierReferences.GetQualifiers(panel.Panel.DesignerSource)).ToList() })
                                                      .Select(c => new { PanelInfo = new { Location = c.panel.Location.ToString(), Name = c.panel.Panel.PanelName }, Qualifiers = c.qualifiers })
                                                      .ToList();
 
-                var extensionreferences = extensionLoaders.Select(loader => new { loader, qualifiers = QualifierReferences.GetQualifierReferences(loader.Source, QualifierTypes.Device | QualifierTypes.Flag | QualifierTypes.Msg, true).Select(qr => qr.Qualifier).ToList() })
+                var extensionreferences = extensionLoaders.Select(loader => new { loader, qualifiers = QualifierReferences.GetQualifierReferences(loader.Source, PanelFile.AllQualifierTypes, true).Select(qr => qr.Qualifier).ToList() })
                                          .Select(c => new { PanelInfo = new { Location = "Extensions", Name = c.loader.Name }, Qualifiers = c.qualifiers })
                                          .ToList();
 
@@ -113,7 +111,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                             // points per variant, so its second variant reports 20 + 40 + 4 = 64.
                             // Integer division can leave the total short of 100.
                             var ecuProgress = 20 + (currentEcu * ecuMultiplier) + (currentVariant * variantMultiplier);
-                            worker.ReportProgress(ecuProgress, string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, ecu.Name, variant.Name));
+                            worker.ReportProgress(ecuProgress, string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, currentVariant + 1, ecu.DiagnosisVariants.Count, variant.Name));
                             // Cancelling stops the whole run. Reports already written for earlier
                             // ECUs stay on disk.
                             if (worker.CancellationPending) return;
@@ -188,7 +186,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     else
                     {
                         var ecuProgress = 20 + (currentEcu * ecuMultiplier);
-                        worker.ReportProgress(ecuProgress, string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, ecuName, "*"));
+                        worker.ReportProgress(ecuProgress, string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.MessageFormat_ProcessingVariant, 1, 1, ecuName));
                         if (worker.CancellationPending) return;
 
                         // With no ECU to open a channel on, only qualifiers that pass
@@ -224,6 +222,15 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
 
             #endregion
+
+            /// <summary>
+            /// Why the service call doesn't fit the channel: its service is missing, or CheckInputs' reason; null when
+            /// it fits.
+            /// </summary>
+            private static string ServiceCallExists(SapiLayer1.Channel channel, ServiceCall serviceCall)
+            {
+                return channel.Services[serviceCall.Qualifier] == null ? Resources.Message_ValidateFailureReasonMissing : CheckInputs(channel, serviceCall);
+            }
         }
     }
 }

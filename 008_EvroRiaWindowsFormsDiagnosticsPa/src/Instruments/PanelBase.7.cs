@@ -9,18 +9,8 @@ using EvroRia.Extensions.FakeInstruments;
 using EvroRia.Help;
 using EvroRia.Interfaces;
 using EvroRia.Reflection;
-using EvroRia.Requests;
-using EvroRia.VehicleClients;
-using EvroRia.Windows.Design;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Properties;
-using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments.Spacers;
-using EvroRia.Windows.Forms.DtcDatalog;
-using EvroRia.Windows.Forms.Passthru;
-using EvroRia.Windows.Forms.Requests.CommandExtensions;
-using EvroRia.Windows.Forms.Requests.ControlExtensions;
-using EvroRia.Windows.Forms.RequestTester;
 using SapiLayer1;
-using Html = EvroRia.HtmlElements.Html;
 
 namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 {
@@ -48,28 +38,28 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         }
                         return Resources.PanelInfo_FaultCondition_None;
 
-                    case FaultConditionType.NoFaultsPresent:
+                    case FaultConditionType.WhenNoFaultsArePresent:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_NoFaultsPresentWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_NoFaultsPresent;
 
-                    case FaultConditionType.AnyFaultsPresent:
+                    case FaultConditionType.WhenAnyFaultsArePresent:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AnyFaultsPresentWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_AnyFaultsPresent;
 
-                    case FaultConditionType.NoActionableFaults:
+                    case FaultConditionType.WhenNoFaultsAreActionable:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_NoActionableFaultsWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_NoActionableFaults;
 
-                    case FaultConditionType.AnyActionableFaults:
+                    case FaultConditionType.WhenAnyFaultsAreActionable:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AnyActionableFaultsWithQualifiers;
@@ -78,28 +68,28 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                     // For the specific-fault types, an empty list selects the "NoQualifiers" text
                     // rather than throwing.
-                    case FaultConditionType.AnySpecificFaults:
+                    case FaultConditionType.WhenAnySpecifiedFaultsArePresent:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AnySpecificFaultsWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_AnySpecificFaultsNoQualifiers;
 
-                    case FaultConditionType.AllSpecificFaults:
+                    case FaultConditionType.WhenAllSpecifiedFaultsAreAPresent:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AllSpecificFaultsWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_AllSpecifcFaultsNoQualifiers;
 
-                    case FaultConditionType.AnySpecificActionableFaults:
+                    case FaultConditionType.WhenAnySpecifiedFaultsAreActionable:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AnySpecificActionableFaultsWithQualifiers;
                         }
                         return Resources.PanelInfo_FaultCondition_AnySpecificActionableFaultsNoQualifiers;
 
-                    case FaultConditionType.AllSpecificActionableFaults:
+                    case FaultConditionType.WhenAllSpecifiedFaultsAreActionable:
                         if (condition.Faults.Any())
                         {
                             return Resources.PanelInfo_FaultCondition_AllSpecificActionableFaultsWithQualifiers;
@@ -131,10 +121,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     // Advanced-diagnostics-only panels are described by category alone. Location
                     // and IsDialog are not consulted, so this path never throws for an unsupported
                     // location.
-                    case PanelTargets.AdvancedDiagnostics:
+                    case PanelTargets.Adr:
                         return string.Format(CultureInfo.CurrentCulture, Resources.PanelInfo_FormatLocation_AdvancedDiagnostics, panel.Category);
 
-                    case PanelTargets.Drumroll | PanelTargets.AdvancedDiagnostics:
+                    case PanelTargets.Drumroll | PanelTargets.Adr:
                         return GetTargetAndLocationAsString(location, panel, Resources.PanelInfo_TargetHosts_DrumrollAndAdr);
 
                     case PanelTargets.All:
@@ -177,11 +167,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                     // These identifiers are valid but have no location text. They throw with a
                     // separate message so they can be told apart from unknown values.
-                    case PanelIdentifier.Connections:
-                    case PanelIdentifier.EcuInfo:
-                    case PanelIdentifier.Programming:
+                    case PanelIdentifier.Identification:
+                    case PanelIdentifier.ProgramDevice:
+                    case PanelIdentifier.Flash:
                     case PanelIdentifier.Troubleshooting:
-                    case PanelIdentifier.Settings:
+                    case PanelIdentifier.ApplicationStatus:
                         throw new ArgumentException("Unsupported location", "location");
 
                     default:
@@ -197,23 +187,22 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 switch (type)
                 {
-                    case QualifierTypes.EcuInfo:
+                    case QualifierTypes.EcuInformation:
                         return Resources.PanelInfo_QualifierType_EcuInfo;
 
-                    case QualifierTypes.FakeInstruments:
+                    case QualifierTypes.FakeInstrument:
                         return Resources.PanelInfo_QualifierType_FakeInstruments;
 
-                    case QualifierTypes.Instruments:
+                    case QualifierTypes.Instrument:
                         return Resources.PanelInfo_QualifierType_Instruments;
 
-                    case QualifierTypes.Parameters:
+                    case QualifierTypes.Parameter:
                         return Resources.PanelInfo_QualifierType_Parameter;
 
-                    case QualifierTypes.Actions:
-                    case QualifierTypes.Services:
+                    case QualifierTypes.ServiceRoutine:
                         return Resources.PanelInfo_QualifierType_ServiceRoutine;
 
-                    case QualifierTypes.FaultCodes:
+                    case QualifierTypes.FaultCode:
                         return Resources.PanelInfo_QualifierType_FaultCode;
 
                     case QualifierTypes.None:
@@ -322,31 +311,31 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     case PanelUseCases.None:
                         return Resources.PanelInfo_Availability_None;
 
-                    case PanelUseCases.NoConnections:
+                    case PanelUseCases.WhenNoConnections:
                         return Resources.PanelInfo_Availability_WhenNoConnections;
 
-                    case PanelUseCases.LogFiles:
+                    case PanelUseCases.WithLogFiles:
                         return Resources.PanelInfo_Availability_WithLogFiles;
 
-                    case PanelUseCases.OfflineParameterEditing:
+                    case PanelUseCases.WhenOfflineParameterEditing:
                         return Resources.PanelInfo_Availability_WhenOfflineParameterEditing;
 
-                    case PanelUseCases.Online:
+                    case PanelUseCases.WhenOnline:
                         return Resources.PanelInfo_Availability_WhenOnline;
 
-                    case PanelUseCases.Online | PanelUseCases.LogFiles:
+                    case PanelUseCases.WhenOnline | PanelUseCases.WithLogFiles:
                         return Resources.PanelInfo_Availability_WhenOnlineOrWithLogFiles;
 
-                    case PanelUseCases.Online | PanelUseCases.OfflineParameterEditing | PanelUseCases.LogFiles:
+                    case PanelUseCases.WhenOnline | PanelUseCases.WhenOfflineParameterEditing | PanelUseCases.WithLogFiles:
                         return Resources.PanelInfo_Availability_WithOnlineOrOfflineChannels;
 
-                    case PanelUseCases.Online | PanelUseCases.OfflineParameterEditing:
+                    case PanelUseCases.WhenOnline | PanelUseCases.WhenOfflineParameterEditing:
                         return Resources.PanelInfo_Availability_WhenParameterEditing;
 
-                    case PanelUseCases.Online | PanelUseCases.OfflineParameterEditing | PanelUseCases.LogFiles | PanelUseCases.NoConnections:
+                    case PanelUseCases.WhenOnline | PanelUseCases.WhenOfflineParameterEditing | PanelUseCases.WithLogFiles | PanelUseCases.WhenNoConnections:
                         return Resources.PanelInfo_Availability_WhenDoingAnything;
 
-                    case PanelUseCases.OfflineParameterEditing | PanelUseCases.LogFiles:
+                    case PanelUseCases.WhenOfflineParameterEditing | PanelUseCases.WithLogFiles:
                         return Resources.PanelInfo_Availability_WithLogFilesOrWhenOfflineParameterEditing;
 
                     default:

@@ -48,7 +48,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private int totalNumberOfFilterableItems = 0;
         private int numberOfMenuItemsFiltered = 0;
         private int totalNumberOfMenuFilterableItems = 0;
-        private readonly Link defaultContextLink = null;
+        private readonly Link defaultContextLink = default(Link);
         private PanelUseCases currentUseCases;
         /// <summary>
         /// Set when tab validity may have changed and a refresh is still outstanding.
@@ -104,19 +104,19 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
             switch (panelId)
             {
-                case PanelIdentifier.Instrument:
+                case PanelIdentifier.Instruments:
                     directory = Directories.InstrumentTabs;
                     file = "InstrumentTabs.dll";
                     this.name = "Instrument";
                     break;
 
-                case PanelIdentifier.Parameter:
+                case PanelIdentifier.Parameters:
                     directory = Directories.ParameterTabs;
                     file = "ParameterTabs.dll";
                     this.name = "Parameter";
                     break;
 
-                case PanelIdentifier.ServiceRoutine:
+                case PanelIdentifier.ServiceRoutines:
                     directory = Directories.ServiceRoutineTabs;
                     file = "ServiceRoutineTabs.dll";
                     this.name = "Service Routine";
@@ -128,7 +128,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     this.name = "Input Output Control";
                     break;
 
-                case PanelIdentifier.FaultCode:
+                case PanelIdentifier.Faults:
                     directory = Directories.FaultCodeTabs;
                     file = "FaultCodeTabs.dll";
                     this.name = "Fault Code";
@@ -184,6 +184,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
 
             SapiManager.GlobalInstance.ActiveChannelsChanged -= this.OnActiveChannelsChanged;
+            this.menuProxy.RemoveClient(this);
             // Passing null detaches the collection and every channel handler, so active channels
             // no longer reference this control.
             this.SetActiveChannels(null);
@@ -276,13 +277,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             foreach (SapiLayer1.Channel channel in SapiManager.GlobalInstance.AllActiveChannels)
             {
                 //// Add the device name.
-                devices[channel.Ecu.Name] = PanelUseCases.AllValid;
+                devices[channel.Ecu.Name] = PanelUseCases.WhenDoingAnything;
 
                 //// Add the equipment name, if there is one.
                 string equipmentName = channel.Ecu.EquipmentName();
                 if (!string.IsNullOrEmpty(equipmentName))
                 {
-                    equipments[equipmentName] = PanelUseCases.AllValid;
+                    equipments[equipmentName] = PanelUseCases.WhenDoingAnything;
                 }
             }
 
@@ -293,7 +294,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 from viewAndPanel in panelsMap
                 let panel = viewAndPanel.Value
                 from file in panel.tabs.Union(panel.dialogs)    ////// For every known *.panel file, look at each qualifier.
-                where (file.TargetHosts & PanelTargets.Instruments) == PanelTargets.Instruments
+                where (file.TargetHosts & PanelTargets.Drumroll) == PanelTargets.Drumroll
                 where EvroRia.Settings.LicenseManager.GlobalInstance.AccessLevel >= file.MinDynamicAccessLevel
                 where ApplicationInformation.IsPanelVisible(viewAndPanel.Key, file.PanelName, file.MinProductAccessLevel)
                 where panel.TestDevicePreconditions(file, devices, equipments)
@@ -333,13 +334,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     if (allowLog)
                     {
                         // Once logging is allowed, a tab that accepts either logging state is
-                        // widened to accept both. For example, a tab marked NotLogging alone
-                        // becomes NotLogging | ChannelOpenLogging, so it stays valid while a log
+                        // widened to accept both. For example, a tab marked WhenOnline alone
+                        // becomes WhenOnline | WithLogFiles, so it stays valid while a log
                         // is open.
-                        if (((originalUseCase & PanelUseCases.NotLogging) == PanelUseCases.NotLogging) ||
-                            ((originalUseCase & PanelUseCases.ChannelOpenLogging) == PanelUseCases.ChannelOpenLogging))
+                        if (((originalUseCase & PanelUseCases.WhenOnline) == PanelUseCases.WhenOnline) ||
+                            ((originalUseCase & PanelUseCases.WithLogFiles) == PanelUseCases.WithLogFiles))
                         {
-                            info.UseCases = originalUseCase | PanelUseCases.ChannelOpenLogging | PanelUseCases.NotLogging;
+                            info.UseCases = originalUseCase | PanelUseCases.WithLogFiles | PanelUseCases.WhenOnline;
                         }
                     }
 
@@ -444,6 +445,35 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             channel.CommunicationsStateUpdateEvent += this.OnCommunicationsStateUpdateEvent;
             channel.FaultCodes.FaultCodesUpdateEvent += this.FaultCodes_FaultCodesUpdateEvent;
             this.RefreshUseCases();
+            this.MarkShownInstruments();
+        }
+
+        /// <summary>
+        /// The channels sample the instruments that the shown tab's panel names: InstrumentCacheManager marks them,
+        /// each at its own cache time.
+        /// </summary>
+        private void MarkShownInstruments()
+        {
+            // Mono's SelectedTab throws while there are no pages.
+            int index = this.tabControl.SelectedIndex;
+            TabPage tabPage = index >= 0 && index < this.tabControl.TabPages.Count ? this.tabControl.TabPages[index] : null;
+            PanelFile panel = tabPage == null ? null : this.tabs.FirstOrDefault(t => t.RealNamespaceName == tabPage.Name);
+            if (panel == null || this.activeChannels == null)
+            {
+                return;
+            }
+
+            foreach (SapiLayer1.Channel channel in this.activeChannels)
+            {
+                foreach (Qualifier qualifier in panel.GetReferencedQualifiers(QualifierTypes.Instrument).Where(q => q.Ecu == channel.Ecu.Name))
+                {
+                    SapiLayer1.Instrument instrument = channel.Instruments[qualifier.Name];
+                    if (instrument != null)
+                    {
+                        InstrumentCacheManager.MarkInstrument(channel, qualifier.Name, (ushort)instrument.CacheTimeout);
+                    }
+                }
+            }
         }
 
         private void FaultCodes_FaultCodesUpdateEvent(object sender, SapiLayer1.ResultEventArgs e)
@@ -465,13 +495,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
         private PanelUseCases DetermineCurrentUseCases()
         {
-            PanelUseCases useCases = PanelUseCases.NoConnections;
+            PanelUseCases useCases = PanelUseCases.WhenNoConnections;
 
             if (this.AreThereConnections)
             {
-                // AllInvalid is the empty starting mask here. With connections present but every
+                // None is the empty starting mask here. With connections present but every
                 // channel closed or aborted, it stays the result.
-                useCases = PanelUseCases.AllInvalid;
+                useCases = PanelUseCases.None;
 
                 foreach (SapiLayer1.Channel channel in this.activeChannels)
                 {
@@ -484,7 +514,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                     // All three use-case bits have been seen, so further channels cannot add
                     // anything.
-                    if (useCases == (PanelUseCases.ChannelOpenLogging | PanelUseCases.ChannelOpenNotLogging | PanelUseCases.NotLogging))
+                    if (useCases == (PanelUseCases.WithLogFiles | PanelUseCases.WhenOfflineParameterEditing | PanelUseCases.WhenOnline))
                     {
                         // No sense checking beyond this point.
                         break;
@@ -497,8 +527,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
         /// <summary>
         /// The use case follows the state plus whether a log file exists. SessionStart maps to
-        /// ChannelOpenNotLogging or ChannelOpenLogging. Closed and Abort give null and add nothing.
-        /// Any other state maps to NotLogging or ChannelOpenLogging.
+        /// WhenOfflineParameterEditing or WithLogFiles. Closed and Abort give null and add nothing.
+        /// Any other state maps to WhenOnline or WithLogFiles.
         /// </summary>
         private static PanelUseCases? GetChannelUseCase(SapiLayer1.Channel channel)
         {
@@ -507,7 +537,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             switch (channel.CommunicationsState)
             {
                 case SapiLayer1.CommunicationsState.SessionStart:
-                    useCase = channel.LogFile == null ? PanelUseCases.ChannelOpenNotLogging : PanelUseCases.ChannelOpenLogging;
+                    useCase = channel.LogFile == null ? PanelUseCases.WhenOfflineParameterEditing : PanelUseCases.WithLogFiles;
                     break;
 
                 case SapiLayer1.CommunicationsState.Closed:
@@ -515,7 +545,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     break;
 
                 default:
-                    useCase = channel.LogFile == null ? PanelUseCases.NotLogging : PanelUseCases.ChannelOpenLogging;
+                    useCase = channel.LogFile == null ? PanelUseCases.WhenOnline : PanelUseCases.WithLogFiles;
                     break;
             }
 
@@ -525,9 +555,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private bool IsUseCaseValid(PanelUseCases useCase)
         {
             // A tab is valid when it shares at least one bit with the current use cases. For
-            // example, a tab marked NotLogging | ChannelOpenLogging is invalid when only
-            // ChannelOpenNotLogging is current.
-            return (useCase & this.currentUseCases) != PanelUseCases.AllInvalid;
+            // example, a tab marked WhenOnline | WithLogFiles is invalid when only
+            // WhenOfflineParameterEditing is current.
+            return (useCase & this.currentUseCases) != PanelUseCases.None;
         }
 
         private void MarkTabsDirty()
@@ -581,7 +611,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private void LoadPanels(string[] panelPaths)
         {
             // Register known commands only once.
-            IComponentInformation extensions = ComponentInformationGroups.GlobalInstance.GetGroupInformation("Extensions");
+            // GetGroupInformation throws for a group that isn't there (before the extensions were brought up to date).
+            IComponentInformation extensions = ComponentInformationGroups.GlobalInstance.GroupIdentifiers.Contains("Extensions")
+                ? ComponentInformationGroups.GlobalInstance.GetGroupInformation("Extensions") : null;
 
             // The extension commands are registered as a set. Testing for the first one keeps
             // later panel kinds from adding them again.
@@ -604,7 +636,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                 if (!ComponentInformationGroups.GlobalInstance.GroupIdentifiers.Contains(groupIdentifier))
                 {
-                    ComponentInformationGroups.GlobalInstance.Add(groupIdentifier, string.Format(CultureInfo.CurrentCulture, InterfaceResources.Panels_VersionInfo_GroupNameFormat, this.name), new ComponentInformation(new List<EvroRia.Interfaces.ICommand> { PanelBase.exportPanelInfoCommand, PanelBase.exportPanelQualifiersCommand, PanelBase.validatePanelQualifiersCommand, PanelBase.exportPanelLogicCommand }.ToList()));
+                    ComponentInformationGroups.GlobalInstance.Add(groupIdentifier, string.Format(CultureInfo.CurrentCulture, InterfaceResources.Panels_VersionInfo_GroupNameFormat, ApplicationInformation.Version, this.name), new ComponentInformation(new List<EvroRia.Interfaces.ICommand> { PanelBase.exportPanelInfoCommand, PanelBase.exportPanelQualifiersCommand, PanelBase.validatePanelQualifiersCommand, PanelBase.exportPanelLogicCommand }.ToList()));
                 }
 
                 panelInformationForGroup = ComponentInformationGroups.GlobalInstance.GetGroupInformation(groupIdentifier);
@@ -660,7 +692,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     {
                         // Filters are merged across all panels without duplicates, and Invalid is
                         // never kept.
-                        if (!this.panelFilters.Contains(filter) && filter != FilterTypes.Invalid)
+                        if (!this.panelFilters.Contains(filter) && filter != FilterTypes.AlwaysVisible)
                         {
                             this.panelFilters.Add(filter);
                         }

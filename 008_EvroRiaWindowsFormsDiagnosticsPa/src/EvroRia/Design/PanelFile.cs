@@ -45,16 +45,23 @@ namespace EvroRia.Design
         private bool allDevicesRequired;
         private bool isDialog;
         private string category = string.Empty;
-        private FilterTypes filters = FilterTypes.Manufacturer;
+        private FilterTypes filters = FilterTypes.General;
         private string displayName = "<Untitled>";
-        private PanelUseCases useCases = PanelUseCases.All;
-        private PanelTargets targetHosts = PanelTargets.LabPC;
-        private QualifierCollection requiredQualifiers = new QualifierCollection(QualifierTypes.All);
-        private QualifierCollection prohibitedQualifiers = new QualifierCollection(QualifierTypes.All);
+        private PanelUseCases useCases = PanelUseCases.WhenDoingAnything;
+        private PanelTargets targetHosts = PanelTargets.Drumroll;
+        private QualifierCollection requiredQualifiers = new QualifierCollection(AllQualifierTypes);
+        private QualifierCollection prohibitedQualifiers = new QualifierCollection(AllQualifierTypes);
         private FaultCondition requiredFaultCondition = new FaultCondition();
         private Action loadRequiredQualifiers;
         private Action loadProhibitedQualifiers;
         #endregion
+
+        /// <summary>
+        /// Every qualifier type: what a panel's required and prohibited qualifiers and its source's references may be.
+        /// </summary>
+        internal const QualifierTypes AllQualifierTypes = QualifierTypes.Instrument | QualifierTypes.ServiceRoutine | QualifierTypes.Parameter
+            | QualifierTypes.EcuInformation | QualifierTypes.FakeInstrument | QualifierTypes.FaultCode | QualifierTypes.ServiceRoutineOutput
+            | QualifierTypes.ParameterGroup;
 
         internal static readonly ReadOnlyCollection<string> DefaultReferences =
             new ReadOnlyCollection<string>(new string[]
@@ -66,12 +73,9 @@ namespace EvroRia.Design
             "System.Drawing.dll",
             "System.Xml.dll",
             "System.Windows.Forms.dll",
-            "Instruments.dll",
-            "Interfaces.dll",
-            "Extensions.dll",
-            "CommonCS.dll",
-            "Sapi.dll",
-            "Help.dll"
+            // This build's own assemblies, from where the program loaded them.
+            typeof(PanelFile).Assembly.Location,
+            typeof(SapiLayer1.Channel).Assembly.Location
         });
 
         private static class Version
@@ -226,11 +230,11 @@ namespace EvroRia.Design
                     {
                         if (AllDevicesRequired)
                         {
-                            useCases = PanelUseCases.Exclusive;
+                            useCases = PanelUseCases.WithOnlineOrOfflineChannels;
                         }
                         else
                         {
-                            useCases = PanelUseCases.All;
+                            useCases = PanelUseCases.WhenDoingAnything;
                         }
                     }
                 }
@@ -699,7 +703,7 @@ namespace EvroRia.Design
         /// </summary>
         public static CodeDomProvider CreateCodeProvider()
         {
-            return CodeProvider.Create(Language.CSharp, CompilerVersion.CSharp3_5);
+            return CodeProvider.Create(Language.CSharp, CompilerVersion.Version35);
         }
 
         private static string[] ProcessPropertyLine(string line)
@@ -743,7 +747,7 @@ namespace EvroRia.Design
         {
             var result = new PanelFile();
 
-            FaultConditionType requiredFaultConditionType = FaultConditionType.Any;
+            FaultConditionType requiredFaultConditionType = FaultConditionType.None;
             IEnumerable<Qualifier> requiredFaultConditionQualifiers = new List<Qualifier>();
 
             using (StreamReader reader = new StreamReader(fileName))
@@ -1084,7 +1088,7 @@ namespace EvroRia.Design
 
                 if (unrestrictedDevices && devices.Count == 0)
                 {
-                    available = UseCaseMatch(PanelUseCases.DuringInit);
+                    available = UseCaseMatch(PanelUseCases.WhenNoConnections);
                 }
                 else if (!unrestrictedDevices && AllDevicesRequired)
                 {
