@@ -75,10 +75,13 @@ namespace SapiLayer1
             return (time.Kind == DateTimeKind.Utc ? time.ToLocalTime() : time).ToString(TimeFormat, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>Reads a time TimeToString wrote (local time); other text throws FormatException.</summary>
+        /// <summary>
+        /// Reads a time TimeToString wrote (local time), or one of the 17 digits from year to milliseconds that the ADR
+        /// report stamps its steps with; other text throws FormatException.
+        /// </summary>
         public static DateTime TimeFromString(string text)
         {
-            return DateTime.SpecifyKind(DateTime.ParseExact(text, TimeFormat, CultureInfo.InvariantCulture), DateTimeKind.Local);
+            return DateTime.SpecifyKind(DateTime.ParseExact(text, new[] { TimeFormat, "yyyyMMddHHmmssfff" }, CultureInfo.InvariantCulture, DateTimeStyles.None), DateTimeKind.Local);
         }
 
         public EcuCollection Ecus { get; private set; }
