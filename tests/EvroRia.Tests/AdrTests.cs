@@ -18,7 +18,7 @@ namespace EvroRia.Tests
     /// <summary>
     /// The ADR provider (005) in the example host's troubleshooting view, on the stand-in's vehicle, with the ADFs of
     /// Data/Troubleshooting/Trees, which the host's test helper puts where the program reads the troubleshooting data
-    /// of the tests' language: a fault procedure for the engine's active SPN 639 FMI 14 (J1939) that walks every statement
+    /// of the tests' language: a fault procedure for the engine's pending SPN 157 FMI 18 that walks every statement
     /// kind a run uses, a symptom procedure for the transmission, and an ADF that does not parse. The wizard and the run
     /// are driven by the view's buttons; what each run leaves is its report (and the report's encrypted copy for
     /// upload), which the tests read and remove.
@@ -165,21 +165,19 @@ namespace EvroRia.Tests
         }
 
         [Fact]
-        public void AFaultProcedureChosenInTheWizardRunsToItsEndThroughAYesAndANoBranchAndWritesItsReport()
+        public void AFaultProcedureStartedInTheViewRunsToItsEndThroughAYesAndANoBranchAndWritesItsReport()
         {
             Adr((host, view) =>
             {
-                Assert.True(TestForms.Pump(() => Page(view).Contains("ChooseTypePage") && Button(view, "buttonNext") != null), Page(view));
-                ((RadioButton)Find(view, "radioFault")).Checked = true;
-                Press(view, "buttonNext");
-                Pick(view, "listFaults", "J1939 Network #1 - Special Instructions");
-                // The engine is the one equipment that fits: its page is skipped.
-                Press(view, "buttonNext");
+                // The container's troubleshooting takes the fault into the wizard (the fault list shows it only while the
+                // stand-in still holds it: other tests clear the engine's codes), which skips the one fitting equipment.
+                host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
+                Application.DoEvents();
                 Assert.Contains("TroubleshootPage", Page(view));
-                Assert.Contains("SPN 639 FMI 14", Find(view, "labelStatus").Text);
+                Assert.Contains("SPN 157 FMI 18", Find(view, "labelStatus").Text);
 
                 // Stage 1 measures and takes its Yes branch (the engine speed stays above 500 rpm); the question of
-                // stage 2 is answered No, which leads through the idle speed parameter (600 rpm: Yes) to the codes
+                // stage 2 is answered No, which leads through the idle speed parameter (600 rpm: Yes) to a code
                 // being cleared.
                 NextUntil(view, "TextCondition.UIClass");
                 Press(view, "No");
@@ -191,13 +189,13 @@ namespace EvroRia.Tests
                 Assert.False(host.Form.Troubleshooting.InProgress);
 
                 XmlDocument report = Report();
-                Assert.Equal("fc_639_14", report.SelectSingleNode("/DrumrollFile/Identifier").InnerText);
+                Assert.Equal("fc_157_18", report.SelectSingleNode("/DrumrollFile/Identifier").InnerText);
                 Assert.Equal(TroubleshootingReturnCode.Success.ToString(), report.SelectSingleNode("/DrumrollFile/Result").InnerText);
                 Assert.Equal("1,2,3,5", string.Join(",", report.SelectNodes("/DrumrollFile/Stage/@ID").Cast<XmlNode>().Select(n => n.Value)));
                 Assert.Equal("Yes,Yes", Result(report, "ExpressionCondition"));
                 Assert.Equal("No", Result(report, "TextCondition"));
                 Assert.Equal("Yes", Result(report, "ParameterCondition"));
-                Assert.Equal("639", report.SelectSingleNode("/DrumrollFile/ClearCodesStep/ClearedCodes/Code/@spn").Value);
+                Assert.Equal("3058", report.SelectSingleNode("/DrumrollFile/ClearCodesStep/ClearedCodes/Code/@spn").Value);
                 Assert.Equal("Sensor connector cleaned", report.SelectSingleNode("/DrumrollFile/Comment").InnerText);
                 // The encrypted copy for upload (named with its own time: the report's name after its 17 digits of time,
                 // the last written) reads back as the gzipped report.
@@ -245,7 +243,7 @@ namespace EvroRia.Tests
         {
             Adr((host, view) =>
             {
-                host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("J1939-0", "639-14"));
+                host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
                 Control wait = NextUntil(view, "ExpressionConditionLive.UIClass");
                 Assert.Contains("wait until all are true", Find(wait, "text").Text);
                 Assert.Contains("the value of Engine Speed > 1000", Find(wait, "text").Text);
@@ -262,7 +260,7 @@ namespace EvroRia.Tests
         {
             Adr((host, view) =>
             {
-                host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("J1939-0", "639-14"));
+                host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
                 NextUntil(view, "IgnitionOnStep.UIClass");
                 TestForms.DismissingMessageBoxes(() => Button(view, "buttonCancel").PerformClick(), "Yes");
                 Application.DoEvents();
@@ -289,7 +287,7 @@ namespace EvroRia.Tests
             {
                 // broken.adf would be the procedure of the engine's SPN 3058 FMI 7.
                 Assert.Equal(TroubleshootingType.None, host.Form.Troubleshooting.CanTroubleshootFault(VehicleFault("MCM21T", "P0401-00")));
-                Assert.Equal(TroubleshootingType.Dynamic, host.Form.Troubleshooting.CanTroubleshootFault(VehicleFault("J1939-0", "639-14")));
+                Assert.Equal(TroubleshootingType.Dynamic, host.Form.Troubleshooting.CanTroubleshootFault(VehicleFault("MCM21T", "P0087-00")));
                 Assert.Equal(TroubleshootingType.Unknown, host.Form.Troubleshooting.CanTroubleshootSymptoms());
             });
         }

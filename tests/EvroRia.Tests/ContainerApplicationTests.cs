@@ -27,6 +27,9 @@ namespace EvroRia.Tests
         public ContainerHost()
         {
             Assert.NotNull(ApplicationInformation.ProductName);
+            // The program's component list names the product it first meets (the ADR provider fills its commands when
+            // the view makes it): made here, before the host's branding, it names the one the other tests see.
+            Assert.NotNull(CrashHandling.ComponentInformationGroups.GlobalInstance);
             previous = Branding.GetValue(null);
             Branding.SetValue(null, Activator.CreateInstance(typeof(ContainerForm).Assembly.GetType("EvroRia.Product.Branding")));
             form = form ?? new ContainerForm();

@@ -26,7 +26,7 @@ namespace EvroRia.Adr.IgnitionOnStep
 
         public TrafficSignal()
         {
-            SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.UserPaint, true);
+            SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.ResizeRedraw | ControlStyles.UserPaint, true);
         }
 
         public ActiveLight ActiveSignal
