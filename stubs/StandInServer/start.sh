@@ -23,7 +23,8 @@ fi
 if [ ! -f /usr/local/share/ca-certificates/evroria-standin-ca.crt ] || ! cmp -s "$dir/ca.crt" /usr/local/share/ca-certificates/evroria-standin-ca.crt; then
   cp "$dir/ca.crt" /usr/local/share/ca-certificates/evroria-standin-ca.crt
   update-ca-certificates >/dev/null 2>&1 || true
-  cert-sync --quiet "$dir/ca.crt"
+  # Mono takes the whole system bundle: given one certificate alone, cert-sync leaves its new store empty.
+  cert-sync --quiet /etc/ssl/certs/ca-certificates.crt
 fi
 openssl x509 -in "$dir/server.crt" -outform DER -out "$HOME/.config/.mono/httplistener/$port.cer"
 openssl rsa -in "$dir/server.key" -outform PVK -pvk-none -out "$HOME/.config/.mono/httplistener/$port.pvk" 2>/dev/null
