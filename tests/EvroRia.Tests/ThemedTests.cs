@@ -23,7 +23,9 @@ namespace EvroRia.Tests
                 "<Property name=\"FaultBackgroundColor\">Maroon</Property></Object></DrumrollXmlDocument>");
             try
             {
-                ThemeDefinition night = ThemeProvider.GlobalInstance.ThemeDefinitions.Single(theme => theme.Name == "Night");
+                // A provider starting now, as at the program's start (the global one may have started in an earlier test).
+                ThemeProvider provider = (ThemeProvider)Activator.CreateInstance(typeof(ThemeProvider), true);
+                ThemeDefinition night = provider.ThemeDefinitions.Single(theme => theme.Name == "Night");
                 Assert.Equal(Color.Maroon, night.GetStateBackColor(ValueState.Fault));
                 Assert.Equal(night.WarningBackgroundColor, night.GetStateBackColor(ValueState.FaultOff));
                 Assert.Equal(night.OkBackgroundColor, night.GetStateBackColor(ValueState.CoolOff));
