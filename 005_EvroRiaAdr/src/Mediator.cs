@@ -480,6 +480,8 @@ namespace EvroRia.Adr
             if (diagnosisPage != null)
             {
                 diagnosisPage.ShowControl(null);
+                // The page dropped here is made anew for the next run: its chart stops following the channels.
+                diagnosisPage.Dispose();
                 diagnosisPage = null;
             }
 

@@ -188,6 +188,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // Passing null detaches the collection and every channel handler, so active channels
             // no longer reference this control.
             this.SetActiveChannels(null);
+            // The tabs taken off the tab control stay in the cache: their panels leave the channels with them.
+            foreach (TabPage tab in this.tabCache.Values)
+            {
+                tab.Dispose();
+            }
 
             // Remove any temporary files so they are re-generated.
             foreach (string sourceFile in this.sourceFiles)

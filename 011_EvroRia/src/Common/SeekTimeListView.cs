@@ -919,6 +919,16 @@ namespace EvroRia.Common
             }
 
             SapiManager.GlobalInstance.ActiveChannelsChanged -= new EventHandler( GlobalInstance_ActiveChannelsChanged );
+            // A closed list no longer follows the connections.
+            if ( disposing && activeChannels != null && activeChannels != SapiManager.GlobalInstance.LogFileAllChannels )
+            {
+                activeChannels.ConnectCompleteEvent -= OnConnectCompleteEvent;
+                activeChannels.DisconnectCompleteEvent -= OnDisconnectCompleteEvent;
+                foreach ( SapiLayer1.Channel channel in activeChannels )
+                {
+                    channel.CommunicationsStateValueUpdateEvent -= channel_CommunicationsStateValueUpdateEvent;
+                }
+            }
 
             base.Dispose( disposing );
         }
