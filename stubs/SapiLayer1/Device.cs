@@ -1,6 +1,6 @@
 // Part of the stand-in for the outside diagnostics library SapiLayer1 (no type of the original): the simulated ECU
 // behind a live channel. It answers from its element of the vehicle description and keeps what an ECU keeps
-// between connections: parameter memory, fault memory and the count of refused backdoor keys.
+// between connections: parameter memory, fault memory, held output controls and the count of refused backdoor keys.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +44,7 @@ namespace SapiLayer1
         private readonly DateTime epoch;
         private readonly Dictionary<string, object> memory = new Dictionary<string, object>();
         private readonly Dictionary<string, FaultState> faults = new Dictionary<string, FaultState>();
+        private readonly Dictionary<string, KeyValuePair<object, DateTime>> controls = new Dictionary<string, KeyValuePair<object, DateTime>>();
         private int refusedKeys;
 
         public EcuDevice(Ecu ecu, DateTime epoch)
@@ -202,6 +203,38 @@ namespace SapiLayer1
                 refusedKeys++;
                 throw new CaesarException(CaesarException.NegativeResponse, refusedKeys >= attempts ? CaesarException.TooManyAttempts : CaesarException.InvalidKey, "The ECU refused the key.");
             }
+        }
+
+        /// <summary>
+        /// An input/output control (service control="set|release"): set holds the second input's value on the output
+        /// the first input names, for the third input's milliseconds where the service has one, else until released.
+        /// </summary>
+        public void Control(ServiceInputValueCollection inputs, bool set, DateTime time)
+        {
+            lock (controls)
+            {
+                string output = ControlKey(inputs[0]);
+                controls.Remove(output);
+                if (set)
+                {
+                    controls[output] = new KeyValuePair<object, DateTime>(inputs[1].Value, inputs.Count > 2 ? time.AddMilliseconds(RawValues.ToDouble(inputs[2].Value)) : DateTime.MaxValue);
+                }
+            }
+        }
+
+        /// <summary>The value held on the output the input names; 0 when none is held.</summary>
+        public object ReadControl(ServiceInputValue input, DateTime time)
+        {
+            lock (controls)
+            {
+                KeyValuePair<object, DateTime> held;
+                return controls.TryGetValue(ControlKey(input), out held) && held.Value > time ? held.Key : 0;
+            }
+        }
+
+        private static string ControlKey(ServiceInputValue input)
+        {
+            return input.ParameterQualifier + ":" + Definitions.FormatValue(input.Value);
         }
 
         /// <summary>An environment value at time: the named instrument's value, or the value attribute.</summary>

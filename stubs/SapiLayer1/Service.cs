@@ -51,14 +51,15 @@ namespace SapiLayer1
         internal ServiceCollection Owner { get; private set; }
 
         /// <summary>
-        /// Sends the service with its input values and sets its output values from the ECU's answer, then raises
-        /// ServiceCompleteEvent here and on the channel's services. Synchronous execution throws the error too.
+        /// Sends the service with its input values as they are now and sets its output values from the ECU's answer,
+        /// then raises ServiceCompleteEvent here and on the channel's services. Synchronous execution throws the error too.
         /// </summary>
         public void Execute(bool synchronous)
         {
+            object[] request = InputValues.Select(i => i.Value).ToArray();
             Channel.Run(synchronous, () =>
             {
-                Exception error = ExecuteNow();
+                Exception error = ExecuteNow(null, request);
                 if (synchronous && error != null)
                 {
                     throw error;
@@ -66,13 +67,24 @@ namespace SapiLayer1
             });
         }
 
-        internal Exception ExecuteNow(string call = null)
+        /// <summary>
+        /// Runs the service with the request's input values (or the present ones); its completion is raised with the
+        /// inputs and outputs of this run, though later runs may have changed them meanwhile.
+        /// </summary>
+        internal Exception ExecuteNow(string call = null, object[] request = null)
         {
             Exception error = null;
+            object[] answer = null;
             try
             {
                 Channel.Operate(CommunicationsState.ExecuteService, () =>
                 {
+                    for (int i = 0; request != null && i < request.Length; i++)
+                    {
+                        InputValues[i].Value = request[i];
+                    }
+
+                    request = InputValues.Select(i => i.Value).ToArray();
                     foreach (ServiceInputValue input in InputValues)
                     {
                         input.Check();
@@ -84,10 +96,17 @@ namespace SapiLayer1
                     }
 
                     DateTime now = DateTime.Now;
+                    if (Definitions.Text(definition, "control") != null)
+                    {
+                        Channel.Device.Control(InputValues, Definitions.Text(definition, "control") == "set", now);
+                    }
+
                     foreach (ServiceOutputValue output in OutputValues)
                     {
                         output.SetValue(Compute(output, now));
                     }
+
+                    answer = OutputValues.Select(o => o.Answer).ToArray();
                 });
 
                 if (Channel.Sapi != null)
@@ -105,6 +124,16 @@ namespace SapiLayer1
             ResultEventArgs result = new ResultEventArgs(error);
             Channel.Raise(() =>
             {
+                for (int i = 0; request != null && i < request.Length; i++)
+                {
+                    InputValues[i].Value = request[i];
+                }
+
+                for (int i = 0; answer != null && i < answer.Length; i++)
+                {
+                    OutputValues[i].SetValue(answer[i]);
+                }
+
                 ServiceCompleteEventHandler handler = ServiceCompleteEvent;
                 if (handler != null)
                 {
@@ -116,7 +145,7 @@ namespace SapiLayer1
             return error;
         }
 
-        /// <summary>An output from its definition: from="input:X|instrument:Q|parameter:Q|ecuinfo:Q" (with scale and offset) or value.</summary>
+        /// <summary>An output from its definition: from="input:X|instrument:Q|parameter:Q|ecuinfo:Q|control:X" (with scale and offset) or value.</summary>
         private object Compute(ServiceOutputValue output, DateTime now)
         {
             XElement outputDefinition = output.Definition;
@@ -141,6 +170,9 @@ namespace SapiLayer1
                     break;
                 case "ecuinfo":
                     value = Channel.Device.ReadEcuInfo(Channel.EcuInfos[source[1]]);
+                    break;
+                case "control":
+                    value = Channel.Device.ReadControl(InputValues[source[1]], now);
                     break;
                 default:
                     throw new CaesarException(CaesarException.UnknownItem, "Unknown output source " + from + ".");
@@ -411,6 +443,12 @@ namespace SapiLayer1
         public int? ByteLength { get { return Definitions.Int(Definition, "bytes"); } }
 
         public Service Service { get; private set; }
+
+        /// <summary>The value of the last answer, without a manipulation.</summary>
+        internal object Answer
+        {
+            get { return value; }
+        }
 
         internal void SetValue(object newValue)
         {

@@ -13,6 +13,7 @@ using EvroRia.CrashHandling;
 using EvroRia.Design;
 using EvroRia.Interfaces;
 using EvroRia.Reflection;
+using EvroRia.Windows.Forms;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Parameters;
 using SapiLayer1;
@@ -270,6 +271,50 @@ namespace EvroRia.Tests
                 Assert.Equal(3, Convert.ToInt32(cutout.OutputValues[0].Value));
                 Leave();
             }
+        }
+
+        [Fact]
+        public void AnOutputIsControlledAndReleasedOnTheStandIn()
+        {
+            using (ContainerHost host = new ContainerHost())
+            using (InstalledPanels.InHost(host))
+            {
+                InputOutputControl outputs = (InputOutputControl)ShownPanel(host.Open(PanelIdentifier.InputOutputControl), "Engine Outputs").Controls[0];
+                Connect();
+                ListViewEx list = TestForms.Find<ListViewEx>(outputs);
+                Func<string, InputOutputItem> item = name => list.Items.OfType<InputOutputItem>().SingleOrDefault(i => i.Text == name);
+                Assert.True(TestForms.Pump(() => list.Items.OfType<InputOutputItem>().Count() == 4 && item("(IOC) Turbo Vanes").SubItems[1].Text == "0"));
+                Assert.Equal(new[] { "Actuators", "(IOC) EGR Valve", "(IOC) Turbo Vanes", "Relays", "(IOC) Fan Clutch", "(IOC) Starter Lockout" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+                // A relay is switched on for the duration, then released.
+                item("(IOC) Fan Clutch").Selected = true;
+                Control<Button>(ShownTab(outputs, "digitalTabPage"), "onButton").PerformClick();
+                Assert.True(TestForms.Pump(() => item("(IOC) Fan Clutch").SubItems[1].Text == "On"));
+                Assert.Equal("Off", item("(IOC) Starter Lockout").SubItems[1].Text);
+                Find<Button>(outputs, "stopButton").PerformClick();
+                Assert.True(TestForms.Pump(() => item("(IOC) Fan Clutch").SubItems[1].Text == "Off"));
+
+                // An actuator, which takes no duration, is set to the slider's percentage with its unit.
+                item("(IOC) EGR Valve").Selected = true;
+                TabPage analog = ShownTab(outputs, "analogTabPage");
+                Control<TrackBar>(analog, "percentTrackBar").Value = 40;
+                Control<Button>(analog, "analogSetTo").PerformClick();
+                Assert.True(TestForms.Pump(() => item("(IOC) EGR Valve").SubItems[1].Text == "40"));
+                Assert.Equal("%", item("(IOC) EGR Valve").SubItems[3].Text);
+                Leave();
+            }
+        }
+
+        private static TabPage ShownTab(Control control, string name)
+        {
+            TabPage page = Find<TabPage>(control, name);
+            Assert.Same(page.Parent, Find<TabControl>(control, "activationTabControl"));
+            return page;
+        }
+
+        private static T Find<T>(Control control, string name) where T : Control
+        {
+            return (T)control.Controls.Find(name, true).Single();
         }
 
         [Fact]

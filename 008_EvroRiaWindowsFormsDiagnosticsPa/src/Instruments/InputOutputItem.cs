@@ -88,16 +88,35 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             });
         }
 
+        /// <summary>
+        /// A write or stop that succeeded is followed by a read, so that the actual value shows what the device now holds.
+        /// </summary>
         private void OnWriteComplete(object sender, ResultEventArgs e)
         {
-            Invoke(() => SetStatus(e.Succeeded ? Resources.InputOutputItemStatus_WriteSucceeded
-                : string.Format(CultureInfo.CurrentCulture, Resources.InputOutputItemStatusFormat_WriteFailed, e.Exception.Message)));
+            Invoke(() =>
+            {
+                if (e.Succeeded)
+                {
+                    Read();
+                }
+
+                SetStatus(e.Succeeded ? Resources.InputOutputItemStatus_WriteSucceeded
+                    : string.Format(CultureInfo.CurrentCulture, Resources.InputOutputItemStatusFormat_WriteFailed, e.Exception.Message));
+            });
         }
 
         private void OnStopComplete(object sender, ResultEventArgs e)
         {
-            Invoke(() => SetStatus(e.Succeeded ? Resources.InputOutputItemStatus_StopSucceeded
-                : string.Format(CultureInfo.CurrentCulture, Resources.InputOutputItemStatusFormat_StopFailed, e.Exception.Message)));
+            Invoke(() =>
+            {
+                if (e.Succeeded)
+                {
+                    Read();
+                }
+
+                SetStatus(e.Succeeded ? Resources.InputOutputItemStatus_StopSucceeded
+                    : string.Format(CultureInfo.CurrentCulture, Resources.InputOutputItemStatusFormat_StopFailed, e.Exception.Message));
+            });
         }
 
         private void SetStatus(string status)

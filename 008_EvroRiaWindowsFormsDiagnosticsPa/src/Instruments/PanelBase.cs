@@ -188,10 +188,14 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // Passing null detaches the collection and every channel handler, so active channels
             // no longer reference this control.
             this.SetActiveChannels(null);
-            // The tabs taken off the tab control stay in the cache: their panels leave the channels with them.
+            // The tabs taken off the tab control stay in the cache: their panels leave the channels with them. The tabs
+            // still shown go with the tab control.
             foreach (TabPage tab in this.tabCache.Values)
             {
-                tab.Dispose();
+                if (tab.Parent == null)
+                {
+                    tab.Dispose();
+                }
             }
 
             // Remove any temporary files so they are re-generated.
