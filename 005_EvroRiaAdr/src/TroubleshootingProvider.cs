@@ -40,6 +40,7 @@ namespace EvroRia.Adr
 
         private Dictionary<TroubleshootingTask, FaultCodes> theAdfs;
         private IList<string> installedAdfNames;
+        private Dictionary<string, string> adfVersions;
 
         private IEnumerable<EquipmentType> supportedEquipment;
 
@@ -382,6 +383,16 @@ namespace EvroRia.Adr
             fileSystemLock.ReleaseMutex();
         }
 
+        /// <summary>
+        /// The version of an installed ADF, by its file name; empty for one that does not parse.
+        /// </summary>
+        private string GetAdfVersion(string adfName)
+        {
+            EnsureAdfsLoaded();
+            string version;
+            return adfVersions.TryGetValue(adfName, out version) ? version : string.Empty;
+        }
+
         private void GetAdfNames()
         {
             fileSystemLock.WaitOne();
@@ -411,6 +422,7 @@ namespace EvroRia.Adr
         private void LoadAdfFiles()
         {
             theAdfs = new Dictionary<TroubleshootingTask, FaultCodes>();
+            adfVersions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
             IEnumerable<EquipmentType> equipmentTypes = Enumerable.Empty<EquipmentType>();
 
@@ -435,6 +447,7 @@ namespace EvroRia.Adr
                             }
 
                             faultCodes.Add(mediator);
+                            adfVersions[Path.GetFileName(FileEncryptionProvider.DecryptFileName(file))] = mediator.AdfVersion;
 
                             // A tree contributes equipment only for families that appear both in
                             // its devices and in its listed equipment. Every equipment type of
@@ -551,7 +564,8 @@ namespace EvroRia.Adr
                             string.Format(
                                 CultureInfo.CurrentCulture,
                                 Properties.Resources.AdfInfo_FileNameDisplayFormat,
-                                adf));
+                                adf,
+                                provider.GetAdfVersion(adf)));
                     }
 
                     // The "none found" line is written only when the list is empty.

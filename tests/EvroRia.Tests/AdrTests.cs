@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -277,6 +279,24 @@ namespace EvroRia.Tests
                 Assert.Equal("M-1", report.SelectSingleNode("/DrumrollFile/MemberInformation/@id").Value);
                 Assert.Equal("Stopped early", report.SelectSingleNode("/DrumrollFile/Comment").InnerText);
                 Assert.Null(report.SelectSingleNode("/DrumrollFile/Finished"));
+            });
+        }
+
+        [Fact]
+        public void ExportAdfInfoListsEachInstalledAdfWithItsVersion()
+        {
+            Adr((host, view) =>
+            {
+                // The work of the command, as its progress form does it once the destination is chosen.
+                string destination = Path.Combine(Path.GetTempPath(), "AdfInfo.txt");
+                typeof(EvroRia.Adr.TroubleshootingProvider).GetNestedType("ExportAdfInformationCommand", BindingFlags.NonPublic)
+                    .GetMethod("DoWorkAction", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { new BackgroundWorker { WorkerReportsProgress = true }, new DoWorkEventArgs(destination) });
+                string text = File.ReadAllText(destination).Replace("\r", string.Empty);
+                File.Delete(destination);
+                Assert.Contains("fc_157_18.adf\n, version 2.1\n", text);
+                Assert.Contains("symptom_slow_shift.adf\n, version 1.0\n", text);
+                Assert.Contains("broken.adf\n, version \n", text);
             });
         }
 

@@ -32,7 +32,13 @@ namespace EvroRia.Tests
             Assert.NotNull(CrashHandling.ComponentInformationGroups.GlobalInstance);
             previous = Branding.GetValue(null);
             Branding.SetValue(null, Activator.CreateInstance(typeof(ContainerForm).Assembly.GetType("EvroRia.Product.Branding")));
-            form = form ?? new ContainerForm();
+            if (form == null)
+            {
+                // As the program starts: the form, then the extensions (which the views find registered).
+                form = new ContainerForm();
+                InstalledExtensions.Start(StartupProgressForm.UpdateExtensions);
+            }
+
             form.Show();
             Application.DoEvents();
         }
