@@ -75,6 +75,7 @@ namespace SapiLayer1
         {
             Exception error = null;
             object[] answer = null;
+            string label = null;
             try
             {
                 Channel.Operate(CommunicationsState.ExecuteService, () =>
@@ -109,12 +110,8 @@ namespace SapiLayer1
                     answer = OutputValues.Select(o => o.Answer).ToArray();
                 });
 
-                if (Channel.Sapi != null)
-                {
-                    Channel.Sapi.LogFiles.AddLabel(string.Format(CultureInfo.InvariantCulture, "{0}({1})={{{2}}}", Qualifier,
-                        string.Join(",", InputValues.Select(i => Definitions.FormatValue(i.Value))),
-                        string.Join(",", OutputValues.Select(o => Definitions.FormatValue(o.Value)))), Channel.Ecu);
-                }
+                label = string.Format(CultureInfo.InvariantCulture, "{0}({1})={{{2}}}", Qualifier,
+                    string.Join(",", request.Select(Definitions.FormatValue)), string.Join(",", answer.Select(Definitions.FormatValue)));
             }
             catch (CaesarException e)
             {
@@ -132,6 +129,12 @@ namespace SapiLayer1
                 for (int i = 0; answer != null && i < answer.Length; i++)
                 {
                     OutputValues[i].SetValue(answer[i]);
+                }
+
+                // The log's label, like the events, comes on the channel's thread.
+                if (label != null && Channel.Sapi != null)
+                {
+                    Channel.Sapi.LogFiles.AddLabel(label, Channel.Ecu);
                 }
 
                 ServiceCompleteEventHandler handler = ServiceCompleteEvent;

@@ -272,6 +272,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 components.Dispose();
             }
+
+            // Without ShowEvents the events page is off the tab control: its list leaves the channels with it.
+            if (disposing && !showEvents)
+            {
+                tabPageEvents.Dispose();
+            }
+
             base.Dispose(disposing);
         }
         #endregion
