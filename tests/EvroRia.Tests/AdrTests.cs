@@ -212,6 +212,60 @@ namespace EvroRia.Tests
             });
         }
         [Fact]
+        public void AProcedureRunsASharedProcedureOfTheExtensionsAndAsksThroughAPanelDialog()
+        {
+            using (new InstalledExtensions())
+            {
+                InstalledExtensions.LoadAnew();
+                try
+                {
+                    Adr((host, view) =>
+                    {
+                        using (InstalledPanels.InHost(host))
+                        {
+                            // The dialog is one of the panels of a view the user has opened.
+                            host.Open(PanelIdentifier.Instruments);
+                            host.Open(PanelIdentifier.Troubleshooting);
+                            host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
+                            NextUntil(view, "TextCondition.UIClass");
+                            Press(view, "Procedures");
+                            NextUntil(view, "SharedProcedureCondition.UIClass");
+                            Channel engine = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T");
+                            Assert.True(TestForms.Pump(() => Button(view, "buttonNext") != null));
+                            Assert.Equal("On", engine.Services["IO_Relay_Control"].InputValues[1].Value.ToString());
+
+                            // The dialog comes up as its statement shows; the user answers that the fan is on.
+                            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
+                            answer.Tick += (sender, e) =>
+                            {
+                                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == "FanControl");
+                                if (dialog != null)
+                                {
+                                    answer.Stop();
+                                    ((Button)Find(dialog, "buttonFanOn")).PerformClick();
+                                }
+                            };
+                            answer.Start();
+                            NextUntil(view, "FeedbackForm");
+                            answer.Dispose();
+                            Press(view, "buttonNext");
+                            Press(view, "buttonFinish");
+
+                            XmlDocument report = Report();
+                            Assert.Equal("1,2,7,8", string.Join(",", report.SelectNodes("/DrumrollFile/Stage/@ID").Cast<XmlNode>().Select(n => n.Value)));
+                            Assert.Equal("Pass", Result(report, "SharedProcedureCondition"));
+                            Assert.Contains("The fan came on.", Result(report, "PanelDialogCondition"));
+                        }
+                    });
+                }
+                finally
+                {
+                    InstalledExtensions.LoadAnew();
+                }
+            }
+        }
+
+        [Fact]
         public void ASymptomProcedureIsChosenByItsGroupAndRunToItsEnd()
         {
             Adr((host, view) =>

@@ -42,6 +42,7 @@ namespace EvroRia.Tests
             panels.host = host;
             panels.Install(Directories.InstrumentTabs, "Engine");
             panels.Install(Directories.InstrumentTabs, "BatteryDialog");
+            panels.Install(Directories.InstrumentTabs, "FanControl");
             panels.Install(Directories.ServiceRoutineTabs, "EngineRoutines");
             panels.Install(Directories.InputOutputControlTabs, "EngineOutputs");
             panels.DropViews();

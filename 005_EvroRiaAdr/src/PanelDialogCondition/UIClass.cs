@@ -37,14 +37,13 @@ namespace EvroRia.Adr.PanelDialogCondition
         {
             string note = Logic.ShowDialog();
             // Result is read after the dialog closes, and any value other than Yes gets the failed
-            // note.
-            string resultNote = Result == StatementResult.Yes
+            // note, which carries the dialog's note.
+            string resultNote = String.Format(CultureInfo.CurrentCulture, Result == StatementResult.Yes
                                     ? EvroRia.Adr.Properties.Resources.PanelDialogCondition_SucceededNote
-                                    : EvroRia.Adr.Properties.Resources.PanelDialogCondition_FailedNote;
+                                    : EvroRia.Adr.Properties.Resources.PanelDialogCondition_FailedNote, note);
 
             statmentExecutionResult = String.Format(CultureInfo.CurrentCulture, 
-                EvroRia.Adr.Properties.Resources.PanelDialogCondition_ResultMessageFormat, resultNote,
-                note);
+                EvroRia.Adr.Properties.Resources.PanelDialogCondition_ResultMessageFormat, resultNote);
 
             text.SetNotes(statmentExecutionResult);
 
