@@ -266,6 +266,45 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void AFaultCodeFoundAfterTheCautionsHandsTheRunOverToTheContainersTroubleshooting()
+        {
+            Adr((host, view) =>
+            {
+                host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
+                NextUntil(view, "TextCondition.UIClass");
+                // The stage's cautions come up first (their text is a web page, which Mono's browser doesn't hold); the user
+                // reads them and closes them.
+                string[] cautions = new string[1];
+                System.Windows.Forms.Timer close = new System.Windows.Forms.Timer { Interval = 50 };
+                close.Tick += (sender, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == "Cautions");
+                    if (dialog != null)
+                    {
+                        close.Stop();
+                        cautions[0] = dialog.Text;
+                        ((Button)Find(dialog, "btnOK")).PerformClick();
+                    }
+                };
+                close.Start();
+                Press(view, "Check codes");
+                close.Dispose();
+                Assert.NotNull(cautions[0]);
+
+                // The engine also holds the coolant temperature fault: chosen as the code to fix, it ends the run and the
+                // container troubleshoots it (with the engine guide).
+                NextUntil(view, "FixCode.UIClass");
+                Pick(view, "faultList", "110");
+                Press(view, "buttonNext");
+                Assert.Equal("Yes", Result(Report(), "FaultCodeCondition"));
+                Assert.Equal(TroubleshootingReturnCode.Aborted.ToString(), Report().SelectSingleNode("/DrumrollFile/Result").InnerText);
+                Assert.True(host.Form.Troubleshooting.InProgress);
+                Assert.Contains("TroubleshootPage", Page(view));
+                Assert.Equal("Coolant Temperature Circuit High", Find(view, "labelStatus").Text);
+            });
+        }
+
+        [Fact]
         public void ASymptomProcedureIsChosenByItsGroupAndRunToItsEnd()
         {
             Adr((host, view) =>
