@@ -227,7 +227,7 @@ namespace EvroRia.Tests
                 Assert.Equal(new[] { "BarInstrument", "DialInstrument", "DigitalReadoutInstrument", "LedInstrument", "ChartInstrument", "ReadinessControl", "Scratchpad" },
                     engine.Controls.Cast<Control>().Select(c => c.GetType().Name));
                 CustomPanel routines = ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines");
-                Assert.Equal(7, routines.Controls.Count);
+                Assert.Equal(8, routines.Controls.Count);
                 CustomPanel outputs = ShownPanel(host.Open(PanelIdentifier.InputOutputControl), "Engine Outputs");
                 Assert.IsType<InputOutputControl>(outputs.Controls[0]);
             }
@@ -316,6 +316,32 @@ namespace EvroRia.Tests
         private static T Find<T>(Control control, string name) where T : Control
         {
             return (T)control.Controls.Find(name, true).Single();
+        }
+
+        [Fact]
+        public void ABroadcastButtonRepeatsItsServiceUntilStopped()
+        {
+            using (ContainerHost host = new ContainerHost())
+            using (InstalledPanels.InHost(host))
+            {
+                CustomPanel routines = ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines");
+                Channel channel = Connect();
+                int runs = 0;
+                channel.Services["RT_Set_Engine_Speed"].ServiceCompleteEvent += (sender, e) => runs++;
+                BroadcastButton broadcast = Control<BroadcastButton>(routines, "runBroadcast");
+                Run(broadcast);
+                Assert.True(TestForms.Pump(() => runs >= 3));
+                Assert.Equal(900.0, Convert.ToDouble(channel.Services["RT_Set_Engine_Speed"].OutputValues[0].Value));
+
+                // Stopped, it sends no more (a pass under way ends).
+                TestForms.Find<Button>(broadcast).PerformClick();
+                Drain();
+                int stopped = runs;
+                Thread.Sleep(600);
+                Drain();
+                Assert.InRange(runs, stopped, stopped + 1);
+                Leave();
+            }
         }
 
         [Fact]
@@ -443,7 +469,7 @@ namespace EvroRia.Tests
             using (ContainerHost host = new ContainerHost())
             using (InstalledPanels.InHost(host))
             {
-                Assert.Equal(7, ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines").Controls.Count);
+                Assert.Equal(8, ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines").Controls.Count);
             }
         }
 
