@@ -361,8 +361,9 @@ namespace EvroRia.Windows.Forms.Themed
         #region Public Methods
         /// <summary>
         /// Maps a state to its background colour. The Off and Disabled variants reuse the OK,
-        /// Warning or general background colours. Any value not listed throws, so a new ValueState
-        /// member needs a case here and in the three methods below.
+        /// Warning or general background colours, and so do the readiness states (ready, not ready,
+        /// not supported). Any value not listed throws, so a new ValueState member needs a case here
+        /// and in the three methods below.
         /// </summary>
         public Color GetStateBackColor(ValueState state)
         {
@@ -371,12 +372,19 @@ namespace EvroRia.Windows.Forms.Themed
             {
                 case ValueState.Default:
                 case ValueState.Missing:
+                case ValueState.NotSupported:
                     retVal = BackgroundColor;
                     break;
                 case ValueState.Ok:
+                case ValueState.ReadyNotEnabled:
+                case ValueState.ReadyEnabled:
+                case ValueState.ReadyCompleted:
                     retVal = OkBackgroundColor;
                     break;
                 case ValueState.Warning:
+                case ValueState.NotReadyNotEnabled:
+                case ValueState.NotReadyEnabled:
+                case ValueState.NotReadyCompleted:
                     retVal = WarningBackgroundColor;
                     break;
                 case ValueState.Fault:
@@ -425,12 +433,19 @@ namespace EvroRia.Windows.Forms.Themed
             {
                 case ValueState.Default:
                 case ValueState.Missing:
+                case ValueState.NotSupported:
                     retVal = PrimaryTextColor;
                     break;
                 case ValueState.Ok:
+                case ValueState.ReadyNotEnabled:
+                case ValueState.ReadyEnabled:
+                case ValueState.ReadyCompleted:
                     retVal = OkColor;
                     break;
                 case ValueState.Warning:
+                case ValueState.NotReadyNotEnabled:
+                case ValueState.NotReadyEnabled:
+                case ValueState.NotReadyCompleted:
                     retVal = WarningColor;
                     break;
                 case ValueState.Fault:

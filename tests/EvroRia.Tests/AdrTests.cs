@@ -214,11 +214,12 @@ namespace EvroRia.Tests
         [Fact]
         public void AProcedureRunsASharedProcedureOfTheExtensionsAndAsksThroughAPanelDialog()
         {
-            using (new InstalledExtensions())
+            // The extensions' instruments and procedures are loaded anew from what is installed, and again once it is gone.
+            try
             {
-                InstalledExtensions.LoadAnew();
-                try
+                using (new InstalledExtensions())
                 {
+                    InstalledExtensions.LoadAnew();
                     Adr((host, view) =>
                     {
                         using (InstalledPanels.InHost(host))
@@ -258,10 +259,10 @@ namespace EvroRia.Tests
                         }
                     });
                 }
-                finally
-                {
-                    InstalledExtensions.LoadAnew();
-                }
+            }
+            finally
+            {
+                InstalledExtensions.LoadAnew();
             }
         }
 

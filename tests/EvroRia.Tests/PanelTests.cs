@@ -257,6 +257,39 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void TheReadinessControlShowsTheEnginesMonitorThroughTheExtensionsReadinessInstrument()
+        {
+            // The extensions' instruments and procedures are loaded anew from what is installed, and again once it is gone.
+            try
+            {
+                using (new InstalledExtensions())
+                {
+                    InstalledExtensions.LoadAnew();
+                    using (ContainerHost host = new ContainerHost())
+                    using (InstalledPanels.InHost(host))
+                    {
+                        CustomPanel engine = ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine");
+                        ReadinessControl readiness = Control<ReadinessControl>(engine, "readiness");
+                        Connect();
+                        Assert.True(TestForms.Pump(() => readiness.DisplayedReadinessDataItems.Any()));
+                        // Supported, not incomplete, enabled and not incomplete this cycle: ready.
+                        Assert.Equal("Ready", readiness.DisplayedReadinessDataItems.Single().Value);
+                        ScalingLabel catalyst = (ScalingLabel)readiness.Controls.Find("labelReadiness_MCM21T_Catalyst", true).Single();
+                        Assert.Equal("Catalyst", catalyst.Text);
+                        // Painted in the theme's colours of a ready state.
+                        Assert.Equal(ValueState.ReadyCompleted, catalyst.RepresentedState);
+                        Assert.Equal(Windows.Forms.Themed.ThemeProvider.GlobalInstance.ActiveTheme.OkBackgroundColor, Windows.Forms.Themed.ThemeProvider.GlobalInstance.ActiveTheme.GetStateBackColor(catalyst.RepresentedState));
+                        Leave();
+                    }
+                }
+            }
+            finally
+            {
+                InstalledExtensions.LoadAnew();
+            }
+        }
+
+        [Fact]
         public void AServiceButtonRunsItsServiceOnTheStandIn()
         {
             using (ContainerHost host = new ContainerHost())

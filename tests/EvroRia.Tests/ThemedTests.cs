@@ -35,7 +35,9 @@ namespace EvroRia.Tests
                 Assert.Equal(night.OkColor, night.GetStateForeColor(ValueState.Ok));
                 Assert.Equal(night.BackgroundColor, night.GetStateBackColor(ValueState.Default));
                 Assert.Equal(night.PrimaryTextColor, night.GetStateForeColor(ValueState.Default));
-                Assert.Throws<InvalidOperationException>(() => night.GetStateBackColor(ValueState.NotSupported));
+                // A readiness state in the colours of its kind; a value outside the states is refused.
+                Assert.Equal(night.WarningBackgroundColor, night.GetStateBackColor(ValueState.NotReadyEnabled));
+                Assert.Throws<InvalidOperationException>(() => night.GetStateBackColor((ValueState)99));
 
                 // The "off" states blink, the disabled ones are drawn disabled.
                 Assert.True(ThemeDefinition.GetStateBlinking(ValueState.SevereWarningOff));

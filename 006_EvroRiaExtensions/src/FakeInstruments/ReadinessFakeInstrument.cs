@@ -162,7 +162,7 @@ namespace EvroRia.Extensions.FakeInstruments
                     return State[cv];
                 }
 
-                return ValueState.Missing;
+                return ValueState.Default;
             }
         }
 

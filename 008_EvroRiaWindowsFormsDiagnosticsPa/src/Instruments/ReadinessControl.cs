@@ -80,8 +80,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 }
 
                 // The global provider keeps a reference to this control through the handler, so it
-                // must be detached on disposal.
+                // must be detached on disposal; so does the global manager.
                 ThemeProvider.GlobalInstance.ThemeChanged -= ThemeChanged;
+                SapiManager.GlobalInstance.ActiveChannelsChanged -= GlobalInstance_ActiveChannelsChanged;
             }
 
             base.Dispose(disposing);
