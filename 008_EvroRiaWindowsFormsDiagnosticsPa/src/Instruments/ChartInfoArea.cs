@@ -97,7 +97,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment.Center;
                 format.Alignment = StringAlignment.Near;
-                graphics.DrawString(chart.StartOfView.ToString(Instruments.Properties.Resources.ChartTimeFormat, CultureInfo.CurrentCulture), Utensils.ThemeFont, Utensils.AxisTextBrush, line1Rectangle, format);
+                graphics.DrawString(string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTimeFormat, chart.StartOfView), Utensils.ThemeFont, Utensils.AxisTextBrush, line1Rectangle, format);
                 format.Alignment = StringAlignment.Far;
                 graphics.DrawString(string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTimeWidthFormat, TimeSpanToString(chart.SpanOfView)), Utensils.ThemeFont, Utensils.AxisTextBrush, line1Rectangle, format);
             }
@@ -137,7 +137,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                             //Digital trace
                             if (HotTrace.HotTraceInfo.Transition)
                             {
-                                text = string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTransitionLabelFormat, HotTrace.HotTraceInfo.Time.ToString(Instruments.Properties.Resources.ChartTimeFormat, CultureInfo.CurrentCulture), HotTrace.Name);
+                                text = string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTransitionLabelFormat, string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTimeFormat, HotTrace.HotTraceInfo.Time), HotTrace.Name);
                             }
                             else
                             {
@@ -148,7 +148,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                                 SapiLayer1.Choice choice = HotTrace.Instrument.Choices.GetItemFromRawValue(Convert.ToInt32(Math.Round(HotTrace.HotTraceInfo.Value)));
                                 text = string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartDigitalValueFormat,
                                     choice != null ? choice.Name : HotTrace.HotTraceInfo.Value.ToString(CultureInfo.CurrentCulture),
-                                    HotTrace.HotTraceInfo.Time.ToString(Instruments.Properties.Resources.ChartTimeFormat, CultureInfo.CurrentCulture));
+                                    string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTimeFormat, HotTrace.HotTraceInfo.Time));
                             }
                         }
                         else
@@ -159,7 +159,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                             //Analog trace
                             text = string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartAnalogValueFormat,
-                               formattedValue, HotTrace.Units, HotTrace.HotTraceInfo.Time.ToString(Instruments.Properties.Resources.ChartTimeFormat, CultureInfo.CurrentCulture));
+                               formattedValue, HotTrace.Units, string.Format(CultureInfo.CurrentCulture, Instruments.Properties.Resources.ChartTimeFormat, HotTrace.HotTraceInfo.Time));
                         }
                         graphics.DrawString(text, Utensils.ThemeFont, Utensils.TraceInfoBrush, line2Rectangle, format);
                     }

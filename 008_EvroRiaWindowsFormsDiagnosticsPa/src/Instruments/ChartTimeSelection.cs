@@ -256,10 +256,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment.Far;
                 format.LineAlignment = StringAlignment.Center;
-                graphics.DrawString(selectionBegin.ToString(Resources.ChartTimeFormat, CultureInfo.CurrentCulture), chart.Utensils.ThemeFont, chart.Utensils.AxisTextBrush, rect, format);
+                graphics.DrawString(string.Format(CultureInfo.CurrentCulture, Resources.ChartTimeFormat, selectionBegin), chart.Utensils.ThemeFont, chart.Utensils.AxisTextBrush, rect, format);
                 rect = new RectangleF(screenXEnd, chart.GraphRectangle.Top, chart.GraphRectangle.Right - screenXEnd, chart.GraphRectangle.Bottom);
                 format.Alignment = StringAlignment.Near;
-                graphics.DrawString(selectionEnd.ToString(Resources.ChartTimeFormat, CultureInfo.CurrentCulture), chart.Utensils.ThemeFont, chart.Utensils.AxisTextBrush, rect, format);
+                graphics.DrawString(string.Format(CultureInfo.CurrentCulture, Resources.ChartTimeFormat, selectionEnd), chart.Utensils.ThemeFont, chart.Utensils.AxisTextBrush, rect, format);
             }
         }
 

@@ -82,9 +82,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private static StringFormat GetTextFormat(StringAlignment alignment, Label.TextOrientation orientation, bool twoRows)
         {
             StringFormat format = new StringFormat(StringFormat.GenericDefault);
-            if (orientation == Label.TextOrientation.Horizontal)
+            if (orientation == Label.TextOrientation.Vertical)
             {
-                // Horizontal orientation sets the vertical direction flag here, and PaintLabel
+                // Vertical orientation sets the vertical direction flag here, and PaintLabel
                 // applies a transform for the same orientation. Change the two together.
                 format.FormatFlags |= StringFormatFlags.DirectionVertical;
             }
@@ -399,7 +399,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 drawingSpace = new Rectangle(new Point(location.X + 1, drawingSpace.Location.Y + 1), new Size(drawingSpace.Width - 1, drawingSpace.Height - 1));
                 //Stash the current graphics state
                 GraphicsState state = graphics.Save();
-                if (titleOrientation == Label.TextOrientation.Horizontal)
+                if (titleOrientation == Label.TextOrientation.Vertical)
                 {
                     graphics.Transform = new Matrix(drawingSpace, new[] { new Point(drawingSpace.Right, drawingSpace.Bottom), new Point(drawingSpace.Left, drawingSpace.Bottom), new Point(drawingSpace.Right, drawingSpace.Top) });
                 }
