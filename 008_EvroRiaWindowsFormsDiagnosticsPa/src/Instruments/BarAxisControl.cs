@@ -203,9 +203,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             
             SizeF interLabelSpacingStringSize = graphics.MeasureString(Resources.InterLabelSpacingString, themeDefinition.Font);
 
-            // In Vertical orientation the tick lines are vertical and step left to right, with
+            // For a horizontal bar the tick lines are vertical and step left to right, with
             // labels in a strip along the bottom of the bounds.
-            if (orientation == BarControl.ControlOrientation.Vertical)
+            if (orientation == BarControl.ControlOrientation.Horizontal)
             {
                 axisLabelRect.Height = (int)maximumLabelSize.Height + 1;
                 axisLabelRect.Y = this.boundingRect.Bottom - (axisLabelRect.Height);
@@ -247,7 +247,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
             else
             {
-                // In Horizontal orientation the tick lines are horizontal and climb from bottom to
+                // For a vertical bar the tick lines are horizontal and climb from bottom to
                 // top. axisLabelRect keeps the left edge of the bounds.
                 axisLabelRect.Width = (int)maximumLabelSize.Width + 1;
                 // The tick width is the smaller of the label width and the spacing-string width,
@@ -319,7 +319,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             double valueRange = Math.Abs(valueRangeEnd - valueRangeStart);
             double distance = 0;
 
-            if (orientation == BarControl.ControlOrientation.Vertical)
+            if (orientation == BarControl.ControlOrientation.Horizontal)
             {
                 // These are the pixels available for stepping: the label strip length less one
                 // label, which is the room the end labels need.
@@ -376,7 +376,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                 // Calculate the location of the ticks
 
-                if (orientation == BarControl.ControlOrientation.Vertical)
+                if (orientation == BarControl.ControlOrientation.Horizontal)
                 {
                     // The first tick sits on the left edge with no minor ticks. Its label anchor
                     // is one pixel right of the line's bottom end.
@@ -661,7 +661,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // This runs before any ticks exist. RecalculateLayout has just set tickMarkRect to the
             // full bounds, so this is the whole axis length.
             double range = System.Math.Abs(rangeEnd - rangeStart);
-            double drawableWidth = ((orientation == BarControl.ControlOrientation.Vertical)) ? tickMarkRect.Width : tickMarkRect.Height;
+            double drawableWidth = ((orientation == BarControl.ControlOrientation.Horizontal)) ? tickMarkRect.Width : tickMarkRect.Height;
 
             // With no length or no span, only the largest magnitude is measured, with no decimals.
             if ((drawableWidth == 0) || (range == 0))
@@ -674,7 +674,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // Rounding to the range's decimal count gives a provisional label. Example: -343.32 to
             // 422.7 gives a range of 766.02 and 0 decimals, so "423" is measured.
             SizeF measuredSize = graphics.MeasureString(System.Math.Round(maxValue, oom).ToString(CultureInfo.CurrentCulture), themeDefinition.Font);
-            float numberWidth = ((orientation == BarControl.ControlOrientation.Vertical)) ? measuredSize.Width : measuredSize.Height;
+            float numberWidth = ((orientation == BarControl.ControlOrientation.Horizontal)) ? measuredSize.Width : measuredSize.Height;
             // Example: if "423" is 20 px on a 200 px axis, the step sought is 766.02 * 20 / 200 =
             // 76.6, which FindRangeResolution turns into 100.
             double resolutionSought = range * numberWidth / drawableWidth;
@@ -728,7 +728,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     Point[] p;
                     LinearGradientMode lgm;
 
-                    if (orientation == BarControl.ControlOrientation.Vertical)
+                    if (orientation == BarControl.ControlOrientation.Horizontal)
                     {
                         p = new Point[]{
                             new Point(tickMarkRect.Left, tickMarkRect.Bottom),
@@ -850,8 +850,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                             // fitted, no bar is drawn.
                             if (tickMarks.Count >= 2)
                             {
-                                // In Vertical orientation this joins the two start points along
-                                // the top edge; in Horizontal orientation, up the left edge. These
+                                // For a horizontal bar this joins the two start points along
+                                // the top edge; for a vertical bar, up the left edge. These
                                 // end caps are drawn even when showMajorTicks is false.
                                 graphics.DrawLine(myBorderPen, tickMarks[0].StartPoint, tickMarks[tickMarks.Count - 1].StartPoint);
                                 graphics.DrawLine(myBorderPen, tickMarks[0].StartPoint, tickMarks[0].EndPoint);
