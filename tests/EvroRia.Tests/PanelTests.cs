@@ -290,6 +290,40 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void ABarShowsItsTitleAScaleAlongTheBarAndItsReadout()
+        {
+            using (ContainerHost host = new ContainerHost())
+            using (InstalledPanels.InHost(host))
+            {
+                BarInstrument bar = Control<BarInstrument>(ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine"), "barCoolant");
+                Connect();
+                ScalingLabel readout = TestForms.Find<ScalingLabel>(bar);
+                Assert.True(TestForms.Pump(() => !string.IsNullOrEmpty(readout.Text)));
+                Application.DoEvents();
+                Assert.True(readout.Width > 0);
+
+                // The scale of a horizontal bar runs along it.
+                BarControl control = TestForms.Find<BarControl>(bar);
+                System.Drawing.Rectangle scale = ((BarAxisControl)typeof(BarControl).GetField("axis", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control)).TickMarkRect;
+                Assert.True(scale.Width > scale.Height, scale.ToString());
+
+                // The title strip draws its text: dark pixels on its light background.
+                InstrumentTitle title = bar.InstrumentTitle;
+                using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(title.Width, title.Height))
+                {
+                    using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(image))
+                    {
+                        typeof(Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(title, new object[] { new PaintEventArgs(graphics, title.ClientRectangle) });
+                    }
+
+                    Assert.Contains(Enumerable.Range(0, image.Width / 2), x => Enumerable.Range(0, image.Height).Any(y => image.GetPixel(x, y).GetBrightness() < 0.3));
+                }
+
+                Leave();
+            }
+        }
+
+        [Fact]
         public void AServiceButtonRunsItsServiceOnTheStandIn()
         {
             using (ContainerHost host = new ContainerHost())
