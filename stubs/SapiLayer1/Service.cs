@@ -80,10 +80,7 @@ namespace SapiLayer1
             {
                 Channel.Operate(CommunicationsState.ExecuteService, () =>
                 {
-                    for (int i = 0; request != null && i < request.Length; i++)
-                    {
-                        InputValues[i].Value = request[i];
-                    }
+                    SetInputs(request);
 
                     request = InputValues.Select(i => i.Value).ToArray();
                     foreach (ServiceInputValue input in InputValues)
@@ -121,10 +118,7 @@ namespace SapiLayer1
             ResultEventArgs result = new ResultEventArgs(error);
             Channel.Raise(() =>
             {
-                for (int i = 0; request != null && i < request.Length; i++)
-                {
-                    InputValues[i].Value = request[i];
-                }
+                SetInputs(request);
 
                 for (int i = 0; answer != null && i < answer.Length; i++)
                 {
@@ -146,6 +140,15 @@ namespace SapiLayer1
                 Owner.RaiseServiceComplete(call ?? Qualifier, result);
             });
             return error;
+        }
+
+        /// <summary>Sets the inputs to a request's values; nothing for no request.</summary>
+        private void SetInputs(object[] request)
+        {
+            for (int i = 0; request != null && i < request.Length; i++)
+            {
+                InputValues[i].Value = request[i];
+            }
         }
 
         /// <summary>An output from its definition: from="input:X|instrument:Q|parameter:Q|ecuinfo:Q|control:X" (with scale and offset) or value.</summary>

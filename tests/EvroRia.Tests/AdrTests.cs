@@ -214,56 +214,39 @@ namespace EvroRia.Tests
         [Fact]
         public void AProcedureRunsASharedProcedureOfTheExtensionsAndAsksThroughAPanelDialog()
         {
-            // The extensions' instruments and procedures are loaded anew from what is installed, and again once it is gone.
-            try
+            InstalledExtensions.Loaded(() =>
             {
-                using (new InstalledExtensions())
+                Adr((host, view) =>
                 {
-                    InstalledExtensions.LoadAnew();
-                    Adr((host, view) =>
+                    using (InstalledPanels.InHost(host))
                     {
-                        using (InstalledPanels.InHost(host))
+                        // The dialog is one of the panels of a view the user has opened.
+                        host.Open(PanelIdentifier.Instruments);
+                        host.Open(PanelIdentifier.Troubleshooting);
+                        host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
+                        NextUntil(view, "TextCondition.UIClass");
+                        Press(view, "Procedures");
+                        NextUntil(view, "SharedProcedureCondition.UIClass");
+                        Channel engine = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T");
+                        Assert.True(TestForms.Pump(() => Button(view, "buttonNext") != null));
+                        Assert.Equal("On", engine.Services["IO_Relay_Control"].InputValues[1].Value.ToString());
+
+                        // The dialog comes up as its statement shows; the user answers that the fan is on.
+                        using (TestForms.Answering("FanControl", dialog => ((Button)Find(dialog, "buttonFanOn")).PerformClick()))
                         {
-                            // The dialog is one of the panels of a view the user has opened.
-                            host.Open(PanelIdentifier.Instruments);
-                            host.Open(PanelIdentifier.Troubleshooting);
-                            host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
-                            NextUntil(view, "TextCondition.UIClass");
-                            Press(view, "Procedures");
-                            NextUntil(view, "SharedProcedureCondition.UIClass");
-                            Channel engine = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T");
-                            Assert.True(TestForms.Pump(() => Button(view, "buttonNext") != null));
-                            Assert.Equal("On", engine.Services["IO_Relay_Control"].InputValues[1].Value.ToString());
-
-                            // The dialog comes up as its statement shows; the user answers that the fan is on.
-                            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
-                            answer.Tick += (sender, e) =>
-                            {
-                                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == "FanControl");
-                                if (dialog != null)
-                                {
-                                    answer.Stop();
-                                    ((Button)Find(dialog, "buttonFanOn")).PerformClick();
-                                }
-                            };
-                            answer.Start();
                             NextUntil(view, "FeedbackForm");
-                            answer.Dispose();
-                            Press(view, "buttonNext");
-                            Press(view, "buttonFinish");
-
-                            XmlDocument report = Report();
-                            Assert.Equal("1,2,7,8", string.Join(",", report.SelectNodes("/DrumrollFile/Stage/@ID").Cast<XmlNode>().Select(n => n.Value)));
-                            Assert.Equal("Pass", Result(report, "SharedProcedureCondition"));
-                            Assert.Contains("The fan came on.", Result(report, "PanelDialogCondition"));
                         }
-                    });
-                }
-            }
-            finally
-            {
-                InstalledExtensions.LoadAnew();
-            }
+
+                        Press(view, "buttonNext");
+                        Press(view, "buttonFinish");
+
+                        XmlDocument report = Report();
+                        Assert.Equal("1,2,7,8", string.Join(",", report.SelectNodes("/DrumrollFile/Stage/@ID").Cast<XmlNode>().Select(n => n.Value)));
+                        Assert.Equal("Pass", Result(report, "SharedProcedureCondition"));
+                        Assert.Contains("The fan came on.", Result(report, "PanelDialogCondition"));
+                    }
+                });
+            });
         }
 
         [Fact]
@@ -276,20 +259,15 @@ namespace EvroRia.Tests
                 // The stage's cautions come up first (their text is a web page, which Mono's browser doesn't hold); the user
                 // reads them and closes them.
                 string[] cautions = new string[1];
-                System.Windows.Forms.Timer close = new System.Windows.Forms.Timer { Interval = 50 };
-                close.Tick += (sender, e) =>
+                using (TestForms.Answering("Cautions", dialog =>
                 {
-                    Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == "Cautions");
-                    if (dialog != null)
-                    {
-                        close.Stop();
-                        cautions[0] = dialog.Text;
-                        ((Button)Find(dialog, "btnOK")).PerformClick();
-                    }
-                };
-                close.Start();
-                Press(view, "Check codes");
-                close.Dispose();
+                    cautions[0] = dialog.Text;
+                    ((Button)Find(dialog, "btnOK")).PerformClick();
+                }))
+                {
+                    Press(view, "Check codes");
+                }
+
                 Assert.NotNull(cautions[0]);
 
                 // The engine also holds the coolant temperature fault: chosen as the code to fix, it ends the run and the

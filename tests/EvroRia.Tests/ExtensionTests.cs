@@ -106,6 +106,26 @@ namespace EvroRia.Tests
             }
         }
 
+        /// <summary>
+        /// Runs test with the samples installed and what 011 loads from them loaded anew, and loads it anew once they are
+        /// gone again.
+        /// </summary>
+        public static void Loaded(Action test)
+        {
+            try
+            {
+                using (new InstalledExtensions())
+                {
+                    LoadAnew();
+                    test();
+                }
+            }
+            finally
+            {
+                LoadAnew();
+            }
+        }
+
         /// <summary>What 011 loads from the compiled extensions, loaded anew as at the program's start.</summary>
         public static void LoadAnew()
         {

@@ -167,19 +167,11 @@ namespace EvroRia.Tests
         /// <summary>Closes the last window that appears with the title, after looking at it; the answer is what look saw.</summary>
         private static System.Windows.Forms.Timer Close<T>(string title, Func<Form, T> look, T[] seen)
         {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += (sender, e) =>
+            return TestForms.Answering(title, window =>
             {
-                Form window = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == title);
-                if (window != null)
-                {
-                    timer.Stop();
-                    seen[0] = look(window);
-                    window.Close();
-                }
-            };
-            timer.Start();
-            return timer;
+                seen[0] = look(window);
+                window.Close();
+            });
         }
 
         /// <summary>Does the work of one of the panels' commands, as its progress form does once the destination is chosen.</summary>
@@ -259,34 +251,25 @@ namespace EvroRia.Tests
         [Fact]
         public void TheReadinessControlShowsTheEnginesMonitorThroughTheExtensionsReadinessInstrument()
         {
-            // The extensions' instruments and procedures are loaded anew from what is installed, and again once it is gone.
-            try
+            InstalledExtensions.Loaded(() =>
             {
-                using (new InstalledExtensions())
+                using (ContainerHost host = new ContainerHost())
+                using (InstalledPanels.InHost(host))
                 {
-                    InstalledExtensions.LoadAnew();
-                    using (ContainerHost host = new ContainerHost())
-                    using (InstalledPanels.InHost(host))
-                    {
-                        CustomPanel engine = ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine");
-                        ReadinessControl readiness = Control<ReadinessControl>(engine, "readiness");
-                        Connect();
-                        Assert.True(TestForms.Pump(() => readiness.DisplayedReadinessDataItems.Any()));
-                        // Supported, not incomplete, enabled and not incomplete this cycle: ready.
-                        Assert.Equal("Ready", readiness.DisplayedReadinessDataItems.Single().Value);
-                        ScalingLabel catalyst = (ScalingLabel)readiness.Controls.Find("labelReadiness_MCM21T_Catalyst", true).Single();
-                        Assert.Equal("Catalyst", catalyst.Text);
-                        // Painted in the theme's colours of a ready state.
-                        Assert.Equal(ValueState.ReadyCompleted, catalyst.RepresentedState);
-                        Assert.Equal(Windows.Forms.Themed.ThemeProvider.GlobalInstance.ActiveTheme.OkBackgroundColor, Windows.Forms.Themed.ThemeProvider.GlobalInstance.ActiveTheme.GetStateBackColor(catalyst.RepresentedState));
-                        Leave();
-                    }
+                    CustomPanel engine = ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine");
+                    ReadinessControl readiness = Control<ReadinessControl>(engine, "readiness");
+                    Connect();
+                    Assert.True(TestForms.Pump(() => readiness.DisplayedReadinessDataItems.Any()));
+                    // Supported, not incomplete, enabled and not incomplete this cycle: ready.
+                    Assert.Equal("Ready", readiness.DisplayedReadinessDataItems.Single().Value);
+                    ScalingLabel catalyst = (ScalingLabel)readiness.Controls.Find("labelReadiness_MCM21T_Catalyst", true).Single();
+                    Assert.Equal("Catalyst", catalyst.Text);
+                    // Painted in the theme's colours of a ready state.
+                    Assert.Equal(ValueState.ReadyCompleted, catalyst.RepresentedState);
+                    Assert.Equal(Windows.Forms.Themed.ThemeProvider.GlobalInstance.ActiveTheme.OkBackgroundColor, Windows.Forms.Themed.ThemeProvider.GlobalInstance.ActiveTheme.GetStateBackColor(catalyst.RepresentedState));
+                    Leave();
                 }
-            }
-            finally
-            {
-                InstalledExtensions.LoadAnew();
-            }
+            });
         }
 
         [Fact]

@@ -32,6 +32,26 @@ namespace EvroRia.Tests
         }
 
         /// <summary>
+        /// Answers, once, the last window that appears with the title, as the user does; disposing the timer stops the
+        /// waiting.
+        /// </summary>
+        public static System.Windows.Forms.Timer Answering(string title, Action<Form> answer)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                Form window = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text == title);
+                if (window != null)
+                {
+                    timer.Stop();
+                    answer(window);
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>
         /// Runs action while closing every message box it shows (Mono's), or pressing its button named press, and gives
         /// their texts.
         /// </summary>

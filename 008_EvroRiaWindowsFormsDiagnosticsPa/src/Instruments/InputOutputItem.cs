@@ -88,25 +88,21 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             });
         }
 
-        /// <summary>
-        /// A write or stop that succeeded is followed by a read, so that the actual value shows what the device now holds.
-        /// </summary>
         private void OnWriteComplete(object sender, ResultEventArgs e)
         {
-            Invoke(() =>
-            {
-                if (e.Succeeded)
-                {
-                    Read();
-                }
-
-                SetStatus(e.Succeeded ? Resources.InputOutputItemStatus_WriteSucceeded
-                    : string.Format(CultureInfo.CurrentCulture, Resources.InputOutputItemStatusFormat_WriteFailed, e.Exception.Message));
-            });
+            OnControlComplete(e, Resources.InputOutputItemStatus_WriteSucceeded, Resources.InputOutputItemStatusFormat_WriteFailed);
         }
 
         private void OnStopComplete(object sender, ResultEventArgs e)
         {
+            OnControlComplete(e, Resources.InputOutputItemStatus_StopSucceeded, Resources.InputOutputItemStatusFormat_StopFailed);
+        }
+
+        /// <summary>
+        /// A write or stop that succeeded is followed by a read, so that the actual value shows what the device now holds.
+        /// </summary>
+        private void OnControlComplete(ResultEventArgs e, string succeeded, string failedFormat)
+        {
             Invoke(() =>
             {
                 if (e.Succeeded)
@@ -114,8 +110,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     Read();
                 }
 
-                SetStatus(e.Succeeded ? Resources.InputOutputItemStatus_StopSucceeded
-                    : string.Format(CultureInfo.CurrentCulture, Resources.InputOutputItemStatusFormat_StopFailed, e.Exception.Message));
+                SetStatus(e.Succeeded ? succeeded : string.Format(CultureInfo.CurrentCulture, failedFormat, e.Exception.Message));
             });
         }
 
