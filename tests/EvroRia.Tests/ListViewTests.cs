@@ -113,6 +113,31 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void AShownListFillsBetweenBeginUpdateAndEndUpdateAndEditsItsLastRows()
+        {
+            using (Form form = new Form())
+            {
+                ListViewEx list = CreateTree(form, out ListViewExGroupItem engine, out ListViewExGroupItem torque);
+                // As FaultList and ListParameter fill theirs: more rows than the list has laid out.
+                list.BeginUpdate();
+                for (int i = 0; i < 40; i++)
+                {
+                    ListViewExGroupItem code = new ListViewExGroupItem(new[] { "Code " + i, "" });
+                    list.Items.Add(code);
+                    code.Add(new ListViewExGroupItem(new[] { "Mode", i.ToString() }));
+                }
+                list.EndUpdate();
+                form.Refresh();
+                Assert.Equal(85, list.Items.Count);
+
+                list.EditableColumn = 1;
+                list.StartEdit(84, 1);
+                Assert.Equal(list.Items[84].SubItems[1].Bounds.Width, list.Controls.OfType<TextBox>().Single().Width);
+                list.EndEdit(true);
+            }
+        }
+
+        [Fact]
         public void AfterItemEditHandlerMayRefuseTheNewText()
         {
             using (Form form = new Form())

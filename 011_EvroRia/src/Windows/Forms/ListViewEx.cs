@@ -422,8 +422,16 @@ namespace EvroRia.Windows.Forms {
                     Win32Rectangle* pRect = &r;
                     Message m = Message.Create(Handle, ListViewMessages.LVM_GETSUBITEMRECT, new IntPtr(row), new IntPtr(pRect));
                     base.WndProc(ref m);
-                    // No answer (Mono's list view): the list view's own bounds of the cell.
-                    info = m.Result != IntPtr.Zero || col >= Items[row].SubItems.Count ? r.ToRectangle() : Items[row].SubItems[col].Bounds;
+                    // No answer (Mono's list view): the list view's own bounds of the cell. It has them only for
+                    // the rows it has laid out; rows added between BeginUpdate and EndUpdate get theirs at EndUpdate.
+                    if(m.Result != IntPtr.Zero || col >= Items[row].SubItems.Count) {
+                        info = r.ToRectangle();
+                    } else {
+                        try {
+                            info = Items[row].SubItems[col].Bounds;
+                        } catch(IndexOutOfRangeException) {
+                        }
+                    }
                 }
             }
             return info;
