@@ -120,7 +120,7 @@ namespace SapiLayer1
 
         public InstrumentValueCollection InstrumentValues { get; private set; }
 
-        /// <summary>A marked instrument of a live channel is sampled every CacheTimeout milliseconds.</summary>
+        /// <summary>A marked instrument of a live channel, or one whose updates are followed, is sampled every CacheTimeout milliseconds.</summary>
         public bool Marked
         {
             get { return marked; }
@@ -154,10 +154,10 @@ namespace SapiLayer1
 
         public ParameterCollection Parameters { get; private set; }
 
-        /// <summary>Takes a sample when the instrument is marked and its cache time has run out.</summary>
+        /// <summary>Takes a sample when the instrument is marked or followed and its cache time has run out.</summary>
         internal void Sample(DateTime now)
         {
-            if (!marked || (now - lastSample).TotalMilliseconds < cacheTimeout)
+            if ((!marked && InstrumentUpdateEvent == null) || (now - lastSample).TotalMilliseconds < cacheTimeout)
             {
                 return;
             }

@@ -518,10 +518,9 @@ namespace EvroRia.Tests
         [Fact]
         public void AStartServiceMonitorDataItemPassesWhenTheInstrumentReachesItsGradient()
         {
+            // The procedure follows its instrument and doesn't mark it, as when no panel shows it.
             Qualifier engineSpeed = new Qualifier(QualifierTypes.Instrument, "MCM21T", "DT_AS010_Engine_Speed");
-            Instrument instrument = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T").Instruments[engineSpeed.Name];
-            instrument.Marked = true;
-            Assert.True(TestForms.Pump(() => instrument.InstrumentValues.Current != null));
+            Assert.False(SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T").Instruments[engineSpeed.Name].Marked);
             using (StartServiceMonitorDataItemSharedProcedure procedure = new StartServiceMonitorDataItemSharedProcedure("Speed Check", "SP_SpeedCheck",
                 Call("RT_Set_Engine_Speed", "Speed=1200"), engineSpeed, 5000, Gradient.FromString("(Default),(500,Ok)"), null, false))
             {
@@ -529,8 +528,6 @@ namespace EvroRia.Tests
                 Assert.Equal(Result.Pass, run.Started.Result);
                 Assert.Equal(Result.Pass, Stopped(procedure, run, false).Result);
             }
-
-            instrument.Marked = false;
         }
 
         [Fact]
