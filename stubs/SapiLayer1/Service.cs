@@ -68,7 +68,8 @@ namespace SapiLayer1
         }
 
         /// <summary>
-        /// Runs the service with the request's input values (or the present ones); its completion is raised with the
+        /// Runs the service with the request's input values, or those of the call "Q(...)" (or the present ones); an
+        /// input the call names and the service doesn't have fails the run. Its completion is raised with the
         /// inputs and outputs of this run, though later runs may have changed them meanwhile.
         /// </summary>
         internal Exception ExecuteNow(string call = null, object[] request = null)
@@ -81,6 +82,10 @@ namespace SapiLayer1
                 Channel.Operate(CommunicationsState.ExecuteService, () =>
                 {
                     SetInputs(request);
+                    if (call != null && call.Contains("("))
+                    {
+                        InputValues.ParseValues(call);
+                    }
 
                     request = InputValues.Select(i => i.Value).ToArray();
                     foreach (ServiceInputValue input in InputValues)
@@ -243,7 +248,7 @@ namespace SapiLayer1
 
         /// <summary>
         /// Executes calls such as "Q(1,2)" or "Q(Input=1)"; several calls are separated by ';' and run in order.
-        /// A call naming no service of the channel throws CaesarException.
+        /// A call naming no service of the channel throws CaesarException; one naming an input its service doesn't have fails its completion.
         /// </summary>
         public void Execute(string serviceCallDeclaration, bool synchronous)
         {
@@ -263,11 +268,6 @@ namespace SapiLayer1
             {
                 foreach (KeyValuePair<Service, string> call in calls)
                 {
-                    if (call.Value.Contains("("))
-                    {
-                        call.Key.InputValues.ParseValues(call.Value);
-                    }
-
                     Exception error = call.Key.ExecuteNow(call.Value);
                     if (error != null)
                     {

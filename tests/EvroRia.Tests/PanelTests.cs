@@ -317,9 +317,18 @@ namespace EvroRia.Tests
                 Service cutout = channel.Services["RT_Cylinder_Cutout"];
                 bool done = false;
                 cutout.ServiceCompleteEvent += (sender, e) => done = true;
-                Run(Control<RunServiceButton>(routines, "runCutout"));
+                RunServiceButton button = Control<RunServiceButton>(routines, "runCutout");
+                Run(button);
                 Assert.True(TestForms.Pump(() => done));
                 Assert.Equal(3, Convert.ToInt32(cutout.OutputValues[0].Value));
+
+                // A call naming an input the service doesn't have fails, and the button shows it.
+                button.ServiceCall = new ServiceCall("MCM21T", "RT_Cylinder_Cutout", new[] { "Cylindre=2" });
+                Exception failure = null;
+                button.ServiceComplete += (sender, e) => failure = e.Exception;
+                Run(button);
+                Assert.True(TestForms.Pump(() => failure != null));
+                Assert.Equal(EvroRia.Extensions.SharedProcedures.Result.Fail, button.Result);
                 Leave();
             }
         }
