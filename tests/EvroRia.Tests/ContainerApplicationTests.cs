@@ -67,7 +67,8 @@ namespace EvroRia.Tests
     /// The program's data that the tests read where the program reads it, put there once before the first test (the
     /// program reads it once: the providers when the troubleshooting view first needs them, the link map on its first
     /// use) and removed when the run ends: Data/Troubleshooting as the troubleshooting data of the tests' language,
-    /// Data/Online Help/linkmap.xml as the help's link map (under its encrypted name; the file itself is plain).
+    /// 013's linkmap.xml (copied as Data/Online Help/linkmap.xml) as the help's link map (under its encrypted name; the
+    /// file itself is plain).
     /// </summary>
     internal static class InstalledData
     {
