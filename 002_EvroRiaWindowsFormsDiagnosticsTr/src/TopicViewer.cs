@@ -183,10 +183,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard
                     string[] splitTarget = args.Target.Split(':');
                     string targetName = splitTarget[splitTarget.Length - 1];
                     // "doctop" or the current topic's own identifier scrolls to the top of the
-                    // page.
+                    // page, where there is a document (Mono's browser has none).
                     if ((targetName == "doctop") || ((this.Topic != null) && (targetName == this.Topic.Identifier)))
                     {
-                        this.Document.Body.FirstChild.ScrollIntoView(true);
+                        if (this.Document != null)
+                        {
+                            this.Document.Body.FirstChild.ScrollIntoView(true);
+                        }
                     }
                     else
                     {

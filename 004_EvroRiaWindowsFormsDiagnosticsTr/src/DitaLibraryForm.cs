@@ -157,6 +157,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita {
         }
 
         private void OnViewerPageChanged(object sender, EventArgs e) {
+            // Closing under Mono, the form's handle is gone before the viewer's, whose going navigates to blank:
+            // a closed form has nothing to update.
+            if (!IsHandleCreated) {
+                return;
+            }
+
             // Posts the update to run on the UI thread after this handler returns.
             BeginInvoke(new Action(() => {
                 var page = topicViewer.CurrentPage;

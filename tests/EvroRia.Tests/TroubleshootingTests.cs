@@ -214,6 +214,26 @@ namespace EvroRia.Tests
                     TreeNode book = TestForms.Find<TreeView>(library).Nodes.Cast<TreeNode>().Single();
                     Assert.Equal("dt12-book - DT12 Transmission", book.Text);
                     Assert.Equal(new[] { "Harsh shifting", "About the transmission" }, book.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                    // The user picks a topic in the contents, which shows it, and closes the library.
+                    HtmlViewer topic = TestForms.Find<HtmlViewer>(library);
+                    library.GetType().GetMethod("OnTreeViewBeforeSelect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(library, new object[] { book.TreeView, new TreeViewCancelEventArgs(book.Nodes[1], false, TreeViewAction.ByMouse) });
+                    Assert.True(TestForms.Pump(() => topic.CurrentPage != null));
+                    Exception failure = null;
+                    System.Threading.ThreadExceptionEventHandler crash = (sender, e) => failure = e.Exception;
+                    Application.ThreadException += crash;
+                    try
+                    {
+                        library.Close();
+                        Application.DoEvents();
+                    }
+                    finally
+                    {
+                        Application.ThreadException -= crash;
+                    }
+
+                    Assert.Null(failure);
+                    Assert.True(library.IsDisposed);
                 }
                 finally
                 {
@@ -242,6 +262,10 @@ namespace EvroRia.Tests
                     chapter.Expand();
                     Assert.Equal(new[] { "Coolant Temperature Circuit High", "Oil Pressure Too Low" }, chapter.Nodes.Cast<TreeNode>().Select(n => n.Text));
                     // The guide's front page links to a topic (a link the user follows).
+                    topics.NavigateTo(topics.CurrentPage, "uri:fc_100_1");
+                    Assert.Contains("Check the oil level.", topics.ToHtml());
+                    // Links to the top of the page and to the topic shown stay on it.
+                    topics.NavigateTo(topics.CurrentPage, "uri:doctop");
                     topics.NavigateTo(topics.CurrentPage, "uri:fc_100_1");
                     Assert.Contains("Check the oil level.", topics.ToHtml());
 
