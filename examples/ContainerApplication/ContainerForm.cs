@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using EvroRia.Common;
+using EvroRia.CrashHandling;
 using EvroRia.Interfaces;
 using EvroRia.Net;
 using EvroRia.Reflection;
@@ -42,6 +43,7 @@ namespace EvroRia.ContainerApplication
             PrintHelper.Initialize();
             PrintHelper.SetParent(this);
             AddServerMenu();
+            AddHelpMenu();
 
             foreach (PanelAttribute panel in typeof(PanelAttribute).Assembly.GetCustomAttributes(typeof(PanelAttribute), false))
             {
@@ -97,6 +99,22 @@ namespace EvroRia.ContainerApplication
             };
             ServerClient.GlobalInstance.Complete += complete;
             Disposed += (sender, e) => ServerClient.GlobalInstance.Complete -= complete;
+        }
+
+        /// <summary>
+        /// The host's Help menu: About shows the component information groups, whose commands (the panels' exports and
+        /// validation among them) are its buttons, as the File Converter's About does.
+        /// </summary>
+        private void AddHelpMenu()
+        {
+            ToolStripMenuItem about = new ToolStripMenuItem("&About...", null, (sender, e) =>
+            {
+                using (AboutDialog dialog = new AboutDialog(ComponentInformationGroups.GlobalInstance))
+                {
+                    dialog.ShowDialog(this);
+                }
+            });
+            menu.Items.Add(new ToolStripMenuItem("&Help", null, about));
         }
 
         /// <summary>Asks the server about the units connected and uploads the settings saved for it.</summary>

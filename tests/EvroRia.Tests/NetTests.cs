@@ -106,49 +106,6 @@ namespace EvroRia.Tests
             }
         }
 
-        /// <summary>A branding whose tool may reprogram units, so that it asks the server about the units connected.</summary>
-        private sealed class ReprogrammingBranding : Product.BrandingBase
-        {
-            private readonly Product.BrandingBase branding;
-
-            public ReprogrammingBranding(Product.BrandingBase branding)
-            {
-                this.branding = branding;
-            }
-
-            public override string ProductName
-            {
-                get { return branding.ProductName; }
-            }
-
-            public override bool CanReprogramDepotUnits
-            {
-                get { return true; }
-            }
-
-            public override bool CanReprogramEdexUnits
-            {
-                get { return true; }
-            }
-        }
-
-        /// <summary>Hands ApplicationInformation the reprogramming branding until disposed.</summary>
-        private sealed class Reprogramming : IDisposable
-        {
-            private static readonly System.Reflection.FieldInfo Branding = typeof(ApplicationInformation).GetField("branding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            private readonly object previous = Branding.GetValue(null);
-
-            public Reprogramming()
-            {
-                Branding.SetValue(null, new ReprogrammingBranding((Product.BrandingBase)previous));
-            }
-
-            public void Dispose()
-            {
-                Branding.SetValue(null, previous);
-            }
-        }
-
         /// <summary>Answers each dialog of type T that opens while it runs with answer (true: done with it).</summary>
         private static System.Windows.Forms.Timer Answer<T>(Func<T, bool> answer) where T : Form
         {
@@ -270,7 +227,6 @@ namespace EvroRia.Tests
             var messages = new List<string>();
             ClientConnectionCompleteEventArgs result;
             using (ContainerHost host = new ContainerHost())
-            using (new Reprogramming())
             using (Answer<PasswordDialog>(dialog => LogOn(dialog, Password)))
             using (AnswerMessageBoxes(messages))
             {
@@ -361,15 +317,27 @@ namespace EvroRia.Tests
         public void ADepotConnectionUploadsAndUnpacksTheUnitPackage()
         {
             Channel engine;
-            Collection<UnitInformation> uploads = Record(out engine);
-            var progress = new Progress();
+            Record(out engine);
+            var messages = new List<string>();
             ClientConnectionCompleteEventArgs result;
-            using (new Reprogramming())
+            using (ContainerHost host = new ContainerHost())
+            using (AnswerMessageBoxes(messages))
             {
-                result = Run(Depot, Request(engine), uploads, progress);
+                // The setting picks the depot, as the host's branding allows; the server client reads it as it is made.
+                NetworkSettings.GlobalInstance.UseDLBroker = false;
+                ServerClient.ResetGlobalInstance();
+                try
+                {
+                    result = Run(Depot, () => { ServerMenu(host, "&Connect to Server").PerformClick(); return true; });
+                }
+                finally
+                {
+                    NetworkSettings.GlobalInstance.UseDLBroker = true;
+                    ServerClient.ResetGlobalInstance();
+                }
             }
 
-            Assert.True(result.Success, progress.Message);
+            Assert.True(result.Success, string.Join(", ", messages));
             Assert.Contains("TCM01T_R03.cff", ServerDataManager.GlobalInstance.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
             Assert.Equal(3, ServerDataManager.GlobalInstance.CompatibilityTable.Version);
             AssertUnit(engine);

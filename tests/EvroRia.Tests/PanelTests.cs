@@ -452,8 +452,20 @@ namespace EvroRia.Tests
             using (InstalledPanels.InHost(host))
             {
                 ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine");
-                Assert.Equal(new[] { "Export Panel Information...", "Export Panel Qualifier Usage...", "Validate Panel Qualifier Usage...", "Export Panel Decision Logic..." },
-                    ComponentInformationGroups.GlobalInstance.GetGroupInformation("InstrumentPanels").Command.Select(c => c.DisplayName));
+                string[] commands = { "Export Panel Information...", "Export Panel Qualifier Usage...", "Validate Panel Qualifier Usage...", "Export Panel Decision Logic..." };
+                Assert.Equal(commands, ComponentInformationGroups.GlobalInstance.GetGroupInformation("InstrumentPanels").Command.Select(c => c.DisplayName));
+                // The user finds them, each enabled, as buttons of the host's Help > About.
+                string[] enabled = null;
+                using (TestForms.Answering("About " + ApplicationInformation.ProductName, about =>
+                {
+                    enabled = TestForms.Find<FlowLayoutPanel>(about).Controls.OfType<Button>().Where(b => b.Enabled).Select(b => b.Text).ToArray();
+                    about.Close();
+                }))
+                {
+                    host.Form.Menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "&Help").DropDownItems[0].PerformClick();
+                }
+
+                Assert.Subset(new HashSet<string>(enabled), new HashSet<string>(commands));
 
                 RunCommand("ExportPanelInformationCommand", Path.Combine(output, "PanelInfo.txt"));
                 string information = File.ReadAllText(Path.Combine(output, "PanelInfo.txt"));

@@ -4,7 +4,9 @@ using EvroRia.Reflection;
 namespace EvroRia.Product
 {
     /// <summary>
-    /// Branding of the example container host: it shows every view, at the File Converter's access level.
+    /// Branding of the example container host: it shows every view, at the File Converter's access level; the Connection/Network
+    /// setting picks the broker or the depot, the server's unit packages may reprogram depot and Edex units, and the panels'
+    /// decision logic may be exported.
     /// </summary>
     public sealed class Branding : BrandingBase
     {
@@ -14,6 +16,17 @@ namespace EvroRia.Product
         }
 
         public override int ProductAccessLevel { get { return 3; } }
+
+        public override ServerConnectionDesignationOption ServerConnectionDesignation
+        {
+            get { return ServerConnectionDesignationOption.DLBrokerAndDepot; }
+        }
+
+        public override bool CanReprogramDepotUnits { get { return true; } }
+
+        public override bool CanReprogramEdexUnits { get { return true; } }
+
+        public override bool CanExportPanelLogic { get { return true; } }
 
         public override bool IsViewVisible(PanelIdentifier panelIdentifier)
         {
