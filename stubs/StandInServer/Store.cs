@@ -222,7 +222,7 @@ namespace StandInServer
                     {
                         string name = string.Format(CultureInfo.InvariantCulture, "{0}_{1}.xml", device, vehicle.Length > 6 ? vehicle.Substring(vehicle.Length - 6) : vehicle);
                         edexFiles.Add(new XElement("edexfile", new XAttribute("device", device), new XAttribute("filename", name), new XAttribute("responseCode", "0"), new XAttribute("type", "Latest")));
-                        files[name] = File.ReadAllBytes(held);
+                        files[name] = WithExpiry(held);
                     }
                 }
 
@@ -231,6 +231,14 @@ namespace StandInServer
             }
 
             return Encoding.UTF8.GetBytes(new XDocument(new XElement("file", new XAttribute("type", "edexresponse"), answer, responses)).ToString());
+        }
+
+        /// <summary>A held Edex file as the server hands it back: its unit's settings expire thirty days after the answer.</summary>
+        private static byte[] WithExpiry(string held)
+        {
+            XDocument edex = XDocument.Load(held);
+            edex.Root.Element("ecu").SetAttributeValue("expirydate", DateTime.Now.AddDays(30).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
+            return Encoding.UTF8.GetBytes(edex.ToString());
         }
 
         /// <summary>The licence for the tool, with the error that refuses it, coded as the program reads licensee.xml.</summary>

@@ -223,6 +223,9 @@ namespace EvroRia.Tests
         {
             Channel engine;
             Record(out engine);
+            // Saved for the server as the program does: the engine's Edex file too, which the server hands back.
+            ServerDataManager.GlobalInstance.AutoSaveSettings(engine, ServerDataManager.AutoSaveDestination.ToServer, "TEST");
+            filesMade.Add(Security.Cryptography.FileEncryptionProvider.EncryptFileName(Path.Combine(Directories.DrumrollUploadData, Utility.GetSettingsFileName(engine, "EDEXUPDATE", FileNameInformation.SettingsFileFormat.EdexFile))));
             SOASecurity.LoginCredentials.BinarySecurityTokenValue = string.Empty;
             var messages = new List<string>();
             ClientConnectionCompleteEventArgs result;
@@ -239,7 +242,9 @@ namespace EvroRia.Tests
             Assert.Equal(3, data.CompatibilityTable.Version);
             Assert.Equal("2026-11-02T08:00:00", data.EdexCompatibilityTable.Version);
             Assert.Contains(data.EdexIncompatibilityTable.FlashwareItems, item => item.PartNumber.Number == "A0054481640");
-            AssertUnit(engine);
+            AssertUnit(engine, "R08.01");
+            EdexFileInformation edex = data.GetUnitInformationByVehicleIdentity(SapiManager.GetVehicleIdentificationNumber(engine)).GetInformationForDevice("MCM21T").EdexFiles.Single();
+            Assert.Equal(new Part(SapiManager.GetHardwarePartNumber(engine)).ToSolvefenStyleString(), edex.ConfigurationInformation.HardwarePartNumber.Number);
 
             // Kept in the download folder, the server data read back (and validate against their schemas) at the next start.
             var loadErrors = new List<string>();
@@ -302,15 +307,18 @@ namespace EvroRia.Tests
             Assert.StartsWith("Communications endpoint could not be found.", progress.Message);
         }
 
-        /// <summary>The unit the engine belongs to, as the server answered for it: the settings uploaded and the firmware offered.</summary>
-        private static void AssertUnit(Channel engine)
+        /// <summary>
+        /// The unit the engine belongs to, as the server answered for it: the settings uploaded and the firmware offered
+        /// (by the Edex file where one came).
+        /// </summary>
+        private static void AssertUnit(Channel engine, string firmware)
         {
             ServerDataManager data = ServerDataManager.GlobalInstance;
             UnitInformation unit = data.GetUnitInformationByVehicleIdentity(SapiManager.GetVehicleIdentificationNumber(engine));
             Assert.NotNull(unit);
             Assert.Equal(SapiManager.GetEngineSerialNumber(engine), unit.EngineNumber);
             Assert.Contains(unit.SettingsInformation, settings => settings.Device == "MCM21T");
-            Assert.True(unit.GetInformationForDevice("MCM21T").FirmwareOptionAvailable(data.GetFirmwareInformationForVersion("R09.00")));
+            Assert.True(unit.GetInformationForDevice("MCM21T").FirmwareOptionAvailable(data.GetFirmwareInformationForVersion(firmware)));
         }
 
         [Fact]
@@ -340,7 +348,7 @@ namespace EvroRia.Tests
             Assert.True(result.Success, string.Join(", ", messages));
             Assert.Contains("TCM01T_R03.cff", ServerDataManager.GlobalInstance.FirmwareInformation.Cast<FirmwareInformation>().Select(f => f.FileName));
             Assert.Equal(3, ServerDataManager.GlobalInstance.CompatibilityTable.Version);
-            AssertUnit(engine);
+            AssertUnit(engine, "R09.00");
             // The depot's licence ends as it is granted.
             Assert.False(ServerRegistration.GlobalInstance.Valid);
         }
