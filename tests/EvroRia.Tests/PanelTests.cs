@@ -451,21 +451,38 @@ namespace EvroRia.Tests
             using (ContainerHost host = new ContainerHost())
             using (InstalledPanels.InHost(host))
             {
+                // The buttons enabled in the host's Help > About, where the user finds the commands.
+                Func<string[]> enabledInAbout = () =>
+                {
+                    string[] enabled = null;
+                    using (TestForms.Answering("About " + ApplicationInformation.ProductName, about =>
+                    {
+                        Func<Control, IEnumerable<Button>> buttons = null;
+                        buttons = control => control.Controls.OfType<Button>().Concat(control.Controls.Cast<Control>().SelectMany(buttons));
+                        enabled = buttons(about).Where(b => b.Enabled).Select(b => b.Text).ToArray();
+                        about.Close();
+                    }))
+                    {
+                        host.Form.Menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "&Help").DropDownItems[0].PerformClick();
+                    }
+
+                    return enabled;
+                };
+
+                // A view without panels has none to export.
+                Directory.CreateDirectory(Directories.FaultCodeTabs);
+                using (PanelBase empty = new PanelBase(PanelIdentifier.Faults))
+                {
+                    string[] enabled = enabledInAbout();
+                    Assert.Contains("Export Panel Qualifier Usage...", enabled);
+                    Assert.DoesNotContain("Export Panel Information...", enabled);
+                }
+
                 ShownPanel(host.Open(PanelIdentifier.Instruments), "Engine");
                 string[] commands = { "Export Panel Information...", "Export Panel Qualifier Usage...", "Validate Panel Qualifier Usage...", "Export Panel Decision Logic..." };
                 Assert.Equal(commands, ComponentInformationGroups.GlobalInstance.GetGroupInformation("InstrumentPanels").Command.Select(c => c.DisplayName));
-                // The user finds them, each enabled, as buttons of the host's Help > About.
-                string[] enabled = null;
-                using (TestForms.Answering("About " + ApplicationInformation.ProductName, about =>
-                {
-                    enabled = TestForms.Find<FlowLayoutPanel>(about).Controls.OfType<Button>().Where(b => b.Enabled).Select(b => b.Text).ToArray();
-                    about.Close();
-                }))
-                {
-                    host.Form.Menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "&Help").DropDownItems[0].PerformClick();
-                }
-
-                Assert.Subset(new HashSet<string>(enabled), new HashSet<string>(commands));
+                // Once the view's panels are loaded, each is enabled.
+                Assert.Subset(new HashSet<string>(enabledInAbout()), new HashSet<string>(commands));
 
                 RunCommand("ExportPanelInformationCommand", Path.Combine(output, "PanelInfo.txt"));
                 string information = File.ReadAllText(Path.Combine(output, "PanelInfo.txt"));

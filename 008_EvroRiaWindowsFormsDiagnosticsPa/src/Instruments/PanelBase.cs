@@ -721,6 +721,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
 
             this.LoadAssembly(panelFiles);
+            // The exports that need loaded panels look again at what there is.
+            exportPanelInfoCommand.RaiseCanExecuteChanged();
+            exportPanelLogicCommand.RaiseCanExecuteChanged();
         }
         #endregion
     }
