@@ -37,10 +37,22 @@ namespace EvroRia.Tests
                 // As the program starts: the form, then the extensions (which the views find registered).
                 form = new ContainerForm();
                 InstalledExtensions.Start(StartupProgressForm.UpdateExtensions);
+                // Never disposed, the form and its views are kept from the finalizers that end the run: a view's
+                // Dispose(false) there would still leave the channels, from the finalizer thread.
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => KeepFromFinalizer(form);
             }
 
             form.Show();
             Application.DoEvents();
+        }
+
+        private static void KeepFromFinalizer(Control control)
+        {
+            GC.SuppressFinalize(control);
+            foreach (Control child in control.Controls)
+            {
+                KeepFromFinalizer(child);
+            }
         }
 
         public ContainerForm Form
