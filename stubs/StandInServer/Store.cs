@@ -227,7 +227,7 @@ namespace StandInServer
                 }
 
                 responses.Add(new XElement("response", new XAttribute("responseCode", "0"), unit.Attributes("appid"), new XAttribute("vehicle", vehicle ?? string.Empty),
-                    unit.Attributes("engine"), new XAttribute("timestamp", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)), edexFiles));
+                    unit.Attributes("engine"), new XAttribute("timestamp", EvroRia.Net.Utility.TimeToEdexString(DateTime.Now)), edexFiles));
             }
 
             return Encoding.UTF8.GetBytes(new XDocument(new XElement("file", new XAttribute("type", "edexresponse"), answer, responses)).ToString());
@@ -237,7 +237,7 @@ namespace StandInServer
         private static byte[] WithExpiry(string held)
         {
             XDocument edex = XDocument.Load(held);
-            edex.Root.Element("ecu").SetAttributeValue("expirydate", DateTime.Now.AddDays(30).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
+            edex.Root.Element("ecu").SetAttributeValue("expirydate", EvroRia.Net.Utility.TimeToEdexString(DateTime.Now.AddDays(30)));
             return Encoding.UTF8.GetBytes(edex.ToString());
         }
 

@@ -388,7 +388,7 @@ namespace EvroRia.Tests
             using (Answer<Form>(form =>
             {
                 // The save dialog (Mono draws its own): the file name typed, then Save.
-                List<Control> controls = Controls(form).ToList();
+                List<Control> controls = TestForms.Controls(form).ToList();
                 Control name = controls.OfType<ComboBox>().SingleOrDefault(box => box.Text == "LicenseInfo.txt");
                 if (name == null)
                 {
@@ -431,11 +431,6 @@ namespace EvroRia.Tests
                 Assert.Equal(new[] { "MCM21T R09.00", "TCM01T R03.00" }, list.Groups[1].Items.Cast<ListViewItem>().Where(i => i.Text.Length > 0)
                     .Select(i => i.Text + " " + i.SubItems[3].Text));
             }
-        }
-
-        private static IEnumerable<Control> Controls(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child)));
         }
     }
 }

@@ -457,9 +457,7 @@ namespace EvroRia.Tests
                     string[] enabled = null;
                     using (TestForms.Answering("About " + ApplicationInformation.ProductName, about =>
                     {
-                        Func<Control, IEnumerable<Button>> buttons = null;
-                        buttons = control => control.Controls.OfType<Button>().Concat(control.Controls.Cast<Control>().SelectMany(buttons));
-                        enabled = buttons(about).Where(b => b.Enabled).Select(b => b.Text).ToArray();
+                        enabled = TestForms.Controls(about).OfType<Button>().Where(b => b.Enabled).Select(b => b.Text).ToArray();
                         about.Close();
                     }))
                     {

@@ -31,6 +31,12 @@ namespace EvroRia.Tests
             return parent.Controls.OfType<T>().FirstOrDefault() ?? parent.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
         }
 
+        /// <summary>Every control within parent, at any depth.</summary>
+        public static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child)));
+        }
+
         /// <summary>
         /// Answers, once, the last window that appears with the title, as the user does; disposing the timer stops the
         /// waiting.
