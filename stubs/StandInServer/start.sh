@@ -15,11 +15,19 @@ if [ ! -f "$dir/ca.crt" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=EvroRia stand-in server CA" \
     -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" \
     -keyout "$dir/ca.key" -out "$dir/ca.crt" 2>/dev/null
+fi
+# Mono's TLS (BoringSSL) refuses a key whose private numbers begin with a zero byte in the .pvk (one key in tens):
+# such a server key is made again.
+shorter() {
+  openssl rsa -in "$1" -traditional -outform DER 2>/dev/null | openssl asn1parse -inform DER |
+    awk -F: '/INTEGER/ { n++; if (n >= 4 && length($NF) < (n == 4 ? 512 : 256)) short = 1 } END { exit !short }'
+}
+while [ ! -f "$dir/server.crt" ] || shorter "$dir/server.key"; do
   openssl req -newkey rsa:2048 -nodes -subj "/CN=localhost" -keyout "$dir/server.key" -out "$dir/server.csr" 2>/dev/null
   printf 'subjectAltName=DNS:localhost\nextendedKeyUsage=serverAuth\nbasicConstraints=CA:FALSE\n' > "$dir/server.ext"
   openssl x509 -req -in "$dir/server.csr" -CA "$dir/ca.crt" -CAkey "$dir/ca.key" -CAcreateserial -days 3650 \
     -extfile "$dir/server.ext" -out "$dir/server.crt" 2>/dev/null
-fi
+done
 if [ ! -f /usr/local/share/ca-certificates/evroria-standin-ca.crt ] || ! cmp -s "$dir/ca.crt" /usr/local/share/ca-certificates/evroria-standin-ca.crt; then
   cp "$dir/ca.crt" /usr/local/share/ca-certificates/evroria-standin-ca.crt
   update-ca-certificates >/dev/null 2>&1 || true
