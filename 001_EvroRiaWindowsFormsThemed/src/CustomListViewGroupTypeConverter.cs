@@ -12,6 +12,15 @@ namespace EvroRia.Windows.Forms.Themed
     /// </summary>
     public class CustomListViewGroupTypeConverter : ExpandableObjectConverter
     {
+        public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+        {
+            if (destinationType == typeof(InstanceDescriptor))
+            {
+                return true;
+            }
+
+            return base.CanConvertTo(context, destinationType);
+        }
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
             if (destinationType == null)
@@ -25,45 +34,36 @@ namespace EvroRia.Windows.Forms.Themed
                 ConstructorInfo constructor;
                 if (clvg.Items.Count > 0)
                 {
-                    // One entry per item, holding that item's first sub-item text, or null when
-                    // the item has no sub-items. For example, items with sub-items "A" and none
-                    // give { "A", null }.
-                    string[] itemTexts = new string[clvg.Items.Count];
-                    for (int i = 0; i < itemTexts.Length; i++)
+                    // The group's items, in order, passed to the constructor taking the children.
+                    CustomListViewItem[] children = new CustomListViewItem[clvg.Items.Count];
+                    for (int i = 0; i < children.Length; i++)
                     {
-                        if (clvg.Items[i].SubItems.Count == 0)
-                        {
-                            itemTexts[i] = null;
-                        }
-                        else
-                        {
-                            itemTexts[i] = clvg.Items[i].SubItems[0].Text;
-                        }
+                        children[i] = clvg.Items[i];
                     }
 
-                    // A group without sub-items uses the constructor taking only the text array.
+                    // A group without sub-items uses the constructor taking only the children.
                     // Otherwise the group's first sub-item text is passed ahead of it.
                     if (clvg.SubItems.Count == 0)
                     {
-                        constructor = typeof(CustomListViewItem).GetConstructor(new Type[] { typeof(string[]) });
+                        constructor = typeof(CustomListViewGroup).GetConstructor(new Type[] { typeof(CustomListViewItem[]) });
                         if (constructor != null)
                         {
-                            return new InstanceDescriptor(constructor, new object[] { itemTexts }, false);
+                            return new InstanceDescriptor(constructor, new object[] { children }, false);
                         }
                     }
                     else
                     {
-                        constructor = typeof(CustomListViewItem).GetConstructor(new Type[] { typeof(string), typeof(string[]) });
+                        constructor = typeof(CustomListViewGroup).GetConstructor(new Type[] { typeof(string), typeof(CustomListViewItem[]) });
                         if (constructor != null)
                         {
-                            return new InstanceDescriptor(constructor, new object[] { clvg.SubItems[0].Text, itemTexts }, false);
+                            return new InstanceDescriptor(constructor, new object[] { clvg.SubItems[0].Text, children }, false);
                         }
                     }
                 }
                 else
                 {
                     // With no items, the parameterless constructor is used.
-                    constructor = typeof(CustomListViewItem).GetConstructor(new Type[0]);
+                    constructor = typeof(CustomListViewGroup).GetConstructor(new Type[0]);
                     if (constructor != null)
                     {
                         return new InstanceDescriptor(constructor, new object[0], false);
