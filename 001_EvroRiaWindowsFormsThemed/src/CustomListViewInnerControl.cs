@@ -200,7 +200,7 @@ namespace EvroRia.Windows.Forms.Themed
                 // Every CSV field is wrapped in double quotes. The header row is followed by one
                 // line per flattened row, with groups included as rows, and the output ends with
                 // one extra blank line.
-                string s = String.Format(CultureInfo.InvariantCulture, "\"{0}\"", header.Text);
+                string s = String.Format(CultureInfo.InvariantCulture, "\"{0}\"", (header.Text ?? String.Empty).Replace("\"", "\"\""));
                 cd.Csv.Append(s);
                 cd.Text.Append(header.Text);
                 if (c == columns.Count - 1)
@@ -232,7 +232,7 @@ namespace EvroRia.Windows.Forms.Themed
 
                     string result = subItem.Text != null ? subItem.Text.ToString() : String.Empty;
                     cd.Text.Append(result);
-                    result = String.Format(CultureInfo.InvariantCulture, "\"{0}\"", result);
+                    result = String.Format(CultureInfo.InvariantCulture, "\"{0}\"", result.Replace("\"", "\"\""));
                     // Line breaks inside a cell become a bare LF in the CSV. The tab-separated
                     // text keeps the text unchanged.
                     result = result.Replace("\r\n", "\n");
@@ -303,12 +303,11 @@ namespace EvroRia.Windows.Forms.Themed
 
         private void UpdateTheme()
         {
-            CalculateScrollbarRequirement();
-
             sizeOrScrollChanged = true;
             // Two pixels of padding are added to the font height. For example, a 13 px font gives
             // 15 px lines.
             lineHeight = ActiveTheme.Font.Height + 2;
+            CalculateScrollbarRequirement();
             this.Invalidate();
         }
 
@@ -620,7 +619,7 @@ namespace EvroRia.Windows.Forms.Themed
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (selectedItem != null)
+            if (selectedItem != null && rows.Count > 0)
             {
                 int currentItemRow = rows.IndexOf(selectedItem);
                 if (e.KeyCode == Keys.Next)
