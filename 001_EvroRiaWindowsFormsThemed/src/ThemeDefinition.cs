@@ -578,12 +578,16 @@ namespace EvroRia.Windows.Forms.Themed
         /// </summary>
         public ThemeDefinition(ThemeDefinition original)
         {
+            activeFaultBottomColor = original.activeFaultBottomColor;
+            activeFaultTopColor = original.activeFaultTopColor;
             axisColor = original.axisColor;
             axisMinorPenWidth = original.axisMinorPenWidth;
             axisMajorPenWidth = original.axisMajorPenWidth;
             axisTextColor = original.axisTextColor;
             backgroundColor = original.backgroundColor;
             centerColor = original.centerColor;
+            coolBackColor = original.coolBackColor;
+            coolColor = original.coolColor;
             controlBorderColor = original.controlBorderColor;
             faultBackColor = original.faultBackColor;
             faultColor = original.faultColor;
@@ -594,8 +598,11 @@ namespace EvroRia.Windows.Forms.Themed
             gridColor = original.gridColor;
             gridMajorPenWidth = original.gridMajorPenWidth;
             gridMinorPenWidth = original.gridMinorPenWidth;
+            inactiveFaultBottomColor = original.inactiveFaultBottomColor;
+            inactiveFaultTopColor = original.inactiveFaultTopColor;
             labelBackgroundColor = original.labelBackgroundColor;
             limitsColor = original.limitsColor;
+            listSelectionColor = original.listSelectionColor;
             markerActiveColor = original.markerActiveColor;
             markerInactiveColor = original.markerInactiveColor;
             markerPenWidth = original.markerPenWidth;
@@ -604,10 +611,13 @@ namespace EvroRia.Windows.Forms.Themed
             needlePenWidth = original.needlePenWidth;
             okBackColor = original.okBackColor;
             okColor = original.okColor;
+            permanentFaultDisplayColor = original.permanentFaultDisplayColor;
             primaryTextColor = original.primaryTextColor;
             selectedTraceBackgroundOpaqueness = original.selectedTraceBackgroundOpaqueness;
             selectedTracePenWidth = original.selectedTracePenWidth;
             selectionColor = original.selectionColor;
+            severeWarningBackColor = original.severeWarningBackColor;
+            severeWarningColor = original.severeWarningColor;
             tracePenWidth = original.tracePenWidth;
             warningBackColor = original.warningBackColor;
             warningColor = original.warningColor;
