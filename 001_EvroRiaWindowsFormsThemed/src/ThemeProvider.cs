@@ -82,6 +82,8 @@ namespace EvroRia.Windows.Forms.Themed
                 if (this.activeTheme == null)
                 {
                     this.activeTheme = this.themeDefinitionCollection[0];
+                    this.activeTheme.ThemeChanged += this.OnThemeChanged;
+                    this.activeTheme.BlinkEvent += this.OnBlink;
                 }
 
                 return this.activeTheme;
