@@ -137,6 +137,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard
             {
                 // When the directory is absent, the document maps stay empty.
                 StatusLog.Add( new StatusMessage( "Troubleshooting guide directory not found.", StatusMessageType.Warning, this ) );
+                supportedEquipment = new List<EquipmentType>().AsReadOnly();
             }
         }
 
