@@ -202,7 +202,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard
                         }
                         else
                         {
-                            ITopic target = this.Topic.Document.GetTopicFromId(args.Target.Substring(4));
+                            ITopic target = (this.Topic != null) ? this.Topic.Document.GetTopicFromId(args.Target.Substring(4)) : null;
                             if (target != null)
                             {
                                 TopicNavigatingEventArgs eventArgs = new TopicNavigatingEventArgs(target);
