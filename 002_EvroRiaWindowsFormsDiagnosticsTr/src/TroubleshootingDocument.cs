@@ -56,7 +56,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Standard
         /// <summary>
         /// Matches background-image style declarations so that their graphic paths can be resolved.
         /// </summary>
-        private static readonly Regex backgroundImageStyle = new Regex(@"(background-image:\s*url\()(?<graphicfile>.+)(\))",
+        private static readonly Regex backgroundImageStyle = new Regex(@"(background-image:\s*url\()(?<graphicfile>.+?)(\))",
                                                                        RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled |
                                                                        RegexOptions.CultureInvariant);
         #endregion
