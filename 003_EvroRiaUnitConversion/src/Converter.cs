@@ -268,8 +268,8 @@ namespace EvroRia.UnitConversion
 							double fracPart = (doubleValue % 1.0);
 							// The fraction keeps the sign of the value (-2.5 % 1.0 is -0.5), hence
 							// the Math.Abs below. Worked example: 2.5 gives fraction 0.5, then
-							// 500000000, then Log10 of about 8.7, rounded up to 9 places.
-							// 3.000000001 gives 1, then Log10 0, so 0 places.
+							// 500000000, then Log10 of about 8.7, rounded down to 8, so 9 - 8 = 1 place.
+							// 3.000000001 gives 1, then Log10 0, so 9 places.
 							double multFracPart = Math.Truncate(1e9 * fracPart);
 
 							//if the result == 0.0, there's nothing after the decimal place
@@ -279,9 +279,9 @@ namespace EvroRia.UnitConversion
 							}
 							else
 							{
-								//take the log10 of the remaining number
-								//and round it up
-								precision = (int)Math.Ceiling(Math.Log10(Math.Abs(multFracPart)));
+								//take the log10 of the remaining number,
+								//round it down and subtract it from 9
+								precision = 9 - (int)Math.Floor(Math.Log10(Math.Abs(multFracPart)));
 
 								//The Log10 calculation results in an arbitrary number up to 9 decimal places                            
 								if (precision > 9)
