@@ -80,8 +80,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
         {
             get 
             {
-                // Always true, including for a page built from an empty document.
-                return true;
+                // True only when the document has exactly one body, which ToHtml requires.
+                return this.htmlDocument.Descendants(XName.Get("body",
+                    "http://www.w3.org/1999/xhtml")).Count() == 1;
             }
         }
 
@@ -130,10 +131,16 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
         {
             get 
             {
-                // Takes the first style element typed text/css. When no such element exists, First
-                // throws InvalidOperationException.
-                using (XmlReader xml = this.htmlDocument.Descendants(XName.Get("style", 
-                    "http://www.w3.org/1999/xhtml")).Where(x => x.Attribute("type").Value == "text/css").First().CreateReader())
+                // Takes the first style element typed text/css. When no such element exists, an
+                // empty string is returned.
+                XElement style = this.htmlDocument.Descendants(XName.Get("style", 
+                    "http://www.w3.org/1999/xhtml")).FirstOrDefault(x => (string)x.Attribute("type") == "text/css");
+                if (style == null)
+                {
+                    return string.Empty;
+                }
+
+                using (XmlReader xml = style.CreateReader())
                 {
                     xml.MoveToContent();
                     return xml.ReadInnerXml();
