@@ -32,6 +32,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita {
             // Unregister so the next GetView builds a fresh form instead of returning a closed
             // one.
             viewers.Remove(library.Identifier);
+            PrintHelper.BusyChanged -= OnPrintHelperBusyChanged;
             base.OnFormClosed(e);
         }
 
