@@ -48,7 +48,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
 		/// </summary>
 		private WeakReferenceCacheDictionary<string, XDocument> ditaCaches = new WeakReferenceCacheDictionary<string, XDocument>();
 
-		private readonly IEnumerable<EquipmentType> supportedEquipment;
+		private readonly IEnumerable<EquipmentType> supportedEquipment = Enumerable.Empty<EquipmentType>();
 
 		#endregion
 
@@ -130,7 +130,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
 
 				// Widened to every equipment of every family any document names. A document for
 				// one engine makes its whole family supported. When the directory is missing this
-				// field is never assigned and stays null.
+				// field keeps its empty initial value.
 				this.supportedEquipment
 					= families.Distinct()
 						.SelectMany(family => ElectronicsFamily.GetEquipment(family))
