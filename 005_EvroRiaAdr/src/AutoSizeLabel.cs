@@ -50,6 +50,7 @@ namespace EvroRia.Adr
         /// <param name="e"></param>
         protected override void OnSizeChanged(EventArgs e)
         {
+            base.OnSizeChanged(e);
             // Only a width change remeasures. Setting Height inside SetHeight raises this again
             // with the same width, so it does not loop.
             if (Width != currentWidth)
@@ -65,6 +66,7 @@ namespace EvroRia.Adr
         /// <param name="e"></param>
         protected override void OnParentChanged(EventArgs e)
         {
+             base.OnParentChanged(e);
              SetHeight();
         }
 
@@ -74,6 +76,7 @@ namespace EvroRia.Adr
         /// <param name="e"></param>
         protected override void OnTextChanged(EventArgs e)
         {
+            base.OnTextChanged(e);
             SetHeight();
         }
     }
