@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Xml;
 
 using EvroRia.UnitConversion;
@@ -93,7 +94,7 @@ namespace EvroRia.Adr
             {
                 string ecu = item.GetAttribute("ECU");
                 string qualifier = item.GetAttribute("qualifier");
-                instrumentData2 = new InstrumentData(ecu, qualifier);
+                instrumentData2 = new InstrumentData(ecu, qualifier, type);
                 instrumentOrParameter2 = qualifier;
 
                 // We may have .NET Item followed by Constant (new comparison). 
@@ -230,7 +231,7 @@ namespace EvroRia.Adr
             double otherValue = 0.0;
             // A missing or unparsable constant counts as 0. This lets a plain
             // instrument-to-instrument comparison work when there is no Constant.
-            if (!Double.TryParse(constantValue, out otherValue))
+            if (!Double.TryParse(constantValue, NumberStyles.Float, CultureInfo.InvariantCulture, out otherValue))
             {
                 otherValue = 0.0;
             }
@@ -238,12 +239,17 @@ namespace EvroRia.Adr
             if (instrumentData1.Unit != constantUnit)
             {
                 Conversion c = Converter.GlobalInstance.GetConversion(constantUnit);
-                // Subtracting Convert(0.0) removes any fixed offset, so only the scale is applied.
+                // With a second instrument, subtracting Convert(0.0) removes any fixed offset, so only the scale is applied.
                 // Example: with x*1.8+32, a constant of 10 becomes 50-32 = 18.
-                otherValue = (c != null) ? (c.Convert(otherValue) - c.Convert(0.0)) : otherValue;
+                otherValue = (c != null) ? (c.Convert(otherValue) - ((instrumentData2 != null) ? c.Convert(0.0) : 0.0)) : otherValue;
                 // The converted constant is rounded to the first instrument's precision before it
                 // is compared.
-                otherValue = System.Math.Round(otherValue, instrumentData1.Precision);
+                otherValue = (instrumentData1.Precision < 0) ? otherValue : System.Math.Round(otherValue, instrumentData1.Precision);
+            }
+
+            if (!instrumentData1.CurrentValueValid || ((instrumentData2 != null) && !instrumentData2.CurrentValueValid))
+            {
+                return result;
             }
 
             TypeConverter converter = TypeDescriptor.GetConverter(instrumentData1.ValueAsDouble);
