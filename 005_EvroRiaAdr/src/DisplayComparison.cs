@@ -51,10 +51,12 @@ namespace EvroRia.Adr
             // The text always begins with the ConditionStart resource, even when no comparison
             // ends up listed.
             StringBuilder stringBuilder = new StringBuilder(Resources.DisplayComparison_ConditionStart);
+            int startLength = stringBuilder.Length;
 
             for (int i = 0; i < comparisons.Count; i++)
             {
                 Comparison comparison = comparisons[i];
+                int lengthBefore = stringBuilder.Length;
 
                 switch (result)
                 {
@@ -82,9 +84,9 @@ namespace EvroRia.Adr
                         throw new InvalidOperationException("Unknown enumeration");
                 }
 
-                if (i != 0)
+                if (stringBuilder.Length != lengthBefore && lengthBefore != startLength)
                 {
-                    stringBuilder.Append(Resources.DisplayComparison_ConditionSeparator);
+                    stringBuilder.Insert(lengthBefore, Resources.DisplayComparison_ConditionSeparator);
                 }
             }
 
@@ -111,10 +113,10 @@ namespace EvroRia.Adr
             ComparisonType comparisonType = GetComparisonType(comparison.Operator, inverse);
             Double offset;
 
-            // If the constant does not parse under the current culture, TryParse leaves offset at
+            // The constant is written in the invariant culture. If it does not parse, TryParse leaves offset at
             // 0. A second instrument is then shown as a plain instrument comparison, and a
             // constant comparison shows 0.
-            Double.TryParse(comparison.ConstantValue, out offset);
+            Double.TryParse(comparison.ConstantValue, NumberStyles.Float, CultureInfo.InvariantCulture, out offset);
 
             String instrument2Name = String.Empty;
             Double value1 = 0;
