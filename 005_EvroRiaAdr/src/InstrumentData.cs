@@ -407,6 +407,7 @@ namespace EvroRia.Adr
         {
             isChoiceType = (parameter.Choices != null) && parameter.Choices.Count > 0;
             choices = parameter.Choices;
+            precision = parameter.Precision;
             unit = parameter.Units;
             instrumentName = parameter.Name;
 
@@ -447,7 +448,7 @@ namespace EvroRia.Adr
             if (converter.CanConvertTo(typeof(double)))
             {
                 double doubleValue = (double)converter.ConvertTo(value, typeof(double));
-                returnValue = Math.Round(doubleValue, precision);
+                returnValue = (precision < 0) ? doubleValue : Math.Round(doubleValue, precision);
             }
             return returnValue;
         }
