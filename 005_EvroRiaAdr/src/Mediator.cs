@@ -312,7 +312,7 @@ namespace EvroRia.Adr
 
                     displayResult = ShowStageUI();
                 }
-                while (displayResult == DisplayResult.Immediate && CurrentStageIndex >= 0);
+                while (displayResult == DisplayResult.Immediate && CurrentStageIndex > 0);
 
                 // This is reached only when the loop ran out of stages while the last display was
                 // still immediate. Control goes to OnNext so the session does not stop on a stage
