@@ -42,9 +42,9 @@ namespace EvroRia.Adr.MonitorStep
         {
             // With WaitFor of zero or less there is no countdown, and the time condition counts as
             // already met.
+            this.invokeProvider = invokeProvider;
             if (Properties.WaitFor > 0)
             {
-                this.invokeProvider = invokeProvider;
                 timer = new Timer();
                 timer.Interval = 1000;
                 // The synchronizing object makes Elapsed run on the UI thread, so the handlers can
@@ -144,7 +144,7 @@ namespace EvroRia.Adr.MonitorStep
 
             // When the new value is valid, this flag is cleared again below if any instrument is
             // still invalid.
-            isDataRead = true;
+            isDataRead = dataItem.Value != null;
             if (dataItem.Value != null)
             {
                 UpdateValues(dataItems[dataItem], dataItem);
