@@ -90,7 +90,8 @@ namespace EvroRia.Adr.RecordParametersStep
         /// </summary>
         public override void Unsubscribe()
         {
-            readParameters.ReadComplete -= new EventHandler(readParameters_ReadComplete);
+            if (readParameters != null)
+                readParameters.ReadComplete -= new EventHandler(readParameters_ReadComplete);
             base.Unsubscribe();
         }
     }
