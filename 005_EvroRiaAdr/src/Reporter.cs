@@ -153,7 +153,7 @@ namespace EvroRia.Adr
 
             string encryptedUploadReportFileName = FileEncryptionProvider.EncryptFileName(uploadReportName);
             FileManagement.EnsureWritePossible(encryptedUploadReportFileName);
-            FileEncryptionProvider.WriteEncryptedFile(encryptedReport.GetBuffer(), encryptedUploadReportFileName, true);
+            FileEncryptionProvider.WriteEncryptedFile(encryptedReport.ToArray(), encryptedUploadReportFileName, true);
         }
         
         public ReporterNode AddStatement(string statementName)
