@@ -114,6 +114,7 @@ namespace EvroRia.Adr
                 {
                     // Subscribing means a later change in this channel's communication state runs
                     // this check again, not only ignition or connection events.
+                    channel.CommunicationsStateUpdateEvent -= ch_CommunicationsStateUpdateEvent;
                     channel.CommunicationsStateUpdateEvent += ch_CommunicationsStateUpdateEvent;
                     channelConnection[channel.Ecu.Name] = true;
                 }
