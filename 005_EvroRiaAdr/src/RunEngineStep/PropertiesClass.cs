@@ -45,12 +45,15 @@ namespace EvroRia.Adr.RunEngineStep
                 throw new InvalidAdfException("Invalid node: " + node.Name);
             }
 
-            if (!String.Equals(targetSpeed, specialSpeed))
+            if (targetSpeed.Length != 0 && !String.Equals(targetSpeed, specialSpeed))
             {
                 // Invariant culture, so the decimal separator is always '.' whatever the locale.
                 speed = double.Parse(targetSpeed, CultureInfo.InvariantCulture);
             }
-            this.time = double.Parse(time, CultureInfo.InvariantCulture);
+            if (time.Length != 0)
+            {
+                this.time = double.Parse(time, CultureInfo.InvariantCulture);
+            }
         }
 
         public override TimeMode ExecutionMode
