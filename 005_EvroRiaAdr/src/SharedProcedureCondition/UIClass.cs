@@ -84,7 +84,7 @@ namespace EvroRia.Adr.SharedProcedureCondition
         protected override void NextEnabled()
         {
             // Reporting happens first, so an unmapped result throws before the notes change.
-            this.ReporterNode.AddElement("ConditionText", Logic.SharedProcedure.Name);
+            this.ReporterNode.AddElement("ConditionText", (Logic.SharedProcedure != null) ? Logic.SharedProcedure.Name : Properties.Qualifier);
             this.ReporterNode.AddResultElement(Answer);
 
             if (!couldntStartOrNoProcedure)
@@ -95,7 +95,7 @@ namespace EvroRia.Adr.SharedProcedureCondition
                 }
                 else
                 {
-                    text.SetNotes(String.Format(CultureInfo.CurrentCulture, EvroRia.Adr.Properties.Resources.SharedProcedureCondition_Notes_Format_Completed, Logic.SharedProcedure.Name));
+                    text.SetNotes(String.Format(CultureInfo.CurrentCulture, EvroRia.Adr.Properties.Resources.SharedProcedureCondition_Notes_Format_Completed, (Logic.SharedProcedure != null) ? Logic.SharedProcedure.Name : Properties.Qualifier));
                 }
             }
 
