@@ -69,6 +69,11 @@ namespace EvroRia.Adr.SoftwareVersionCondition
             int lowCompare = 0;
             int highCompare = 0;
             bool found = false;
+            if (EcuVersion == null)
+            {
+                return false;
+            }
+
             // Splitting on both '.' and '_' makes "1.2_3" and "1_2.3" compare alike.
             string[] ecuVersion = EcuVersion.Split(new char[] { '.', '_' });
 
