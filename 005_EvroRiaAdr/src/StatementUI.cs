@@ -74,7 +74,7 @@ namespace EvroRia.Adr
                 this.Executive.Reporter.Save();
             }
 
-            Logic.Initialize(this.Properties, this.ParentContainer);
+            this.logic.Initialize(this.Properties, this.ParentContainer);
             PopulateUI();
         }
 
