@@ -203,7 +203,7 @@ namespace EvroRia.Extensions {
 				try {
 					r = cp.CompileAssemblyFromFile(p, versionAttributesPath, loaderScriptPath);
 
-					if (r.Errors.Count > 0) {
+					if (r.Errors.HasErrors) {
 						foreach (CompilerError error in r.Errors) {
 							ReportError(error.ToString(), EvroRia.Common.Status.StatusMessageType.Error, this);
 						}
