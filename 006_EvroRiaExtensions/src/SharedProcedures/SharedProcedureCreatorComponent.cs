@@ -606,7 +606,7 @@ namespace EvroRia.Extensions.SharedProcedures
 
                 // Only a source with at least four request bytes and a first byte of 0x31 is used.
                 // Any other source leaves the other calls unchanged.
-                if (sourceService != null && sourceService.RequestMessage.Data.Count > 3 && sourceService.RequestMessage.Data[0] == 0x31)
+                if (sourceService != null && sourceService.RequestMessage != null && sourceService.RequestMessage.Data.Count > 3 && sourceService.RequestMessage.Data[0] == 0x31)
                 {
                     // Only empty calls are filled, so a call already chosen, including the source,
                     // is never replaced.
