@@ -391,6 +391,7 @@ namespace EvroRia.Extensions.SharedProcedures
                 // list is non-empty. Qualifiers with no available procedure are skipped. Because
                 // Sorted is set, item order, and with it stop-all order, need not follow qualifier
                 // order.
+                DetachProcedures();
                 comboBox.Items.Clear();
 
                 SharedProcedureBase procedure;
@@ -418,6 +419,16 @@ namespace EvroRia.Extensions.SharedProcedures
             }
         }
 
+        private void DetachProcedures()
+        {
+            foreach (SharedProcedureBase procedure in comboBox.Items)
+            {
+                procedure.EnabledChanged -= OnProcedureEnabledChanged;
+                procedure.ProgressReport -= OnProcedureProgressReport;
+                procedure.StatusReport -= OnProcedureStatusReport;
+            }
+        }
+
         /// <summary>
         /// Restore minimum design after resizing.
         /// </summary>
@@ -439,6 +450,7 @@ namespace EvroRia.Extensions.SharedProcedures
             {
                 // stop observing available procedures changes
                 SharedProcedureBase.AvailableProcedures.ListChanged -= new EventHandler(AvailableProcedures_ListChanged);
+                DetachProcedures();
 
                 if (components != null)
                     components.Dispose();
