@@ -279,7 +279,14 @@ namespace EvroRia.Extensions.SharedProcedures
                     // Subscribed before Execute so a completion raised straight away is not
                     // missed.
                     this.serviceChannel.Services.ServiceCompleteEvent += this.OnServiceCompleteEvent;
-                    this.serviceChannel.Services.Execute(this.executingService, false);
+                    try
+                    {
+                        this.serviceChannel.Services.Execute(this.executingService, false);
+                    }
+                    catch (CaesarException e)
+                    {
+                        this.StopService(e);
+                    }
                 }
             }
             else
