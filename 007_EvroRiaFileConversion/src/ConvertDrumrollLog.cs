@@ -207,16 +207,11 @@ namespace EvroRia.FileConversion
             {
                 try
                 {
-                    // Only the time of day is compared, so the date part of value is ignored. A
-                    // time outside the log's range throws ArgumentOutOfRangeException. Only a
+                    // A value outside the log's range is matched by its time of day to the log's
+                    // own dates. A time outside the log's range throws ArgumentOutOfRangeException. Only a
                     // DataException from reading the log is traced, and then the stored value
                     // stays as it was.
-                    if (value.TimeOfDay < this.Log.StartTime.TimeOfDay
-                        || value.TimeOfDay > this.Log.EndTime.TimeOfDay)
-                    {
-                        throw new ArgumentOutOfRangeException("value");
-                    }
-                    endTime = value;
+                    endTime = this.ToLogTime(value);
                 }
                 catch (DataException e)
                 {
@@ -260,12 +255,7 @@ namespace EvroRia.FileConversion
                 {
                     // Same range rule as EndTime. The bounds are checked on their own, so nothing
                     // here requires StartTime to be earlier than EndTime.
-                    if (value.TimeOfDay < this.Log.StartTime.TimeOfDay
-                        || value.TimeOfDay > this.Log.EndTime.TimeOfDay)
-                    {
-                        throw new ArgumentOutOfRangeException("value");
-                    }
-                    startTime = value;
+                    startTime = this.ToLogTime(value);
                 }
                 catch (DataException e)
                 {
@@ -426,6 +416,24 @@ namespace EvroRia.FileConversion
         }
 
         protected abstract void WriteContent(ICollection<ChannelWriter> channelWriters);
+
+        private DateTime ToLogTime(DateTime value)
+        {
+            DateTime time = value;
+            if (time < this.Log.StartTime || time > this.Log.EndTime)
+            {
+                time = this.Log.StartTime.Date + value.TimeOfDay;
+                if (time < this.Log.StartTime)
+                {
+                    time = time.AddDays(1);
+                }
+            }
+            if (time < this.Log.StartTime || time > this.Log.EndTime)
+            {
+                throw new ArgumentOutOfRangeException("value");
+            }
+            return time;
+        }
 
         #endregion
     }
