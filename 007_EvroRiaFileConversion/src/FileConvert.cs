@@ -65,8 +65,8 @@ namespace EvroRia.FileConversion
 
         #region Properties
         /// <summary>
-        /// The setter takes samples per minute, but the getter returns samples per second: setting
-        /// 60 gives 1000 ms and reads back 1; setting 120 gives 500 ms and reads back 2.
+        /// The setter and the getter both use samples per minute: setting
+        /// 60 gives 1000 ms and reads back 60; setting 120 gives 500 ms and reads back 120.
         /// </summary>
         public static Decimal SampleRate 
         {
@@ -77,7 +77,7 @@ namespace EvroRia.FileConversion
                 // to compare samples per second to count, do this calculation:
                 // count = 1 / (seconds per count)
                 // count = 1/ (resolution * 0.001)
-                return Convert.ToDecimal(1.0 / resolution.TotalSeconds);
+                return Convert.ToDecimal(60.0 / resolution.TotalSeconds);
             }
             set
             {
