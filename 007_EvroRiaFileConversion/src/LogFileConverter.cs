@@ -321,6 +321,11 @@ namespace EvroRia.FileConversion
 
         private void RemoveToolStripMenuItemClick(object sender, System.EventArgs e)
         {
+            if (isConverting)
+            {
+                return;
+            }
+
             fileManager.RemoveSelectedFiles();
         }
 
@@ -428,6 +433,18 @@ namespace EvroRia.FileConversion
         {
             this.UpdateUI(false);
             isConverting = false;
+
+            if (e.Error != null)
+            {
+                toolStripStatusLabel.Text = e.Error.Message;
+                MessageBox.Show(e.Error.Message,
+                                this.Text,
+                                MessageBoxButtons.OK,
+                                MessageBoxIcon.Error,
+                                MessageBoxDefaultButton.Button1,
+                                ControlHelpers.GetRightToLeftOptions(this));
+                return;
+            }
 
             if (!this.ContainsFocus)
             {
