@@ -368,8 +368,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         maximum += rangeResolution.resolution;
                     }
                     range = maximum - minimum;
-                    // The cast truncates, so this counts whole resolution steps in the range.
-                    numberOfTicks = (int)(range / rangeResolution.resolution);
+                    // Rounded, so a range that floating-point error leaves just under a whole number of steps
+                    // (0.3 / 0.1 = 2.9999...) still counts every step.
+                    numberOfTicks = (int)Math.Round(range / rangeResolution.resolution);
 
                 }
 
@@ -575,10 +576,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     extraPrecision = 1;
                 }
 
-                // Negative precision means a step of 10 or more, shown with no decimals. Examples:
+                // The extra decimals are added to the power's precision, and the sum is at least 0. Examples:
                 // 0.468 starts at 1 and becomes 0.5 with precision 1; 23 starts at 100 and becomes
-                // 25 with precision 0.
-                rangeResolution.precision = rangeResolution.precision >= 0 ? rangeResolution.precision + extraPrecision : 0; // Extra precision if we have divided by 4 instead of 10
+                // 25 with precision 0; 2.3 starts at 10 and becomes 2.5 with precision 1.
+                rangeResolution.precision = Math.Max(rangeResolution.precision + extraPrecision, 0); // Extra precision if we have divided by 4 instead of 10
             }
 
             return rangeResolution;
@@ -731,20 +732,20 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     if (orientation == BarControl.ControlOrientation.Horizontal)
                     {
                         p = new Point[]{
-                            new Point(tickMarkRect.Left, tickMarkRect.Bottom),
+                            new Point(tickMarkRect.Left, tickMarkRect.Top),
+                            new Point(bulbRect.Left, bulbRect.Top),
                             new Point(bulbRect.Left, bulbRect.Bottom),
-                            new Point(bulbRect.Right, bulbRect.Bottom),
-                            new Point(tickMarkRect.Right, tickMarkRect.Bottom)
+                            new Point(tickMarkRect.Left, tickMarkRect.Bottom)
                         };
                         lgm = LinearGradientMode.ForwardDiagonal;
                     }
                     else
                     {
                         p = new Point[]{
-                            new Point(tickMarkRect.Left, tickMarkRect.Top), 
-                            new Point(bulbRect.Left, bulbRect.Top),
-                            new Point(bulbRect.Left, bulbRect.Bottom), 
-                            new Point(tickMarkRect.Left, tickMarkRect.Bottom)
+                            new Point(tickMarkRect.Left, tickMarkRect.Bottom),
+                            new Point(bulbRect.Left, bulbRect.Bottom),
+                            new Point(bulbRect.Right, bulbRect.Bottom),
+                            new Point(tickMarkRect.Right, tickMarkRect.Bottom)
                         };
                         lgm = LinearGradientMode.BackwardDiagonal;
                     }
