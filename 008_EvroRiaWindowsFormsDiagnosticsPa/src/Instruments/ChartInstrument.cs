@@ -272,6 +272,16 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                ThemeProvider.GlobalInstance.ThemeChanged -= OnThemeChanged;
+                SapiManager.GlobalInstance.ActiveChannelsChanged -= GlobalInstance_ActiveChannelsChanged;
+                if (this.activeChannels != null)
+                {
+                    this.activeChannels.ConnectCompleteEvent -= OnConnectCompleteEvent;
+                    this.activeChannels.DisconnectCompleteEvent -= OnDisconnectCompleteEvent;
+                }
+            }
 
             // Without ShowEvents the events page is off the tab control: its list leaves the channels with it.
             if (disposing && !showEvents)
