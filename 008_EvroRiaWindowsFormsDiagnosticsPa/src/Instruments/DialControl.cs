@@ -239,8 +239,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 value, false));
 
             // The loop has two exits: the angle wraps back to the start angle, or the value
-            // reaches maxRange within 1e-7.
-            if (AreDoubleValuesEqual(value, maxRange))
+            // reaches maxRange within 1e-7 or passes it.
+            if (AreDoubleValuesEqual(value, maxRange) || value > maxRange)
               break;
 
             tickMarkNumber++;
@@ -989,6 +989,15 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
           else
           {
             rectangleRight = start.X > end.X ? start.X : end.X;
+          }
+
+          // A full dial covers the whole unit square, even though its two ends coincide.
+          if (Math.Abs(angleRange) >= 360)
+          {
+            rectangleTop = 0;
+            rectangleBottom = 1;
+            rectangleLeft = 0;
+            rectangleRight = 1;
           }
 
           // Each side is clamped to include 0.5, because the pie and needle always reach the
