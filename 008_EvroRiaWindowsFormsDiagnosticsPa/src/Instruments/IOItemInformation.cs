@@ -285,6 +285,17 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 if (readService != null)
                 {
                     readService.ServiceCompleteEvent -= new ServiceCompleteEventHandler(ReadServiceCompleteEvent);
+                    if (readService.InputValues.Count > 0)
+                    {
+                        for (int index = 0; index < readService.InputValues[0].Choices.Count; index++)
+                        {
+                            Instrument instrument = channel.Instruments[InstrumentQualifier(readService.InputValues[0].Choices[index])];
+                            if (instrument != null)
+                            {
+                                instrument.InstrumentUpdateEvent -= new InstrumentUpdateEventHandler(InstrumentUpdateEvent);
+                            }
+                        }
+                    }
                     readItemCompleteHandlers.Clear();
                     readService = null;
                 }
@@ -317,13 +328,14 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     if (readService.InputValues.Count > 0)
                     {
                         int choiceCount = readService.InputValues[0].Choices.Count;
-                        // The last choice is left out when hasAllChoice is set, so no instrument
+                        int firstIndex = 0;
+                        // The first choice, All, is left out when hasAllChoice is set, so no instrument
                         // is hooked for it.
                         if (hasAllChoice)
                         {
-                            choiceCount--;
+                            firstIndex = 1;
                         }
-                        for (int index = 0; index < choiceCount; index++)
+                        for (int index = firstIndex; index < choiceCount; index++)
                         {
                             // Instrument names are the read qualifier followed by the choice
                             // index: read qualifier "RD" and index 2 give "RD2".
@@ -333,6 +345,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                                 // Instrument updates go through the same dispatch as read
                                 // completions, so listeners receive values without an explicit
                                 // ReadValue.
+                                instrument.InstrumentUpdateEvent -= new InstrumentUpdateEventHandler(InstrumentUpdateEvent);
                                 instrument.InstrumentUpdateEvent += new InstrumentUpdateEventHandler(InstrumentUpdateEvent);
                             }
                         }
@@ -377,20 +390,20 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         {
             ExecuteService(writeQualifier,
                            new KeyValuePair<string, string>(AddressString, address.RawValue.ToString()),
-                           new KeyValuePair<string, string>(ValueString, Convert.ToInt16(state).ToString(CultureInfo.CurrentCulture)),
-                           new KeyValuePair<string, string>(PeriodString, (controlTimeSeconds * 1000).ToString(CultureInfo.CurrentCulture)));
+                           new KeyValuePair<string, string>(ValueString, Convert.ToInt16(state).ToString(CultureInfo.InvariantCulture)),
+                           new KeyValuePair<string, string>(PeriodString, (controlTimeSeconds * 1000).ToString(CultureInfo.InvariantCulture)));
         }
 
         /// <summary>
-        /// Value and period are formatted with the current culture, so the decimal separator
-        /// follows the user's locale.
+        /// Value and period are formatted with the invariant culture, so the decimal separator
+        /// is always a period.
         /// </summary>
         public void WriteTo(Choice address, float state, double controlTimeSeconds)
         {
             ExecuteService(writeQualifier,
                            new KeyValuePair<string, string>(AddressString, address.RawValue.ToString()),
-                           new KeyValuePair<string, string>(ValueString, state.ToString(CultureInfo.CurrentCulture)),
-                           new KeyValuePair<string, string>(PeriodString, (controlTimeSeconds * 1000).ToString(CultureInfo.CurrentCulture)));
+                           new KeyValuePair<string, string>(ValueString, state.ToString(CultureInfo.InvariantCulture)),
+                           new KeyValuePair<string, string>(PeriodString, (controlTimeSeconds * 1000).ToString(CultureInfo.InvariantCulture)));
         }
 
         public void Stop(Choice address)
