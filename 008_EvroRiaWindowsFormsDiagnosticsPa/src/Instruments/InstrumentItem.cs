@@ -282,6 +282,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     // Removal with a new delegate works because delegates compare by target and
                     // method.
                     Converter.GlobalInstance.UnitsSelectionChanged -= new EventHandler(OnUnitsSelectionChanged);
+                    this.dataItem.UpdateEvent -= new EventHandler<ResultEventArgs>(OnDataUpdateEvent);
+                    this.parent.VisibleChanged -= new EventHandler(ParentVisibleChanged);
                 }
             }
             // Set on every call, so later calls do nothing.
