@@ -194,7 +194,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         {
             return (from i in listViewExContent.Items.OfType<ListViewExGroupItem>()
                     where i.Tag is DataItem
-                    where ((DataItem)i.Tag).Qualifier == dataItem.Qualifier
+                    where dataItem != null && ((DataItem)i.Tag).Qualifier == dataItem.Qualifier
                     select i).FirstOrDefault();
 
         }
@@ -478,6 +478,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         MessageBox.Show(ex.Message, ApplicationInformation.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, ControlHelpers.IsRightToLeft(this) ? MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading : 0);
                     }
                     catch (FormatException ex)
+                    {
+                        MessageBox.Show(ex.Message, ApplicationInformation.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, ControlHelpers.IsRightToLeft(this) ? MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading : 0);
+                    }
+                    catch (OverflowException ex)
                     {
                         MessageBox.Show(ex.Message, ApplicationInformation.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, ControlHelpers.IsRightToLeft(this) ? MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading : 0);
                     }
