@@ -241,9 +241,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 foreach (string panelName in panels.Keys)
                 {
-                    string sourceFileBaseName = Path.GetFileNameWithoutExtension(panelName);
-                    // Temporary sources are named after the panel's base file name only. Two
-                    // panels with the same base name would write to the same temporary files.
+                    string sourceFileBaseName = string.Format(CultureInfo.InvariantCulture, "{0}.{1}",
+                        Path.GetFileNameWithoutExtension(panelName), sourceFiles.Count);
+                    // Temporary sources are named after the panel's base file name plus its
+                    // position in the source list, so panels with the same base name stay apart.
                     string userSourceFile = Path.Combine(tempPath, string.Format(CultureInfo.InvariantCulture, "{0}.cs", sourceFileBaseName));
                     string designerSourceFile = Path.Combine(tempPath,
                         string.Format(CultureInfo.InvariantCulture, "{0}.designer.cs", sourceFileBaseName));
@@ -339,10 +340,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                         compilerParameters, sourceFiles.ToArray()
                         );
 
-                    // The assembly is deleted on any reported entry so it is never loaded
+                    // The assembly is deleted when any error is reported so it is never loaded
                     // half-built. Each message goes through ReportLoadFailure, which makes the
                     // next RefreshTabs show one warning.
-                    if (compilerResults.Errors.Count > 0)
+                    if (compilerResults.Errors.HasErrors)
                     {
                         foreach (CompilerError error in compilerResults.Errors)
                         {
