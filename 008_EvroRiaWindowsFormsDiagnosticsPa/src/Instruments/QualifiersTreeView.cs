@@ -550,6 +550,23 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			}
 			base.OnHandleCreated(e);
 		}
+
+		/// <summary>
+		/// Raises the <see cref="Control.HandleDestroyed" /> event.
+		/// </summary>
+		/// <param name="e">An <see cref="EventArgs" /> that contains the event data.</param>
+		protected override void OnHandleDestroyed(EventArgs e)
+		{
+			if (!DesignMode) {
+				SapiManager.GlobalInstance.ActiveChannelsChanged -= OnActiveChannelsChanged;
+				SapiManager.GlobalInstance.ListByChanged -= OnListByChanged;
+				if (activeChannels != null) {
+					activeChannels.ConnectCompleteEvent -= OnConnectCompleteEvent;
+					activeChannels.DisconnectCompleteEvent -= OnDisconnectCompleteEvent;
+				}
+			}
+			base.OnHandleDestroyed(e);
+		}
 		#endregion UserControl Implementation
 	}
 }
