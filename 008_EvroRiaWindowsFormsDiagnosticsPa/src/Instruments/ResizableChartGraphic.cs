@@ -72,6 +72,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private double traceSizeingInitialBottomPosition;
         private int traceSizeingEdgeType;
         private static ResizableChartGraphic traceBeingSized;
+
+        /// <summary>
+        /// The last wheel event handled, so a notch is applied once however many traces share
+        /// the chart area.
+        /// </summary>
+        private static MouseEventArgs lastWheelEvent;
         
         #endregion
 
@@ -140,6 +146,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         /// that contains the event data.</param>
         private static void ChartMouseWheel(object sender, MouseEventArgs e)
         {
+            if (ReferenceEquals(e, lastWheelEvent))
+            {
+                return;
+            }
+            lastWheelEvent = e;
             ChartGraphArea graph = sender as ChartGraphArea;
             if (graph != null && graph.SelectedTrace != null)
             {
