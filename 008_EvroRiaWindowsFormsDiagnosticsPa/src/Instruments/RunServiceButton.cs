@@ -37,8 +37,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 // Assigning Empty goes through the ServiceCall setter, which detaches the
                 // completion handler and sets SharedProcedure to null. While IsBusy is true, that
-                // setter throws instead, and disposal stops here.
-                ServiceCall = ServiceCall.Empty;
+                // setter throws, so only the completion handler is detached here.
+                if (SharedProcedure != null)
+                {
+                    ((Extensions.SharedProcedures.SingleServiceSharedProcedure)(object)SharedProcedure).ServiceComplete -= OnProcedureServiceComplete;
+                }
+                if (!IsBusy) { ServiceCall = ServiceCall.Empty; }
             }
         }
 
