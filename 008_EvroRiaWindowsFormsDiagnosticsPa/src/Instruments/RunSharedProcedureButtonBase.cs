@@ -347,8 +347,17 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         {
             if (disposing)
             {
-                // Assigning null unhooks all four procedure handlers.
-                SharedProcedure = null;
+                // Unhooks all four procedure handlers directly, so a command still in progress
+                // does not block disposal.
+                if (sharedProcedure != null)
+                {
+                    sharedProcedure.StartComplete -= this.OnProcedureStartComplete;
+                    sharedProcedure.StopComplete -= this.OnProcedureStopComplete;
+                    sharedProcedure.EnabledChanged -= this.OnProcedureEnabledChanged;
+                    sharedProcedure.ProgressReport -= this.OnProcedureProgressReport;
+                    sharedProcedure = null;
+                }
+                busy = false;
             }
         }
 
