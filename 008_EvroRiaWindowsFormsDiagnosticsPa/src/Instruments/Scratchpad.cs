@@ -1197,6 +1197,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 // unhooking, it would stay reachable and keep receiving events after disposal.
                 ThemeProvider.GlobalInstance.ThemeChanged -= OnThemeChanged;
                 SapiManager.GlobalInstance.ActiveChannelsChanged -= OnActiveChannelsChanged;
+
+                if (activeChannels != null)
+                {
+                    activeChannels.ConnectCompleteEvent -= OnConnectCompleteEvent;
+                    activeChannels.DisconnectCompleteEvent -= OnDisconnectCompleteEvent;
+                    activeChannels = null;
+                }
             }
 
             base.Dispose(disposing);
