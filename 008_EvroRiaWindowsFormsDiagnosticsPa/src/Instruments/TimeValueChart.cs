@@ -80,6 +80,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // This is the fault strip height in pixels when ShowFaults is on; dragging the
             // splitter replaces it.
             splitPosition = 100;
+
+            ShowLabels = true;
         }
 
         #endregion
