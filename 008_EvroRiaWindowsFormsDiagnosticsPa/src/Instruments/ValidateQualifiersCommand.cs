@@ -111,12 +111,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
                 if (service != null)
                 {
-                    // Once any input contains '=', every input is split at its '='. The cast to
+                    // Once any input contains '=', every input that has one is split at its '='. The cast to
                     // object in the lookup forces a plain reference null test.
                     if (serviceCall.Inputs.Any(i => i.Contains("=")))
                     {
                         // We need to check the arguments.
                         string argname = serviceCall.Inputs
+                            .Where(input => input.IndexOf('=') >= 0)
                             .Select(input => input.Substring(0, input.IndexOf('=')))
                             .FirstOrDefault(name => (object)service.InputValues[name] == null);
 
