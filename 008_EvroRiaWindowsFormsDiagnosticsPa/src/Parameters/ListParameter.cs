@@ -1082,6 +1082,16 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
             {
                 components.Dispose();
             }
+            if (disposing && parameterInitializationComplete)
+            {
+                SapiManager.GlobalInstance.ActiveChannelsChanged -= OnActiveChannelsChanged;
+                SapiManager.GlobalInstance.AccessLevelFilterChanged -= OnAccessLevelFilterChanged;
+                if (activeChannels != null)
+                {
+                    activeChannels.ConnectCompleteEvent -= OnConnectCompleteEvent;
+                    activeChannels.DisconnectCompleteEvent -= OnDisconnectCompleteEvent;
+                }
+            }
             base.Dispose(disposing);
         }
         #endregion // Dispose // 
