@@ -351,6 +351,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
                 if (dataItem.CodingChoices != null)
                 {
                     var swpn = SapiManager.GetSoftwarePartNumber(dataItem.Channel);
+                    var shownChoices = new System.Collections.Generic.List<CodingChoice>();
+                    cb.Tag = shownChoices;
 
                     var item = Net.ServerDataManager.GlobalInstance.EdexIncompatibilityTable.FlashwareItems.FirstOrDefault(fi => fi.PartNumber.IsEqual(swpn));
 
@@ -369,6 +371,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
                         if (size.Width > maxChars)
                             maxChars = (int)size.Width;
                         cb.Items.Add(sb.ToString());
+                        shownChoices.Add(choice);
                         // Preselects the entry matching the part shown in the row.
                         if (choice.Part.ToString() == subItemPart.Text)
                             cb.Text = sb.ToString();
@@ -435,10 +438,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
                     {
                         // A Choice-typed item takes the coding choice's raw value directly; other
                         // types pass it through ValueAsString.
+                        CodingChoice selected = ((System.Collections.Generic.List<CodingChoice>)cb.Tag)[cb.SelectedIndex];
                         if (((DataItem)dataItem).DataType == typeof(Choice))
-                            e.ValueAsText = dataItem.CodingChoices[cb.SelectedIndex].RawValue;
+                            e.ValueAsText = selected.RawValue;
                         else
-                            e.ValueAsText = ((DataItem)dataItem).ValueAsString(dataItem.CodingChoices[cb.SelectedIndex].RawValue);
+                            e.ValueAsText = ((DataItem)dataItem).ValueAsString(selected.RawValue);
                     }
                     else
                         e.ValueAsText = ((DataItem)dataItem).Choices[cb.SelectedIndex].Name;
