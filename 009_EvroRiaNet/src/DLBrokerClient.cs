@@ -294,8 +294,8 @@ namespace EvroRia.Net
                     return true;
                 }
                 catch (Exception) {
+                    InUse = false;
                     if (this.updateDialog != null) {
-                        this.inUse = false;
                         this.updateDialog.Close();
                         this.updateDialog = null;
                     }
@@ -513,6 +513,7 @@ namespace EvroRia.Net
             catch (InvalidChecksumException invalidChecksumException) {
                 StatusLog.Add(new StatusMessage(string.Format(CultureInfo.InvariantCulture, invalidChecksumException.Message), StatusMessageType.Failed));
                 this.lastException = invalidChecksumException;
+                this.AllDone(false, false);
             }
         }
 
@@ -635,6 +636,7 @@ namespace EvroRia.Net
             catch (InvalidChecksumException invalidChecksumException) {
                 StatusLog.Add(new StatusMessage(string.Format(CultureInfo.InvariantCulture, invalidChecksumException.Message), StatusMessageType.Failed));
                 this.lastException = invalidChecksumException;
+                this.AllDone(false, false);
             }
         }
 
@@ -958,6 +960,9 @@ namespace EvroRia.Net
                                 }
 
                                 this.UploadFiles(new UploadFile("Request.zip", Utility.Zip(uploadFilesMap)), this.totalUnitUploadCount - this.unitsToUpload.Count, this.totalUnitUploadCount);
+                            }
+                            else {
+                                this.DoNextStep();
                             }
                         }
                         else {
