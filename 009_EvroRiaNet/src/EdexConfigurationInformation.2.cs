@@ -218,13 +218,15 @@ namespace EvroRia.Net {
         } // End constructor EdexConfigurationInformation
 
         /// <summary>
-        /// Requires the timestamp, expirydate, vin, serial and name attributes, plus a
+        /// Requires the timestamp, vin, serial and name attributes, with an optional expirydate, plus a
         /// configuration child with hardware and flashware item and version attributes. The data
         /// set is optional, but datasetversion is required when datasetitem is present.
         /// </summary>
         internal EdexConfigurationInformation(XmlNode node) {
             this.timestamp = Utility.TimeFromEdexString(node.Attributes["timestamp"].Value);
-            this.expiryTime = Utility.TimeFromEdexString(node.Attributes["expirydate"].Value);
+            if (node.Attributes["expirydate"] != null) {
+                this.expiryTime = Utility.TimeFromEdexString(node.Attributes["expirydate"].Value);
+            }
 
             this.vehicleIdentificationNumber = node.Attributes["vin"].Value;
             this.serial = node.Attributes["serial"].Value;
