@@ -166,6 +166,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                     return;
                 }
             }
+            // With no fault selected only the Back button is offered.
+            if (faultDisplay.SelectedFaultCode == null)
+            {
+                Wizard.Controls.SetControls(TroubleshootingControlMode.NextReset, TroubleshootingButtons.Both & ~TroubleshootingButtons.Next);
+                return;
+            }
             // For computed statistics only the Next button is offered.
             if (faultDisplay.SelectedTroubleshootingType == TroubleshootingType.ComputedStats)
             {
@@ -174,7 +180,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                 return;
             }
             
-            // Every other type gets both buttons, including when nothing is selected.
+            // Every other type gets both buttons.
             Wizard.Controls.SetControls(TroubleshootingControlMode.NextReset, TroubleshootingButtons.Both);
         }
 
