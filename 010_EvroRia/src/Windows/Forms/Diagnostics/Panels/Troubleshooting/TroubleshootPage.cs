@@ -245,7 +245,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                 }
 
                 // clear any task name text, there is no current task
-                (Wizard.Controls as TroubleshootingControls).TaskName = null;
+                TroubleshootingControls controls = Wizard.Controls as TroubleshootingControls;
+                if (controls != null)
+                {
+                    controls.TaskName = null;
+                }
 
                 // clear the panel containing any previous selected providers
                 DisplayProvider(null);
