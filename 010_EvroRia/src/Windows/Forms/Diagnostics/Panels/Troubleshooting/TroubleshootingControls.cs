@@ -264,11 +264,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
         private void SetMode(TroubleshootingControlMode mode)
         {
             // enable the controls for the selected state (do not reset the buttons –– set them later)
-            if (mode != this.mode)
+            if (mode != this.mode || mode == TroubleshootingControlMode.Option)
             {
-                // The layout is rebuilt only when the mode actually changes. Calling with the
-                // current mode keeps the existing buttons, including option buttons built from an
-                // earlier option list.
+                // The layout is rebuilt when the mode changes, and always in option mode so the
+                // option buttons match the current option list. Calling with any other current
+                // mode keeps the existing buttons.
                 switch (mode)
                 {
                     case TroubleshootingControlMode.PassFail:
@@ -309,6 +309,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                         // **OPTION MODE** NEXT button;
                         this.buttonNext.Visible = false;
                         this.buttonFinish.Visible = false;
+                        this.buttonYes.Visible = false;
+                        this.buttonNo.Visible = false;
+                        DestroyOptionButtons();
                         // optionList must already be loaded, since both the slot count and
                         // CreateOptionButtons read it. The +1 reserves the slot for Back.
                         int count = optionList.Count + 1;
