@@ -58,7 +58,10 @@ namespace EvroRia.Collections
             base.RemoveItem(index);
             OnItemRemoved(oldItem);
             // Runs after the event, so removal handlers can still read the item's properties.
-            GetProperties(oldItem).Clear();
+            if (oldItem != null && !Contains(oldItem))
+            {
+                GetProperties(oldItem).Clear();
+            }
         }
 
         protected override void SetItem(int index, T item)
