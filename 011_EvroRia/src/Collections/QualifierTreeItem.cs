@@ -164,11 +164,21 @@ namespace EvroRia.Collections
 			{
 				QualifierTreeItem item;
 				// The lookup is case-insensitive. A missing group is created and added under
-				// groupName.
-				if (!this.children.TryGetValue(groupName, out item))
+				// groupName. A leaf already keyed under groupName is re-added after the group.
+				if (!this.children.TryGetValue(groupName, out item) || item.Qualifier.HasValue)
 				{
+					QualifierTreeItem leaf = item;
+					if (leaf != null)
+					{
+						this.children.Remove(groupName);
+						leaf.NameChanged -= new System.EventHandler(this.child_NameChanged);
+					}
 					item = new QualifierTreeItem(groupName);
 					Add(item);
+					if (leaf != null)
+					{
+						Add(leaf);
+					}
 				}
 				return item;
 			}
