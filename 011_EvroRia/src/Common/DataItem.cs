@@ -181,7 +181,7 @@ namespace EvroRia.Common
         public static DataItem CreateOffline(Qualifier qualifier)
         {
             Qualifier resolved = qualifier;
-            if (qualifier.IsValid && string.Equals(qualifier.Ecu, "virtual"))
+            if (qualifier.IsValid && string.Equals(qualifier.Ecu, "virtual", StringComparison.OrdinalIgnoreCase))
             {
                 // Only the first mapped target is used.
                 resolved = MappingsManager.GlobalInstance.GetTargets(qualifier).FirstOrDefault();
