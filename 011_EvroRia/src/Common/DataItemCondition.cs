@@ -181,8 +181,8 @@ namespace EvroRia.Common
 
     void GlobalInstance_ActiveChannelsListChanged(object sender, EventArgs e)
     {
-      // Rebuilds the item against the new channel list, but only while monitoring.
-      if (this.Monitoring)
+      // Rebuilds the item against the new channel list, but only while monitoring online.
+      if (this.Monitoring && !this.createDataItemOffline)
       {
         this.DataItem = DataItem.Create(this.Qualifier, SapiManager.GlobalInstance.ActiveChannels);
       }
