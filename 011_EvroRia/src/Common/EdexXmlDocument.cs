@@ -170,7 +170,15 @@ namespace EvroRia.Common
             else
             {
                 // Get required resource type
-                DocumentClass = rootNode.Attributes.GetNamedItem(DocumentClassName).Value;
+                XmlNode classNode = rootNode.Attributes.GetNamedItem(DocumentClassName);
+                if (classNode == null)
+                {
+                    ReportError(new XmlException("XML data did not contain the file type attribute."));
+                }
+                else
+                {
+                    DocumentClass = classNode.Value;
+                }
             }
         }
 
