@@ -36,12 +36,11 @@ namespace EvroRia.Common
 																						 where (c.Online || c.LogFile != null) && c.Ecu.EquipmentCategory() == category
 																						 select c).ToList<Channel>();
 
-			// SingleOrDefault throws InvalidOperationException when two or more channels in the
-			// category report a non-blank name, even if the names match.
+			// The first non-blank name reported by a channel in the category is used.
 			string equipmentTypeName = (from c in connectedEqptChannels
 																	let directName = GetDirectEquipmentName(c)
 																	where !String.IsNullOrWhiteSpace(directName)
-																	select directName).SingleOrDefault<String>(equipment => !String.IsNullOrWhiteSpace(equipment));
+																	select directName).FirstOrDefault<String>(equipment => !String.IsNullOrWhiteSpace(equipment));
 
 			if (!String.IsNullOrWhiteSpace(equipmentTypeName))
 			{
