@@ -67,12 +67,12 @@ namespace EvroRia.Common
 
         public static bool operator ==(FaultCondition leftHandSide, FaultCondition rightHandSide)
         {
-            return leftHandSide.Equals(rightHandSide);
+            return Object.Equals(leftHandSide, rightHandSide);
         }
 
         public static bool operator !=(FaultCondition leftHandSide, FaultCondition rightHandSide)
         {
-            return !leftHandSide.Equals(rightHandSide);
+            return !Object.Equals(leftHandSide, rightHandSide);
         }
 
 
@@ -163,7 +163,7 @@ namespace EvroRia.Common
                 }
                 else
                 {
-                    return codes.Any();
+                    if (codes.Any()) return true;
                 }
             }
             return false;
