@@ -51,7 +51,7 @@ namespace EvroRia.Common
       Match dateMatch = ParseDrumrollLogFileNameRegX.Match(fileName);
       if(dateMatch.Success)
       {
-        return new DateTime(int.Parse(dateMatch.Groups["year"].Value, CultureInfo.InvariantCulture),
+        return new DateTime(CultureInfo.InvariantCulture.Calendar.ToFourDigitYear(int.Parse(dateMatch.Groups["year"].Value, CultureInfo.InvariantCulture)),
           int.Parse(dateMatch.Groups["month"].Value, CultureInfo.InvariantCulture),
           int.Parse(dateMatch.Groups["day"].Value, CultureInfo.InvariantCulture),
           int.Parse(dateMatch.Groups["hour"].Value, CultureInfo.InvariantCulture),
@@ -93,6 +93,16 @@ namespace EvroRia.Common
             // Widen the existing span so it covers both the merged sessions and the new one.
             info.start = (info.start > session.StartTime) ? session.StartTime : info.start;
             info.end = (info.end < session.EndTime) ? session.EndTime : info.end;
+            // Absorb any other entry that the widened span now overlaps.
+            LogFileSessionInfo other;
+            while ((other = GetInfoAtTime(infos.Where(i => i != info).ToList(), info.start, info.end)) != null)
+            {
+              info.start = (info.start > other.start) ? other.start : info.start;
+              info.end = (info.end < other.end) ? other.end : info.end;
+              info.channelSessions.AddRange(other.channelSessions);
+              info.incidents.AddRange(other.incidents);
+              infos.Remove(other);
+            }
           }
           else
           {
