@@ -268,9 +268,22 @@ namespace EvroRia.Common
 
         public static bool TryParse(string value, out Qualifier qualifier)
         {
-            Qualifier? parseResult = ParseImpl(value);
-            // Can still throw, when the first of three parts names no QualifierTypes member or
+            Qualifier? parseResult = null;
+            // Gives false when the first of three parts names no QualifierTypes member or
             // when value is null.
+            if (value != null)
+            {
+                try
+                {
+                    parseResult = ParseImpl(value);
+                }
+                catch (ArgumentException)
+                {
+                }
+                catch (OverflowException)
+                {
+                }
+            }
             qualifier = parseResult ?? Empty;
             return parseResult != null;
         }
