@@ -102,9 +102,11 @@ namespace EvroRia.Common
                 }
 
                 // Slot 0 always holds the newest entry and the slots follow menu order.
-                for (int i = 0; i < maximumRecentFiles && i < recentFilesToolStripMenuItem.DropDownItems.Count; i++)
+                // Slots past the last menu item are overwritten with an empty path.
+                for (int i = 0; i < maximumRecentFiles; i++)
                 {
-                    SettingsManager.GlobalInstance.SetValue(settingsManagerName, string.Format(CultureInfo.InvariantCulture, "{0}{1}", settingsManagerGroup, i), new StringSetting(recentFilesToolStripMenuItem.DropDownItems[i].Text), false);
+                    string slotValue = i < recentFilesToolStripMenuItem.DropDownItems.Count ? recentFilesToolStripMenuItem.DropDownItems[i].Text : string.Empty;
+                    SettingsManager.GlobalInstance.SetValue(settingsManagerName, string.Format(CultureInfo.InvariantCulture, "{0}{1}", settingsManagerGroup, i), new StringSetting(slotValue), false);
                 }
 
                 // Also adds the file to the Windows shell recent documents list. SHARD_PATHW
