@@ -39,10 +39,10 @@ namespace EvroRia.Common
 				this.assemblies = new Hashtable();
 			}
 
-			if (!this.assemblies.Contains(name))
+			if (!this.assemblies.Contains(name.FullName))
 			{
 				// Assembly.Load throws when the named assembly cannot be found or loaded.
-				this.assemblies.Add(name, Assembly.Load(name));
+				this.assemblies.Add(name.FullName, Assembly.Load(name));
 			}
 		}
 
@@ -58,9 +58,9 @@ namespace EvroRia.Common
 				this.assemblies = new Hashtable();
 			}
 
-			if (!this.assemblies.Contains(assembly.GetName()))
+			if (!this.assemblies.Contains(assembly.GetName().FullName))
 			{
-				this.assemblies.Add(assembly.GetName(), assembly);
+				this.assemblies.Add(assembly.GetName().FullName, assembly);
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace EvroRia.Common
 
 			if (this.assemblies != null)
 			{
-				assembly = this.assemblies[name] as Assembly;
+				assembly = this.assemblies[name.FullName] as Assembly;
 			}
 
 			return assembly;
@@ -94,7 +94,7 @@ namespace EvroRia.Common
 				{
 					string typeName = splitted[0];
 					typeName = typeName.TrimEnd(' ');
-					foreach (Assembly asm in this.assemblies.Values)
+					foreach (Assembly asm in new ArrayList(this.assemblies.Values))
 					{
 						type = asm.GetType(typeName, false, ignoreCase);
 						if (type != null)
