@@ -66,10 +66,11 @@ namespace EvroRia.Common
             if (item.PanelIdentifier == identifier && !locations.Contains(item.RealNamespaceName)) {
                // Removing an entry at or before the current one shifts position back by one. For
                // example, position 3 with index 1 removed becomes 2, which is the same item.
-               // Removing the current entry itself moves to the one before it. The event is raised
-               // only when position moved.
+               // Removing the current entry itself moves to the one before it, or to the one after
+               // it when it is the first. The event is raised when an entry at or before the current one is removed.
                if (position >= i) {
-                  --position;
+                  if (position > 0 || items.Count == 1)
+                     --position;
                   raiseChange = true;
                }
                items.RemoveAt(i);
