@@ -84,8 +84,8 @@ namespace EvroRia.Common
                   SettingsManager.GlobalInstance.SetValue(warningSettingName, "Warnings", false, false);
                }
             }
-            // Only DialogResult.OK yields true.
-            return (result == DialogResult.OK);
+            // DialogResult.OK or DialogResult.Yes yields true.
+            return (result == DialogResult.OK || result == DialogResult.Yes);
          }
       }
 
