@@ -53,6 +53,10 @@ namespace EvroRia.Design {
       }
 
       protected override void InternalStart() {
+         // Check states left from an earlier start are reset from valueFaults before the radio
+         // handlers read them.
+         ResetListChecks(checkedListBoxAll);
+         ResetListChecks(checkedListBoxAny);
          // Verify consistency between valueType and radio buttons
          UpdateRadioOptions();
          // Radios are set first; the lists are then filled with checks taken from valueFaults.
@@ -148,6 +152,13 @@ namespace EvroRia.Design {
       private void AddToCheckboxList(FaultCodeListItem item, CheckedListBox checkedListBox) {
          // Checked when the qualifier is already part of the current value.
          checkedListBox.Items.Add(item, valueFaults.Contains(item.Qualifier));
+      }
+
+      private void ResetListChecks(CheckedListBox list) {
+         for (int i = 0; i < list.Items.Count; i++) {
+            FaultCodeListItem item = (FaultCodeListItem)list.Items[i];
+            list.SetItemChecked(i, valueFaults.Contains(item.Qualifier));
+         }
       }
 
       private void SetAllListVisible() {
