@@ -60,7 +60,8 @@ namespace EvroRia.Extensions.SharedProcedures
                             // library references. A factory compiled against a different
                             // ISharedProcedureFactory type is therefore not picked up.
                             if (t.GetInterface("ISharedProcedureFactory") ==
-                                typeof(ISharedProcedureFactory))
+                                typeof(ISharedProcedureFactory) && !t.IsAbstract &&
+                                t.GetConstructor(System.Type.EmptyTypes) != null)
                             {
                                 // Only TypeInitializationException, from a failing static
                                 // initializer, is logged and skipped. The inner exception's
