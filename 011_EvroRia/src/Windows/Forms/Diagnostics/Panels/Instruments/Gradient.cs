@@ -124,6 +124,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 if (string.IsNullOrEmpty(value) || Converter.GlobalInstance.UnitExists(value))
                 {
                     this.units = value;
+                    this.conversion = null;
                 }
                 else
                 {
@@ -184,7 +185,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             {
                 this.Modify(index - 1, new GradientCell(newSetting.LowerBoundary - Gradient.DefaultCellStep, this.cells[index - 1].State));
             }
-            else if (index < this.cells.Count - 2 && newSetting.LowerBoundary >= this.cells[index + 1].LowerBoundary)
+            else if (index < this.cells.Count - 1 && newSetting.LowerBoundary >= this.cells[index + 1].LowerBoundary)
             {
                 this.Modify(index + 1, new GradientCell(newSetting.LowerBoundary + Gradient.DefaultCellStep, this.cells[index + 1].State));
             }
@@ -217,6 +218,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // Qualifier is left untouched; only cells and units are reset.
             this.cells.Add(new GradientCell(double.MinValue, ValueState.Default));
             this.units = string.Empty;
+            this.conversion = null;
         }
 
         public bool IsEmpty
@@ -409,7 +411,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 for (int index = 1; index < gradient.Cells.Count; ++index)
                 {
                     GradientCell cell = source.Cells[index];
-                    gradient.Modify(index, new GradientCell(conversion.Convert(cell.LowerBoundary), cell.State));
+                    gradient.Modify(index, new GradientCell(conversion.Convert(cell.LowerBoundary), cell.State, cell.DisplayText));
                 }
                 // Goes through the Units setter, so the output unit must exist in the converter.
                 gradient.Units = conversion.OutputUnit;
@@ -419,10 +421,12 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
         public static Gradient CreateConversion(Gradient source, DataItem dataItem)
         {
-            Gradient gradient = CreateConversion(source, dataItem.RawUnits);
+            // The boundaries are read from the raw gradient: Modify may push the next cell of the one it changes.
+            Gradient raw = CreateConversion(source, dataItem.RawUnits);
+            Gradient gradient = new Gradient(raw);
             for (int index = 1; index < gradient.Cells.Count; ++index)
             {
-                GradientCell cell = gradient.Cells[index];
+                GradientCell cell = raw.Cells[index];
                 gradient.Modify(index, new GradientCell(dataItem.ValueAsDouble(cell.LowerBoundary), cell.State, cell.DisplayText));
             }
             // Assigned to the field directly, bypassing the unit-existence check in the Units
