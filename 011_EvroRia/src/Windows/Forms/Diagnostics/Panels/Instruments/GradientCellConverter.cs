@@ -42,11 +42,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     switch (values.Length)
                     {
                         case 2:
-                            result = new GradientCell(Double.Parse(values[0], culture), 
+                            result = new GradientCell(Double.Parse(values[0], CultureInfo.InvariantCulture), 
                                 (ValueState)Enum.Parse(typeof(ValueState), values[1]));
                             break;
                         case 3:
-                            result = new GradientCell(Double.Parse(values[0], culture),
+                            result = new GradientCell(Double.Parse(values[0], CultureInfo.InvariantCulture),
                                 (ValueState)Enum.Parse(typeof(ValueState), values[1]), values[2]);
                             break;
                         default:
