@@ -46,6 +46,8 @@ namespace EvroRia.Windows.Forms
         [ComImport, Guid("332C4425-26CB-11D0-B483-00C04FD90119"), TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
         private interface IHTMLDocument2 : IHTMLDocument
         {
+            [DispId(0x3e9)]
+            new object Script { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3e9), TypeLibFunc(TypeLibFuncFlags.FHidden | TypeLibFuncFlags.FNonBrowsable)] [return: MarshalAs(UnmanagedType.IDispatch)] get; }
             [DispId(0x3eb)]
             object all { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3eb)] [return: MarshalAs(UnmanagedType.Interface)] get; }
             [DispId(0x3ec)]
