@@ -755,6 +755,8 @@ namespace EvroRia.Windows.Forms {
                 // therefore taken above while the index was still valid.
                 editControl.LostFocus -= new EventHandler(EditControl_LostFocus);
                 editControl.Hide();
+                Controls.Remove(editControl);
+                editControl.Dispose();
                 editControl = null;
                 editedItem = -1;
                 editedSubItem = -1;
@@ -803,6 +805,7 @@ namespace EvroRia.Windows.Forms {
                         b.Dispose();
                     }
                     g.Dispose();
+                    r.Dispose();
                     m.Result = IntPtr.Zero;
                     break;
                 }
@@ -1202,7 +1205,7 @@ namespace EvroRia.Windows.Forms {
                 string csvText;
 
                 foreach(ColumnHeader header in Columns) {
-                    csvText = string.Format(CultureInfo.InvariantCulture, "\"{0}\"", header.Text);
+                    csvText = string.Format(CultureInfo.InvariantCulture, "\"{0}\"", (header.Text ?? string.Empty).Replace("\"", "\"\""));
                     
                     data.Csv.Append(csvText);
                     data.Text.Append(header.Text);
@@ -1261,7 +1264,7 @@ namespace EvroRia.Windows.Forms {
                     data.SymbolicLink.AdvanceColumn();
                 }
                 data.Text.Append(subItem.Text);
-                StringBuilder text = new StringBuilder(string.Format(CultureInfo.InvariantCulture, "\"{0}\"", subItem.Text));
+                StringBuilder text = new StringBuilder(string.Format(CultureInfo.InvariantCulture, "\"{0}\"", subItem.Text.Replace("\"", "\"\"")));
                 text.Replace("\r\n", "\n");
                 data.Csv.Append(text.ToString());
                 data.SymbolicLink.AppendCellData(subItem.Text);
