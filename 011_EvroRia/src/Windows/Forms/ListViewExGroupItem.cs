@@ -191,8 +191,9 @@ namespace EvroRia.Windows.Forms
         /// <summary>
         /// Walks one level of the tree in the given direction, starting just past startItem, and
         /// returns the first item whose text matches, or null. state is shared by reference across
-        /// the recursive calls. It stays WaitingToStart until startItem is met at any depth, and
-        /// after that SearchStarted lets every following item be tested. Only the root loop sets
+        /// the recursive calls. It becomes SearchStarted when startItem is met at any depth, or at
+        /// once when the root loop has no startItem, and SearchStarted lets every following item be
+        /// tested. Only the root loop sets
         /// SearchEnded, when it runs off either end, so the search never wraps around. Children are
         /// searched only when they are not rows of their own in the list view, that is, when the
         /// group is collapsed or not in a list view.
@@ -211,7 +212,7 @@ namespace EvroRia.Windows.Forms
             }
 
             // Sanity check; 
-            if (startItem == null && !rootLoop)
+            if (startItem == null && !rootLoop && state != SearchState.SearchStarted)
                 throw new InvalidOperationException("Only the root loop can start with a null start item.");
 
             // A non-null result stops this loop and, through the foundItem checks, every loop
@@ -221,10 +222,10 @@ namespace EvroRia.Windows.Forms
             // Create a loop iterator depending on the search direction...
             int loopIterator = direction == FindMode.Next ? 0 : (items.Count - 1);
 
-            // If we are the root loop and we don't have a start item, find the first or last item in the root, 
-            // since startItem will only null out when rootLoop == true.
+            // If we are the root loop and we don't have a start item, every item is searched from the first or
+            // last item in the root, since startItem will only null out when rootLoop == true.
             if (startItem == null && rootLoop)
-                startItem = (ListViewExGroupItem)items[loopIterator];
+                state = SearchState.SearchStarted;
 
             // Enter loop...
             while (loopIterator >= 0 && loopIterator < items.Count && foundItem == null &&
@@ -715,7 +716,7 @@ namespace EvroRia.Windows.Forms
                 Parent.Expand();
 
             // Expand children
-            if (expanded == false && HasChildren)
+            if (expanded == false && HasChildren && ListView != null)
             {
                 // Notify external components 
                 ListViewExGroupItemExpandEventArgs e = new ListViewExGroupItemExpandEventArgs(true);
@@ -766,10 +767,9 @@ namespace EvroRia.Windows.Forms
         {
             // Hide() doesn't imply expanded == false the way Collapse does, so only restore
             // children when this group is actually expanded.
-            if (expanded == true && HasChildren == true)
+            if (expanded == true && HasChildren == true && ListView != null)
             {
-                // ListView is dereferenced here, so this item must be in a list view when it
-                // expands with children.
+                // Children are only listed as rows when this item is in a list view.
                 ListView.BeginUpdate();
 
                 // Prevent sorting when adding items...
@@ -803,7 +803,7 @@ namespace EvroRia.Windows.Forms
         /// </summary>
         protected internal void Hide()
         {
-            if (expanded == true && HasChildren == true)
+            if (expanded == true && HasChildren == true && ListView != null)
             {
                 ListView.BeginUpdate();
 
@@ -942,12 +942,17 @@ namespace EvroRia.Windows.Forms
                 {
                     // Calculate optimal insert location...
                     int insertLocation = Index;
-                    // The new child goes below the last existing sibling. Example: a group at row
-                    // 4 whose last child is at row 5 puts the new child at row 6. The first child
-                    // goes directly below the group.
+                    // The new child goes below the last existing sibling and its listed descendants.
+                    // Example: a group at row 4 whose last child is at row 5 puts the new child at
+                    // row 6. The first child goes directly below the group.
                     if (items.Count > 1)
                     {
-                        ListViewItem previousItem = items[items.Count - 2] as ListViewItem;
+                        ListViewExGroupItem previousItem = items[items.Count - 2] as ListViewExGroupItem;
+                        while (previousItem != null && previousItem.HasChildren &&
+                            ((ListViewItem)previousItem.items[previousItem.items.Count - 1]).ListView != null)
+                        {
+                            previousItem = previousItem.items[previousItem.items.Count - 1] as ListViewExGroupItem;
+                        }
                         if (previousItem != null)
                         {
                             insertLocation = previousItem.Index;
@@ -1061,6 +1066,7 @@ namespace EvroRia.Windows.Forms
 
                     // Set the new owner...
                     parent = value;
+                    InvalidateLevels();
                     if (value != null)
                     {
                         // The new parent then lists this item if that parent is expanded and in a
@@ -1069,6 +1075,13 @@ namespace EvroRia.Windows.Forms
                     }
                 }
             }
+        }
+
+        private void InvalidateLevels()
+        {
+            level = InvalidLevel;
+            foreach (ListViewExGroupItem item in items)
+                item.InvalidateLevels();
         }
 
         /// <summary>
