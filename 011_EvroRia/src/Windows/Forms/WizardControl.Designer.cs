@@ -230,8 +230,9 @@ namespace EvroRia.Windows.Forms
 		public void MoveNext()
 		{
 			WizardPageMoveEventArgs args = PreChangePage(1);
+			WizardPage oldPage = this.activePage;
 			this.activePage.OnWizardNext(args);
-			if (PostChangePage(args))
+			if (PostChangePage(args) && args.NewPage != oldPage)
 			{
 				MoveNext();
 			}
@@ -246,8 +247,9 @@ namespace EvroRia.Windows.Forms
 		public void MoveBack()
 		{
 			WizardPageMoveEventArgs args = PreChangePage(-1);
+			WizardPage oldPage = this.activePage;
 			this.activePage.OnWizardBack(args);
-			if (PostChangePage(args))
+			if (PostChangePage(args) && args.NewPage != oldPage)
 			{
 				MoveBack();
 			}
