@@ -187,7 +187,7 @@ namespace EvroRia.CrashHandling
                             // trailing data into compressedStream.
                             string encrytedFilename = Security.Cryptography.FileEncryptionProvider.EncryptFileName(incidentReportPath);
                             Common.FileManagement.EnsureWritePossible(encrytedFilename);
-                            Security.Cryptography.FileEncryptionProvider.WriteEncryptedFile(compressedStream.GetBuffer(), encrytedFilename, true);
+                            Security.Cryptography.FileEncryptionProvider.WriteEncryptedFile(compressedStream.ToArray(), encrytedFilename, true);
                         }
                     }
 
