@@ -22,8 +22,8 @@ namespace EvroRia.Help {
     public static class DitaHelper {
         /// <summary>
         /// Matches a whole declaration of the form &lt;!ENTITY name CDATA "" &gt;. CDATA is not a
-        /// valid keyword in an XML entity declaration, so the parser would reject it. The entire
-        /// match is deleted, not rewritten.
+        /// valid keyword in an XML entity declaration, so the parser would reject it. Only the
+        /// keyword is removed; the rest of the declaration is kept.
         /// </summary>
         private static readonly Regex EntityBadCData = new Regex(
             @"(?<firstPart><!ENTITY\s\w+\s)CDATA(?<secondPart>\s""""\s*>)",
@@ -61,7 +61,7 @@ namespace EvroRia.Help {
                         // The whole file is read into a string so the regex can strip bad
                         // declarations before the XML reader sees them.
                         var text = textReader.ReadToEnd();
-                        text = EntityBadCData.Replace(text, String.Empty);
+                        text = EntityBadCData.Replace(text, "${firstPart}${secondPart}");
 
                         // The DTD must be parsed so that named entities resolve. Every DTD and
                         // entity URI goes through the mapping function, which defaults to
