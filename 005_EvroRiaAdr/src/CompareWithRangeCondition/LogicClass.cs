@@ -94,7 +94,7 @@ namespace EvroRia.Adr.CompareWithRangeCondition
                 {
                     // Rounded to the instrument's precision after conversion, e.g. precision 1
                     // turns 12.345 into 12.3.
-                    Properties.Datapoints[i] = Math.Round(conversion.Convert(Properties.Datapoints[i]), instrumentData.Precision);
+                    Properties.Datapoints[i] = (instrumentData.Precision < 0) ? conversion.Convert(Properties.Datapoints[i]) : Math.Round(conversion.Convert(Properties.Datapoints[i]), instrumentData.Precision);
                 }
             }
         }
