@@ -92,7 +92,8 @@ namespace EvroRia.Adr.ParameterCondition
 
         public override void Unsubscribe()
         {
-            readParameters.ReadComplete -= new EventHandler(readParameters_ReadComplete);
+            if (readParameters != null)
+                readParameters.ReadComplete -= new EventHandler(readParameters_ReadComplete);
             base.Unsubscribe();
         }
 
