@@ -127,7 +127,7 @@ namespace EvroRia.Extensions
                 Directory.SetCurrentDirectory(Path.GetDirectoryName(FullPath));
 
                 // check compiler results
-                if (results.Errors.Count == 0)
+                if (!results.Errors.HasErrors)
                 {
                     // increment version
                     Version = Version + 1;
