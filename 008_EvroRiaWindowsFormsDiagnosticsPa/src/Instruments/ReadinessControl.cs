@@ -83,6 +83,13 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 // must be detached on disposal; so does the global manager.
                 ThemeProvider.GlobalInstance.ThemeChanged -= ThemeChanged;
                 SapiManager.GlobalInstance.ActiveChannelsChanged -= GlobalInstance_ActiveChannelsChanged;
+
+                if (activeChannels != null)
+                {
+                    activeChannels.ConnectCompleteEvent -= activeChannels_ConnectCompleteEvent;
+                    activeChannels.DisconnectCompleteEvent -= activeChannels_DisconnectCompleteEvent;
+                    activeChannels = null;
+                }
             }
 
             base.Dispose(disposing);
