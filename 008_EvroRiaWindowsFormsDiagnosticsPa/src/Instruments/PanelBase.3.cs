@@ -724,7 +724,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
          /// </summary>
          static IEnumerable<Qualifier> MapQualifier(Qualifier qualifier)
          {
-            if (qualifier.Ecu == "virtual")
+            if (string.Equals(qualifier.Ecu, "virtual", StringComparison.OrdinalIgnoreCase))
             {
                foreach (var mapped in MappingsManager.GlobalInstance.GetTargets(qualifier))
                {
