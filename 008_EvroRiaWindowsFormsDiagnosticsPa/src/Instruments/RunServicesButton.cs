@@ -173,8 +173,16 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 }
 
                 // Clearing raises CollectionCleared. The rebuild then finds no calls and sets
-                // SharedProcedure to null, unhooking it.
-                serviceCalls.Clear();         
+                // SharedProcedure to null, unhooking it. While a call runs that setter throws, so
+                // only the completion handler is detached then.
+                if (SharedProcedure != null)
+                {
+                    this.SharedProcedure.StopComplete -= this.linearSequenceSharedProcedure_StopComplete;
+                }
+                if (!IsBusy)
+                {
+                    serviceCalls.Clear();
+                }
             }
             base.Dispose(disposing);
         }
