@@ -80,9 +80,8 @@ namespace EvroRia.Extensions.FakeInstruments
         {
             if (File.Exists(FakeInstrumentsPath))
             {
-                // Only BadImageFormatException is caught. Other failures, such as a missing
-                // parameterless constructor or a duplicate qualifier, escape the constructor, and
-                // then Load leaves globalInstance null.
+                // Only BadImageFormatException is caught. Other failures, such as a duplicate
+                // qualifier, escape the constructor, and then Load leaves globalInstance null.
                 try
                 {
                     // LoadFrom keeps the assembly loaded for the life of the AppDomain. Dispose
@@ -97,9 +96,10 @@ namespace EvroRia.Extensions.FakeInstruments
                             // The interface is looked up by simple name. Comparing it with typeof
                             // keeps only factories built against this exact interface type, not a
                             // same-named interface from another assembly.
-                            if (type.GetInterface("IFakeInstrumentFactory") == typeof(IFakeInstrumentFactory))
+                            if (type.GetInterface("IFakeInstrumentFactory") == typeof(IFakeInstrumentFactory) &&
+                                !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
                             {
-                                // The type needs a public parameterless constructor.
+                                // Abstract factories and those without a public parameterless constructor are skipped.
                                 IFakeInstrumentFactory factory = Activator.CreateInstance(type) as
                                     IFakeInstrumentFactory;
 
