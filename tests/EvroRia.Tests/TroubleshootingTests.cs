@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using SynchronizationContext = System.Threading.SynchronizationContext;
 using System.Windows.Forms;
 using EvroRia.Common;
@@ -101,6 +103,8 @@ namespace EvroRia.Tests
                 ((RadioButton)Find(view, "radioFault")).Checked = true;
                 Press(view, "buttonNext");
                 Assert.Equal("ChooseFaultPage", Page(view));
+                // With no fault chosen there is nothing to go on with.
+                Assert.False(Find(view, "buttonNext").Enabled);
                 Pick(view, "listFaults", "Engine Coolant Temperature Circuit High");
                 // The fault list asks the container's troubleshooting what the fault has: a guide's static topic.
                 Assert.Equal(TroubleshootingType.Static, ((FaultList)Find(view, "faultDisplay")).SelectedTroubleshootingType);
@@ -176,6 +180,42 @@ namespace EvroRia.Tests
                     TestForms.DismissingMessageBoxes(() => topics.NavigateTo(page, "uri:fc_100_1")));
                 Assert.Same(page, topics.CurrentPage);
             });
+        }
+
+        [Fact]
+        public void TwoEngineChannelsThatReportTheEngineGiveOneEquipment()
+        {
+            // The sample log with the aftertreatment module, an engine ECU of the vehicle, reporting the engine too.
+            XDocument sample = XDocument.Load(Path.Combine(Path.GetDirectoryName(typeof(TroubleshootingTests).Assembly.Location), "Data", "Sample.DrumrollLog"));
+            XElement engine = sample.Root.Element("Channel");
+            engine.AddAfterSelf(new XElement("Channel", new XAttribute("ecu", "ACM21T"), new XAttribute("variant", "ACM21T_R04"), new XElement(engine.Element("Session")),
+                new XElement("EcuInfo", new XAttribute("qualifier", "CO_EquipmentType"), new XAttribute("name", "Equipment Type"), new XAttribute("value", "DD15"))));
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".DrumrollLog");
+            sample.Save(path);
+            LogFile log = SapiManager.GlobalInstance.LoadLogFile(path);
+            try
+            {
+                // (The transmission reports no equipment name.)
+                Assert.Equal("DD15", EquipmentType.ConnectedEquipmentTypes().Single().Name);
+            }
+            finally
+            {
+                log.Close();
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void TheProvidersOfALanguageWithoutTroubleshootingDataSupportNoEquipment()
+        {
+            CultureInfo french = new CultureInfo("fr-FR");
+            Assert.False(Directory.Exists(Directories.LocalizedTroubleshooting(french)));
+            using (StandardProvider standard = new StandardProvider(french))
+            using (DitaProvider dita = new DitaProvider(french))
+            {
+                // The view gathers the equipment of its providers.
+                Assert.Empty(new ITroubleshootingProvider[] { standard, dita }.SelectMany(p => p.SupportedEquipment));
+            }
         }
 
         /// <summary>Opens the collection form through the container and hands it to answer once it is shown.</summary>
@@ -310,14 +350,20 @@ namespace EvroRia.Tests
                 Assert.False(button("buttonNext").Visible || button("buttonBack").Enabled);
                 Assert.Throws<ArgumentException>(() => controls.SetControls(TroubleshootingControlMode.YesNo, TroubleshootingButtons.Next));
 
-                // An option mode: one button per option, only the selected one enabled, its click naming its option.
+                // An option mode: one button per option (the buttons without a name), only the selected one enabled, its
+                // click naming its option; Yes and No go. A second option list replaces the buttons of the first.
                 ITroubleshootingOption chosen = null;
                 controls.Option += (sender, e) => chosen = e.TroubleshootingOption;
+                Func<Button[]> options = () => Find(controls, "flowLayoutPanel").Controls.OfType<Button>().Where(b => b.Name.Length == 0).OrderBy(b => b.Text).ToArray();
                 controls.SetControls(TroubleshootingButtons.Back, new[] { new Option("Open circuit"), new Option("Short circuit") }, "Short circuit");
-                Button[] options = Find(controls, "flowLayoutPanel").Controls.OfType<Button>().Where(b => b.Text.EndsWith("circuit")).ToArray();
-                Assert.Equal(new[] { false, true }, options.OrderBy(b => b.Text).Select(b => b.Enabled));
-                options.Single(b => b.Enabled).PerformClick();
+                Assert.Equal(new[] { false, true }, options().Select(b => b.Enabled));
+                Assert.False(button("buttonYes").Visible || button("buttonNo").Visible);
+                options().Single(b => b.Enabled).PerformClick();
                 Assert.Equal("Short circuit", chosen.Name);
+                controls.SetControls(TroubleshootingButtons.Back, new[] { new Option("Connector"), new Option("Harness") }, "Connector");
+                Assert.Equal(new[] { "Connector", "Harness" }, options().Select(b => b.Text));
+                options().Single(b => b.Enabled).PerformClick();
+                Assert.Equal("Connector", chosen.Name);
 
                 // Finishing leaves nothing to cancel.
                 controls.SetControls(TroubleshootingControlMode.Finish, TroubleshootingButtons.Finish);
