@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using EvroRia.Common;
 using EvroRia.Design;
+using EvroRia.UnitConversion;
 using EvroRia.Windows.Forms.Diagnostics.Panels.Instruments;
 using SapiLayer1;
 using Xunit;
@@ -62,6 +63,33 @@ namespace EvroRia.Tests
             Assert.Equal(1, edited.GetCellIndexContainingValue(1800));
             Assert.Equal(ValueState.Fault, edited.GetState(599.9, false));
             Assert.Equal(ValueState.Default, edited.GetState(5000, false));
+        }
+
+        [Fact]
+        public void AGradientConvertedToAnotherUnitKeepsItsBoundariesInOrderAndItsTexts()
+        {
+            Gradient gradient = Gradient.FromString("(Default),(0,Ok,Cold),(10,Warning,Warm),(20,Fault,Hot),degC");
+            Gradient converted = Gradient.CreateConversion(gradient, "degF");
+            Assert.Equal(new[] { 32.0, 50.0, 68.0 }, converted.Cells.Skip(1).Select(c => Math.Round(c.LowerBoundary, 6)));
+            Assert.Equal(new[] { "Cold", "Warm", "Hot" }, converted.Cells.Skip(1).Select(c => c.DisplayText));
+
+            // An instrument in degC shown in the English units: converting a boundary pushes the next one up, which is
+            // then converted from its own value, not from the pushed one.
+            UnitsSystemSelection before = Converter.GlobalInstance.SelectedUnitSystem;
+            Converter.GlobalInstance.SelectedUnitSystem = UnitsSystemSelection.Standard;
+            try
+            {
+                using (DataItem coolant = DataItem.CreateOffline(new Qualifier(QualifierTypes.Instrument, "MCM21T", "DT_AS014_Coolant_Temperature")))
+                {
+                    Gradient shown = Gradient.CreateConversion(gradient, coolant);
+                    Assert.Equal("degF", shown.Units);
+                    Assert.Equal(new[] { 32.0, 50.0, 68.0 }, shown.Cells.Skip(1).Select(c => Math.Round(c.LowerBoundary, 6)));
+                }
+            }
+            finally
+            {
+                Converter.GlobalInstance.SelectedUnitSystem = before;
+            }
         }
 
         [Fact]

@@ -55,6 +55,13 @@ namespace EvroRia.Tests
                 Assert.Equal(new[] { "Engine", "Brakes" }, Rows(list));
                 list.ExpandAll();
                 Assert.Equal(new[] { "Engine", "Speed", "Torque", "Peak", "Brakes" }, Rows(list));
+
+                // A child added while sorting is held, as the fault and parameter lists add theirs, goes below its
+                // last sibling's own rows.
+                list.LockSorting();
+                engine.Add(new ListViewExGroupItem(new[] { "Oil", "3 bar" }));
+                Assert.Equal(new[] { "Engine", "Speed", "Torque", "Peak", "Oil", "Brakes" }, Rows(list));
+                list.UnlockSorting();
             }
         }
 
@@ -177,6 +184,11 @@ namespace EvroRia.Tests
             using (Form form = new Form())
             {
                 ListViewEx list = CreateTree(form, out ListViewExGroupItem engine, out ListViewExGroupItem torque);
+                // With nothing focused the search starts at the first row.
+                Assert.Null(list.FocusedItem);
+                Assert.True(list.Search("ENGINE", false, FindMode.Next));
+                Assert.Same(engine, list.FocusedItem);
+
                 list.Items[3].Focused = true;
 
                 Assert.True(list.Search("SPEED", false, FindMode.Previous));

@@ -329,6 +329,15 @@ namespace EvroRia.Tests
                 Run(button);
                 Assert.True(TestForms.Pump(() => failure != null));
                 Assert.Equal(EvroRia.Extensions.SharedProcedures.Result.Fail, button.Result);
+
+                // Disposed while their call runs (the panel closing), the buttons let go of it.
+                foreach (RunSharedProcedureButtonBase busy in new RunSharedProcedureButtonBase[] { button, Control<RunServicesButton>(routines, "runSpeedCheck") })
+                {
+                    Run(busy);
+                    Assert.True(busy.IsBusy);
+                    busy.Dispose();
+                }
+
                 Leave();
             }
         }
@@ -556,6 +565,40 @@ namespace EvroRia.Tests
             using (InstalledPanels.InHost(host))
             {
                 Assert.Equal(8, ShownPanel(host.Open(PanelIdentifier.ServiceRoutines), "Engine Routines").Controls.Count);
+            }
+        }
+
+        [Fact]
+        public void APanelThatCompilesWithAWarningShows()
+        {
+            List<string> reported = new List<string>();
+            EventHandler<MessageEventArgs> report = (sender, e) => reported.Add(e.Message.Text);
+            StatusLog.NewMessage += report;
+            try
+            {
+                using (InstalledPanels panels = new InstalledPanels())
+                using (Form window = new Form { Text = "Parameter Panels" })
+                {
+                    panels.Install(Directories.ParameterTabs, "Engine", text => text.Replace("InitializeComponent();", "InitializeComponent();\n#warning Not reviewed yet"));
+                    PanelBase view = new PanelBase(PanelIdentifier.Parameters) { Dock = DockStyle.Fill };
+                    window.Controls.Add(view);
+                    window.Show();
+                    string[] warning = new string[1];
+                    using (Close(ApplicationInformation.ProductName, w => w.Text, warning))
+                    {
+                        view.Activate();
+                        Drain();
+                    }
+
+                    Assert.Null(warning[0]);
+                    Assert.DoesNotContain(reported, r => r.Contains("CS1030"));
+                    Assert.Equal(7, ShownPanel(view, "Engine").Controls.Count);
+                    view.Dispose();
+                }
+            }
+            finally
+            {
+                StatusLog.NewMessage -= report;
             }
         }
 

@@ -82,6 +82,14 @@ namespace EvroRia.Tests
                 refuseBack = false;
                 wizard.MoveBack();
                 Assert.Same(first, wizard.ActivePage);
+
+                // Ends that ask to be skipped, with no page beyond them: the move stops there.
+                first.SetActive += (s, e) => e.Skip = true;
+                last.SetActive += (s, e) => e.Skip = true;
+                wizard.MoveNext();
+                Assert.Same(last, wizard.ActivePage);
+                wizard.MoveBack();
+                Assert.Same(first, wizard.ActivePage);
             }
         }
 
