@@ -32,6 +32,14 @@ namespace EvroRia.Tests
                 CheckedListBox faults = (CheckedListBox)editor.Controls.Find("checkedListBoxAny", true)[0];
                 faults.SetItemChecked(faults.Items.Cast<object>().Select(item => item.ToString()).ToList().FindIndex(text => text.StartsWith("MCM21T.P0118-00 ")), true);
                 condition = (FaultCondition)editor.Value;
+
+                // Started again for a new condition, the editor shows none of the last one's ticks.
+                editor.End();
+                editor.Start(null, new FaultCondition());
+                ((RadioButton)editor.Controls.Find("radioAnySelected", true)[0]).Checked = true;
+                Assert.Empty(faults.CheckedIndices);
+                faults.SetItemChecked(faults.Items.Cast<object>().Select(item => item.ToString()).ToList().FindIndex(text => text.StartsWith("MCM21T.P0401-00 ")), true);
+                Assert.Equal(new[] { new Qualifier("MCM21T", "P0401-00") }, ((FaultCondition)editor.Value).Faults);
             }
 
             Assert.Equal(FaultConditionType.WhenAnySpecifiedFaultsArePresent, condition.Type);

@@ -215,6 +215,31 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void AnExtensionWhoseSourceOnlyWarnsIsCompiledAndLoaded()
+        {
+            InstalledExtensions.Install(InstalledExtensions.FakeInstruments,
+                InstalledExtensions.Source(InstalledExtensions.FakeInstruments) + Environment.NewLine + "#warning To be estimated better" + Environment.NewLine);
+            List<StatusMessage> reported = new List<StatusMessage>();
+            EventHandler<MessageEventArgs> report = (sender, e) => reported.Add(e.Message);
+            StatusLog.NewMessage += report;
+            try
+            {
+                InstalledExtensions.Start();
+                InstalledExtensions.LoadAnew();
+                Assert.Contains(new Qualifier(QualifierTypes.FakeInstrument, FakeInstrumentManager.FakeEcuName, "Oil_Coolant_Temperature_Difference"),
+                    FakeInstrumentManager.GlobalInstance.FakeInstrumentQualifiers);
+            }
+            finally
+            {
+                StatusLog.NewMessage -= report;
+                InstalledExtensions.Install(InstalledExtensions.FakeInstruments);
+                InstalledExtensions.Start();
+            }
+
+            Assert.DoesNotContain(reported, m => m.MessageType == StatusMessageType.Error && m.Text.Contains(InstalledExtensions.FakeInstruments));
+        }
+
+        [Fact]
         public void ABrokenExtensionIsReportedAndTheOthersStillCompile()
         {
             // Written as a plain .extension (which the program reads too): its source does not compile.

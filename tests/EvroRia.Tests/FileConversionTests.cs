@@ -327,6 +327,13 @@ namespace EvroRia.Tests
             string[] uploads = Directory.Exists(Directories.DrumrollUploadData) ? Directory.GetFiles(Directories.DrumrollUploadData) : new string[0];
             Exception exception = new InvalidOperationException("Conversion stopped", new IOException("The disk went away"));
             List<string> messages = null;
+            List<byte[]> uploaded = new List<byte[]>();
+            // The status lines the session wrote before, as many as make the report's gzip more than one piece.
+            for (int line = 0; line < 400; line++)
+            {
+                CrashHandler.ConsoleLogger.WriteLine("Converted " + Guid.NewGuid().ToString("N"));
+            }
+
             try
             {
                 // The handler CrashHandler.Initialize sets on the application domain.
@@ -337,6 +344,7 @@ namespace EvroRia.Tests
             {
                 foreach (string upload in Directory.GetFiles(Directories.DrumrollUploadData).Except(uploads))
                 {
+                    uploaded.Add(FileEncryptionProvider.ReadEncryptedFile(upload, true));
                     File.Delete(upload);
                 }
             }
@@ -357,6 +365,14 @@ namespace EvroRia.Tests
                 Assert.NotNull(document.SelectSingleNode("/Report/Components/Group/Component[@Value='" + ApplicationInformation.Version + "']"));
                 Assert.Contains("Conversion stopped", document.SelectSingleNode("/Report/Exception").InnerText);
                 Assert.Contains("The disk went away", document.SelectSingleNode("/Report/Exception").InnerText);
+
+                // The copy for the server is the report gzipped, and no more: the gzip ends with the report's length.
+                byte[] gzip = Assert.Single(uploaded);
+                Assert.Equal(File.ReadAllBytes(report).Length, BitConverter.ToInt32(gzip, gzip.Length - 4));
+                using (StreamReader unzipped = new StreamReader(new System.IO.Compression.GZipStream(new MemoryStream(gzip), System.IO.Compression.CompressionMode.Decompress)))
+                {
+                    Assert.Equal(File.ReadAllText(report), unzipped.ReadToEnd());
+                }
             }
             finally
             {

@@ -54,6 +54,11 @@ namespace EvroRia.Tests
                     "<concept id=\"c\"><title>A&nbsp;B &mdash; &copy; &lt;</title></concept>");
                 XDocument topic = DitaHelper.Load(path);
                 Assert.Equal("A\u00a0B \u2014 \u00a9 <", topic.Root.Element("title").Value);
+
+                // An entity the topic declares itself, with the CDATA keyword XML does not allow there, resolves too.
+                File.WriteAllText(path, "<?xml version=\"1.0\"?><!DOCTYPE concept PUBLIC \"-//OASIS//DTD DITA Concept//EN\" \"concept.dtd\" [<!ENTITY variant CDATA \"\" >]>" +
+                    "<concept id=\"c\"><title>Oil&variant; check</title></concept>");
+                Assert.Equal("Oil check", DitaHelper.Load(path).Root.Element("title").Value);
             }
             finally
             {

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using EvroRia.Common;
 using EvroRia.Interfaces;
 using EvroRia.Net;
@@ -257,6 +259,15 @@ namespace EvroRia.Tests
             Assert.Equal(3, data.CompatibilityTable.Version);
             Assert.NotNull(data.EdexIncompatibilityTable);
             Assert.Contains("UPLOAD", StationLogManager.Read());
+
+            // An Edex file kept without the expiry date (which the ecu may leave out) reads back too.
+            string kept = Security.Cryptography.FileEncryptionProvider.EncryptFileName(Path.Combine(Directories.DrumrollDownloadData, edex.FileName));
+            XDocument file = XDocument.Load(new MemoryStream(Security.Cryptography.FileEncryptionProvider.ReadEncryptedFile(kept, Security.Cryptography.EncryptionType.EXCHANGE)));
+            file.Root.Element("ecu").Attribute("expirydate").Remove();
+            Security.Cryptography.FileEncryptionProvider.WriteEncryptedFile(Encoding.UTF8.GetBytes(file.ToString()), kept, Security.Cryptography.EncryptionType.EXCHANGE);
+            data.Load();
+            AssertUnit(engine, "R08.01");
+            Assert.NotNull(data.GetUnitInformationByVehicleIdentity(SapiManager.GetVehicleIdentificationNumber(engine)).GetInformationForDevice("MCM21T").EdexFiles.Single().ConfigurationInformation);
         }
 
         /// <summary>A broker connection that logs on with password, its messages and its result.</summary>
@@ -286,6 +297,20 @@ namespace EvroRia.Tests
             Assert.Contains(licence.ToolLicenseErrors, error => error.Severity == "Error" && error.Id == "SIS0001");
             Assert.False(ServerRegistration.GlobalInstance.Valid);
             Assert.Single(messages);
+        }
+
+        [Fact]
+        public void AUnitWithNoSavedFilesToUploadStillCompletesTheConnection()
+        {
+            var uploads = new Collection<UnitInformation> { new UnitInformation("ENGINE-NOFILES", "VIN-NOFILES", UnitInformation.UnitStatus.Pending) };
+            SOASecurity.LoginCredentials.BinarySecurityTokenValue = string.Empty;
+            using (Answer<PasswordDialog>(dialog => LogOn(dialog, Password)))
+            using (AnswerMessageBoxes(new List<string>()))
+            {
+                Assert.True(Run(Broker, new Collection<UnitInformation>(), uploads, new Progress()).Success);
+            }
+
+            Assert.False(Broker.InUse);
         }
 
         [Fact]
