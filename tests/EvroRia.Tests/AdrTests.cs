@@ -184,7 +184,10 @@ namespace EvroRia.Tests
                 NextUntil(view, "TextCondition.UIClass");
                 Press(view, "No");
                 NextUntil(view, "FeedbackForm");
-                ((TextBox)Find(view, "comments")).Text = "Sensor connector cleaned";
+                // The readings pasted into the comment make the gzipped report longer than the compressor's 4 KB
+                // output buffer.
+                string comment = "Sensor connector cleaned, rail pressure read: " + string.Join(" ", Enumerable.Range(1000, 1500));
+                ((TextBox)Find(view, "comments")).Text = comment;
                 Press(view, "buttonNext");
                 Assert.EndsWith("DisplayReport", Statement(view));
                 Press(view, "buttonFinish");
@@ -198,15 +201,21 @@ namespace EvroRia.Tests
                 Assert.Equal("No", Result(report, "TextCondition"));
                 Assert.Equal("Yes", Result(report, "ParameterCondition"));
                 Assert.Equal("3058", report.SelectSingleNode("/DrumrollFile/ClearCodesStep/ClearedCodes/Code/@spn").Value);
-                Assert.Equal("Sensor connector cleaned", report.SelectSingleNode("/DrumrollFile/Comment").InnerText);
+                Assert.Equal(comment, report.SelectSingleNode("/DrumrollFile/Comment").InnerText);
                 // The encrypted copy for upload (named with its own time: the report's name after its 17 digits of time,
-                // the last written) reads back as the gzipped report.
+                // the last written) reads back as the gzipped report, and ends with the gzip's footer (no unused bytes of
+                // the compressor's buffer): its last 4 bytes are the report's length.
                 string upload = Directory.GetFiles(Directories.DrumrollUploadData).Where(f => Security.Cryptography.FileEncryptionProvider.DecryptFileName(f).EndsWith(Path.GetFileName(Reports().Single()).Substring(17)))
                     .OrderBy(f => File.GetLastWriteTimeUtc(f)).Last();
-                using (Stream gzip = new System.IO.Compression.GZipStream(new MemoryStream(Security.Cryptography.FileEncryptionProvider.ReadEncryptedFile(upload, false)), System.IO.Compression.CompressionMode.Decompress))
+                byte[] compressed = Security.Cryptography.FileEncryptionProvider.ReadEncryptedFile(upload, false);
+                using (Stream gzip = new System.IO.Compression.GZipStream(new MemoryStream(compressed), System.IO.Compression.CompressionMode.Decompress))
+                using (MemoryStream xml = new MemoryStream())
                 {
+                    gzip.CopyTo(xml);
+                    Assert.Equal((uint)xml.Length, BitConverter.ToUInt32(compressed, compressed.Length - 4));
+                    xml.Position = 0;
                     XmlDocument copy = new XmlDocument();
-                    copy.Load(gzip);
+                    copy.Load(xml);
                     Assert.Equal(report.OuterXml, copy.OuterXml);
                 }
             });
@@ -246,6 +255,40 @@ namespace EvroRia.Tests
                         Assert.Contains("The fan came on.", Result(report, "PanelDialogCondition"));
                     }
                 });
+            });
+        }
+
+        [Fact]
+        public void ASharedProcedureThatIsNotInstalledFailsItsStep()
+        {
+            // Without the extensions SP_FanTest is not available: the step says so and fails at once, which leads to
+            // the sensor's replacement.
+            Adr((host, view) =>
+            {
+                host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
+                NextUntil(view, "TextCondition.UIClass");
+                Press(view, "Procedures");
+                NextUntil(view, "SharedProcedureCondition.UIClass");
+                NextUntil(view, "FeedbackForm");
+                Press(view, "buttonNext");
+                Press(view, "buttonFinish");
+
+                XmlDocument report = Report();
+                Assert.Equal("1,2,7,4", string.Join(",", report.SelectNodes("/DrumrollFile/Stage/@ID").Cast<XmlNode>().Select(n => n.Value)));
+                Assert.Equal("Fail", Result(report, "SharedProcedureCondition"));
+            });
+        }
+
+        [Fact]
+        public void AServiceOutputWithoutAPrecisionKeepsItsValue()
+        {
+            Adr((host, view) =>
+            {
+                // The stand-in's commit service gives the idle speed without a precision; a service routine step keeps its
+                // outputs so.
+                Service commit = SapiManager.GlobalInstance.ActiveChannels.Single(c => c.Ecu.Name == "MCM21T").Services["RT_Commit_To_Permanent_Memory"];
+                commit.Execute(true);
+                Assert.Equal(Convert.ToDouble(commit.OutputValues[0].Value, CultureInfo.InvariantCulture), new EvroRia.Adr.InstrumentData(commit.OutputValues[0]).ValueAsDouble);
             });
         }
 
