@@ -157,11 +157,11 @@ namespace EvroRia.Adr
                                 // Records variants already opened, by their string form, so a
                                 // variant listed under several keys is opened once per ECU. The
                                 // list restarts for each ECU.
-                                List<string> ensouled = new List<string>();
+                                List<string> triedVariants = new List<string>();
 
                                 foreach (KeyValuePair<string, DiagnosisVariant> dv in dvs)
                                 {
-                                    if (ensouled.Contains(dv.Value.ToString()) == false)
+                                    if (triedVariants.Contains(dv.Value.ToString()) == false)
                                     {
                                         Channel chan = SapiManager.GlobalInstance.OpenOfflineConnection(dv.Value);
 
@@ -178,7 +178,7 @@ namespace EvroRia.Adr
 
                                         // Only variants that produced no text are recorded; a
                                         // match breaks out before this line.
-                                        ensouled.Add(dv.Value.ToString());
+                                        triedVariants.Add(dv.Value.ToString());
                                     }
                                 }
                             }

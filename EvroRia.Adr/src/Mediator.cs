@@ -884,8 +884,8 @@ namespace EvroRia.Adr
             RaiseFinish(TroubleshootingReturnCode.Aborted);
             Control topLevelControl = this.provider.TopLevelControl;
             IContainerApplication containerApp = (IContainerApplication)topLevelControl;
-            ITroubleshooting fixCodes = containerApp.Troubleshooting;
-            fixCodes.StartTroubleshootingFault(code);
+            ITroubleshooting troubleshooting = containerApp.Troubleshooting;
+            troubleshooting.StartTroubleshootingFault(code);
         }
 
         // ITroubleshootingTask explicit implementation

@@ -3,7 +3,6 @@ using System.IO;
 
 namespace EvroRia.Adr
 {
-    // ACR 000393 Revision 003
     internal class Multimedia
     {
         const string DefaultHeight = "200";

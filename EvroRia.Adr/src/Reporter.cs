@@ -346,17 +346,17 @@ namespace EvroRia.Adr
             ReporterNode memberInformation = GetStatement("MemberInformation");
             memberInformation.AddAttribute("id", memberId);
 
-            ReporterNode memberPartI = GetStatement("Address");
+            ReporterNode addressNode = GetStatement("Address");
             // Old address children are removed first so that calling this again replaces the
             // fields and does not duplicate them.
-            memberPartI.RemoveChildren();
+            addressNode.RemoveChildren();
 
-            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "Name", memberPartI);
-            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "Phone", memberPartI);
-            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "Street", memberPartI);
-            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "City", memberPartI);
-            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "State", memberPartI);
-            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "Zip", memberPartI);
+            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "Name", addressNode);
+            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "Phone", addressNode);
+            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "Street", addressNode);
+            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "City", addressNode);
+            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "State", addressNode);
+            AddRegKeyValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\EvroRia\Shared\Fleet Information", "Zip", addressNode);
         }
 
         private static void AddRegKeyValue(string parentKey, string keyName, ReporterNode node)

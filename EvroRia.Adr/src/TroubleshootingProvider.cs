@@ -238,7 +238,7 @@ namespace EvroRia.Adr
         /// </summary>
         private IEnumerable<Mediator> GetRelevantAdfs(TroubleshootingTask task, IEnumerable<EquipmentType> equipmentTypes)
         {
-            bool flag = false;
+            bool canProvide = false;
 
             switch (task)
             {
@@ -246,14 +246,14 @@ namespace EvroRia.Adr
                     throw new NotSupportedException("Fault grouping is currently not supported.");
 
                 case TroubleshootingTask.Symptom:
-                    flag = CanProvideTroubleshooting;
+                    canProvide = CanProvideTroubleshooting;
                     break;
 
                 default:
                     throw new ArgumentException("Unknown enumeration value.", "task");
             }
 
-            if (flag)
+            if (canProvide)
             {
                 IEnumerable<Mediator> list = null;
                 FaultCodes faultCodes;

@@ -126,23 +126,23 @@ namespace EvroRia.Extensions {
 		/// <summary>Determines whether or not the compiled extensions is up to date with its latest source.</summary>
 		/// <returns>True if the extension should be recompiled; false otherwise.</returns>
 		private bool IsUpdateRequired() {
-			bool withTruth = false;
+			bool updateRequired = false;
 
 			// The checks run in order: missing library, library older than its definition, then a
 			// version mismatch.
 			if (!File.Exists(assemblyPath)) {
-				withTruth = true;
+				updateRequired = true;
 			} else {
 				DateTime lastCompilation = File.GetLastWriteTimeUtc(assemblyPath);
 
 				if (lastCompilation < File.GetLastWriteTimeUtc(extensionDefinitionPath)) {
-					withTruth = true;
+					updateRequired = true;
 				} else {
-					withTruth = !AssemblyVersionCheck.VersionMatches(assemblyPath);
+					updateRequired = !AssemblyVersionCheck.VersionMatches(assemblyPath);
 				};
 			}
 
-			return withTruth;
+			return updateRequired;
 		}
 
 		/// <summary>Compiles the extension into an assembly.</summary>

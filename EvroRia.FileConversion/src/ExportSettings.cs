@@ -341,14 +341,14 @@ namespace EvroRia.FileConversion {
                     break;
                 case Quantity.Multiple:
                     string firstDirectory = Path.GetDirectoryName(selectedFiles[0].DestinationFile);
-                    bool different = true;
+                    bool sameDirectory = true;
                     foreach (ExportFile file in selectedFiles) {
                         if (!string.Equals(Path.GetDirectoryName(file.DestinationFile), firstDirectory, StringComparison.OrdinalIgnoreCase)) {
-                            different = false;
+                            sameDirectory = false;
                             break;
                         }
                     }
-                    if (different) { destinationFile.Text = firstDirectory; }
+                    if (sameDirectory) { destinationFile.Text = firstDirectory; }
                     break;
             }
             updatingUI = false;
@@ -358,21 +358,19 @@ namespace EvroRia.FileConversion {
         private void SetupLayout() {
                 SuspendLayout();
             updatingUI = true;
-            // anyFiles is true when no files are selected, so each !anyFiles enables a control
-            // only when files exist.
-            bool anyFiles = QuantityOfFiles == Quantity.None;
-            destinationFile.Enabled = fileBrowse.Enabled = !anyFiles;
+            bool noFiles = QuantityOfFiles == Quantity.None;
+            destinationFile.Enabled = fileBrowse.Enabled = !noFiles;
 
-            includeEcuInfo.Enabled = exportLabels.Enabled = exportInstruments.Enabled = !anyFiles;
-            exportDtcs.Enabled = splitEcus.Enabled = !anyFiles;
+            includeEcuInfo.Enabled = exportLabels.Enabled = exportInstruments.Enabled = !noFiles;
+            exportDtcs.Enabled = splitEcus.Enabled = !noFiles;
             // These settings only apply to instrument values and follow the exportInstruments box.
-            onlyShowChangedValue.Enabled = !anyFiles && exportInstruments.Checked;
-            unitSystem.Enabled = !anyFiles && exportInstruments.Checked;
-            sampleRate.Enabled = !anyFiles && exportInstruments.Checked;
+            onlyShowChangedValue.Enabled = !noFiles && exportInstruments.Checked;
+            unitSystem.Enabled = !noFiles && exportInstruments.Checked;
+            sampleRate.Enabled = !noFiles && exportInstruments.Checked;
             
             
-            openFolder.Enabled = !anyFiles;
-            outputFormatComboBox.Enabled = !anyFiles;
+            openFolder.Enabled = !noFiles;
+            outputFormatComboBox.Enabled = !noFiles;
 
             bool oneFile = QuantityOfFiles == Quantity.One;
             // A time range can only be edited for a single file.

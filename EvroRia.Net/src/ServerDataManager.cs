@@ -786,12 +786,12 @@ namespace EvroRia.Net
         {
             bool exists = false;
             XmlNode xmlFile = CreateServerFile("edexupload");
-            XmlNode uploadszz = Utility.CreateNode(xmlFile, "uploads");
-            XmlNode uploadzzz = Utility.CreateNode(uploadszz, "upload");
-            Utility.CreateAttribute(uploadzzz, "vehicle", unit.VehicleIdentity);
-            Utility.CreateAttribute(uploadzzz, "timestamp", Utility.TimeToEdexString(Utility.TimeFromString(unit.Time)));
+            XmlNode uploadsNode = Utility.CreateNode(xmlFile, "uploads");
+            XmlNode uploadNode = Utility.CreateNode(uploadsNode, "upload");
+            Utility.CreateAttribute(uploadNode, "vehicle", unit.VehicleIdentity);
+            Utility.CreateAttribute(uploadNode, "timestamp", Utility.TimeToEdexString(Utility.TimeFromString(unit.Time)));
 
-            this.AddVersionDataInfo(uploadzzz);
+            this.AddVersionDataInfo(uploadNode);
 
             XmlNode edexFiles = null;
             foreach (SettingsInformation settingsInformation in unit.SettingsInformation)
@@ -809,7 +809,7 @@ namespace EvroRia.Net
 
                     if (edexFiles == null)
                     {
-                        edexFiles = Utility.CreateNode(uploadzzz, "edexfiles");
+                        edexFiles = Utility.CreateNode(uploadNode, "edexfiles");
                     }
                     XmlNode edexFile = Utility.CreateNode(edexFiles, "edexfile");
 
@@ -852,9 +852,9 @@ namespace EvroRia.Net
         {
             bool exists = false;
             XmlNode xmlFile = CreateServerFile(RequestType.Upload);
-            XmlNode uploadszz = Utility.CreateNode(xmlFile, "uploads");
-            XmlNode uploadzzz = Utility.CreateNode(uploadszz, "upload");
-            unit.Write(uploadzzz, false);
+            XmlNode uploadsNode = Utility.CreateNode(xmlFile, "uploads");
+            XmlNode uploadNode = Utility.CreateNode(uploadsNode, "upload");
+            unit.Write(uploadNode, false);
 
             XmlNode settingsFiles = null;
             foreach (SettingsInformation settingsInformation in unit.SettingsInformation)
@@ -873,7 +873,7 @@ namespace EvroRia.Net
 
                     if (settingsFiles == null)
                     {
-                        settingsFiles = Utility.CreateNode(uploadzzz, "settingsfiles");
+                        settingsFiles = Utility.CreateNode(uploadNode, "settingsfiles");
                     }
                     XmlNode settingsFile = Utility.CreateNode(settingsFiles, "settingsfile");
                     settingsInformation.Write(settingsFile);
@@ -896,7 +896,7 @@ namespace EvroRia.Net
 
                     if (files == null)
                     {
-                        files = Utility.CreateNode(uploadzzz, "files");
+                        files = Utility.CreateNode(uploadNode, "files");
                     }
 
                     // The type is the extension without its dot, so "trace.log" gives "log". A
@@ -926,7 +926,7 @@ namespace EvroRia.Net
 
                 if (requestedFiles == null)
                 {
-                    requestedFiles = Utility.CreateNode(uploadzzz, "requestedfiles");
+                    requestedFiles = Utility.CreateNode(uploadNode, "requestedfiles");
                 }
                 XmlNode requestedFile = Utility.CreateNode(requestedFiles, "requestedfile");
 
@@ -1129,10 +1129,10 @@ namespace EvroRia.Net
                 // The eventinfos element is written only when at least one pair is given.
                 if (eventInfos != null && eventInfos.Keys.Count > 0)
                 {
-                    XmlNode eventInfosEment = Utility.CreateNode(evt, "eventinfos");
+                    XmlNode eventInfosNode = Utility.CreateNode(evt, "eventinfos");
                     foreach (KeyValuePair<string, string> kvp in eventInfos)
                     {
-                        XmlNode eventInfo = Utility.CreateNode(eventInfosEment, "eventinfo");
+                        XmlNode eventInfo = Utility.CreateNode(eventInfosNode, "eventinfo");
                         Utility.CreateAttribute(eventInfo, "name", kvp.Key);
                         eventInfo.InnerText = kvp.Value;
                     }

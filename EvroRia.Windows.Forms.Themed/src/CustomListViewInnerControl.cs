@@ -215,10 +215,10 @@ namespace EvroRia.Windows.Forms.Themed
                 }
             }
 
-            foreach (CustomListViewItem liisVwItem in rows)
+            foreach (CustomListViewItem row in rows)
             {
                 bool first = true;
-                foreach (CustomListViewSubItem subItem in liisVwItem.SubItems)
+                foreach (CustomListViewSubItem subItem in row.SubItems)
                 {
                     if (first)
                     {

@@ -25,7 +25,6 @@ namespace EvroRia.Adr.ClearCodesStep
             OnEnableNext(StatementResult.Next);
         }
 
-        // ACR 045416, 045315 - SapiLayer1 conversion.
         private void ClearSpecifiedCodes()
         {
             // Only channels that support clearing single faults are visited; codes on other

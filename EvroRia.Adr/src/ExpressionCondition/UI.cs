@@ -21,7 +21,7 @@ namespace EvroRia.Adr.ExpressionCondition
         {
             // Must run before testDisplay is used below, because the field is null until it is
             // created here.
-            InitializeComponent(); // ACR 000343
+            InitializeComponent();
             testDisplay.SetTitle(EvroRia.Adr.Properties.Resources.ExpressionCondition_Title);
             testDisplay.SetNotes(EvroRia.Adr.Properties.Resources.ExpressionCondition_DefaultNotes);
         }
@@ -33,7 +33,6 @@ namespace EvroRia.Adr.ExpressionCondition
             // Only a Yes result shows YesText; every other result, not just No, shows NoText.
             if (Result == StatementResult.Yes)
             {
-                // ACR 000346 - New NoText Property
                 text = Properties.YesText;
             }
             else
@@ -71,7 +70,6 @@ namespace EvroRia.Adr.ExpressionCondition
             base.Dispose(disposing);
         }
 
-        // ACR 000343
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UIClass));

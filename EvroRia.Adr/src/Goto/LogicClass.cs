@@ -1,6 +1,6 @@
 namespace EvroRia.Adr.Goto
 {
-    sealed class LogicClass : StatementLogic<PropertiesClass> // ACR 000336        Rev.001
+    sealed class LogicClass : StatementLogic<PropertiesClass>
     {
         public override void Initialize(PropertiesClass properties, StatementContainer container)
         {

@@ -29,12 +29,12 @@ namespace EvroRia.Adr.RecordParametersStep
 
         void ReadInstrumentDetails(XmlElement element, int counter)
         {
-            string IHECU = element.GetAttribute("ECU");
+            string ecu = element.GetAttribute("ECU");
             string QualifierID = element.GetAttribute("qualifier");
-            InstrumentData instrumentData = new InstrumentData(IHECU, QualifierID, QualifierTypes.Parameter);
+            InstrumentData instrumentData = new InstrumentData(ecu, QualifierID, QualifierTypes.Parameter);
             ParameterData.Add(counter.ToString(CultureInfo.InvariantCulture), instrumentData);
             // Every ECU named by an item becomes a required ECU.
-            this.AddRequiredEcu(IHECU);
+            this.AddRequiredEcu(ecu);
 
         }
 

@@ -123,9 +123,9 @@ namespace EvroRia.Adr.SoftwareVersionCondition
         {
             int compare = 0;
             // Only the parts both versions have are compared, so "1.2" counts as equal to "1.2.5".
-            int maxLength = stringToCompare.Length > ecuVersion.Length ? ecuVersion.Length : stringToCompare.Length;
+            int commonLength = stringToCompare.Length > ecuVersion.Length ? ecuVersion.Length : stringToCompare.Length;
 
-            for (int i = 0; i < maxLength; i++)
+            for (int i = 0; i < commonLength; i++)
             {
                 // Parts compare as ordinal strings, not numbers, so "10" sorts before "9". Range
                 // parts need the same width as the ECU's to order correctly.

@@ -4,7 +4,7 @@ using EvroRia.Common;
 
 namespace EvroRia.Adr.StartEngineStep
 {
-    sealed class LogicClass : StatementLogic<PropertiesClass> // ACR 000336        Rev.001
+    sealed class LogicClass : StatementLogic<PropertiesClass>
     {
         DataItem dataItem;
 

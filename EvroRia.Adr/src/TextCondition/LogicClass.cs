@@ -1,6 +1,6 @@
 namespace EvroRia.Adr.TextCondition
 {
-    sealed class LogicClass : StatementLogic<PropertiesClass> // ACR 000336        Rev.001
+    sealed class LogicClass : StatementLogic<PropertiesClass>
     {
         /// <summary>
         /// Adds nothing to base initialization and sets no result here.

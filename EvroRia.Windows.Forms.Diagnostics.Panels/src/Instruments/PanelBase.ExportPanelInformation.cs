@@ -60,8 +60,8 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
           {
             // The chosen file name is handed to the long operation so the export runs behind a
             // progress form.
-            var exportPanelInfoDialog2 = new LongOperationForm(Resources.CommandNameExportPanelInfo, DoWorkAction, exportPanelInfoDialog.FileName, false);
-            exportPanelInfoDialog2.ShowDialog();
+            var progress = new LongOperationForm(Resources.CommandNameExportPanelInfo, DoWorkAction, exportPanelInfoDialog.FileName, false);
+            progress.ShowDialog();
           }
         }
       }

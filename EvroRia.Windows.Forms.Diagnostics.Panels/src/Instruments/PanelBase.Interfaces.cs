@@ -538,34 +538,34 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
       }
       /// <summary>
       /// Lock-free add and remove. The delegate is rebuilt from a snapshot and swapped in only if
-      /// ct still equals that snapshot. If another thread changed it in between, the loop retries
+      /// filteredContentChanged still equals that snapshot. If another thread changed it in between, the loop retries
       /// with the newer value, so no concurrent subscription is lost.
       /// </summary>
-      private EventHandler ct;
+      private EventHandler filteredContentChanged;
 
       public event EventHandler FilteredContentChanged
       {
          add
          {
-            System.EventHandler current = ct;
+            System.EventHandler current = filteredContentChanged;
             System.EventHandler previous;
             do
             {
                previous = current;
                EventHandler newNotification = (EventHandler)Delegate.Combine(previous, value);
-               current = System.Threading.Interlocked.CompareExchange(ref ct, newNotification, previous);
+               current = System.Threading.Interlocked.CompareExchange(ref filteredContentChanged, newNotification, previous);
             } 
             while (current != previous);
          }
          remove
          {
-            System.EventHandler current = ct;
+            System.EventHandler current = filteredContentChanged;
             System.EventHandler previous;
             do
             {
                previous = current;
                EventHandler newNotification = (EventHandler)Delegate.Remove(previous, value);
-               current = System.Threading.Interlocked.CompareExchange(ref ct, newNotification, previous);
+               current = System.Threading.Interlocked.CompareExchange(ref filteredContentChanged, newNotification, previous);
             } 
             while (current != previous);
          }
@@ -573,9 +573,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 
       private void OnFilteredContentChanged()
       {
-         if (ct != null)
+         if (filteredContentChanged != null)
          {
-            ct(this, new EventArgs());
+            filteredContentChanged(this, new EventArgs());
          }
       }
 

@@ -59,7 +59,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
 
             // we know that we have values and that they are active at the start or end
-            List<ValueTimePair> us = new List<ValueTimePair>();
+            List<ValueTimePair> points = new List<ValueTimePair>();
             // GetExtremity can move an endpoint onto the first or last sample time, so these times
             // may lie inside start and end.
             ValueTimePair before = this.GetExtremity(start);
@@ -73,7 +73,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             }
             else
             {
-                us.Add(before);
+                points.Add(before);
 
                 // find the data points before and after us
                 InstrumentValue begin = this.instrument.InstrumentValues.GetCurrentAtTime(start);
@@ -95,24 +95,24 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                             ValueTimePair pair = new ValueTimePair();
                             pair.time = iv.FirstSampleTime;
                             pair.value = GetValue(iv);
-                            us.Add(pair);
+                            points.Add(pair);
                         }
                     }
                 }
 
-                us.Add(after);
+                points.Add(after);
 
                 // trapezoidal weighted average of points
                 double xY = 0;
                 // Each segment adds its mean value times its seconds. For example, (0 s, 2) to (10
                 // s, 4) adds 3 × 10 = 30.
-                ValueTimePair last = us[0];
-                for (int index = 1; index < us.Count; index++)
+                ValueTimePair last = points[0];
+                for (int index = 1; index < points.Count; index++)
                 {
-                    double avg = (us[index].value + last.value) / 2;
-                    TimeSpan delta = us[index].time - last.time;
+                    double avg = (points[index].value + last.value) / 2;
+                    TimeSpan delta = points[index].time - last.time;
                     xY += (avg * delta.TotalSeconds);
-                    last = us[index];
+                    last = points[index];
                 }
 
                 TimeSpan totalDelta = after.time - before.time;
