@@ -10,7 +10,7 @@ namespace EvroRia.Interfaces
     {
         ApplicationShutdown,    // return whether the client application should also close
         Complete = 1,           // done, whether or not it succeeded
-        Success = ApplicationShutdown,  // 009: downloaded components were installed or the licence needs a restart
+        Success = ApplicationShutdown,  // EvroRia.Net: downloaded components were installed or the licence needs a restart
         Default = Complete,
         Failure = Complete
     }

@@ -13,7 +13,7 @@ namespace EvroRia.Interfaces
         EdexRequest,
         GetRequest,
         DownloadPatch,
-        // 009's steps; Depot, Edex, Upload and Events go on the wire in lower case as a file's type.
+        // EvroRia.Net's steps; Depot, Edex, Upload and Events go on the wire in lower case as a file's type.
         GetRequests = GetRequest,
         GetRequestsForEvents = DownloadPatch + 1,
         GetUnitPackage,

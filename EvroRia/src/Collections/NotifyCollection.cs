@@ -221,10 +221,10 @@ namespace EvroRia.Collections
                 // Properties are copied before Add so that ItemAdded handlers already see them.
                 // Keys that already exist are overwritten and the rest are kept.
                 var otherProperties = items.GetProperties(item);
-                var thisProperies = GetProperties(item);
+                var thisProperties = GetProperties(item);
                 foreach (var otherProperty in otherProperties)
                 {
-                    thisProperies[otherProperty.Key] = otherProperty.Value;
+                    thisProperties[otherProperty.Key] = otherProperty.Value;
                 }
 
                 Add(item);

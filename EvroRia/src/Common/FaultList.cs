@@ -164,7 +164,7 @@ namespace EvroRia.Common
         {
             item.Font = new Font(item.Font.FontFamily, item.Font.Size, FontStyle.Bold);
             item.BackColor = SystemColors.Control;
-            item.StateImageIndex = 0;
+            item.StateImageIndex = (int)ImageIndex.Group;
             if (error)
             {
                 item.ForeColor = System.Drawing.Color.Red;

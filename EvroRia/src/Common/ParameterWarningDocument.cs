@@ -90,7 +90,7 @@ namespace EvroRia.Common
 
                 foreach (XmlNode ecu in nodes)
                 {
-                    XmlNode prodIddAttribute = ecu.Attributes.GetNamedItem("Name");
+                    XmlNode ecuNameAttribute = ecu.Attributes.GetNamedItem("Name");
                     XmlNodeList qualifierNodes = ecu.SelectNodes("Qualifier");
 
                     foreach (XmlNode qualifierNode in qualifierNodes)
@@ -104,7 +104,7 @@ namespace EvroRia.Common
                             XmlNode valueAttribute = valueNode.Attributes.GetNamedItem("Name");
                             string warning = valueNode.InnerText;
 
-                            ParameterWarning.GlobalInstance.AddWarning(prodIddAttribute.Value, qualifierAttribute.Value, valueAttribute.Value, warning);
+                            ParameterWarning.GlobalInstance.AddWarning(ecuNameAttribute.Value, qualifierAttribute.Value, valueAttribute.Value, warning);
                         }
                     }
                 }

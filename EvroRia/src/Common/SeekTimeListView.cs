@@ -433,10 +433,10 @@ namespace EvroRia.Common
 
         private void LogFile_LogFilePlaybackUpdateEvent( object sender, EventArgs e )
         {
-            var linqChannel = sender as SapiLayer1.LogFile;
+            var logFile = sender as SapiLayer1.LogFile;
             if ( sender != null )
             {
-                var current = GetCurrentAtTime( linqChannel.CurrentTime );
+                var current = GetCurrentAtTime( logFile.CurrentTime );
                 // Repaints only when the position moves to a different item. The previous item
                 // gets back the same colour rule that CreateItem applies.
                 if ( current != null && current != lastLogFilePlaybackUpdateItem )

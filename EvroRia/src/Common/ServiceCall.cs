@@ -406,10 +406,10 @@ namespace EvroRia.Common
                 CodePrimitiveExpression qualifier = objectCreateExpression.Parameters[1] as CodePrimitiveExpression;
                 if (objectCreateExpression.Parameters.Count > 2)
                 {
-                    CodeArrayCreateExpression arrayExpresion = objectCreateExpression.Parameters[2] as CodeArrayCreateExpression;
+                    CodeArrayCreateExpression arrayExpression = objectCreateExpression.Parameters[2] as CodeArrayCreateExpression;
                     return new ServiceCall(ecu.Value.ToString(),
                                            qualifier.Value.ToString(),
-                                           arrayExpresion.Initializers.OfType<CodePrimitiveExpression>().Select(p => p.Value.ToString()));
+                                           arrayExpression.Initializers.OfType<CodePrimitiveExpression>().Select(p => p.Value.ToString()));
                 }
                 else
                 {

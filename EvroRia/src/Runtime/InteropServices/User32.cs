@@ -31,7 +31,7 @@ namespace EvroRia.Runtime.InteropServices.Win32.User32
         public const int LVN_DELETEITEM = -100 - 3;
         public const int LVN_DELETEALLITEMS = -100 - 4;
         public const int LVN_BEGINDRAG = -100 - 9;
-        public const int HDN_DIVIDERDBLCLIKW = -300 - 25;   // HDN_DIVIDERDBLCLICKW: HDN_FIRST - 25
+        public const int HDN_DIVIDERDBLCLICKW = -300 - 25;   // HDN_DIVIDERDBLCLICKW: HDN_FIRST - 25
 
         private const int HDM_GETBITMAPMARGIN = 0x1200 + 21; // HDM_FIRST + 21
 

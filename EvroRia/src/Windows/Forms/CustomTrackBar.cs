@@ -20,7 +20,7 @@ namespace EvroRia.Windows.Forms
         /// </summary>
         private const int GrooveMargin = 6;
         private const int GrooveHeight = 4;
-        readonly Size ThumbSize = new Size(11, 11);
+        readonly Size ThumbSize = new Size(ThumbEdge, ThumbEdge);
         private const int ThumbEdge = 11;
         private const double LargeChangeDefault = 5.0;
         private const double SmallChangeDefault = 1.0;

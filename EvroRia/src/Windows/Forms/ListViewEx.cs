@@ -820,7 +820,7 @@ namespace EvroRia.Windows.Forms {
                         }
                         // A left double-click on a column divider sizes that column to its
                         // content, replacing the default handling.
-                        case NativeMethods.HDN_DIVIDERDBLCLIKW: {
+                        case NativeMethods.HDN_DIVIDERDBLCLICKW: {
                             NotifyMessageListHeader lh = (NotifyMessageListHeader)m.GetLParam(typeof(NotifyMessageListHeader));
                             if(lh.MouseButton == 0) { // iButton 0 is the left button
                                 AutoSizeColumn(lh.Item);
@@ -1526,7 +1526,7 @@ namespace EvroRia.Windows.Forms {
         }
         #endregion
 
-        #region ISupportIntialiize implementation
+        #region ISupportInitialize implementation
 
         /// <summary>
         /// Between BeginInit and EndInit, resizing does not rescale the columns.

@@ -45,7 +45,7 @@ namespace EvroRia.Windows.Forms
             {
                 int numberOfPlaces = 0;
 
-                if (this.placeButtons.Count > 2)
+                if (this.placeButtons.Count > (int)PlacePositions.FirstPlace)
                 {
                     numberOfPlaces = this.placeButtons.Count - this.startIndex;
 
@@ -80,7 +80,7 @@ namespace EvroRia.Windows.Forms
             {
                 if (this.selectedIndex >= (int)PlacePositions.FirstPlace)
                 {
-                    return this.selectedIndex - 2;
+                    return this.selectedIndex - (int)PlacePositions.FirstPlace;
                 }
 
                 return -1;
@@ -110,8 +110,8 @@ namespace EvroRia.Windows.Forms
                 if (VisualStyleRenderer.IsSupported &&
                     VisualStyleRenderer.IsElementDefined(VisualStyleElement.TextBox.TextEdit.Normal))
                 {
-                    VisualStyleRenderer e = new VisualStyleRenderer(VisualStyleElement.TextBox.TextEdit.Normal);
-                    border = e.GetInteger(IntegerProperty.BorderSize);
+                    VisualStyleRenderer renderer = new VisualStyleRenderer(VisualStyleElement.TextBox.TextEdit.Normal);
+                    border = renderer.GetInteger(IntegerProperty.BorderSize);
                 }
 
                 return border;

@@ -115,7 +115,7 @@ namespace EvroRia.Windows.Forms
             this.watermarkForeColor = this.ForeColor;
             // Starts as the scroll glyph width plus one border on each side. Add widens it for
             // longer titles; it never shrinks.
-            this.idealWidth = (int)(TextRenderer.MeasureText(upTitle, updownFont).Width + 0.5) +
+            this.idealWidth = TextRenderer.MeasureText(upTitle, updownFont).Width +
                 2 * PlacesBar.BorderThickness;
 
             // Skipped in design mode, so a designer surface never subscribes to the global licence
@@ -1001,7 +1001,7 @@ namespace EvroRia.Windows.Forms
 
             int index = this.placeButtons.IndexOfValue(place);
 
-            if (index >= 2)
+            if (index >= (int)PlacePositions.FirstPlace)
             {
                 this.Update();
                 this.SelectPlaceByTrueIndex(index);
@@ -1015,7 +1015,7 @@ namespace EvroRia.Windows.Forms
         {
             int index = this.placeButtons.IndexOfKey((int)panelIdentifier);
 
-            if (index >= 2)
+            if (index >= (int)PlacePositions.FirstPlace)
             {
                 this.Update();
                 this.SelectPlaceByTrueIndex(index);
@@ -1042,16 +1042,16 @@ namespace EvroRia.Windows.Forms
             // The first place becomes the start and the selection without raising selection
             // events. Both are positions, not keys, so a later place with a smaller key shifts
             // which place they refer to.
-            if (this.placeButtons.Count > 2)
+            if (this.placeButtons.Count > (int)PlacePositions.FirstPlace)
             {
-                if (this.startIndex < 2)
+                if (this.startIndex < (int)PlacePositions.FirstPlace)
                 {
-                    this.startIndex = 2;
+                    this.startIndex = (int)PlacePositions.FirstPlace;
                 }
 
-                if (this.selectedIndex < 2)
+                if (this.selectedIndex < (int)PlacePositions.FirstPlace)
                 {
-                    this.selectedIndex = 2;
+                    this.selectedIndex = (int)PlacePositions.FirstPlace;
                 }
             }
 

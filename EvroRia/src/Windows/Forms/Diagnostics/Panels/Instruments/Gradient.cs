@@ -273,31 +273,31 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             if (!(double.IsInfinity(value) || double.IsNaN(value)))
             {
                 int lowerIndex = 0;
-                int higherIndex = 0;
-                int middleIndex = this.cells.Count - 1;
-                while (lowerIndex <= middleIndex && cellIndex == -1)
+                int searchIndex = 0;
+                int upperIndex = this.cells.Count - 1;
+                while (lowerIndex <= upperIndex && cellIndex == -1)
                 {
-                    higherIndex = (lowerIndex + middleIndex) / 2;
-                    if (value >= cells[higherIndex].LowerBoundary)
+                    searchIndex = (lowerIndex + upperIndex) / 2;
+                    if (value >= cells[searchIndex].LowerBoundary)
                     {
-                        if (higherIndex + 1 < cells.Count && value >= cells[higherIndex + 1].LowerBoundary)
+                        if (searchIndex + 1 < cells.Count && value >= cells[searchIndex + 1].LowerBoundary)
                         {
-                            lowerIndex = higherIndex + 1;
+                            lowerIndex = searchIndex + 1;
                         }
                         else
                         {
-                            cellIndex = higherIndex;
+                            cellIndex = searchIndex;
                         }
                     }
-                    else if (value < cells[higherIndex].LowerBoundary)
+                    else if (value < cells[searchIndex].LowerBoundary)
                     {
-                        if (higherIndex - 1 > 0 && value >= cells[higherIndex - 1].LowerBoundary)
+                        if (searchIndex - 1 > 0 && value >= cells[searchIndex - 1].LowerBoundary)
                         {
-                            cellIndex = higherIndex - 1;
+                            cellIndex = searchIndex - 1;
                         }
                         else
                         {
-                            middleIndex = higherIndex - 1;
+                            upperIndex = searchIndex - 1;
                         }
                     }
                 }

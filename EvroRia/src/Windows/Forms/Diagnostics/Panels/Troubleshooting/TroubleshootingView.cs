@@ -132,11 +132,11 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                 where faultElectronicsFamilies.Contains(et.Family)
                 select et;
 
-            // Failback
+            // Fallback
             if (!possibleConnectedEquipment.Any())
             {
-                TroubleshootingType failback = ((ITroubleshootingWizard)this).Providers.HasFaultCodeTask(fault, possibleConnectedEquipment);
-                return failback == TroubleshootingType.None ? TroubleshootingType.None : TroubleshootingType.Unknown;
+                TroubleshootingType fallback = ((ITroubleshootingWizard)this).Providers.HasFaultCodeTask(fault, possibleConnectedEquipment);
+                return fallback == TroubleshootingType.None ? TroubleshootingType.None : TroubleshootingType.Unknown;
             }
 
             // This query is deferred and is enumerated twice below, so each provider is asked
@@ -364,10 +364,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Troubleshooting
                 // is Empty.
                 if (this.selectedTask == null && this.CodeToTroubleshoot != null)
                 {
-                    var eqipmentType = ((ITroubleshootingWizard)this).Equipment;
-                    if (eqipmentType != EquipmentType.Empty)
+                    var equipmentType = ((ITroubleshootingWizard)this).Equipment;
+                    if (equipmentType != EquipmentType.Empty)
                     {
-                        ((ITroubleshootingWizard)this).Task = ((ITroubleshootingWizard)this).Providers.GetFaultCodeTask(CodeToTroubleshoot, eqipmentType);
+                        ((ITroubleshootingWizard)this).Task = ((ITroubleshootingWizard)this).Providers.GetFaultCodeTask(CodeToTroubleshoot, equipmentType);
                     }
                 }
                 return this.selectedTask;
