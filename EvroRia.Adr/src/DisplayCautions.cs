@@ -180,8 +180,7 @@ namespace EvroRia.Adr
 
         private static XmlReader ReadResource(string resourceName)
         {
-            Stream opstream = ManageResources.GetResourceStream(resourceName);
-            return new XmlTextReader(opstream);
+            return new XmlTextReader(ManageResources.GetResourceStream(resourceName));
         }
 
         #endregion

@@ -43,9 +43,7 @@ namespace EvroRia.Adr
                 // with byte order mark detection.
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    string output = reader.ReadToEnd();
-                    
-                    return output;
+                    return reader.ReadToEnd();
                 }
             }
         }

@@ -855,8 +855,7 @@ namespace EvroRia.Adr
         {
             get
             {
-                bool isReviewing = state == DiagnosisState.ReviewingRunning || state == DiagnosisState.ReviewingVerify;
-                return isReviewing;
+                return state == DiagnosisState.ReviewingRunning || state == DiagnosisState.ReviewingVerify;
             }
         }
 

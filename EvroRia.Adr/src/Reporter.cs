@@ -187,8 +187,7 @@ namespace EvroRia.Adr
 
         internal XmlAttribute CreateAttribute(string attributeName)
         {
-            XmlAttribute attribute = document.CreateAttribute(attributeName);
-            return attribute;
+            return document.CreateAttribute(attributeName);
         }
 
         public static ReporterNode CreateElementForInstrument(string elementName, ReporterNode node, EvroRia.Common.DataItem dataItem)

@@ -171,7 +171,7 @@ namespace EvroRia.FileConversion
                 }
 
                 // Increment the progress
-                this.PercentComplete = (float)(currentFileProgress * writerIndex) + (datapointProgress * index++);
+                this.PercentComplete = (currentFileProgress * writerIndex) + (datapointProgress * index++);
             }
         }
 

@@ -306,7 +306,7 @@ namespace EvroRia.FileConversion {
                 SetCheckBox(exportLabels, "ExportLabels");
 
                 // NumericUpDown throws if this falls outside its 1 to 60000 range.
-                sampleRate.Value = (decimal)selectedFiles[0].SampleRate;
+                sampleRate.Value = selectedFiles[0].SampleRate;
 
                 // The blank placeholder is removed first and added back only when the files
                 // disagree, so it appears at most once.

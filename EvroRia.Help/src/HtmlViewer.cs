@@ -102,8 +102,7 @@ namespace EvroRia.Help
         {
             get
             {
-                var canGoForward = forwardHistory.Count > 0 && navigationState == NavigationState.None;
-                return canGoForward;
+                return forwardHistory.Count > 0 && navigationState == NavigationState.None;
             }
         }
 

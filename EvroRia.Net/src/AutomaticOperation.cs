@@ -67,8 +67,7 @@ namespace EvroRia.Net
             {
                 // Evaluated on every access, not cached. The match on the ECU name is exact and
                 // case-sensitive. The result is null when no open channel has that name.
-                var channel = SapiManager.GlobalInstance.Sapi.Channels.FirstOrDefault(ch => ch.Ecu.Name.Equals(Device));
-                return channel;
+                return SapiManager.GlobalInstance.Sapi.Channels.FirstOrDefault(ch => ch.Ecu.Name.Equals(Device));
             }
         }
         #endregion Properties

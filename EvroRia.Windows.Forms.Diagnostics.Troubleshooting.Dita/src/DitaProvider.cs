@@ -458,7 +458,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Troubleshooting.Dita
 
 			// With several matches, the first in cache key order wins. The task is always created
 			// as Generic, whatever type the caller wants.
-			return (ITroubleshootingTask)tasks
+			return tasks
 				.Cast<ITroubleshootingTask>()
 					.FirstOrDefault();
 		}

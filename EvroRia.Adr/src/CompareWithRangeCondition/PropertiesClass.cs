@@ -29,7 +29,7 @@ namespace EvroRia.Adr.CompareWithRangeCondition
                 System.Xml.XPath.XPathNodeIterator datapointIterator = Select("adr:Datapoint");
                 while (datapointIterator.MoveNext())
                 {
-                    XmlNode xmlElement = (XmlNode)((System.Xml.IHasXmlNode)datapointIterator.Current).GetNode();
+                    XmlNode xmlElement = ((System.Xml.IHasXmlNode)datapointIterator.Current).GetNode();
                     XmlNode valueNode = xmlElement.FirstChild;
                     // Parsed with the invariant culture, so "1.5" means one and a half on any
                     // machine. Datapoints keep document order.

@@ -79,8 +79,7 @@ namespace EvroRia.Adr.CompareWithRangeCondition
             // "Within-Range1".
             if ((comparisonResult != ComparisonResult.Above) && (comparisonResult != ComparisonResult.Below))
             {
-                string tempAnswer = string.Format(CultureInfo.CurrentCulture, "Within-Range{0}", ((int)comparisonResult - 2).ToString(CultureInfo.CurrentCulture));
-                answer = tempAnswer;
+                answer = string.Format(CultureInfo.CurrentCulture, "Within-Range{0}", ((int)comparisonResult - 2).ToString(CultureInfo.CurrentCulture));
                 testResult = "Within";
             }
             else

@@ -70,8 +70,7 @@ namespace EvroRia.Adr.ServiceRoutineStep
                     XmlElement element = (XmlElement)chosenNode;
                     // Each output contributes its "as" attribute; a missing attribute adds an
                     // empty string.
-                    string transcribe = element.GetAttribute("as");
-                    outputRefs.Add(transcribe);
+                    outputRefs.Add(element.GetAttribute("as"));
                 }
 
                 // Both prompts are optional.

@@ -125,7 +125,7 @@ namespace EvroRia.Extensions.FakeInstruments
         {
             get
             {
-                return (double)0.0;
+                return 0.0;
             }
         }
 
@@ -133,7 +133,7 @@ namespace EvroRia.Extensions.FakeInstruments
         {
             get
             {
-                return (double)100.0;
+                return 100.0;
             }
         }
 

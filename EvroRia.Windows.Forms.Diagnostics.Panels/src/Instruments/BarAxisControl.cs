@@ -228,7 +228,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 if (style == BarControl.ControlStyle.Thermometer)
                 {
                     // Make a bulb that is 10% longer than the axis
-                    int bulbSize = Math.Max(1,Math.Min(((int)(tickMarkRect.Height + offsetPixels)) , ((int)(tickMarkRect.Width * bulbRatio)))); 
+                    int bulbSize = Math.Max(1,Math.Min((tickMarkRect.Height + offsetPixels) , ((int)(tickMarkRect.Width * bulbRatio)))); 
                     // The tick rect starts after the bulb plus half the vertical offset. Narrowing
                     // it by the same amount keeps its right edge fixed.
                     int offsetThermometerPixels = bulbSize + offsetPixels/2;
@@ -265,7 +265,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                 if (style == BarControl.ControlStyle.Thermometer)
                 {
                     // Make a bulb that is 10% longer than the axis
-                    int bulbSize = Math.Max(1,Math.Min(((int)totalWidth) , ((int)(tickMarkRect.Height * bulbRatio)))); 
+                    int bulbSize = Math.Max(1,Math.Min(totalWidth , ((int)(tickMarkRect.Height * bulbRatio)))); 
                     // The bulb's side plus a one-pixel gap is taken off the bottom of the tick
                     // rect. The bulb is placed in that space, centred on the tick width.
                     tickMarkRect.Height = tickMarkRect.Height - (bulbSize + 1);
@@ -629,7 +629,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // Let if 42.65, then floor(log10(42.65)) = floor(1.6297973139301003315,....) = 1
             // 1 <= x < 10 gives 0, 10 <=x < 100 gives 1, 100 <=x < 1000 gives 2
             // and if x = 0 then returns 0. Yes, it is negative for number < 1.
-            int oom = (int)System.Math.Floor(System.Math.Log10((double)(absNumber)));
+            int oom = (int)System.Math.Floor(System.Math.Log10(absNumber));
             // The result is never negative. 42.65 and 5 give 0, while 0.05 gives floor(-1.30) = -2
             // and so 2.
             if (oom > 0) // x >= 10

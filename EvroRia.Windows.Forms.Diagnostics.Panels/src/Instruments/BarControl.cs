@@ -146,7 +146,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
 			{
 				int calculatedPrecision = EstimatePrecision();
 				// A missing minimum or maximum is treated as 0.
-				if (axis.RecalculateLayout((double)(range.Minimum == null ? 0:range.Minimum.Value),(double)(range.Maximum == null ? 0 : range.Maximum.Value), calculatedPrecision, ActiveTheme, graphics, ClientRectangle, orientation, style))
+				if (axis.RecalculateLayout(range.Minimum == null ? 0:range.Minimum.Value,range.Maximum == null ? 0 : range.Maximum.Value, calculatedPrecision, ActiveTheme, graphics, ClientRectangle, orientation, style))
 				{
 					MarkDirty(DirtyFlags.CurrentValue);
 				}

@@ -114,7 +114,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
                     this.ClientRectangle.Location.X + 1,
                     this.ClientRectangle.Location.Y + 1),
                     this.ClientRectangle.Size - new Size(2, 2));
-            using (Pen framePen = new Pen(ThemeProvider.GlobalInstance.ActiveTheme.NeedleColor, 2.0f))
+            using (Pen framePen = new Pen(ThemeProvider.GlobalInstance.ActiveTheme.NeedleColor, BorderWidth))
                 e.Graphics.DrawRectangle(framePen, fill);
             base.OnPaint(e);
         }

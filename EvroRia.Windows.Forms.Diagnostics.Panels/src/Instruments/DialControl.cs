@@ -879,8 +879,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
     private SizeF EstimateMaxLabelSize(Graphics g, double rangeStart, double rangeEnd)
     {
       double range = rangeEnd - rangeStart;
-      double angle = this.angleRange;
-      double minRangeResolution = range / (angle / angleForMaxTextSize);
+      double minRangeResolution = range / (this.angleRange / angleForMaxTextSize);
       double rangeResolution = FindRangeResolution(minRangeResolution);
 
       double maxNumberLabel = Math.Abs(rangeStart) > Math.Abs(rangeEnd) ?

@@ -162,9 +162,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             get { return instrument.AxisMaximum;}
         }
 
-        private double ObservedMin { get { return (double)instrument.ValueAsDouble(instrument.History.ObservedMin); } }
+        private double ObservedMin { get { return instrument.ValueAsDouble(instrument.History.ObservedMin); } }
 
-        private double ObservedMax { get { return (double)instrument.ValueAsDouble(instrument.History.ObservedMax); } }
+        private double ObservedMax { get { return instrument.ValueAsDouble(instrument.History.ObservedMax); } }
 
         /// <summary>
         /// Precedence: an explicit override, then the observed range, then the defined axis range.

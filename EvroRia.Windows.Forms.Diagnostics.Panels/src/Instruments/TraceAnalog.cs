@@ -67,7 +67,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
             // determine the screen space between labels required
             double minSpaceBetweenLabels = 0;
             // Major labels need at least three font heights between them.
-            int labelSpacing = (int)Container.Utensils.LabelFont.Height * 3;
+            int labelSpacing = Container.Utensils.LabelFont.Height * 3;
 
             if (pixels < labelSpacing)
             {

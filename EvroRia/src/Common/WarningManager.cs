@@ -25,7 +25,7 @@ namespace EvroRia.Common
         /// <param name="message">A compound format message where <c>&#x7b;0&#x7d;</c>
         /// is replaced with the job name.</param>
         public WarningManager(string message)
-            : this(message,(string)null)
+            : this(message, null)
         {
         }
         
