@@ -4,9 +4,10 @@ using System.Windows.Forms;
 using Xunit;
 using Xunit.Sdk;
 
-// Windows Forms under Mono draws through libgdiplus, which is not safe to use from several threads at once:
-// the test classes run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+// Windows Forms under Mono draws through libgdiplus, which is not safe to use from several threads at once, and
+// hands a window's X events to the thread that made it: the tests run one after another (one collection), all on
+// the runner's one worker thread (a test that ran on a thread pool thread once waited forever for its window to map).
+[assembly: CollectionBehavior(CollectionBehavior.CollectionPerAssembly, MaxParallelThreads = 1)]
 [assembly: EvroRia.Tests.NoFormsSynchronizationContext]
 
 namespace EvroRia.Tests
