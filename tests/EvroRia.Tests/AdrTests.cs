@@ -373,6 +373,23 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void AWaitWhileSeveralComparisonsHoldLastsOnceAllAreRead()
+        {
+            Adr((host, view) =>
+            {
+                host.Form.Troubleshooting.StartTroubleshootingFault(VehicleFault("MCM21T", "P0087-00"));
+                NextUntil(view, "TextCondition.UIClass");
+                Press(view, "Watch");
+                Control wait = NextUntil(view, "ExpressionConditionLive.UIClass");
+                ListView values = (ListView)Find(wait, "instrumentList");
+                // Both readings meet the condition (the engine runs and is warm), so the wait goes on.
+                Assert.True(TestForms.Pump(() => values.Items.Cast<ListViewItem>().Count(i => { double reading; return double.TryParse(i.SubItems[1].Text, NumberStyles.Float, CultureInfo.CurrentCulture, out reading); }) == 2));
+                Application.DoEvents();
+                Assert.Null(Button(view, "buttonNext"));
+            });
+        }
+
+        [Fact]
         public void ACancelledRunAsksForFeedbackAndReportsIt()
         {
             Adr((host, view) =>

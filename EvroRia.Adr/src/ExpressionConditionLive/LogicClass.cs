@@ -85,8 +85,9 @@ namespace EvroRia.Adr.ExpressionConditionLive
                         OnDataRead(comp.InstrumentOrParameter2, comp.InstrumentData2.DisplayValue, comp.InstrumentData2.Unit);
                     }
                 }
-                EnableNextIfValid();
             }
+            // Checked once every operand is subscribed, so an early exit leaves none attached.
+            EnableNextIfValid();
         }
 
         /// <summary>
