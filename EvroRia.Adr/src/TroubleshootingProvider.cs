@@ -64,11 +64,12 @@ namespace EvroRia.Adr
             fileSystemLock = new Mutex(false, "FileSystem");
             installedAdfNames = new List<string>();
 
-            // Only *.adf names raise events. The events arrive on a worker thread, which is why
-            // the handler takes the same mutex as the loaders.
+            // Every name raises events, because an encrypted tree's name shows its .adf extension
+            // only after decryption. The events arrive on a worker thread, which is why the
+            // handler takes the same mutex as the loaders.
             // A language without trees gets an empty folder to watch.
             Directory.CreateDirectory(Directories.TroubleshootingTrees(Language));
-            fileSystemWatcher = new FileSystemWatcher(Directories.TroubleshootingTrees(Language), "*.adf");
+            fileSystemWatcher = new FileSystemWatcher(Directories.TroubleshootingTrees(Language));
             fileSystemWatcher.Changed += OnTreesDirectoryChanged;
             fileSystemWatcher.Created += OnTreesDirectoryChanged;
             fileSystemWatcher.Deleted += OnTreesDirectoryChanged;

@@ -433,7 +433,7 @@ namespace EvroRia.Tests
         }
 
         [Fact]
-        public void AnAdfThatDoesNotParseIsLeftOutWhileTheOthersLoad()
+        public void AnAdfThatDoesNotParseIsLeftOutWhileTheOthersLoadAndOneInstalledLaterIsTakenUp()
         {
             Adr((host, view) =>
             {
@@ -441,6 +441,22 @@ namespace EvroRia.Tests
                 Assert.Equal(TroubleshootingType.None, host.Form.Troubleshooting.CanTroubleshootFault(VehicleFault("MCM21T", "P0401-00")));
                 Assert.Equal(TroubleshootingType.Dynamic, host.Form.Troubleshooting.CanTroubleshootFault(VehicleFault("MCM21T", "P0087-00")));
                 Assert.Equal(TroubleshootingType.Unknown, host.Form.Troubleshooting.CanTroubleshootSymptoms());
+
+                // A working tree for that fault installed encrypted (its stored name shows no .adf) is taken up at once.
+                string trees = Path.Combine(InstalledData.TroubleshootingFolder, "Trees");
+                string tree = Security.Cryptography.FileEncryptionProvider.EncryptFileName(Path.Combine(trees, "fc_3058_7.adf"));
+                string text = File.ReadAllText(Path.Combine(trees, "fc_157_18.adf")).Replace("<SPN>157</SPN><FMI>18</FMI>", "<SPN>3058</SPN><FMI>7</FMI>");
+                try
+                {
+                    Security.Cryptography.FileEncryptionProvider.WriteEncryptedFile(System.Text.Encoding.UTF8.GetBytes(text), tree, true);
+                    Assert.True(TestForms.Pump(() => host.Form.Troubleshooting.CanTroubleshootFault(VehicleFault("MCM21T", "P0401-00")) == TroubleshootingType.Dynamic));
+                }
+                finally
+                {
+                    File.Delete(tree);
+                }
+
+                Assert.True(TestForms.Pump(() => host.Form.Troubleshooting.CanTroubleshootFault(VehicleFault("MCM21T", "P0401-00")) == TroubleshootingType.None));
             });
         }
     }
