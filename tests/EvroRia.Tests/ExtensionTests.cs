@@ -571,6 +571,76 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void ASequencedProcedureWithAChildThatFailsToStartDoesNotPassAndStartsAgainFromItsFirstChild()
+        {
+            // Synchronously: the refused first child fails the sequence, though the second one passes.
+            using (SequencedSharedProcedure procedure = new SequencedSharedProcedure("Speed", "SP_SpeedCutout", false, new SharedProcedureBase[]
+                {
+                    new SingleServiceSharedProcedure("Speed", "SP_Speed", Call("RT_Set_Engine_Speed", "Speed=3000"), true),
+                    new SingleServiceSharedProcedure("Cutout 3", "SP_Cutout3", Call("RT_Cylinder_Cutout", "Cylinder=3"), true)
+                }))
+            {
+                Assert.Null(Start(procedure).Started);
+                Assert.Equal(State.Stopped, procedure.State);
+            }
+
+            // In turn: after the second child fails, a new run starts with the first one again.
+            SharedProcedureBase first = new SingleServiceSharedProcedure("Cutout 3", "SP_Cutout3", Call("RT_Cylinder_Cutout", "Cylinder=3"), true);
+            int firstStarts = 0;
+            first.StartComplete += (sender, e) => firstStarts++;
+            using (SequencedSharedProcedure procedure = new SequencedSharedProcedure("Cutout", "SP_CutoutSpeed", true, new SharedProcedureBase[]
+                {
+                    first,
+                    new SingleServiceSharedProcedure("Speed", "SP_Speed", Call("RT_Set_Engine_Speed", "Speed=3000"), true)
+                }))
+            {
+                Start(procedure);
+                Start(procedure);
+                Assert.Equal(2, firstStarts);
+            }
+        }
+
+        /// <summary>A procedure whose start and stop complete within the call.</summary>
+        private sealed class StopsAtOnce : SharedProcedureBase
+        {
+            public StopsAtOnce() : base("At once", "SP_AtOnce") { }
+
+            public override bool CanStop
+            {
+                get { return State == State.Started; }
+            }
+
+            protected override void UpdateReferences() { }
+
+            protected override void StartInternal()
+            {
+                State = State.Started;
+                OnStartComplete(new PassFailResultEventArgs(Result.Pass, null));
+            }
+
+            protected override void StopInternal()
+            {
+                State = State.Stopped;
+                OnStopComplete(new PassFailResultEventArgs(Result.Pass, null));
+            }
+        }
+
+        [Fact]
+        public void ASequencedProcedureStopsWhenItsLastChildrenCannotStop()
+        {
+            using (SequencedSharedProcedure procedure = new SequencedSharedProcedure("Cutout", "SP_AtOnceCutout", false, new SharedProcedureBase[]
+                {
+                    new StopsAtOnce(),
+                    new SingleServiceSharedProcedure("Cutout 3", "SP_Cutout3", Call("RT_Cylinder_Cutout", "Cylinder=3"), true)
+                }))
+            {
+                Run run = Start(procedure);
+                Assert.Equal(Result.Pass, run.Started.Result);
+                Assert.Equal(Result.Pass, Stopped(procedure, run, true).Result);
+            }
+        }
+
+        [Fact]
         public void ALinearSequencedProcedureRunsEachProcedureToItsEndAndPasses()
         {
             List<string> ran = new List<string>();

@@ -22,7 +22,7 @@ namespace EvroRia.Extensions.SharedProcedures
         private readonly bool callElementsAsynchronously;
         /// <summary>
         /// Position of the current child in asynchronous mode. It is reset to 0 when a run
-        /// completes.
+        /// completes or a child fails to start.
         /// </summary>
         private int listIndex = 0;
         private readonly ICollection<string> supportedDevices;
@@ -261,6 +261,14 @@ namespace EvroRia.Extensions.SharedProcedures
                             }
                         }
                     }
+
+                    // Children that cannot stop send no StopComplete, so when their results come
+                    // last the sequence finishes here.
+                    if (base.State == State.Stopping && sharedProceduresListStopResults.Count == sharedProceduresList.Count)
+                    {
+                        base.State = State.Stopped;
+                        InternalStopServiceComplete();
+                    }
                 }
             }
             catch (Exception ex)
@@ -288,10 +296,10 @@ namespace EvroRia.Extensions.SharedProcedures
                 else
                 {
                     // if all items have returned results then go to the done state.
-                    if (this.sharedProceduresListStartResults.Count == this.sharedProceduresList.Count)
+                    if ((base.State == State.Starting) && (this.sharedProceduresListStartResults.Count == this.sharedProceduresList.Count))
                     {
-                        // Finishes only when one result per child has arrived. The last child's
-                        // event args are forwarded.
+                        // Finishes only when one result per child has arrived and none has failed
+                        // (a failure left Starting). The last child's event args are forwarded.
                         base.State = State.Started;
                         this.listIndex = 0;
                         base.OnStartComplete(e);
@@ -301,8 +309,9 @@ namespace EvroRia.Extensions.SharedProcedures
             else
             {
                 // A failed child returns the sequence to Stopped without raising StartComplete, and
-                // later children are not started.
+                // later children are not started. The next run begins at the first child.
                 base.State = State.Stopped;
+                this.listIndex = 0;
             }
         }
 
