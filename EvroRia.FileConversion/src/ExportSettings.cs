@@ -73,8 +73,8 @@ namespace EvroRia.FileConversion {
         /// <summary>Set the destination directory of log files being edited, if more than one file is being edited the files have their file names kept</summary>
         /// <param name="directory">The directory to which to send the file or files</param>
         private void SetDestinationDirectory(string directory) {
-            // The text box shows the new directory joined to the file name currently shown.
-            destinationFile.Text = Path.Combine(directory, Path.GetFileName(DestinationFile));
+            // The text box shows the new directory, as it shows the shared one for several files.
+            destinationFile.Text = directory;
             foreach (ExportFile file in selectedFiles) {
                 if (!updatingUI)
                     file.DestinationFile =Path.Combine( directory, Path.GetFileName(file.DestinationFile));
@@ -414,12 +414,10 @@ namespace EvroRia.FileConversion {
             includeEcuInfo.Enabled = info.EcuInfoEnabled;
             includeEcuInfo.Checked = info.EcuInfoChecked;
 
-            // adjustingTimeExtents stops SpecifyTimeRangeCheckedChanged from resetting the file's
-            // time range while the format default is applied.
-            adjustingTimeExtents = true;
+            // Like the boxes above, the format default raises SpecifyTimeRangeCheckedChanged, so
+            // the file's time range and the pickers follow the box.
             specifyTimeRange.Enabled = info.SpecificTimeEnabled;
             specifyTimeRange.Checked = info.SpecificTimeChecked;
-            adjustingTimeExtents = false;
 
             exportInstruments.Enabled = info.ExportInstrumentsEnabled;
             exportInstruments.Checked = info.ExportInstrumentsChecked;

@@ -154,6 +154,18 @@ namespace EvroRia.Tests
             Assert.StartsWith("\"13:29:11.4491220\",\"Coolant check\",\"611\",", rows[0]);
             Assert.EndsWith(",\"Neutral\",\"140\",\"\",\"611\",\"\",\"On\",\"\",", rows[0]);
             Assert.StartsWith("\"13:29:12.4491220\",\"\",\"675\",", rows[1]);
+
+            // Another format, whose default is the whole log, clears the range as its box shows.
+            using (ExportSettings settings = new ExportSettings())
+            {
+                settings.DisplayFileSettings(new List<ExportFile> { file });
+                Assert.True(Find<CheckBox>(settings, "specifyTimeRange").Checked);
+                ComboBox format = Find<ComboBox>(settings, "outputFormatComboBox");
+                format.SelectedItem = format.Items.Cast<ConversionFormatInfo>().First(f => f.Format == ConversionFormat.DrumrollToVectorAscii);
+                Assert.False(Find<CheckBox>(settings, "specifyTimeRange").Checked);
+                Assert.False(file.UserSelectedTimeExtents);
+                Assert.False(Find<DateTimePicker>(settings, "startTime").Enabled);
+            }
         }
 
         [Fact]
@@ -248,6 +260,12 @@ namespace EvroRia.Tests
                 typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(unitSystem, new object[] { EventArgs.Empty });
                 Assert.Equal(UnitsSystemSelection.BSII, first.UnitSystem);
                 Assert.Equal(UnitsSystemSelection.BSII, second.UnitSystem);
+
+                // A new folder for both keeps each file's name; the box shows the folder.
+                string folder = Path.Combine(directory, "Converted");
+                typeof(ExportSettings).GetMethod("SetDestinationDirectory", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(settings, new object[] { folder });
+                Assert.Equal(folder, Find<TextBox>(settings, "destinationFile").Text);
+                Assert.Equal(folder, Path.GetDirectoryName(second.DestinationFile));
 
                 // Labels stay as each file had them until the user decides.
                 Assert.False(first.ExportLabels);
