@@ -422,10 +422,17 @@ namespace EvroRia.Tests
                 Channel channel = Connect();
                 channel.Parameters.Read(true);
                 Parameter idle = channel.Parameters["PA_Idle_Speed"];
-                TextBox text = TestForms.Find<TextBox>(Control<Control>(routines, "editorIdleSpeed"));
+                Control editor = Control<Control>(routines, "editorIdleSpeed");
+                TextBox text = TestForms.Find<TextBox>(editor);
                 Assert.True(TestForms.Pump(() => !text.ReadOnly));
-                // The user types once the values read have been shown.
+                // The status icon shows once the connection gives the editor its parameter.
+                Assert.True(TestForms.Find<PictureBox>(editor).Visible);
+                // The user types once the values read have been shown; text that is no number stays marked.
                 Drain();
+                text.Text = "fast";
+                Assert.True(TestForms.Pump(() => text.BackColor != System.Drawing.SystemColors.Window));
+                Drain();
+                Assert.NotEqual(System.Drawing.SystemColors.Window, text.BackColor);
                 text.Text = "650";
                 Assert.True(TestForms.Pump(() => Convert.ToDouble(idle.Value) == 650));
                 Control<Button>(routines, "buttonWrite").PerformClick();

@@ -233,6 +233,7 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
         {
             comboBox.Visible = (DataItem != null) && (DataItem.Choices != null) && (DataItem.Choices.Count > 0);
             textBox.Visible = !comboBox.Visible;
+            pictureBox.Visible = DataItem != null;
 
             if (CanWriteValue)
             {
@@ -463,8 +464,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
                     }
                     catch (FormatException)
                     {
+                        // The error colour stays until the next write; the status below would
+                        // reset it.
                         textBox.BackColor = ErrorColor;
-
+                        return;
                     }
                 }
                 else if (comboBox.Visible && comboBox.Enabled && (comboBox.SelectedItem != null))
