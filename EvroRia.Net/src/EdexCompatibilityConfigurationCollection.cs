@@ -165,12 +165,12 @@ namespace EvroRia.Net
 
             foreach (EdexCompatibilityConfiguration configuration in Items)
             {
-                // The Id is not carried over, so every result has an empty Id.
-                EdexCompatibilityConfiguration newConfiguration = new EdexCompatibilityConfiguration(String.Empty,
+                // The Id and the verified items carry over, as in the other filters.
+                EdexCompatibilityConfiguration newConfiguration = new EdexCompatibilityConfiguration(configuration.Id,
                     configuration.Ecus.Where(ecu => 
                         !Common.SapiManager.GlobalInstance.AllActiveChannels.Any(channel => 
                             string.Compare(channel.Ecu.Name, ecu.Name, StringComparison.OrdinalIgnoreCase) == 0 && 
-                            channel.Online && channel.CommunicationsState != SapiLayer1.CommunicationsState.None)));
+                            channel.Online && channel.CommunicationsState != SapiLayer1.CommunicationsState.None)), configuration.VerifiedEcuItems);
                 if (newConfiguration.Ecus.Any())
                 {
                     configurations.Add(newConfiguration);

@@ -690,6 +690,11 @@ namespace EvroRia.Net
 								retval = true;
 							}
 						}
+						else
+						{
+							// Both versions are present: equal values match.
+							retval = partValueA.Version.Equals(partValueB.Version);
+						}
 					}
 					else
 					{

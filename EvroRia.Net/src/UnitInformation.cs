@@ -476,12 +476,14 @@
           public string GetStatusDisplayTextForDevice(string device)
           {
               // Outside the error state the text is unit-wide and the device is not looked up. In
-              // the error state the device must have an entry in DeviceInformation, because its
-              // data source is read directly.
+              // the error state the data source of the device's entry is read directly.
               if (this.Status != UnitStatus.ServerErrorOrWarning)
                   return this.UnitLevelStatusDisplayText;
               StringBuilder errorBuilder = new StringBuilder();
               DeviceInformation deviceInfo = this.GetInformationForDevice(device);
+              // A device without an entry shows its data source's messages.
+              if (deviceInfo == null)
+                  return GetStatusDisplayTextForDataSource(GetDataSource(device));
               var ds = deviceInfo.DataSource;
               switch (ds)
               {
@@ -800,9 +802,9 @@
               var engineProvided = Utility.IsProvided(engineSerialNumber);
               var vehicleProvided = Utility.IsProvided(vehicleIdentificationNumber);
               var engineMatch = engineProvided
-                  && string.Equals(this.EngineNumber.Trim(), engineSerialNumber.Trim(), StringComparison.OrdinalIgnoreCase);
+                  && this.EngineNumber != null && string.Equals(this.EngineNumber.Trim(), engineSerialNumber.Trim(), StringComparison.OrdinalIgnoreCase);
               var vehicleMatch = vehicleProvided
-                  && string.Equals(this.VehicleIdentity.Trim(), vehicleIdentificationNumber.Trim(), StringComparison.OrdinalIgnoreCase);
+                  && this.VehicleIdentity != null && string.Equals(this.VehicleIdentity.Trim(), vehicleIdentificationNumber.Trim(), StringComparison.OrdinalIgnoreCase);
               // Both identities must match only when this unit has both and the caller supplies
               // both. Otherwise a single match is enough. For example, a unit with vehicle V and
               // engine N matches a call with engine N and no vehicle. Comparison trims and ignores

@@ -268,6 +268,27 @@ namespace EvroRia.Tests
             data.Load();
             AssertUnit(engine, "R08.01");
             Assert.NotNull(data.GetUnitInformationByVehicleIdentity(SapiManager.GetVehicleIdentificationNumber(engine)).GetInformationForDevice("MCM21T").EdexFiles.Single().ConfigurationInformation);
+
+            // With the engine offline, the server's set for it is offered under its own id.
+            TestForms.CloseConnections();
+            Assert.Equal("1", data.EdexCompatibilityTable.Configurations.FilterForOfflineDevices().Single().Id);
+        }
+
+        [Fact]
+        public void UnitsAndPartsMatchByWhatTheyCarry()
+        {
+            // A unit known by its vehicle alone matches a call that also names an engine.
+            UnitInformation unit = new UnitInformation(null, "VIN-ONLY", UnitInformation.UnitStatus.Ok);
+            Assert.True(unit.IsSameIdentification("ESN-1", "VIN-ONLY"));
+            Assert.False(unit.IsSameIdentification("ESN-1", string.Empty));
+
+            // Without the server's answers the unit is in error; a device it has no entry for shows its source's text.
+            Assert.Equal(UnitInformation.UnitStatus.ServerErrorOrWarning, unit.Status);
+            Assert.NotNull(unit.GetStatusDisplayTextForDevice("MCM21T"));
+
+            // Equal versions match, though each part holds its own.
+            Assert.True(ServerDataManager.IsSolvefenHardwarePartNumberEqual(new Part("A0034460940", "002"), new Part("A0034460940", "002")));
+            Assert.False(ServerDataManager.IsSolvefenHardwarePartNumberEqual(new Part("A0034460940", "002"), new Part("A0034460940", "003")));
         }
 
         /// <summary>A broker connection that logs on with password, its messages and its result.</summary>
