@@ -214,11 +214,36 @@ namespace EvroRia.Tests
         }
 
         [Fact]
+        public void TheEventListSelectsTheLatestEventAtATimeAgainAndAgainAndLeavesTheLogWhenClosed()
+        {
+            using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+            {
+                SeekTimeListView events = new SeekTimeListView();
+                form.Controls.Add(events);
+                form.Show();
+                Manager.RefreshAutoConnect();
+                System.Windows.Forms.ListView list = TestForms.Find<System.Windows.Forms.ListView>(events);
+                Assert.True(TestForms.Pump(() => list.Items.Count > 1));
+
+                // The second time a row is already selected.
+                events.SelectedTime = DateTime.MaxValue;
+                events.SelectedTime = DateTime.MaxValue;
+                Assert.Equal(list.Items[list.Items.Count - 1], list.SelectedItems.Cast<System.Windows.Forms.ListViewItem>().Single());
+            }
+
+            // Closed, it no longer hears the log's labels.
+            Assert.True(Manager.Sapi.LogFiles.Logging);
+            Manager.Sapi.LogFiles.LabelLog("After the list closed");
+        }
+
+        [Fact]
         public void TheFaultListShowsEachChannelsCurrentAndPendingFaults()
         {
             using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
             {
                 FaultList list = new FaultList();
+                // The host may ask before the list has loaded.
+                Assert.False(list.CanClearFaultCodes);
                 form.Controls.Add(list);
                 form.Show();
                 Manager.RefreshAutoConnect();

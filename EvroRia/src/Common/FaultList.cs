@@ -896,7 +896,12 @@ namespace EvroRia.Common
             get
             {
                 // True when any connected channel holds fault codes of any kind, not only those
-                // shown.
+                // shown. Before the list has loaded it follows no channels.
+                if (activeChannels == null)
+                {
+                    return false;
+                }
+
                 foreach (var channel in activeChannels)
                 {
                     if (CanClearFaults(channel) && channel.FaultCodes.Count > 0)

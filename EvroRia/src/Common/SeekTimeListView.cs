@@ -77,7 +77,8 @@ namespace EvroRia.Common
                 // every item, or the list is empty, nothing is selected.
                 if ( value.HasValue )
                 {
-                    var currentItem = GetCurrentAtTime( selectedTime.Value );
+                    // value, not selectedTime: clearing the selection above nulls the field.
+                    var currentItem = GetCurrentAtTime( value.Value );
                     if ( currentItem != null )
                     {
                         currentItem.Selected = true;
@@ -927,6 +928,10 @@ namespace EvroRia.Common
                 foreach ( SapiLayer1.Channel channel in activeChannels )
                 {
                     channel.CommunicationsStateValueUpdateEvent -= channel_CommunicationsStateValueUpdateEvent;
+                }
+                if ( SapiManager.GlobalInstance.Sapi != null )
+                {
+                    SapiManager.GlobalInstance.Sapi.LogFiles.LogFileLabelsChangedEvent -= LogFiles_LogFileLabelsChangedEvent;
                 }
             }
 
