@@ -95,6 +95,8 @@ namespace EvroRia.Adr
             {
                 if (components != null)
                     components.Dispose();
+                // The watcher goes before the lock its handler takes.
+                fileSystemWatcher.Dispose();
                 if (fileSystemLock != null)
                 {
                     fileSystemLock.Dispose();
@@ -379,9 +381,21 @@ namespace EvroRia.Adr
         private void EnsureAdfsLoaded()
         {
             fileSystemLock.WaitOne();
-            if (theAdfs == null)
-                LoadAdfFiles();
-            fileSystemLock.ReleaseMutex();
+            try
+            {
+                if (theAdfs == null)
+                    LoadAdfFiles();
+            }
+            catch
+            {
+                // A load that fails is not kept, so the next call loads again.
+                theAdfs = null;
+                throw;
+            }
+            finally
+            {
+                fileSystemLock.ReleaseMutex();
+            }
         }
 
         /// <summary>
@@ -397,22 +411,26 @@ namespace EvroRia.Adr
         private void GetAdfNames()
         {
             fileSystemLock.WaitOne();
-
-            // The list is filled once, then reused. An empty result is rescanned on every call.
-            if (!installedAdfNames.Any())
+            try
             {
-                // No search pattern, because encrypted file names only show the .adf extension
-                // after decryption.
-                string[] files = Directory.GetFiles(Directories.TroubleshootingTrees(Language));
-                foreach (string encryptedFile in files)
+                // The list is filled once, then reused. An empty result is rescanned on every call.
+                if (!installedAdfNames.Any())
                 {
-                    string file = FileEncryptionProvider.DecryptFileName(encryptedFile);
-                    if (IsAdf(file))
-                        installedAdfNames.Add(Path.GetFileName(file));
+                    // No search pattern, because encrypted file names only show the .adf extension
+                    // after decryption.
+                    string[] files = Directory.GetFiles(Directories.TroubleshootingTrees(Language));
+                    foreach (string encryptedFile in files)
+                    {
+                        string file = FileEncryptionProvider.DecryptFileName(encryptedFile);
+                        if (IsAdf(file))
+                            installedAdfNames.Add(Path.GetFileName(file));
+                    }
                 }
             }
-
-            fileSystemLock.ReleaseMutex();
+            finally
+            {
+                fileSystemLock.ReleaseMutex();
+            }
         }
 
         /// <summary>

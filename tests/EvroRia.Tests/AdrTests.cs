@@ -459,5 +459,89 @@ namespace EvroRia.Tests
                 Assert.True(TestForms.Pump(() => host.Form.Troubleshooting.CanTroubleshootFault(VehicleFault("MCM21T", "P0401-00")) == TroubleshootingType.None));
             });
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int symlink(string target, string link);
+
+        private static bool Fails(Action action)
+        {
+            try
+            {
+                action();
+                return false;
+            }
+            catch (Exception)
+            {
+                return true;
+            }
+        }
+
+        [Fact]
+        public void ATreeThatCannotBeReadFailsEachLoadOnlyWhileItStays()
+        {
+            Adr((host, view) =>
+            {
+                string trees = Path.Combine(InstalledData.TroubleshootingFolder, "Trees");
+                FaultCode fault = VehicleFault("MCM21T", "P0087-00");
+                Func<TroubleshootingType> canTroubleshoot = () => host.Form.Troubleshooting.CanTroubleshootFault(fault);
+
+                // A tree that can't be read (a link to nothing) fails each load while it stays, and the trees load
+                // again once it is gone.
+                string unreadable = Path.Combine(trees, "unreadable.adf");
+                Assert.Equal(0, symlink(Path.Combine(trees, "nothing"), unreadable));
+                try
+                {
+                    Assert.True(TestForms.Pump(() => Fails(() => canTroubleshoot())));
+                    Assert.Throws<FileNotFoundException>(() => canTroubleshoot());
+                }
+                finally
+                {
+                    File.Delete(unreadable);
+                }
+
+                Assert.True(TestForms.Pump(() => !Fails(() => canTroubleshoot()) && canTroubleshoot() == TroubleshootingType.Dynamic));
+            });
+        }
+
+        [Fact]
+        public void AProviderWhoseListOfTreesFailsStillTakesUpTheirChanges()
+        {
+            // A language without trees: its provider loads none, and lists the installed trees as Export ADF Info does.
+            CultureInfo language = CultureInfo.GetCultureInfo("de-DE");
+            string trees = Directories.TroubleshootingTrees(language);
+            // A provider gives the component groups its Export ADF Info command, which answers for the provider made
+            // last; afterwards the container's provider and commands are left as they were.
+            FieldInfo exportProvider = typeof(EvroRia.Adr.TroubleshootingProvider).GetNestedType("ExportAdfInformationCommand", BindingFlags.NonPublic).GetField("provider", BindingFlags.NonPublic | BindingFlags.Static);
+            object containers = exportProvider.GetValue(null);
+            IComponentInformationGroups groups = CrashHandling.ComponentInformationGroups.GlobalInstance;
+            List<IList<ICommand>> commandLists = groups.GroupIdentifiers.Select(g => groups.GetGroupInformation(g).Command).Where(c => c != null).ToList();
+            List<ICommand> commands = commandLists.SelectMany(c => c).ToList();
+            ITroubleshootingProvider provider = new EvroRia.Adr.TroubleshootingProvider(language);
+            try
+            {
+                Assert.Empty(provider.SupportedEquipment);
+
+                // A name that does not decrypt fails the list, ...
+                File.WriteAllText(Path.Combine(trees, "not-a-name.enc"), string.Empty);
+                PropertyInfo installed = typeof(EvroRia.Adr.TroubleshootingProvider).GetProperty("InstalledAdfNames", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.IsType<Security.Cryptography.BadFileNameException>(Assert.Throws<TargetInvocationException>(() => installed.GetValue(provider)).InnerException);
+
+                // ... while a tree installed later is still taken up.
+                File.Delete(Path.Combine(trees, "not-a-name.enc"));
+                File.Copy(Path.Combine(InstalledPanels.TestDirectory, "Data", "Troubleshooting", "Trees", "fc_157_18.adf"), Path.Combine(trees, "fc_157_18.adf"));
+                Assert.True(TestForms.Pump(() => provider.SupportedEquipment.Any()));
+            }
+            finally
+            {
+                ((Control)provider).Dispose();
+                exportProvider.SetValue(null, containers);
+                foreach (IList<ICommand> list in commandLists)
+                {
+                    list.Where(c => !commands.Contains(c)).ToList().ForEach(c => list.Remove(c));
+                }
+
+                Directory.Delete(Directories.LocalizedTroubleshooting(language), true);
+            }
+        }
     }
 }
