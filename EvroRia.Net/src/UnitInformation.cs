@@ -909,11 +909,11 @@
               Utility.CreateAttribute(node, "vehicle", vehicleIdentity);
               Utility.CreateAttribute(node, "appid", appid);
               Utility.CreateAttribute(node, "time", time);
-              // This tests the computed Status, but in the non-error branch it writes the stored
-              // baseStatus.
+              // The computed Status is written, so a stored error that now computes as Ok reads
+              // back as Ok.
               if (Status != UnitStatus.ServerErrorOrWarning)
               {
-                  Utility.CreateAttribute(node, "status", baseStatus.ToString());
+                  Utility.CreateAttribute(node, "status", Status.ToString());
               }
               else
               {

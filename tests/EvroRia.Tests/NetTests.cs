@@ -291,6 +291,24 @@ namespace EvroRia.Tests
             Assert.False(ServerDataManager.IsSolvefenHardwarePartNumberEqual(new Part("A0034460940", "002"), new Part("A0034460940", "003")));
         }
 
+        [Fact]
+        public void AUnitWhoseServerAnswerIsAWarningAloneIsSavedAndReadBackOk()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "Unit.xml");
+            string stored = Security.Cryptography.FileEncryptionProvider.EncryptFileName(path);
+            filesMade.Add(stored);
+            UnitXmlDocument.Serialize(path, new Collection<UnitInformation> { new UnitInformation("ESN-W", "VIN-W", UnitInformation.UnitStatus.Ok) });
+            string text = Encoding.UTF8.GetString(Security.Cryptography.FileEncryptionProvider.ReadEncryptedFile(stored, Security.Cryptography.EncryptionType.Unique));
+            Security.Cryptography.FileEncryptionProvider.WriteEncryptedFile(Encoding.UTF8.GetBytes(text.Replace("status=\"Ok\"", "status=\"W1\"")), stored, Security.Cryptography.EncryptionType.Unique);
+
+            // A depot warning leaves the unit Ok, and so it stays once saved again.
+            System.Collections.ArrayList errors = new System.Collections.ArrayList();
+            Assert.Equal(UnitInformation.UnitStatus.Ok, UnitXmlDocument.Deserialize(path, errors).Single().Status);
+            UnitXmlDocument.Serialize(path, UnitXmlDocument.Deserialize(path, errors));
+            Assert.Equal(UnitInformation.UnitStatus.Ok, UnitXmlDocument.Deserialize(path, errors).Single().Status);
+            Assert.Empty(errors);
+        }
+
         /// <summary>A broker connection that logs on with password, its messages and its result.</summary>
         private ClientConnectionCompleteEventArgs RunBroker(string password, Progress progress, List<string> messages)
         {
