@@ -267,6 +267,22 @@ namespace EvroRia.Tests
                     // Painted in the theme's colours of a ready state.
                     Assert.Equal(ValueState.ReadyCompleted, catalyst.RepresentedState);
                     Assert.Equal(Windows.Forms.Themed.ThemeProvider.GlobalInstance.ActiveTheme.OkBackgroundColor, Windows.Forms.Themed.ThemeProvider.GlobalInstance.ActiveTheme.GetStateBackColor(catalyst.RepresentedState));
+
+                    // One not placed yet takes up the channels of a log file opened meanwhile.
+                    SapiManager.GlobalInstance.CloseAllConnections();
+                    using (ReadinessControl unplaced = new ReadinessControl())
+                    {
+                        LogFile log = SapiManager.GlobalInstance.LoadLogFile(SapiManager.GlobalInstance.CurrentLogFileInformation.LogFilePath);
+                        try
+                        {
+                            Assert.Equal("Ready", unplaced.DisplayedReadinessDataItems.Single().Value);
+                        }
+                        finally
+                        {
+                            log.Close();
+                        }
+                    }
+
                     Leave();
                 }
             });
@@ -437,7 +453,11 @@ namespace EvroRia.Tests
                 Assert.True(TestForms.Pump(() => Convert.ToDouble(idle.Value) == 650));
                 Control<Button>(routines, "buttonWrite").PerformClick();
                 Assert.True(TestForms.Pump(() => Convert.ToDouble(idle.LastPersistedValue) == 650));
+
+                // Its parameter gone with the connection, the editor no longer follows the channel.
+                FieldInfo handlers = typeof(Channel).GetField("CommunicationsStateUpdateEvent", BindingFlags.NonPublic | BindingFlags.Instance);
                 Leave();
+                Assert.True(TestForms.Pump(() => handlers.GetValue(channel) == null || ((Delegate)handlers.GetValue(channel)).GetInvocationList().All(d => d.Target != editor)));
             }
         }
 

@@ -321,8 +321,9 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Instruments
         private void RescaleReadinessLabels(Panel panel)
         {
             // An empty row keeps its current height, and the division by the label count is
-            // skipped.
-            if (panel.Controls.Count > 0)
+            // skipped. So does a row of a control without a parent yet: its load lays the rows out
+            // again.
+            if (panel.Controls.Count > 0 && Parent != null)
             {
                 // Labels shouldn't get wider as they get further down cause
                 // that would be ugly shit.

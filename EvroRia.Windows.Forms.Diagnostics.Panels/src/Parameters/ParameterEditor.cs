@@ -378,9 +378,10 @@ namespace EvroRia.Windows.Forms.Diagnostics.Panels.Parameters
                     foreach (Choice choice in DataItem.Choices)
                         comboBox.Items.Add(choice.Name);
                 }
-
-                ConfigureChannel(DataItem);
             }
+
+            // Without a data item the editor leaves the channel it followed.
+            ConfigureChannel(DataItem);
 
             base.OnDataItemChanged();
         }
