@@ -127,6 +127,17 @@ namespace EvroRia.Tests
             Assert.Equal(live.Select(v => Tuple.Create(v.FirstSampleTime, v.LastSampleTime, v.Value)), read.Select(v => Tuple.Create(v.FirstSampleTime, v.LastSampleTime, v.Value)));
             Assert.Contains(logged.FaultCodes["DTC_110_3"].FaultCodeIncidents, i => i.Active == ActiveStatus.Active && i.EnvironmentDatas.Any());
 
+            // An event list that was closed no longer follows the playback.
+            SeekTimeListView events = new SeekTimeListView();
+            using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+            {
+                form.Controls.Add(events);
+                form.Show();
+            }
+
+            Delegate playback = (Delegate)typeof(LogFile).GetField("LogFilePlaybackUpdateEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(log);
+            Assert.True(playback == null || playback.GetInvocationList().All(d => d.Target != events));
+
             log.CurrentTime = live[live.Count - 1].FirstSampleTime;
             Assert.Same(read[read.Count - 1], read.Current);
             Assert.Contains(logged, Manager.ActiveChannels);

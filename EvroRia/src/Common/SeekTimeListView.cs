@@ -920,7 +920,7 @@ namespace EvroRia.Common
             }
 
             SapiManager.GlobalInstance.ActiveChannelsChanged -= new EventHandler( GlobalInstance_ActiveChannelsChanged );
-            // A closed list no longer follows the connections.
+            // A closed list no longer follows the connections, nor the log file's playback.
             if ( disposing && activeChannels != null && activeChannels != SapiManager.GlobalInstance.LogFileAllChannels )
             {
                 activeChannels.ConnectCompleteEvent -= OnConnectCompleteEvent;
@@ -933,6 +933,10 @@ namespace EvroRia.Common
                 {
                     SapiManager.GlobalInstance.Sapi.LogFiles.LogFileLabelsChangedEvent -= LogFiles_LogFileLabelsChangedEvent;
                 }
+            }
+            else if ( disposing && activeChannels != null )
+            {
+                SapiManager.GlobalInstance.LogFileChannels.LogFile.LogFilePlaybackUpdateEvent -= LogFile_LogFilePlaybackUpdateEvent;
             }
 
             base.Dispose( disposing );
